@@ -13,7 +13,6 @@ using TELLAVEL;
 
 using GarneTia;
 using Android.Views;
-using OssDidlLite;
 using Linn;
 
 using Android.Util;

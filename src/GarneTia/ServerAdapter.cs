@@ -13,12 +13,6 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Linn;
-using Linn.ControlPoint.Upnp;
-using Linn.ControlPoint.Upnp.Control;
-using OpenHome.Net.ControlPoint;
-using OpenHome.Net.Core;
-using OpenHome.Os.App;
-using OpenHome.Net.ControlPoint.Proxies;
 
 namespace GarneTia
 {

@@ -1,6 +1,6 @@
 using System;
 using TELLAVEL;
-using TELLAVEL.TA_Net_API;
+using static TELLAVEL.TA_Net_API;
 using Android.Widget;
 using Android.Content;
 using Android.Views;

@@ -10,13 +10,10 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using Android.Util;
-using Logica.PP.Mobile.Common;
 using TELLAVEL;
 using System.Threading;
-using TA.TA_Net_API;
-using OssCore;
+using static TELLAVEL.TA_Net_API;
 using System.Timers;
-using TA.Remote;
 using Linn;
 
 

@@ -17,7 +17,6 @@ using Android.Graphics;
 
 using TELLAVEL;
 using Java.Lang;
-using BitStamp;
 using System.Timers;
 
 namespace GarneTia

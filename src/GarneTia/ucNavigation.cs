@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Text;
 using Android.OS;
-using Linn.Toolkit.Android;
 using Linn;
 using TELLAVEL;
 

@@ -13,11 +13,8 @@ using Android.Util;
 using Android.Text;
 using Android.Nfc;
 using TELLAVEL;
-using TA.RemotePlaylist;
-using TA.RemoteDevice;
 using static TELLAVEL.TA_Net_API;
 using GarneTia;
-using DIDLLite;
 using System.Net;
 using System.IO;
 using Java.Util.Zip;
@@ -677,11 +674,11 @@ namespace GarneTia
 			MainEngine engine = MainEngine.Instance;
 			if ((net_api != null) && (net_api.Connected))
 			{
-				RPlaylist.play = true;
+				RemotePlaylist.RPlaylist.play = true;
 			}
 			else
 			{
-				RPlaylist.play = false;
+				RemotePlaylist.RPlaylist.play = false;
 			}
 		}
 

@@ -131,8 +131,8 @@ namespace GarneTia {
 							}
 
 					} else {
-						if (WelnoNor.net_api != null && WelnoNor.net_api.TrackIsSelected) {
-                        WriteInLogFile ("ucSCLIt :\t\t", "OnTouchEvent_ts : " + WelnoNor.net_api.TrackIsSelected.ToString ());
+						if (TA_Net_API.net_api != null && TA_Net_API.net_api.TrackIsSelected) {
+                        WriteInLogFile ("ucSCLIt :\t\t", "OnTouchEvent_ts : " + TA_Net_API.net_api.TrackIsSelected.ToString ());
 						}
 						ItemIsClick = true;
 						// Looks the track up by row position; in search mode the filtered

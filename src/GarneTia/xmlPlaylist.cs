@@ -88,8 +88,8 @@ namespace GarneTia
 
                 // A URL is sent only when a network API exists, a track was found and the play
                 // mode is "UPNP".
-                if ((WelnoNor.net_api != null) && (mimi != null) && WelnoNor.PlayMode == "UPNP") {
-                    WelnoNor.net_api.SendURL (mimi.ContentURI, 1, mimi.Name, mimi.MimeType (),"UPNP");
+                if ((TA_Net_API.net_api != null) && (mimi != null) && TA_Net_API.PlayMode == "UPNP") {
+                    TA_Net_API.net_api.SendURL (mimi.ContentURI, 1, mimi.Name, mimi.MimeType (),"UPNP");
                 }
             } else {
                 if (me.ucServerList.adapter.PlayingList.Count == 0) {
@@ -101,8 +101,8 @@ namespace GarneTia
                     mimi = me.ucServerList.adapter.PlayingList [newIndex + 1];
                 }
                 currentIndex = newIndex;
-                if ((WelnoNor.net_api != null) && (mimi != null) && WelnoNor.PlayMode == "UPNP") {
-                    WelnoNor.net_api.SendURL (mimi.ContentURI, 1, mimi.Name, mimi.MimeType (),"UPNP");
+                if ((TA_Net_API.net_api != null) && (mimi != null) && TA_Net_API.PlayMode == "UPNP") {
+                    TA_Net_API.net_api.SendURL (mimi.ContentURI, 1, mimi.Name, mimi.MimeType (),"UPNP");
                 }
             }
         }

@@ -227,7 +227,7 @@ namespace TELLAVEL
 
         public void CreateNewIpTunnel(byte[] data, int length)
         {
-            if (WelnoNor.net_api.connectedIP != null)
+            if (TA_Net_API.net_api.connectedIP != null)
             {
                 UserLog.WriteLine("tunnel :\t\t CreateNewTun :\t\t" + _hostname);
                 Connect();
@@ -290,19 +290,19 @@ namespace TELLAVEL
                 {
                     // TunnelConnected is set from whether a client object exists, while the return
                     // value is client.Connected.
-                    WelnoNor.net_api.TunnelConnected = true;
+                    TA_Net_API.net_api.TunnelConnected = true;
                     return client.Connected;
                 }
                 else
                 {
-                    WelnoNor.net_api.TunnelConnected = false;
+                    TA_Net_API.net_api.TunnelConnected = false;
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 UserLog.WriteLine("ConnCli : " + ex);
-                WelnoNor.net_api.TunnelConnected = false;
+                TA_Net_API.net_api.TunnelConnected = false;
                 return false;
             }
         }

@@ -3,13 +3,10 @@ using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OpenSource.UPnP;
 using Android.OS;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using static OpenSource.UPnP.AVTransport;
-using static TELLAVEL.OSMCForm;
 using Java.Security;
 using System.Net.Security;
 using Android.Runtime;
@@ -23,56 +20,6 @@ namespace TELLAVEL
 {
     public partial class TunInBrowser
     {
-        public class Form
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("description")]
-            public string description { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-            [JsonProperty("secure")]
-            public string secure { get; set; }
-            [JsonProperty("encoding")]
-            public string encoding { get; set; }
-            [JsonProperty("fields")]
-            public JArray fields { get; set; }
-            [JsonProperty("buttons")]
-            public JArray buttons { get; set; }
-        }
-
-        public class FormFields
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-            [JsonProperty("type")]
-            public string type { get; set; }
-            [JsonProperty("value")]
-            public string value { get; set; }
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("optional")]
-            public string optional { get; set; }
-            [JsonProperty("infotext")]
-            public string infotext { get; set; }
-            [JsonProperty("options")]
-            public JArray options { get; set; }
-        }
-
-        public class ButtonContext
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-            [JsonProperty("type")]
-            public string type { get; set; }
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-        }
-
         public class Live
         {
             [JsonProperty("id")]
@@ -234,146 +181,10 @@ namespace TELLAVEL
             [JsonProperty("title")]
             public string title { get; set; }
         }
-        public class EntriesPlayList
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-
-            [JsonProperty("title")]
-            public string title { get; set; }
-
-            [JsonProperty("url")]
-            public string url { get; set; }
-
-            [JsonProperty("type")]
-            public string type { get; set; }
-
-            [JsonProperty("description")]
-            public string description { get; set; }
-
-            [JsonProperty("local")]
-            public bool local { get; set; }
-
-            [JsonProperty("tracks")]
-            public int tracks { get; set; }
-
-            [JsonProperty("reference")]
-            public bool reference { get; set; }
-
-            [JsonProperty("images")]
-            public JArray images { get; set; }
-
-            [JsonProperty("actions")]
-            public JArray actions { get; set; }
-
-            [JsonProperty("content")]
-            public JObject content { get; set; }
-
-        }
-
-        public class AlbumTrack
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-            [JsonProperty("description")]
-            public string description { get; set; }
-            [JsonProperty("duration")]
-            public int duration { get; set; }
-            [JsonProperty("liveDemand")]
-            public string liveDemand { get; set; }
-            [JsonProperty("releasedOn")]
-            public string releasedOn { get; set; }
-            [JsonProperty("explicit")]
-            public string explicits { get; set; }
-            [JsonProperty("readonly")]
-            public string Rloonly { get; set; }
-            [JsonProperty("images")]
-            public JArray images { get; set; }
-            [JsonProperty("artist")]
-            public JObject artist { get; set; }
-            [JsonProperty("album")]
-            public JObject album { get; set; }
-            [JsonProperty("streams")]
-            public JArray streams { get; set; }
-            [JsonProperty("actions")]
-            public JArray actions { get; set; }
-            [JsonProperty("content")]
-            public JObject content { get; set; }
-        }
-        public class AlbumArtist
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-        }
         public class EntriesStation
         {
             [JsonProperty("reference")]
             public string reference { get; set; }
-        }
-        public class EntriesRadio
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("description")]
-            public string description { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-            [JsonProperty("duration")]
-            public int duration { get; set; }
-            [JsonProperty("liveDemand")]
-            public string liveDemand { get; set; }
-            [JsonProperty("releasedOn")]
-            public string releasedOn { get; set; }
-            [JsonProperty("explicit")]
-            public string expl { get; set; }
-            [JsonProperty("readonly")]
-            public string readonlys { get; set; }
-            [JsonProperty("images")]
-            public JArray images { get; set; }
-            [JsonProperty("artist")]
-            public JObject artist { get; set; }
-            [JsonProperty("album")]
-            public JObject album { get; set; }
-            [JsonProperty("streams")]
-            public JArray streams { get; set; }
-            [JsonProperty("actions")]
-            public JArray actions { get; set; }
-            [JsonProperty("content")]
-            public JObject content { get; set; }
-        }
-
-        public class EntriesRadioImages
-        {
-            [JsonProperty("type")]
-            public string type { get; set; }
-            [JsonProperty("width")]
-            public int? width { get; set; }
-            [JsonProperty("height")]
-            public int? height { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-        }
-        public class Actions
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
         }
         public class CategoryTunInGenre
         {
@@ -388,77 +199,6 @@ namespace TELLAVEL
             public JArray actions { get; set; }
             [JsonProperty("content")]
             public JObject content { get; set; }
-        }
-        public class EntriesGenre
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-
-            [JsonProperty("title")]
-            public string title { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-            [JsonProperty("images")]
-            public JArray images { get; set; }
-            [JsonProperty("actions")]
-            public JArray actions { get; set; }
-            [JsonProperty("content")]
-            public JObject content { get; set; }
-
-        }
-
-
-        public class Content
-        {
-            [JsonProperty("document")]
-            public JObject document { get; set; }
-            [JsonProperty("tile")]
-            public JObject tile { get; set; }
-            [JsonProperty("collection")]
-            public JObject collection { get; set; }
-            [JsonProperty("pagination")]
-            public JObject pagination { get; set; }
-            [JsonProperty("entries")]
-            public JArray entries { get; set; }
-        }
-        public class Collection
-        {
-            [JsonProperty("id")]
-            public string[] id { get; set; }
-            [JsonProperty("items")]
-            public JArray items { get; set; }
-            [JsonProperty("added")]
-            public int added { get; set; }
-            [JsonProperty("offset")]
-            public int offset { get; set; }
-            [JsonProperty("limit")]
-            public int limit { get; set; }
-            [JsonProperty("size")]
-            public int size { get; set; }
-            [JsonProperty("local")]
-            public bool local { get; set; }
-            [JsonProperty("static")]
-            public bool _static { get; set; }
-        }
-        public class Pagination
-        {
-            [JsonProperty("pages")]
-            public JObject pages { get; set; }
-            [JsonProperty("next")]
-            public string next { get; set; }
-        }
-        public class PaginationPages
-        {
-            [JsonProperty("size")]
-            public int size { get; set; }
-            [JsonProperty("values")]
-            public JArray values { get; set; }
-            [JsonProperty("url")]
-            public string url { get; set; }
-            [JsonProperty("replace")]
-            public string replace { get; set; }
-            [JsonProperty("current")]
-            public int current { get; set; }
         }
 
         void SyncForm(string jason)

@@ -8,7 +8,6 @@ namespace TELLAVEL
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using OssToolkitDroid;
-    using OssToolkitDroid.OssUpnpDial;
     using System;
     using System.IO;
     using System.Linq;

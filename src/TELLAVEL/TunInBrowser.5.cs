@@ -9,7 +9,6 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Data;
 
-using OssCore;
 using OssToolkitDroid;
 
 namespace TELLAVEL

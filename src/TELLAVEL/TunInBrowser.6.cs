@@ -12,10 +12,6 @@ using Android.Graphics;
 using Android.Content;
 using Android.Widget;
 using Android.Animation;
-using OssUPnP;
-using OssControl;
-using OssTopology;
-using OssToolkit.Api;
 using Newtonsoft.Json;
 using GarneTia;
 

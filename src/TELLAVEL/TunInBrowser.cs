@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Xml.Serialization;
-using OpenSource.SSDP;
-using OpenSource.UPnP;
 using System.Threading;
 using System.Timers;
 using System.IO;

@@ -8,9 +8,6 @@ using System.Linq;
 
 
 
-using OssTopology;
-using OssTopology.Control;
-using OssDidlLite;
 
 namespace TELLAVEL
 {
