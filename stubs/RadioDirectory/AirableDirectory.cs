@@ -71,6 +71,11 @@ namespace RadioDirectory
             Console.WriteLine("airable: " + ctx.Request.Url.PathAndQuery);
             lock (items)
             {
+                if (path.StartsWith("/stream/"))
+                {
+                    Audio(ctx, path.Split('/'));
+                    return;
+                }
                 try
                 {
                     self = B + path + string.Concat(q.AllKeys.Where(k => k != "page").Select((k, i) => (i == 0 ? "?" : "&") + k + "=" + Uri.EscapeDataString(q[k])));
@@ -89,6 +94,20 @@ namespace RadioDirectory
             }
             ctx.Response.ContentType = "application/json; charset=utf-8";
             ctx.Response.Close(Encoding.UTF8.GetBytes(reply.ToString(Formatting.None)), false);
+        }
+
+        // The stream a redirect points at, as the device asks for its size (HEAD): a station is live (no length),
+        // an episode or track is its duration at the stream's bit rate. /stream/service/kind/id/n.codec
+        static void Audio(HttpListenerContext ctx, string[] seg)
+        {
+            string r = seg[2] + "/" + seg[3] + "/" + seg[4];
+            string[] file = seg[5].Split('.');
+            ctx.Response.ContentType = "audio/" + file[1];
+            if (items[r]["duration"] == null)
+                ctx.Response.SendChunked = true;
+            else
+                ctx.Response.ContentLength64 = (long)items[r]["duration"] * (long)Spec(r)[int.Parse(file[0])][1] * 125;
+            ctx.Response.Close();
         }
 
         static JObject Token(string device)
@@ -305,7 +324,7 @@ namespace RadioDirectory
         static JObject Redirect(string r, int stream)
         {
             string[] p = r.Split('/');
-            JObject redirect = Reply(p[0], "redirect", p[2], null, B + "/stream/" + p[0] + "/" + p[2] + "/" + stream + "." + ((string)Spec(r)[stream][0]).ToLowerInvariant());
+            JObject redirect = Reply(p[0], "redirect", p[2], null, B + "/stream/" + r + "/" + stream + "." + ((string)Spec(r)[stream][0]).ToLowerInvariant());
             redirect["content"] = Entry(r);
             redirect["events"] = new JObject { ["start"] = B + "/" + p[0] + "/event/start?r=" + r, ["stop"] = B + "/" + p[0] + "/event/stop?r=" + r };
             return redirect;
