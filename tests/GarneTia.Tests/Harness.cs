@@ -16,6 +16,8 @@ namespace GarneTia.Tests
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         /// <summary>The checkout; each stand-in runs from its own build output, stubs/NAME/bin/CONFIG/net48.</summary>
         public static readonly string Root = Path.GetFullPath(Path.Combine(Bin, "../../../../.."));
+        /// <summary>The loopback address every stand-in and the app's Wi-Fi use (TEST_ADDRESS, default 127.0.0.1).</summary>
+        public static readonly string Address = Environment.GetEnvironmentVariable("TEST_ADDRESS") ?? "127.0.0.1";
         static readonly string Output = Path.GetFullPath(Bin).Substring(Path.Combine(Root, "tests/GarneTia.Tests/").Length);
 
         static ProcessStartInfo Mono(string exe, IDictionary<string, string> env)
@@ -26,7 +28,10 @@ namespace GarneTia.Tests
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
                 WorkingDirectory = dir,
             };
-            psi.EnvironmentVariables["VTUNER_URL"] = "http://127.0.0.1:8481";
+            foreach (var name in new[] { "DEVICE_ADDRESS", "MEDIASERVER_ADDRESS", "RADIO_ADDRESS", "ANDROID_WIFI_IP" })
+                psi.EnvironmentVariables[name] = Address;
+            psi.EnvironmentVariables["VTUNER_URL"] = "http://" + Address + ":8481";
+            psi.EnvironmentVariables["RADIO_DIRECTORY_URL"] = "http://" + Address + ":8480";
             psi.EnvironmentVariables["MEDIASERVER_FOLDER"] = Path.Combine(Root, "stubs/MediaServer/sample");
             if (env != null)
                 foreach (var kv in env) psi.EnvironmentVariables[kv.Key] = kv.Value;
@@ -45,7 +50,7 @@ namespace GarneTia.Tests
 
         /// <summary>ta_settings.cfg holding the device stand-in as the stored renderer, so the app connects at start.</summary>
         public static string StoredDevice(string model = "BRATAZA Streaming Board") =>
-            "Device\n50001\n127.0.0.1\nTrue\nFalse\n\n\nFalse\nFalse\nFalse\n3\n" + model + "\nuuid:device\nhttp://127.0.0.1:49152/description.xml\n";
+            "Device\n50001\n" + Address + "\nTrue\nFalse\n\n\nFalse\nFalse\nFalse\n3\n" + model + "\nuuid:device\nhttp://" + Address + ":49152/description.xml\n";
 
         /// <summary>Runs the app in the host with these typed commands and returns what the host printed.</summary>
         public static string RunApp(string dataDir, string commands, int timeoutMs = 60000, IDictionary<string, string> env = null)
@@ -80,7 +85,7 @@ namespace GarneTia.Tests
                 process.BeginErrorReadLine();
                 for (int i = 0; i < 100; i++)
                 {
-                    try { using (new TcpClient("127.0.0.1", port)) return; }
+                    try { using (new TcpClient(Address, port)) return; }
                     catch (SocketException) { Thread.Sleep(100); }
                 }
                 throw new InvalidOperationException(exe + " did not open port " + port);
