@@ -697,15 +697,14 @@ namespace Device
         }
 
         /// <summary>
-        /// Track length from the size the URL's server gives, at an assumed bit rate (16 kB/s);
-        /// 0 for a live stream or an unreachable URL.
+        /// Track length from the size the URL's server gives (only the headers are read), at an
+        /// assumed 16 kB/s and at least 30 s; 0 for a live stream or an unreachable URL.
         /// </summary>
         static int Length(string u)
         {
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(u);
-                request.Method = "HEAD";
                 request.Timeout = 3000;
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                     return response.ContentLength > 0 ? (int)Math.Max(30, response.ContentLength / 16000) : 0;

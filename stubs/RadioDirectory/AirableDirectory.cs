@@ -59,7 +59,17 @@ namespace RadioDirectory
             new Thread(() =>
             {
                 while (true)
-                    Answer(listener.GetContext());
+                {
+                    HttpListenerContext ctx = listener.GetContext();
+                    try
+                    {
+                        Answer(ctx);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("airable: " + e.Message);
+                    }
+                }
             }) { IsBackground = true }.Start();
         }
 
@@ -71,13 +81,13 @@ namespace RadioDirectory
             Console.WriteLine("airable: " + ctx.Request.Url.PathAndQuery);
             lock (items)
             {
-                if (path.StartsWith("/stream/"))
-                {
-                    Audio(ctx, path.Split('/'));
-                    return;
-                }
                 try
                 {
+                    if (path.StartsWith("/stream/"))
+                    {
+                        Audio(ctx, path.Split('/'));
+                        return;
+                    }
                     self = B + path + string.Concat(q.AllKeys.Where(k => k != "page").Select((k, i) => (i == 0 ? "?" : "&") + k + "=" + Uri.EscapeDataString(q[k])));
                     if (path == "/auth")
                         reply = Token(q["device"]);
