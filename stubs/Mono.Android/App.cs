@@ -122,7 +122,7 @@ namespace Android.Content
 				string v = e.Value is string[] a ? string.Join(",", a) : e.Value?.ToString();
 				if (e.Value is Android.Net.Uri u && u.FilePath != null)
 					v += $" (attached file {u.FilePath}, {(System.IO.File.Exists(u.FilePath) ? new FileInfo(u.FilePath).Length + " bytes" : "missing")})";
-				parts.Add(e.Key + "=" + v?.Replace("\n", "\\n"));
+				parts.Add(e.Key + "=" + v?.Replace("\r", "\\r").Replace("\n", "\\n"));
 			}
 			return string.Join(" ", parts);
 		}
@@ -394,7 +394,7 @@ namespace Android.Net
 		public string FilePath { get; }
 		public static Uri Parse(string uriString) => new Uri(uriString, null);
 		public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath, file.AbsolutePath);
-		internal static Uri Content(string authority, Java.IO.File file) => new Uri("content://" + authority + "/" + System.Uri.EscapeUriString(file.AbsolutePath.TrimStart('/')), file.AbsolutePath);
+		internal static Uri Content(string authority, string path, string filePath) => new Uri("content://" + authority + "/" + System.Uri.EscapeUriString(path), filePath);
 		public override string ToString() => text;
 	}
 }
@@ -417,7 +417,18 @@ namespace Android.Support.V4.Content
 {
 	public static class FileProvider
 	{
-		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) => Android.Net.Uri.Content(authority, file);
+		/// <summary>As Android's: only for a provider the manifest declares and a file under a root it shares (here external storage and the files folder).</summary>
+		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+		{
+			if (!HostState.Manifest.Descendants("provider").Any(p => (string)p.Attribute(HostState.AndroidNs + "authorities") == authority))
+				throw new ArgumentException("Couldn't find meta-data for provider with authority " + authority);
+			foreach (var root in new[] { "sdcard", "files" })
+			{
+				string dir = HostState.Dir(root) + Path.DirectorySeparatorChar;
+				if (file.AbsolutePath.StartsWith(dir)) return Android.Net.Uri.Content(authority, root + "/" + file.AbsolutePath.Substring(dir.Length), file.AbsolutePath);
+			}
+			throw new ArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
+		}
 	}
 }
 
