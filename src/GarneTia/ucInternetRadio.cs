@@ -362,7 +362,8 @@ namespace GarneTia
 
 				me.VTunerBrowseBack = true;
 				if (me.VTunerEnable) {
-					ThreadPool.QueueUserWorkItem(o => me.vtBrowser.Browse(me.vTunerHistory[me.vTunerHistory.Count - 1]));
+					VTunerItem back = me.vTunerHistory[me.vTunerHistory.Count - 1];
+					ThreadPool.QueueUserWorkItem(o => me.vtBrowser.Browse(back));
 				} else {
 					// browseback is a latch that blocks a second TuneIn back request while one is
 					// still pending. It is set here and not cleared in this class.
@@ -431,7 +432,8 @@ namespace GarneTia
 
                 if (me.VTunerEnable)
                 {
-                    ThreadPool.QueueUserWorkItem(o => me.vtBrowser.Browse(me.vTunerHistory[me.vTunerHistory.Count - 1]));
+                    VTunerItem back = me.vTunerHistory[me.vTunerHistory.Count - 1];
+                    ThreadPool.QueueUserWorkItem(o => me.vtBrowser.Browse(back));
                 }
                 else
                 {

@@ -69,9 +69,9 @@ namespace Device
         static Dev()
         {
             sources.Add(new Source(SCL, "SCL", true, "ABC", "Favourites", "Playlists", "Recently played", "Settings"));
-            sources.Add(new Source(2, "UPNP/DLNA", true, "", "Media servers", "Queue", "Renderer info"));
             if (Program.Model == "BRATAZA Streaming Board")
             {
+                sources.Add(new Source(2, "UPNP/DLNA", true, "", "Media servers", "Queue", "Renderer info"));
                 sources.Add(new Source(3, "USB Media", true, "ABC", "Music", "Folders", "Artists"));
                 sources.Add(new Source(4, "Internet Radio", true, "ABC", "Stations", "Genres", "Countries"));
             }
@@ -210,6 +210,8 @@ namespace Device
                 SendTrack(src);
                 Send(src.Index, 0xBF06, src.Input);
                 SendMedia(src);
+                if (src.Streaming)
+                    Send(src.Index, 0xBF0A, Mac);
             }
             SendTuner();
             SendMenu();

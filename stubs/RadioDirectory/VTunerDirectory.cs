@@ -1,5 +1,6 @@
 // Stand-in of the vTuner directory: answers the XML lists vTunerBrowser loads (login, directories,
-// stations, on-demand shows, per-MAC favourites) from a small catalogue. A MAC is 12 hex digits (":" and "-" ignored).
+// stations, on-demand shows, per-MAC favourites) from a small catalogue, and the streams' heads.
+// A MAC is 12 hex digits (":" and "-" ignored).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,6 +66,17 @@ namespace RadioDirectory
             {
                 ctx.Response.ContentType = "image/png";
                 ctx.Response.Close(Logo, false);
+                return;
+            }
+            if (path.StartsWith("/stream/"))
+            {
+                // A station is live (no length); an episode lasts 30 minutes at the device's assumed 16 kB/s.
+                ctx.Response.ContentType = "audio/" + path.Substring(path.LastIndexOf('.') + 1);
+                if (path.Contains("-"))
+                    ctx.Response.ContentLength64 = 1800 * 16000;
+                else
+                    ctx.Response.SendChunked = true;
+                ctx.Response.Close();
                 return;
             }
 
