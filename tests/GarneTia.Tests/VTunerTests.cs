@@ -22,8 +22,8 @@ namespace GarneTia.Tests
             using (Harness.Device(Model))
             using (new Harness.StandIn("RadioDirectory", 8481))
                 output = Harness.RunApp(Harness.DataDir("vtuner", Harness.StoredDevice(Model)),
-                    "wait 7000; click btnInternetRadio; wait 5500; tree; touch lbName_sml 0; wait 800; tree; click btnBack; wait 800; tree; " +
-                    "touch lbName_sml 0; wait 800; touch lbName_sml 0; wait 800; touch lbName_sml 0; wait 1500; tree; " +
+                    "wait 8000; click btnInternetRadio; wait 5500; tree; touch lbName_sml 0; wait 1000; tree; click btnBack; wait 1000; tree; " +
+                    "touch lbName_sml 0; wait 1000; touch lbName_sml 0; wait 1000; touch lbName_sml 0; wait 2000; tree; " +
                     "longclick lbName_sml 0; click relAction; wait 800; click btnGoFav; wait 800; tree; longclick lbName_sml 0; click relAction; wait 800; tree");
             string[] trees = output.Split(new[] { "> tree" }, StringSplitOptions.None);
             // Login and the top directory
@@ -49,7 +49,7 @@ namespace GarneTia.Tests
             string output;
             using (Harness.Device(Model))
                 output = Harness.RunApp(Harness.DataDir("vtuner-fail", Harness.StoredDevice(Model)),
-                    "wait 7000; click btnInternetRadio; wait 5500; tree", env: NoDirectory);
+                    "wait 8000; click btnInternetRadio; wait 5500; tree", env: NoDirectory);
             Assert.Matches("toast: Fav .*refused", output);
             Assert.Contains("#lvTunList rows=0", output);
         }
