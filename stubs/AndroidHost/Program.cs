@@ -5,6 +5,7 @@
 //   click ID [N]          tap the view: its click (a CompoundButton toggles first)
 //   longclick ID [N]      long-press the view (its LongClick; without LongClick listeners the touch is held 1.5 s)
 //   touch ID [N]          touch down then up on the view (Touch handlers, else OnTouchEvent; a parent takes what the view doesn't)
+//   drag ID X1 Y1 X2 Y2   finger down at X1,Y1 on the view (a group passes it to its last shown child), ten moves to X2,Y2, up
 //   text ID TEXT          type TEXT into the EditText (focus moves there; TextChanged/AfterTextChanged fire)
 //   item ID N             tap row N (0-based adapter position) of a list, scrolling it into view; on a Spinner, select item N
 //   key BACK|MENU|ENTER [long]   press a key (held with "long"); ENTER goes to the focused text field
@@ -124,6 +125,22 @@ static class Program
 				return false;
 			}
 			case "touch": { var v = Find(activity, w[1], n(2)); if (Usable(v)) Touch(v); break; }
+			case "drag":
+			{
+				var v = Find(activity, w[1], 0);
+				var p = (w.Length > 2 ? w[2] : "").Split(' ').Select(s => int.TryParse(s, out var k) ? k : throw new HostError("not a number: " + s)).ToArray();
+				if (p.Length != 4) throw new HostError("drag ID X1 Y1 X2 Y2");
+				while (v is ViewGroup g && g.Children.LastOrDefault(c => c.Visibility == ViewStates.Visible) is View c) v = c;
+				if (!Usable(v)) break;
+				for (int i = 0; i <= 11; i++)
+				{
+					var action = i == 0 ? MotionEventActions.Down : i == 11 ? MotionEventActions.Up : MotionEventActions.Move;
+					float f = Math.Min(i, 10) / 10f;
+					var e = MotionEvent.Obtain(0, Environment.TickCount, action, p[0] + (p[2] - p[0]) * f, p[1] + (p[3] - p[1]) * f, 0);
+					HostState.Post(() => { try { v.DispatchTouchEvent(e); } finally { if (action == MotionEventActions.Up) done.Set(); } }, i * 50);
+				}
+				return false;
+			}
 			case "text":
 			{
 				var v = Find(activity, w[1], 0) as EditText ?? throw new HostError(w[1] + " is not an EditText");

@@ -308,8 +308,8 @@ namespace Device
                     muted = !muted;
                     SendStatus();
                     break;
-                case (int)TA_CMD.CMD_SP_A: speakers[0] = !speakers[0]; SendStatus(); break;
-                case (int)TA_CMD.CMD_SP_B: speakers[1] = !speakers[1]; SendStatus(); break;
+                case (int)TA_CMD.CMD_SP_A: speakers[0] = muted || !speakers[0]; muted = false; SendStatus(); break;
+                case (int)TA_CMD.CMD_SP_B: speakers[1] = muted || !speakers[1]; muted = false; SendStatus(); break;
                 case (int)TA_CMD.CMD_SPA_OFF: speakers[0] = false; SendStatus(); break;
                 case (int)TA_CMD.CMD_SPA_ON: speakers[0] = true; SendStatus(); break;
                 case (int)TA_CMD.CMD_SPB_OFF: speakers[1] = false; SendStatus(); break;
@@ -610,6 +610,8 @@ namespace Device
         static void Popup(string message)
         {
             int id = ++popupId;
+            // The app's popup line shows the menu list's active item; an item "+" shows its value.
+            Send(MASTER, 0xBF07, 1 | 2, 1, 0, 0, 1, "", "+", message);
             Send(MASTER, 0xBF08, 1, message);
             ThreadPool.QueueUserWorkItem(o =>
             {
@@ -617,7 +619,10 @@ namespace Device
                 lock (Gate)
                 {
                     if (id == popupId)
+                    {
                         Send(MASTER, 0xBF08, 0, "");
+                        SendMenu();
+                    }
                 }
             });
         }
@@ -777,7 +782,7 @@ namespace Device
         {
             int bits = (on ? 1 : 2) | (muted ? 0x10 : 0) | 0x400 | 0x2000;
             for (int i = 0; i < 4; i++)
-                bits |= speakers[i] ? 0x20 << i : 0;
+                bits |= speakers[i] && !muted ? 0x20 << i : 0;
             bits |= zoneMode ? 0x800 | 0x1000 : 0x200;
             bits |= startUp ? 0x4000 : 0;
             bits |= powerPlant ? 0x8000 : 0;

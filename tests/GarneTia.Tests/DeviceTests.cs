@@ -1,0 +1,214 @@
+// Device jobs (issue 6) through the app in the Android host with the device stand-in; then TA_Net_API's decoder in-process.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using TELLAVEL;
+using Xunit;
+
+namespace GarneTia.Tests
+{
+    public class DeviceTests
+    {
+        /// <summary>The host's print-out cut at each "> tree": [1] holds the first tree.</summary>
+        static string[] Trees(string commands, bool mediaServer = false)
+        {
+            using (Harness.Device())
+            using (mediaServer ? Harness.MediaServer() : null)
+                return Harness.RunApp(Harness.DataDir("device", Harness.StoredDevice()), commands).Split(new[] { "> tree" }, StringSplitOptions.None);
+        }
+
+        [Fact]
+        public void ConnectSourceTabKeypadCursorMenuAndTextInput()
+        {
+            var t = Trees("wait 8000; tree; click btnRadio; wait 500; tree; click btnBtnPhone; wait 400; tree; click ImageButtonRight; wait 400; tree; "
+                + "click btnShuffleTrack; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonOk; wait 500; tree; "
+                + "text etInputText Kitchen; click btnOKTextInput; wait 400; tree; click ImageButtonOk; wait 400; click btnCancelTextInput; wait 300; tree");
+            Assert.Contains("toast: Connected to Device", string.Concat(t));
+            Assert.All(new[] { "#btnSCL", "#btnCD", "#btnRadio", "#btnSources" }, tab => Assert.Contains(tab, t[1]));
+            Assert.Contains("#btnRadio img=white_radio", t[2]);
+            Assert.Contains("101.70 MHz", t[2]);
+            Assert.Contains("\" 94.20 MHz\"", t[3]);
+            Assert.Contains("\"94.25 MHz\"", t[4]);
+            Assert.Contains("#textView1 \" Setup\"", t[5]);
+            Assert.Contains("#tvInputTextDescription \"Device name\"", t[5]);
+            Assert.Contains("#HLine2ItemName \"Kitchen \"", t[6]);
+            Assert.DoesNotContain("#linTextInput", t[6] + t[7]);
+        }
+
+        [Fact]
+        public void VolumeWheelZoneSpeakerMuteTonePopupAndPower()
+        {
+            var t = Trees("wait 8000; drag linVolume 480 0 0 480; wait 400; tree; click btnZoneControl; wait 300; tree; click btnSpeaker; wait 300; tree; "
+                + "longclick btnSpeaker; wait 400; tree; click btnUpperToneControl; wait 300; tree; longclick btnPowerButton; wait 400; tree; longclick btnPowerButton; wait 400; tree");
+            Assert.True(int.Parse(Regex.Match(t[1], "Volume : (\\d+)").Groups[1].Value) > 20);
+            Assert.Contains("#btnZoneControl img=function_select", t[2]);
+            Assert.Contains("#btnSpeaker img=volume_onsr", t[3]);
+            Assert.Contains("#btnSpeaker img=volume_off", t[4]);
+            Assert.Contains("#targetText \"Loudness on\"", t[5]);
+            Assert.Contains("#btnPowerButton img=power_on", t[6]);
+            Assert.Contains("#StartUpFrame", t[7]);
+        }
+
+        [Fact]
+        public void ServerTrackPlaysPausesAndStopsOnThePlayScreen()
+        {
+            var t = Trees("wait 11000; item lvServer 0; wait 1000; item lvServer 3; wait 2000; click btnPlayView; wait 300; tree; "
+                + "click btn_play; wait 400; tree; click btn_stop; wait 400; tree", true);
+            Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[1]);
+            Assert.Contains("#imgPlay img=pause_normal", t[1]);
+            Assert.Contains("#imgPlay img=play_normal", t[2]);
+            Assert.DoesNotContain("#imgPlay", t[3]);
+        }
+
+        [Fact]
+        public void RefusedConnectionShowsTheFailureToast()
+        {
+            string output = Harness.RunApp(Harness.DataDir("device-down", Harness.StoredDevice()), "wait 2500");
+            Assert.Contains("toast: Connection to the renderer failed", output);
+        }
+
+        /// <summary>A device frame: count, then words (ints one word each, strings UTF-8 two bytes a word, 00-ended).</summary>
+        static byte[] Frame(int index, int cmd, params object[] data)
+        {
+            var words = new List<int> { index, cmd };
+            foreach (var item in data)
+            {
+                if (!(item is string s)) { words.Add((int)item); continue; }
+                var b = Encoding.UTF8.GetBytes(s + "\0").ToList();
+                if (b.Count % 2 != 0) b.Add(0);
+                for (int i = 0; i < b.Count; i += 2) words.Add(b[i] << 8 | b[i + 1]);
+            }
+            return new byte[] { 0, 0, (byte)(words.Count >> 8), (byte)words.Count }.Concat(words.SelectMany(w => new[] { (byte)(w >> 8), (byte)w })).ToArray();
+        }
+
+        static byte[] Concat(params byte[][] frames) => frames.SelectMany(f => f).ToArray();
+
+        /// <summary>The service after the device listed its master E4 "Line In" and source 1 "SCL".</summary>
+        static TA_Net_API Api()
+        {
+            var api = new TA_Net_API();
+            api.DecodeMessage(Concat(Frame(0xE4, 0xBE01, 1, "Line In"), Frame(1, 0xBE01, 0, "SCL")));
+            return api;
+        }
+
+        [Fact]
+        public void SourceListSelectionAndSessionFramesRaiseTheirEvents()
+        {
+            var api = new TA_Net_API();
+            var seen = new List<string>();
+            api.DataChanged += (i, isNew, m, s) => seen.Add($"data {i:X} {isNew} {m}");
+            api.SourceNameUpdtae += () => seen.Add("renamed");
+            api.SourceChanged += (d, r, id) => seen.Add("selected " + d);
+            api.SourceInit += m => seen.Add("init " + m.DeviceName);
+            api.ReceiveKeepAlive += a => seen.Add("alive " + a);
+            api.NetAPIConnectionFail += () => seen.Add("busy");
+            api.PlayListStoped += alert => seen.Add("stopped " + alert);
+            api.DecodeMessage(Concat(Frame(0xE4, 0xBE01, 1, "Line In"), Frame(1, 0xBE01, 0, "SCL")));
+            var scl = api.Sources["1"];
+            api.DecodeMessage(Concat(Frame(1, 0xBE01, 0, "USB Media"), Frame(1, 0xBE02), Frame(0xE4, 0xF900), Frame(0xE4, 0xFA02, 1), Frame(0xE4, 0xFA01), Frame(1, 0xBA03, 1)));
+            Assert.Same(scl, api.Sources["1"]);
+            Assert.Equal(("USB Media", 0xE4, 1), (scl.DeviceName, api.MasterID, api.SelectedDevice));
+            Assert.Equal(new[] { "data E4 True True", "data 1 True False", "renamed", "selected 1", "init Line In", "alive 1", "busy", "stopped True" }, seen);
+            api.SelectSource("Tuner");
+            Assert.False(api.SetSourceSelect);
+            api.SelectSource("usb media");
+            Assert.True(api.SetSourceSelect);
+        }
+
+        [Theory]
+        [InlineData(false, 4)] // off without AppStandBy: MS_DevicePowerState, the app drops the renderer
+        [InlineData(true, 3)]  // off with AppStandBy: MS_DeviceStatus, the power button stays
+        public void StatusBitsFillDeviceStatusAndPowerOffDependsOnAppStandBy(bool appStandBy, int offStatus)
+        {
+            var api = Api();
+            var statuses = new List<int>();
+            int speakers = 0, power = 0, plant = 0;
+            api.DataChanged += (i, n, m, s) => statuses.Add(s);
+            api.UpdateSpeaker += m => speakers++;
+            api.PowerButton += (i, s, m) => power++;
+            api.FoundPowerPlant += () => plant++;
+            int bits = 0x20 | 0x200 | 0x8000 | (appStandBy ? 0x2000 : 0);
+            api.DecodeMessage(Frame(0xE4, 0x6400, bits | 1, 2, 1));
+            var d = api.master.DeviceStatus;
+            Assert.True(d.ON && d.SP_A && d.SHOW_SP_A_SP_B && !d.SP_B && !d.MUTED && d.AppStandBy == appStandBy);
+            Assert.Equal(2, d.ACT_ZONE);
+            api.DecodeMessage(Frame(0xE4, 0x6400, bits | 2, 2, 1));
+            Assert.True(d.STBY && !d.ON);
+            Assert.Equal(offStatus, statuses.Last());
+            Assert.Equal((2, 1, 1), (power, speakers, plant));
+        }
+
+        [Fact]
+        public void DisplayTrackTunerInputMacVolumeMenuPopupAndTextInputFrames()
+        {
+            var api = Api();
+            string input = "";
+            int abc = 0, volume = 0;
+            api.InputFrameShow += (id, max, text, header, index) => input = $"{id} {max} {text} {header} {index}";
+            api.ABCButtonUpdate += () => abc++;
+            api.DataVolumeChanged += (i, n, m, s) => volume++;
+            api.DecodeMessage(Concat(Frame(1, 0xBF01, 2, 4, 0, 0x103, 1, "Favourites", "Playlists", "Settings"), Frame(1, 0xBF02, "Song", "Artist", "Album"),
+                Frame(1, 0xBF05, 0x21, 60, "94.20 MHz", "News 94", "on air"), Frame(1, 0xBF06, "abc"), Frame(1, 0xBF06, "abc"), Frame(1, 0xBF0A, "02:54:41:00:00:01"),
+                Frame(0xE4, 0x4300, 60, 0, 20, 21, 22, 23), Frame(0xE4, 0xBF07, 1 | 4, 2, 1, 1, 7, "Setup", "Display", "Bright", "Zones", "A/B"),
+                Frame(0xE4, 0xBF08, 1, "Loudness on"), Frame(0xE4, 0xBF09, 2, 32, "", "Network key")));
+            var s = api.Sources["1"];
+            Assert.Equal(("Favourites", "Playlists", "Settings", true, false, (byte)3), (s.Line00, s.Line01, s.Line02, s.Line1_highlited, s.Line0_highlited, s.Line1_type));
+            Assert.Equal(("Song", "Artist", "Album"), (s.TrackName0, s.TrackArtist0, s.AlbumName0));
+            Assert.True(s.TuningFrequency.STEREO && s.TuningFrequency.WIDE && !s.TuningFrequency.ATTEN);
+            Assert.Equal(("94.20 MHz", "News 94", "on air"), (s.TuningFrequency.Frequency, s.RDS_PS, s.RDS_Text0));
+            Assert.Equal(("abc", 1, "02:54:41:00:00:01"), (s.InputStatus, abc, s.MAC));
+            Assert.Equal((22, 1), (api.master.Volume.LEVEL_ZONE_3, volume));
+            var list = api.menu.ListView;
+            Assert.True(list.ListViewActive && list.ShowValues && !list.PopupStyle);
+            Assert.Equal(("Setup", "Zones", "A/B", 1), (list.ListViewHeader, list.ListViewItems[1], list.ListViewValues[1], list.ActiveItem));
+            Assert.Equal((true, "Loudness on"), (api.menu.PopUp.PopUpActive, api.menu.PopUp.PopUpMessage));
+            Assert.Equal("2 32  Network key 228", input);
+            api.DecodeMessage(Frame(0xE4, 0xBF08, 0));
+            Assert.False(api.menu.PopUp.PopUpActive);
+        }
+
+        [Fact]
+        public void MediaStatusRaisesOnStateChangeAndFindsTheSentStreamByHash()
+        {
+            var api = Api();
+            int changes = 0;
+            api.DataMediaStatusChanged += (i, m) => changes++;
+            uint hash = new Hash().hashlittle("http://127.0.0.1/stream", 1192298517);
+            TunInBrowser.EventList.Add(new TunInBrowser.EventItems { Hash = hash, Start = "start" });
+            api.DecodeMessage(Concat(Frame(1, 0xBF03, 2 | 1 << 10 | 0x4000, 5, 30, (int)(hash >> 16), (int)(hash & 0xFFFF)),
+                Frame(1, 0xBF03, 2 | 1 << 10 | 0x4000, 6, 30, (int)(hash >> 16), (int)(hash & 0xFFFF))));
+            var s = api.Sources["1"];
+            Assert.Equal(((byte)2, (byte)1, true, 6, 30), (s.MediaStatus.status, s.MediaStatus.Repeat, s.MediaStatus.TimeSeekIsEnable, s.CurrentTrackTime, s.TotalTrackTime));
+            Assert.Equal((1, "start"), (changes, api.current_item.Start));
+        }
+
+        [Fact]
+        public void SendNextTrackFrameMovesTheServicePlayIndexOn()
+        {
+            var browser = MainEngine.Instance.tuneinBrowser;
+            browser.Items = new List<VTunerItem> { new VTunerItem(), new VTunerItem(), new VTunerItem() };
+            var api = Api();
+            TA_Net_API.PlayMode = "TIDAL";
+            try { api.DecodeMessage(new byte[] { 0x00, 0x00, 0x00, 0x05, 0x00, 0x01, 0xba, 0x02, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00 }); }
+            finally { TA_Net_API.PlayMode = ""; }
+            Assert.True(browser.Items[1].IsPlaying && !browser.Items[0].IsPlaying);
+            Assert.Equal(1, browser.SendIndex);
+        }
+
+        [Theory]
+        [InlineData("0000000200E4", 0)]                           // shorter than a count and two words
+        [InlineData("00000000 0001 BE02", 0)]                     // zero count: the rest of the buffer is padding
+        [InlineData("00000003 0001 BE02", 0)]                     // count running past the end
+        [InlineData("00000002 0007 BE02", 0)]                     // a source the device never listed
+        [InlineData("00000002 0001 BF01 00000002 0001 BE02", 1)]  // display frame without its words: dropped, the next one still read
+        public void ShortGarbledOrUnknownFramesAreSkipped(string hex, int selected)
+        {
+            var api = Api();
+            hex = hex.Replace(" ", "");
+            api.DecodeMessage(Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray());
+            Assert.Equal(selected, api.SelectedDevice);
+        }
+    }
+}
