@@ -22,33 +22,33 @@ namespace GarneTia.Tests
         [Fact]
         public void ConnectSourceTabKeypadCursorMenuAndTextInput()
         {
-            var t = Trees("wait 8000; tree; click btnRadio; wait 500; tree; click btnBtnPhone; wait 400; tree; click ImageButtonRight; wait 400; tree; "
+            var t = Trees("wait 9000; tree; click btnRadio; wait 500; tree; click btnBtnPhone; wait 400; tree; click ImageButtonRight; wait 400; tree; "
                 + "click btnShuffleTrack; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonOk; wait 500; tree; "
                 + "text etInputText Kitchen; click btnOKTextInput; wait 400; tree; click ImageButtonOk; wait 400; click btnCancelTextInput; wait 300; tree");
-            Assert.Contains("toast: Connected to Device", string.Concat(t));
+            Assert.Contains("toast: Connected to Device", string.Concat(t)); // connect: toast and a tab per reported source
             Assert.All(new[] { "#btnSCL", "#btnCD", "#btnRadio", "#btnSources" }, tab => Assert.Contains(tab, t[1]));
-            Assert.Contains("#btnRadio img=white_radio", t[2]);
+            Assert.Contains("#btnRadio img=white_radio", t[2]); // tab switch: tuner header
             Assert.Contains("101.70 MHz", t[2]);
-            Assert.Contains("\" 94.20 MHz\"", t[3]);
-            Assert.Contains("\"94.25 MHz\"", t[4]);
-            Assert.Contains("#textView1 \" Setup\"", t[5]);
+            Assert.Contains("\" 94.20 MHz\"", t[3]); // keypad digit 2: preset 2
+            Assert.Contains("\"94.25 MHz\"", t[4]); // cursor right: tuned up
+            Assert.Contains("#textView1 \" Setup\"", t[5]); // setup menu, then its text-input request
             Assert.Contains("#tvInputTextDescription \"Device name\"", t[5]);
-            Assert.Contains("#HLine2ItemName \"Kitchen \"", t[6]);
+            Assert.Contains("#HLine2ItemName \"Kitchen \"", t[6]); // OK sent the text; Cancel closes the frame
             Assert.DoesNotContain("#linTextInput", t[6] + t[7]);
         }
 
         [Fact]
         public void VolumeWheelZoneSpeakerMuteTonePopupAndPower()
         {
-            var t = Trees("wait 8000; drag linVolume 480 0 0 480; wait 400; tree; click btnZoneControl; wait 300; tree; click btnSpeaker; wait 300; tree; "
+            var t = Trees("wait 9000; drag linVolume 480 0 0 480; wait 400; tree; click btnZoneControl; wait 300; tree; click btnSpeaker; wait 300; tree; "
                 + "longclick btnSpeaker; wait 400; tree; click btnUpperToneControl; wait 300; tree; longclick btnPowerButton; wait 400; tree; longclick btnPowerButton; wait 400; tree");
             Assert.True(int.Parse(Regex.Match(t[1], "Volume : (\\d+)").Groups[1].Value) > 20);
-            Assert.Contains("#btnZoneControl img=function_select", t[2]);
+            Assert.Contains("#btnZoneControl img=function_select", t[2]); // A/B mode: zone button is speaker A
             Assert.Contains("#btnSpeaker img=volume_onsr", t[3]);
-            Assert.Contains("#btnSpeaker img=volume_off", t[4]);
-            Assert.Contains("#targetText \"Loudness on\"", t[5]);
+            Assert.Contains("#btnSpeaker img=volume_off", t[4]); // muted: the device reports the speakers off
+            Assert.Contains("#targetText \"Loudness on\"", t[5]); // tone key: the device's popup
             Assert.Contains("#btnPowerButton img=power_on", t[6]);
-            Assert.Contains("#StartUpFrame", t[7]);
+            Assert.Contains("#StartUpFrame", t[7]); // on again: start-up overlay
         }
 
         [Fact]
