@@ -51,6 +51,8 @@ static class Program
 
 		if (int.TryParse(Environment.GetEnvironmentVariable("ANDROID_HOST_PARENT"), out int parent))
 			new Thread(() => { while (true) { Thread.Sleep(1000); try { if (!Process.GetProcessById(parent).HasExited) continue; } catch (ArgumentException) { } Environment.Exit(1); } }) { IsBackground = true }.Start();
+		// The app parks many sleeping work items on the pool; a phone has room for them, two cores under Mono would not.
+		ThreadPool.SetMinThreads(50, 50);
 		HostState.Recorded += Print;
 		HostState.Killed += code => { lock (console) Console.Out.Flush(); Environment.Exit(code); };
 
