@@ -1,0 +1,203 @@
+// Jobs 12–14 (issue 8): the streaming directory through the radio tab (device and directory stand-ins), then the
+// reply dispatcher's branches and GetStreams' quality choice in-process.
+using System;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using TELLAVEL;
+using Xunit;
+
+namespace GarneTia.Tests
+{
+    public class AirableTests
+    {
+        // After the first run the device stays on Internet Radio, so the app opens the radio tab and logs in at start.
+        const string AtRoot = "wait 22000; tree; ";
+
+        static string Journal() => new WebClient().DownloadString("http://" + Harness.Address + ":19531/entries");
+
+        static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
+
+        static string[] Run(string name, string commands) =>
+            Harness.RunApp(Harness.DataDir(name, Harness.StoredDevice()), commands, 150000).Split(new[] { "> tree" }, StringSplitOptions.None);
+
+        static void OpenRadioTab()
+        {
+            string[] o = Run("airable-tab", "wait 11000; click btnInternetRadio; wait 7000; tree");
+            Assert.Contains("#lbRadio \"Streaming\"", o[1]);
+            Assert.Contains("token signed", Journal());
+        }
+
+        [Fact]
+        public async Task RadioLogsInBrowsesPagesGoesBackSearchesPlaysKeepsFavouritesAndReauthenticates()
+        {
+            using (Harness.Device())
+            {
+                var directory = Harness.RadioDirectory();
+                try
+                {
+                    OpenRadioTab();
+                    int asked = Count(Journal(), "root URL asked");
+                    var app = Task.Run(() => Run("airable-radio", AtRoot + "wait 8000; item lvTunList 0; wait 3000; tree; "
+                        + "item lvTunList 4; wait 2500; item lvTunList 27; wait 3000; tree; click btnBack; wait 2500; tree; longclick btnBack; wait 2500; tree; "
+                        + "click btnSearch; text tbSearch jazz; key ENTER; wait 3000; tree; item lvTunList 0; wait 2500; item lvTunList 0; wait 3000; "
+                        + "click imgLook_sml 0; wait 1000; click linAdd; wait 2500; longclick btnBack; wait 2500; item lvTunList 4; wait 2500; tree; "
+                        + "click imgLook_sml 0; wait 1000; click linDel; wait 2500; tree; "
+                        + "longclick btnBack; wait 2500; item lvTunList 1; wait 2500; item lvTunList 0; wait 2500; item lvTunList 0; wait 2500; item lvTunList 0; wait 3000"));
+                    // The directory restarts once the app has logged in: its token becomes unknown.
+                    for (int i = 0; i < 200 && Count(Journal(), "root URL asked") == asked; i++) Thread.Sleep(100);
+                    Thread.Sleep(2500);
+                    directory.Dispose();
+                    directory = Harness.RadioDirectory();
+                    string[] o = await app;
+                    string journal = Journal();
+                    Assert.Contains("\"TIDAL\"", o[1]);
+                    Assert.Contains("\"Classical\"", o[2]);
+                    Assert.True(Count(journal, "auth URL asked") > Count(journal, "root URL asked"));
+                    Assert.Contains("\"Choir Voices\"", o[3]);
+                    Assert.Contains("#lbRadio \"Radio\"", o[4]);
+                    Assert.Contains("\"Podcasts\"", o[5]);
+                    Assert.Contains("\"Latin Jazz Plaza\"", o[6]);
+                    Assert.Contains("URL slot 0 IRADIO http://" + Harness.Address + ":8480/stream/airable/radio/r09/0.mp3", journal);
+                    Assert.Contains("toast: Added to favourites: Blue Hour Jazz", o[6]);
+                    Assert.Contains("\"Blue Hour Jazz\"", o[7]);
+                    Assert.Contains("\"No Content\"", o[8]);
+                    Assert.Contains("URL slot 0 IRADIO http://" + Harness.Address + ":8480/stream/airable/feed.episode/e11/", journal);
+                }
+                finally
+                {
+                    directory.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void ServicesLogInShowArtistsAlbumsPlayTracksAndKeepPlaylists()
+        {
+            using (Harness.Device())
+            using (Harness.RadioDirectory())
+            {
+                OpenRadioTab();
+                string[] o = Run("airable-tidal", AtRoot + "item lvTunList 3; wait 3000; item lvTunList 2; wait 4000; item lvTunList 0; wait 2500; item lvTunList 0; wait 2500; tree; "
+                    + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linAddPl; wait 2500; click ButOk; wait 2500; "
+                    + "click imgLook_sml 1; wait 1000; click linAddPl; wait 2500; item spinner1 1; click ButOk; wait 2500; text new_playlist_name Morning; click ButOk; wait 2500; "
+                    + "item lvTunList 2; wait 3000; longclick btnBack; wait 2500; item lvTunList 2; wait 3000; item lvTunList 1; wait 2500; tree; "
+                    + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linDelPl; wait 2500; tree");
+                string journal = Journal();
+                Assert.Contains("toast: No quboz login data", o[1]);
+                Assert.Contains("toast: Login user", o[1]);
+                Assert.Contains("tidal logged in as user", journal);
+                Assert.Contains("#lbRadio \"The Harbour Lights\"", o[2]);
+                Assert.Contains("\"Night Ferry\"", o[2]);
+                Assert.Contains("\"Salt Air  /  The Harbour Lights  /  Low Tide\"", o[3]);
+                Assert.Contains("toast: Added Low Tide to Evening", o[3]);
+                Assert.Contains("URL slot 0 TIDAL http://" + Harness.Address + ":8480/stream/tidal/track/t113/", journal);
+                Assert.Contains("\"Morning\"", o[4]);
+                Assert.Contains("\"Low Tide  /  The Harbour Lights  /  Low Tide\"", o[5]);
+                Assert.Contains("\"Lighthouse  /", o[5]);
+                Assert.DoesNotContain("\"Lighthouse  /", o[6]);
+            }
+        }
+
+        // Answers one request with body and hands the answered request to the dispatcher, as BeginGetResponse would.
+        static void Dispatch(TunInBrowser browser, string body)
+        {
+            string url = "http://" + Harness.Address + ":8479/";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var request = (HttpWebRequest)WebRequest.Create(url + "list");
+                IAsyncResult result = request.BeginGetResponse(null, request);
+                listener.GetContext().Response.Close(Encoding.UTF8.GetBytes(body), false);
+                result.AsyncWaitHandle.WaitOne();
+                Call(browser, "AsyncContentHandler", result);
+            }
+        }
+
+        static object Call(TunInBrowser browser, string method, params object[] args) =>
+            typeof(TunInBrowser).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(browser, args);
+
+        static object Field(TunInBrowser browser, string name) =>
+            typeof(TunInBrowser).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browser);
+
+        [Theory]
+        // No id: a skip payload, no events. Kinds that break out of the switch raise the events; redirect returns early.
+        [InlineData("{\"available\":2,\"url\":\"skip\",\"status\":\"state\"}", 0, 2)]
+        [InlineData("{\"id\":[\"airable\",\"onair\",\"x\"]}", 1, 6)]
+        [InlineData("{\"id\":[\"airable\",\"redirect\",\"x\"]}", 0, 6)]
+        public void DispatcherRaisesEventsOnlyForKindsThatBreakOut(string body, int events, int skips)
+        {
+            var browser = new TunInBrowser();
+            int changed = 0;
+            browser.tuninBrowserDataCanged += from => changed++;
+            TunInBrowser.DeezerSkips = 6;
+            Dispatch(browser, body);
+            Assert.Equal(events, changed);
+            Assert.Equal(skips, TunInBrowser.DeezerSkips);
+        }
+
+        [Fact]
+        public void AccessTokenIsKeptWithTheServerClockDifference()
+        {
+            var browser = new TunInBrowser();
+            long now = (long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            Dispatch(browser, "{\"id\":[\"airable\",\"accesstoken\",\"d\"],\"token\":\"tok\",\"time\":" + (now + 100) + "}");
+            Assert.Equal("tok", Field(browser, "airable_token"));
+            Assert.InRange((long)Field(browser, "TimeDiff"), 98L, 100L);
+            Assert.True(ucInternetRadio.isConnected2Tuner);
+        }
+
+        [Theory]
+        [InlineData("Invalid signature", true)]
+        [InlineData("Expired signature", true)]
+        [InlineData("Exception in call", true)]
+        [InlineData("Not found", false)]
+        public void SignatureErrorsKeepTheFailedUrlForTheRetry(string message, bool retried)
+        {
+            var browser = new TunInBrowser();
+            TA_Net_API saved = TA_Net_API.net_api;
+            TA_Net_API.net_api = new TA_Net_API();
+            try
+            {
+                Dispatch(browser, "{\"id\":[\"airable\",\"error\",\"x\"],\"message\":\"" + message + "\"}");
+            }
+            finally
+            {
+                TA_Net_API.net_api = saved;
+            }
+            Assert.True((bool)Field(browser, "LoginREQ"));
+            Assert.Equal(retried ? "http://" + Harness.Address + ":8479/list" : "", Field(browser, "ExceptionURL"));
+        }
+
+        [Theory]
+        // Ranks: MP3 bitrate*800, AAC *900, FLAC *1000; "FLAC Hi-Res >" 4600*1004. Setting 1 takes the lowest, 3 the
+        // highest, 2 the middle one of three, and of four or more the one nearest the middle of the range.
+        [InlineData(1, "MP3:320 FLAC:1411 AAC:320", "MP3", "track", "Track")]
+        [InlineData(2, "MP3:320 FLAC:1411 AAC:320", "AAC", "track", "Track")]
+        [InlineData(3, "MP3:320 FLAC:1411 AAC:320", "FLAC", "program", "ProgramTrack")]
+        [InlineData(2, "MP3:128 AAC:320 FLAC:1411 FLAC Hi-Res >:0", "FLAC", "track", "Track")]
+        [InlineData(3, "MP3:128 AAC:320 FLAC:1411 FLAC Hi-Res >:0", "FLAC Hi-Res >", "track", "Track")]
+        public void GetStreamsChoosesByTheQualitySetting(int quality, string codecs, string chosen, string type, string itemType)
+        {
+            var streams = new JArray(Regex.Matches(codecs, @"([^:]+):(\d+) ?").Cast<Match>().Select(m => new JObject
+            {
+                ["url"] = "http://s/" + m.Groups[1].Value,
+                ["codec"] = new JObject { ["name"] = m.Groups[1].Value, ["bitrate"] = int.Parse(m.Groups[2].Value) },
+            }));
+            var item = new VTunerItem();
+            int saved = MainActivity.SettingsMSerHighQuali;
+            MainActivity.SettingsMSerHighQuali = quality;
+            Call(new TunInBrowser(), "GetStreams", streams, item, type);
+            MainActivity.SettingsMSerHighQuali = saved;
+            Assert.Equal(chosen, item.MIME);
+            Assert.Equal("http://s/" + chosen, item.URL);
+            Assert.Equal(itemType, item.ItemType);
+        }
+    }
+}
