@@ -44,16 +44,7 @@ namespace Device
     {
         public static void Start()
         {
-            TcpListener listener = new TcpListener(IPAddress.Parse(Program.Address), Program.Port);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            Program.Listen(Program.Port, Serve);
         }
 
         static void Serve(TcpClient client)

@@ -12,17 +12,7 @@ namespace Device
     {
         public static void Start()
         {
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://" + Program.Address + ":" + Program.JournalPort + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    Answer(context);
-                }
-            }) { IsBackground = true }.Start();
+            HttpLoop.Start("http://" + Program.Address + ":" + Program.JournalPort + "/", Answer, message => Program.Log("journal: " + message));
         }
 
         static void Answer(HttpListenerContext context)

@@ -1,6 +1,8 @@
 // Stand-in of the audio device: settings, the recent-lines log, and the start of its servers.
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace Device
@@ -36,6 +38,21 @@ namespace Device
         {
             lock (recent)
                 return recent.ToArray();
+        }
+
+        /// <summary>Takes connections on the device's address and serves each on a thread of its own.</summary>
+        public static void Listen(int port, Action<TcpClient> serve)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Parse(Address), port);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client = listener.AcceptTcpClient();
+                    new Thread(() => serve(client)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
         }
 
         static void Main()

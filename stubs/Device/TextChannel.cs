@@ -26,17 +26,8 @@ namespace Device
             for (int i = 0; i + 2 < words.Length; i += 3)
                 credentials[words[i]] = new[] { words[i + 1], words[i + 2] };
 
-            TcpListener listener = new TcpListener(IPAddress.Parse(Program.Address), port);
-            listener.Start();
+            Program.Listen(port, Serve);
             Program.Log("text channel on " + Program.Address + ":" + port + ", directory " + directory + ", credentials for " + string.Join(" ", credentials.Keys));
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
         }
 
         static void Serve(TcpClient client)

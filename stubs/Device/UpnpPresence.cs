@@ -23,24 +23,7 @@ namespace Device
             byte[] id = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(Program.Model + "/" + Program.Address + ":" + Program.Port));
             udn = "uuid:" + new Guid(id);
             string root = "http://" + Program.Address + ":" + Program.HttpPort + "/";
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(root);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    try
-                    {
-                        Answer(context);
-                    }
-                    catch (Exception ex)
-                    {
-                        Program.Log("upnp: " + ex.Message);
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            HttpLoop.Start(root, Answer, message => Program.Log("upnp: " + message));
             new SsdpResponder(Program.Address, DeviceType, udn, root + "description.xml").Start();
             Program.Log("upnp: renderer " + udn + " at " + root + "description.xml");
         }

@@ -53,24 +53,7 @@ namespace RadioDirectory
                     }
                 }
 
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(B + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext ctx = listener.GetContext();
-                    try
-                    {
-                        Answer(ctx);
-                    }
-                    catch (Exception e)
-                    {
-                        Console.WriteLine("airable: " + e.Message);
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            HttpLoop.Start(B + "/", Answer, message => Console.WriteLine("airable: " + message));
         }
 
         static void Answer(HttpListenerContext ctx)

@@ -38,24 +38,7 @@ namespace RadioDirectory
 
         public static void Start(string address, int port)
         {
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://" + address + ":" + port + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext ctx = listener.GetContext();
-                    try
-                    {
-                        Answer(ctx);
-                    }
-                    catch (Exception e)
-                    {
-                        Console.WriteLine("vTuner: " + e.Message);
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            HttpLoop.Start("http://" + address + ":" + port + "/", Answer, message => Console.WriteLine("vTuner: " + message));
         }
 
         static void Answer(HttpListenerContext ctx)
