@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -53,11 +55,13 @@ namespace Linn.ControlPoint
 		/// </summary>
 		internal static string Get(EventServer aEventServer, string aUrl)
 		{
-			using (WebResponse response = Request(aEventServer, aUrl).GetResponse())
-			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+			int status;
+			string body = Http(aEventServer, "GET", new Uri(aUrl), "", "", out status);
+			if (status != 200)
 			{
-				return reader.ReadToEnd();
+				throw new IOException("HTTP " + status + " for " + aUrl);
 			}
+			return body;
 		}
 
 		/// <summary>
@@ -76,52 +80,48 @@ namespace Linn.ControlPoint
 				new XAttribute(XNamespace.Xmlns + "s", kSoap),
 				new XAttribute(kSoap + "encodingStyle", "http://schemas.xmlsoap.org/soap/encoding/"),
 				new XElement(kSoap + "Body", new XElement(u + aAction, new XAttribute(XNamespace.Xmlns + "u", u), aArguments)));
-			HttpWebRequest request = Request(aEventServer, new Uri(iBase, (string)service.Element(kDevice + "controlURL")).ToString());
-			request.Method = "POST";
-			request.ContentType = "text/xml; charset=\"utf-8\"";
-			request.Headers.Add("SOAPACTION", "\"" + aServiceType + "#" + aAction + "\"");
 			try
 			{
-				using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
+				int status;
+				string body = Http(aEventServer, "POST", new Uri(iBase, (string)service.Element(kDevice + "controlURL")),
+					"Content-Type: text/xml; charset=\"utf-8\"\r\nSOAPACTION: \"" + aServiceType + "#" + aAction + "\"\r\n", envelope.ToString(SaveOptions.DisableFormatting), out status);
+				if (status == 200)
 				{
-					writer.Write(envelope.ToString(SaveOptions.DisableFormatting));
+					return XDocument.Parse(body).Descendants(u + (aAction + "Response")).First();
 				}
-				using (WebResponse response = request.GetResponse())
-				{
-					return XDocument.Load(response.GetResponseStream()).Descendants(u + (aAction + "Response")).First();
-				}
+				// The UPnP error of a SOAP fault ("701: No such object"), else the HTTP status.
+				XElement error = body.Contains("UPnPError") ? XDocument.Parse(body).Descendants(kControl + "UPnPError").First() : null;
+				throw new ServiceException(error == null ? "HTTP " + status : (string)error.Element(kControl + "errorCode") + ": " + (string)error.Element(kControl + "errorDescription"));
 			}
-			catch (WebException e)
-			{
-				throw new ServiceException(Fault(e));
-			}
-			catch (Exception e) when (e is IOException || e is XmlException || e is InvalidOperationException)
+			catch (Exception e) when (e is SocketException || e is IOException || e is XmlException || e is InvalidOperationException)
 			{
 				throw new ServiceException(e.Message);
 			}
 		}
 
 		/// <summary>
-		/// The UPnP error of a SOAP fault ("701: No such object"), else the network error.
+		/// One HTTP/1.0 exchange on its own socket, bound to the interface the event server runs on; returns the body.
 		/// </summary>
-		private static string Fault(WebException aException)
+		private static string Http(EventServer aEventServer, string aMethod, Uri aUri, string aHeaders, string aBody, out int aStatus)
 		{
-			try
+			using (TcpClient client = new TcpClient(new IPEndPoint(aEventServer.Interface, 0)))
 			{
-				XElement error = XDocument.Load(aException.Response.GetResponseStream()).Descendants(kControl + "UPnPError").First();
-				return (string)error.Element(kControl + "errorCode") + ": " + (string)error.Element(kControl + "errorDescription");
+				client.Connect(aUri.Host, aUri.Port);
+				byte[] body = Encoding.UTF8.GetBytes(aBody);
+				byte[] head = Encoding.ASCII.GetBytes(aMethod + " " + aUri.PathAndQuery + " HTTP/1.0\r\nHost: " + aUri.Authority + "\r\n" + aHeaders + "Content-Length: " + body.Length + "\r\n\r\n");
+				NetworkStream stream = client.GetStream();
+				stream.Write(head, 0, head.Length);
+				stream.Write(body, 0, body.Length);
+				MemoryStream reply = new MemoryStream();
+				stream.CopyTo(reply);
+				string text = Encoding.UTF8.GetString(reply.ToArray());
+				int split = text.IndexOf("\r\n\r\n");
+				if (split < 0 || !int.TryParse(text.Split(' ')[1], out aStatus))
+				{
+					throw new IOException("no HTTP reply from " + aUri);
+				}
+				return text.Substring(split + 4);
 			}
-			catch (Exception)
-			{
-				return aException.Message;
-			}
-		}
-
-		private static HttpWebRequest Request(EventServer aEventServer, string aUrl)
-		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(aUrl);
-			request.ServicePoint.BindIPEndPointDelegate = (point, remote, retry) => new IPEndPoint(aEventServer.Interface, 0);
-			return request;
 		}
 	}
 }

@@ -143,7 +143,7 @@ namespace Linn.ControlPoint
 				iPending.Add(aUdn);
 				generation = iGeneration;
 			}
-			ThreadPool.QueueUserWorkItem(o =>
+			new Thread(() =>
 			{
 				Device device = null;
 				try
@@ -168,7 +168,7 @@ namespace Linn.ControlPoint
 					iDevices[aUdn] = device;
 				}
 				DeviceAdded?.Invoke(this, new EventArgsDevice(device));
-			});
+			}) { IsBackground = true }.Start();
 		}
 
 		private void ByeBye(string aUdn)

@@ -80,7 +80,7 @@ namespace MediaServer
 					response.ContentType = "text/xml; charset=\"utf-8\"";
 					body = Encoding.UTF8.GetBytes(soap);
 				}
-				else if (request.HttpMethod == "GET" && path.StartsWith("/content/"))
+				else if ((request.HttpMethod == "GET" || request.HttpMethod == "HEAD") && path.StartsWith("/content/"))
 				{
 					string file = aDirectory.File(Uri.UnescapeDataString(path.Substring("/content/".Length)));
 					if (file != null)
@@ -96,7 +96,10 @@ namespace MediaServer
 				}
 				Console.WriteLine(request.HttpMethod + " " + path + " " + response.StatusCode);
 				response.ContentLength64 = body.Length;
-				response.OutputStream.Write(body, 0, body.Length);
+				if (request.HttpMethod != "HEAD")
+				{
+					response.OutputStream.Write(body, 0, body.Length);
+				}
 			}
 			catch (Exception e)
 			{

@@ -1,0 +1,244 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using Android.Runtime;
+using Linn.Topology;
+using TELLAVEL;
+using Xunit;
+
+namespace GarneTia.Tests
+{
+    public class UpnpTests
+    {
+        static string[] Trees(string output) => output.Split(new[] { "> tree" }, StringSplitOptions.None);
+
+        static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void RendererListShowsTheDeviceATapConnectsAndRemembersItRescanFindsItAgain()
+        {
+            using (Harness.Device())
+            {
+                string data = Harness.DataDir("upnp-renderer");
+                string list = Harness.RunApp(data, "wait 1500; click btnRendererText; wait 300; tree");
+                // Other devices on the loopback may be listed too: the row is found by its address.
+                int row = list.Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains("\"" + Harness.Address + "\""));
+                Assert.True(row >= 0, list);
+                string output = Harness.RunApp(data, "wait 1500; click btnRendererText; wait 300; touch lbInterpret " + row +
+                    "; wait 3000; click btnRendererText; click btnRescanRenderer; wait 2000; tree");
+                Assert.Contains("toast: Connected to BRATAZA Streaming Board", output);
+                Assert.Equal(Harness.Address, File.ReadAllLines(Path.Combine(data, "files", "ta_settings.cfg"))[2]);
+                Assert.Contains("#lbInterpret \"" + Harness.Address + "\"", Trees(output)[1]);
+            }
+        }
+
+        [Fact]
+        public void ServerPaneBrowsesInPagesAndBackAndTheSearchBoxFiltersTheFolder()
+        {
+            using (Harness.MediaServer())
+            {
+                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-browse"), "wait 1500; item lvServer 0; wait 500; item lvServer 0; wait 1500; tree; " +
+                    "click btnBack; wait 1000; tree; item lvServer 0; wait 1500; click btnSearch; text tbSearch harbor; wait 1500; tree"));
+                // Job 6: Collection's 40 tracks come in pages of 35; back shows the server's root folder again.
+                Assert.Contains("#lvServer rows=40", trees[1]);
+                Assert.Contains("#lbInterpret \"Mira Holt  /  MP3  /  0:", trees[1]);
+                Assert.Contains("#lvServer rows=4 ", trees[2]);
+                Assert.Contains("#lbTitle \"Jazz\"", trees[2]);
+                // Job 7: the folder filtered to the artist's ten tracks.
+                Assert.Contains("#lvServer rows=10 ", trees[3]);
+                Assert.DoesNotContain("Mira Holt", trees[3]);
+            }
+        }
+
+        [Fact]
+        public void TracksPlayOnTheDeviceAndAddModeDialogAndEditModeChangeThePlaylist()
+        {
+            using (Harness.Device())
+            using (Harness.MediaServer())
+            {
+                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), "wait 3000; item lvServer 0; wait 500; item lvServer 1; wait 1000; " +
+                    "item lvServer 1; wait 2000; click btnPlayView; wait 300; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
+                    "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; wait 500; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
+                    "wait 300; tree; item lvList_play 0; wait 2500; tree"));
+                // Job 6/9: the tapped server track plays on the device (its status on the play screen).
+                Assert.Contains("#Label_Playscreen_Song \"Blue Hour\"", trees[1]);
+                Assert.Contains("#imgPlay img=pause_normal", trees[1]);
+                // Job 8: one track in add mode, one by the dialog, then the folder's three.
+                Assert.Contains("#lvList_play rows=5 ", trees[2]);
+                Assert.Contains("#lvList_play rows=4 ", trees[3]);
+                // Job 9: the first row left, "Slow Rain", plays from the playlist.
+                Assert.Contains("#buPlay img=PlayIconSmall", trees[4]);
+                Assert.Contains("#song \"Slow Rain\"", trees[4]);
+            }
+        }
+
+        [Fact]
+        public void PlaylistIsSavedOverwrittenLoadedAndDeletedButNotTheDefaultList()
+        {
+            using (Harness.MediaServer())
+            {
+                string data = Harness.DataDir("upnp-playlists");
+                string output = Harness.RunApp(data, "wait 1500; item lvServer 0; wait 500; item lvServer 1; wait 1000; click btnModeToogle; item lvServer 0; " +
+                    "item lvServer 2; click btnModeToogle; click playlist_save; text plname Mix; click ibsave; wait 500; click playlist_save; click button3; " +
+                    "text plname Mix; click ibsave; click button1; wait 500; click playlist_load; wait 300; tree; click imgPlInfo 0; click relRemoveAllTracks; " +
+                    "click imgPlInfo 1; click relRemoveSelTrack; wait 300; tree; click playlist_load; wait 300; click imgPlInfo 1; click relRemoveAllTracks; click button1; wait 500");
+                string[] trees = Trees(output);
+                Assert.Contains("dialog: \"A playlist with this name already exists. Overwrite it?\"", output);
+                Assert.Contains("#tvTitle \"Mix\"", trees[1]);
+                Assert.Contains("\"Title: 2\"", trees[1]);
+                Assert.Contains("#lvHeadline \"Playlist / Mix\"", trees[2]);
+                // Only the named list asks to be deleted; the default list stays.
+                Assert.Single(output.Split('\n'), l => l.StartsWith("dialog: \"Delete this playlist?\""));
+                string xml = File.ReadAllText(Path.Combine(data, "files", "playlist.xml"));
+                Assert.DoesNotContain("<name>Mix</name>", xml);
+                Assert.Contains("<name>Current playlist</name>", xml);
+            }
+        }
+
+        [Fact]
+        public void StackFindsDeviceAndServerAndTheBrowserPagesFoldersAndGoesBackFromTheTable()
+        {
+            using (Harness.Device())
+            using (Harness.MediaServer())
+            {
+                Environment.SetEnvironmentVariable("ANDROID_WIFI_IP", Harness.Address);
+                var stack = new Stack(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                stack.OnCreate();
+                var browser = new TA_UpnpBrowser();
+                Room room = null;
+                stack.House.RoomAdded += (s, e) => { if (((Room)e.Room).Current.Device.IpAddress == Harness.Address) room = (Room)e.Room; };
+                stack.Library.MediaServerAdded += (s, e) => { if (e.MediaServer.Device.IpAddress == Harness.Address) browser.AddServer(new ModelMediaServer(e.MediaServer, stack.iEventServer)); };
+                stack.TimerStart();
+                try
+                {
+                    Until(() => room != null && browser.GetContent.Count == 1);
+                    Assert.Equal("BRATAZA Streaming Board", room.Current.Device.Model);
+                    browser.SelectFolder("Media Server (sample)");
+                    Until(() => browser.GetContent.Count == 4);
+                    browser.SelectFolder("Collection");
+                    Until(() => browser.GetContent.Count == 40);
+                    browser.BrowseBack();
+                    Until(() => browser.GetContent.Count == 4);
+                    // The loaded parent comes back from SQLite, which keeps no MIME code.
+                    Assert.Equal(new[] { "Collection", "Jazz", "Rock", "Hello" }, browser.GetContent.Select(i => i.Name));
+                    Assert.Equal("unknown", browser.GetContent[3].Mime);
+                    Assert.EndsWith("/content/Loose%20Ends%20-%20Hello.mp3", browser.GetDB().GetMediaItem(3).ContentURI);
+                }
+                finally { stack.ConnectStop(); }
+            }
+        }
+
+        [Fact]
+        public void FailingBrowseListsTheErrorAsARow()
+        {
+            var stack = new Stack(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            stack.OnCreate();
+            var browser = new TA_UpnpBrowser();
+            stack.Library.MediaServerAdded += (s, e) => { if (e.MediaServer.Device.IpAddress == Harness.Address) browser.AddServer(new ModelMediaServer(e.MediaServer, stack.iEventServer)); };
+            stack.Start(Harness.Address);
+            try
+            {
+                using (Harness.MediaServer())
+                {
+                    Until(() => browser.GetContent.Count == 1);
+                    browser.SelectFolder("Media Server (sample)");
+                    Until(() => browser.GetContent.Count == 4);
+                }
+                browser.SelectFolder("Jazz");
+                Until(() => browser.GetContent.Count == 1);
+                Assert.Contains("refused", browser.GetContent[0].Name);
+                Assert.False(browser.GetContent[0].folder || browser.GetContent[0].music);
+            }
+            finally { stack.ConnectStop(); }
+        }
+
+        [Fact]
+        public void FolderRowsAreFoundByRowAndNameWithinTheCurrentParent()
+        {
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+            var db = new SQL_db("upnptest");
+            foreach (var n in new[] { "a", "b" })
+                db.InsertAItems(new mediaItem { Name = n, ParentID = "F", ContentURI = "http://h/" + n + ".mp3", MIME = 49, music = true });
+            db.InsertAItems(new mediaItem { Name = "c", ParentID = "G", folder = true });
+            Assert.False(db.Contains("a"));
+            Assert.True(db.Contains("c"));
+            db.GetExistsMediaList("F");
+            Assert.Equal(new[] { "a", "b" }, db.MediaList.Select(i => i.Name));
+            Assert.Equal("http://h/b.mp3", db.GetMediaItem(1).ContentURI);
+            Assert.Equal(49, db.GetMediaItem("b").MIME);
+            db.Clear("F");
+            Assert.False(db.Contains("a"));
+            Assert.Null(db.GetMediaItem(0).Name);
+        }
+
+        static PlaylistAdapter Queue(int count)
+        {
+            var me = MainEngine.Instance;
+            me.isDirectPlay = false;
+            me.ucPlaylist = (ucPlaylist)FormatterServices.GetUninitializedObject(typeof(ucPlaylist));
+            me.ucPlaylist.adapter = new PlaylistAdapter(null, 0) { Items = Enumerable.Range(0, count).Select(i => new mediaItem { Name = "t" + i }).ToList() };
+            return me.ucPlaylist.adapter;
+        }
+
+        [Theory]
+        // The index may reach Count; repeat wraps from Count to 0 and from 0 back to Count.
+        [InlineData(true, 1, false, 2)]
+        [InlineData(true, 3, false, 3)]
+        [InlineData(true, 3, true, 0)]
+        [InlineData(false, 0, false, 0)]
+        [InlineData(false, 0, true, 3)]
+        public void PlayIndexStepsAndWrapsOnlyWithRepeat(bool up, int start, bool repeat, int expected)
+        {
+            Queue(3);
+            var pl = new csPlaylist { currentIndex = start, isRepeat = repeat };
+            if (up) pl.IncPlayIndex(); else pl.DecPlayIndex();
+            Assert.Equal(expected, pl.currentIndex);
+        }
+
+        [Fact]
+        public void ShuffleStartsAtTheTappedTrackAndNextSongsFollowItsOrder()
+        {
+            var adapter = Queue(5);
+            var me = MainEngine.Instance;
+            me.currentFocus = MainEngine.FOCUS_PL;
+            me.playlist.isShuffle = true;
+            me.playlist.currentIndex = 3;
+            adapter.Shuffle(3, false);
+            Assert.Equal(0, me.playlist.currentIndex);
+            Assert.Equal(3, adapter.ShuffleIndexCount[0]);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, adapter.ShuffleIndexCount.OrderBy(i => i));
+            Assert.Same(adapter.Items[adapter.ShuffleIndexCount[2]], me.playlist.GetNextSongs(2));
+            Assert.Null(me.playlist.GetNextSongs(4));
+            Assert.True(me.playlist.isLastTrack);
+            me.playlist.isShuffle = false;
+        }
+
+        [Theory]
+        [InlineData("http-get:*:audio/mpeg:*", 49)]
+        [InlineData("http-get:*:audio/x-wav:*", 52)]
+        [InlineData("http-get:*:audio/x-m4a:*", 83)]
+        [InlineData("http-get:*:audio/flac:*", 86)]
+        [InlineData("http-get:*:audio/L16:*", 30)]
+        public void ProtocolInfoMapsToMimeCode(string protocolInfo, byte code)
+        {
+            Assert.Equal(code, new mediaItem().MimeType(protocolInfo));
+        }
+
+        [Theory]
+        [InlineData("http://h/list.m3u", 0, 50)]
+        [InlineData("http://h/mp3/list.m3u", 0, 49)]
+        [InlineData("http://h/a.flac", 0, 86)]
+        [InlineData("http://h/stream", 62, 62)]
+        [InlineData(null, 62, 0)]
+        public void ContentUriMapsToMimeCodeFirstMatchFirst(string uri, byte mime, byte code)
+        {
+            Assert.Equal(code, new mediaItem { ContentURI = uri, MIME = mime }.MimeType());
+        }
+    }
+}
