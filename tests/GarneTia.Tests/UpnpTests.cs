@@ -14,6 +14,9 @@ namespace GarneTia.Tests
     {
         static string[] Trees(string output) => output.Split(new[] { "> tree" }, StringSplitOptions.None);
 
+        // Cover art off: its downloads hold the thread pool the device link waits on.
+        static string NoCoverArt(string settings) { var l = settings.Split('\n'); l[3] = "False"; return string.Join("\n", l); }
+
         static void Until(Func<bool> done)
         {
             for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
@@ -25,16 +28,21 @@ namespace GarneTia.Tests
         {
             using (Harness.Device())
             {
-                string data = Harness.DataDir("upnp-renderer");
-                string list = Harness.RunApp(data, "wait 1500; click btnRendererText; wait 300; tree");
-                // Other devices on the loopback may be listed too: the row is found by its address.
-                int row = list.Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains("\"" + Harness.Address + "\""));
-                Assert.True(row >= 0, list);
-                string output = Harness.RunApp(data, "wait 1500; click btnRendererText; wait 300; touch lbInterpret " + row +
-                    "; wait 3000; click btnRendererText; click btnRescanRenderer; wait 2000; tree");
+                string data = null, output = null;
+                // Other devices on the loopback may be listed too: the tapped row must be the one with this address.
+                for (int row = 0, tries = 0; tries < 3; tries++)
+                {
+                    data = Harness.DataDir("upnp-renderer");
+                    output = Harness.RunApp(data, "wait 1500; click btnRendererText; wait 300; tree; touch lbInterpret " + row +
+                        "; wait 3000; click btnRendererText; click btnRescanRenderer; wait 2000; tree");
+                    int shown = Trees(output)[1].Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains("\"" + Harness.Address + "\""));
+                    if (shown == row) break;
+                    row = shown;
+                }
+                Assert.Contains("#lbInterpret \"" + Harness.Address + "\"", Trees(output)[1]);
                 Assert.Contains("toast: Connected to BRATAZA Streaming Board", output);
                 Assert.Equal(Harness.Address, File.ReadAllLines(Path.Combine(data, "files", "ta_settings.cfg"))[2]);
-                Assert.Contains("#lbInterpret \"" + Harness.Address + "\"", Trees(output)[1]);
+                Assert.Contains("#lbInterpret \"" + Harness.Address + "\"", Trees(output)[2]);
             }
         }
 
@@ -62,7 +70,7 @@ namespace GarneTia.Tests
             using (Harness.Device())
             using (Harness.MediaServer())
             {
-                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), "wait 3000; item lvServer 0; wait 500; item lvServer 1; wait 1000; " +
+                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-play", NoCoverArt(Harness.StoredDevice())), "wait 3000; item lvServer 0; wait 500; item lvServer 1; wait 1000; " +
                     "item lvServer 1; wait 2000; click btnPlayView; wait 300; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
                     "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; wait 500; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
                     "wait 300; tree; item lvList_play 0; wait 2500; tree"));
