@@ -64,11 +64,47 @@ namespace GarneTia.Tests
                 p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
                 p.BeginOutputReadLine();
                 p.BeginErrorReadLine();
-                p.StandardInput.Write(commands.Replace("; ", "\n") + "\nquit\n");
+                foreach (string command in commands.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries))
+                    if (command.StartsWith("until ")) Until(p, output, command.Substring(6));
+                    else p.StandardInput.WriteLine(command);
+                p.StandardInput.Write("quit\n");
                 p.StandardInput.Close();
                 if (!p.WaitForExit(timeoutMs)) p.Kill();
                 p.WaitForExit();
                 lock (output) return output.ToString();
+            }
+        }
+
+        /// <summary>
+        /// "until TEXT" looks at the screen (tree) every 300 ms, as a person waits for something to show, up to 40 s.
+        /// The trees looked at are dropped from the output; what the host printed meanwhile (toasts, ...) stays.
+        /// </summary>
+        static void Until(Process p, System.Text.StringBuilder output, string text)
+        {
+            int start;
+            lock (output) start = output.Length;
+            for (int i = 0; i < 130; i++)
+            {
+                string mark = "wait " + (i + 1);
+                p.StandardInput.WriteLine("tree\n" + mark);
+                string seen = null;
+                for (int j = 0; j < 400 && seen == null && !p.HasExited; j++)
+                {
+                    lock (output) if (output.ToString(start, output.Length - start).Contains("> " + mark)) seen = output.ToString(start, output.Length - start);
+                    if (seen == null) Thread.Sleep(25);
+                }
+                if (seen == null || seen.Contains(text))
+                {
+                    lock (output)
+                    {
+                        string polled = output.ToString(start, output.Length - start);
+                        output.Length = start;
+                        foreach (string line in polled.Split('\n'))
+                            if (line.StartsWith("toast:") || line.StartsWith("activity started:") || line.StartsWith("dialog:")) output.Append(line).Append('\n');
+                    }
+                    return;
+                }
+                Thread.Sleep(300);
             }
         }
 
