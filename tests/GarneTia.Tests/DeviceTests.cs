@@ -11,6 +11,9 @@ namespace GarneTia.Tests
 {
     public class DeviceTests
     {
+        /// <summary>Connected, and the source the device reported (retried until the tabs are up) is drawn as the selected tab.</summary>
+        const string Settled = "until img=white_stream; ";
+
         /// <summary>The host's print-out cut at each "> tree": [1] holds the first tree.</summary>
         static string[] Trees(string commands, bool mediaServer = false)
         {
@@ -22,9 +25,9 @@ namespace GarneTia.Tests
         [Fact]
         public void ConnectSourceTabKeypadCursorMenuAndTextInput()
         {
-            var t = Trees("wait 9000; tree; click btnRadio; wait 500; tree; click btnBtnPhone; wait 400; tree; click ImageButtonRight; wait 400; tree; "
-                + "click btnShuffleTrack; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonOk; wait 500; tree; "
-                + "text etInputText Kitchen; click btnOKTextInput; wait 400; tree; click ImageButtonOk; wait 400; click btnCancelTextInput; wait 300; tree");
+            var t = Trees(Settled + "tree; click btnRadio; until 101.70 MHz; tree; click btnBtnPhone; until \" 94.20 MHz\"; tree; click ImageButtonRight; until \"94.25 MHz\"; tree; "
+                + "click btnShuffleTrack; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonOk; until #tvInputTextDescription; tree; "
+                + "text etInputText Kitchen; click btnOKTextInput; until \"Kitchen \"; tree; click ImageButtonOk; until #linTextInput; click btnCancelTextInput; wait 300; tree");
             Assert.Contains("toast: Connected to Device", string.Concat(t)); // connect: toast and a tab per reported source
             Assert.All(new[] { "#btnSCL", "#btnCD", "#btnRadio", "#btnSources" }, tab => Assert.Contains(tab, t[1]));
             Assert.Contains("#btnRadio img=white_radio", t[2]); // tab switch: tuner header
@@ -40,8 +43,8 @@ namespace GarneTia.Tests
         [Fact]
         public void VolumeWheelZoneSpeakerMuteTonePopupAndPower()
         {
-            var t = Trees("wait 9000; drag linVolume 480 0 0 480; wait 400; tree; click btnZoneControl; wait 300; tree; click btnSpeaker; wait 300; tree; "
-                + "longclick btnSpeaker; wait 400; tree; click btnUpperToneControl; wait 300; tree; longclick btnPowerButton; wait 400; tree; longclick btnPowerButton; wait 400; tree");
+            var t = Trees(Settled + "drag linVolume 480 0 0 480; until Volume : 25; tree; click btnZoneControl; until function_select; tree; click btnSpeaker; until volume_onsr; tree; "
+                + "longclick btnSpeaker; until volume_off; tree; click btnUpperToneControl; until Loudness on; tree; longclick btnPowerButton; until power_on; tree; longclick btnPowerButton; until #StartUpFrame; tree");
             Assert.True(int.Parse(Regex.Match(t[1], "Volume : (\\d+)").Groups[1].Value) > 20);
             Assert.Contains("#btnZoneControl img=function_select", t[2]); // A/B mode: zone button is speaker A
             Assert.Contains("#btnSpeaker img=volume_onsr", t[3]);
@@ -54,8 +57,8 @@ namespace GarneTia.Tests
         [Fact]
         public void ServerTrackPlaysPausesAndStopsOnThePlayScreen()
         {
-            var t = Trees("wait 11000; item lvServer 0; wait 1000; item lvServer 3; wait 2000; click btnPlayView; wait 300; tree; "
-                + "click btn_play; wait 400; tree; click btn_stop; wait 400; tree", true);
+            var t = Trees(Settled + "until Media Server; item lvServer 0; until \"Hello\"; item lvServer 3; until #song \"Hello\"; click btnPlayView; until pause_normal; tree; "
+                + "click btn_play; until play_normal; tree; click btn_stop; until #layout_PB; tree", true);
             Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[1]);
             Assert.Contains("#imgPlay img=pause_normal", t[1]);
             Assert.Contains("#imgPlay img=play_normal", t[2]);
@@ -65,7 +68,7 @@ namespace GarneTia.Tests
         [Fact]
         public void RefusedConnectionShowsTheFailureToast()
         {
-            string output = Harness.RunApp(Harness.DataDir("device-down", Harness.StoredDevice()), "wait 2500");
+            string output = Harness.RunApp(Harness.DataDir("device-down", Harness.StoredDevice()), ""); // OnCreate tries the stored device
             Assert.Contains("toast: Connection to the renderer failed", output);
         }
 

@@ -83,6 +83,10 @@ namespace GarneTia.Tests
         {
             int start;
             lock (output) start = output.Length;
+            // The commands typed before print first: looking starts after the host ran them.
+            p.StandardInput.WriteLine("wait 0");
+            for (int j = 0; j < 400 && !p.HasExited; j++, Thread.Sleep(25))
+                lock (output) if ((start = output.ToString().IndexOf("> wait 0\n", start, StringComparison.Ordinal)) >= 0) { start += 9; break; } else start = output.Length;
             for (int i = 0; i < 130; i++)
             {
                 string mark = "wait " + (i + 1);

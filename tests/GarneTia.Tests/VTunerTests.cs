@@ -13,6 +13,8 @@ namespace GarneTia.Tests
     public class VTunerTests
     {
         const string Model = "Other Model";
+        /// <summary>Connected and the device's source drawn as the selected tab, then the radio tab (it logs in 4 s later).</summary>
+        const string Settled = "until img=white_nsdp; click btnInternetRadio; ";
         static readonly Dictionary<string, string> NoDirectory = new Dictionary<string, string> { ["VTUNER_URL"] = "http://" + Harness.Address + ":8489" };
 
         [Fact]
@@ -22,9 +24,9 @@ namespace GarneTia.Tests
             using (Harness.Device(Model))
             using (new Harness.StandIn("RadioDirectory", 8481))
                 output = Harness.RunApp(Harness.DataDir("vtuner", Harness.StoredDevice(Model)),
-                    "wait 8000; click btnInternetRadio; wait 5500; tree; touch lbName_sml 0; wait 1000; tree; click btnBack; wait 1000; tree; " +
-                    "touch lbName_sml 0; wait 1000; touch lbName_sml 0; wait 1000; touch lbName_sml 0; wait 2000; tree; " +
-                    "longclick lbName_sml 0; click relAction; wait 800; click btnGoFav; wait 800; tree; longclick lbName_sml 0; click relAction; wait 800; tree");
+                    Settled + "until \"Genres\"; tree; touch lbName_sml 0; until \"Jazz\"; tree; click btnBack; until \"Countries\"; tree; " +
+                    "touch lbName_sml 0; until \"Jazz\"; touch lbName_sml 0; until \"Cool Cats\"; touch lbName_sml 0; until #song \"Blue Note Radio\"; tree; " +
+                    "longclick lbName_sml 0; click relAction; click btnGoFav; until #lvTunList rows=1; tree; longclick lbName_sml 0; click relAction; until #lvTunList rows=0; tree");
             string[] trees = output.Split(new[] { "> tree" }, StringSplitOptions.None);
             // Login and the top directory
             Assert.Contains("#lbName_sml \"Genres\"", trees[1]);
@@ -49,7 +51,7 @@ namespace GarneTia.Tests
             string output;
             using (Harness.Device(Model))
                 output = Harness.RunApp(Harness.DataDir("vtuner-fail", Harness.StoredDevice(Model)),
-                    "wait 8000; click btnInternetRadio; wait 5500; tree", env: NoDirectory);
+                    Settled + "until refused; tree", env: NoDirectory);
             Assert.Matches("toast: Fav .*refused", output);
             Assert.Contains("#lvTunList rows=0", output);
         }
