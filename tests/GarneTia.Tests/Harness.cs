@@ -81,8 +81,16 @@ namespace GarneTia.Tests
         /// </summary>
         static void Until(Process p, System.Text.StringBuilder output, string text)
         {
-            int start;
+            int start, k = -1;
             lock (output) start = output.Length;
+            // What the commands sent before print stays: the looking starts once the host has echoed this mark.
+            p.StandardInput.WriteLine("wait 0");
+            for (; !p.HasExited; Thread.Sleep(25))
+            {
+                lock (output) k = output.ToString(start, output.Length - start).IndexOf("> wait 0");
+                if (k >= 0) break;
+            }
+            start += Math.Max(k, 0);
             for (int i = 0; i < 130; i++)
             {
                 string mark = "wait " + (i + 1);

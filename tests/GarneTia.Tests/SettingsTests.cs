@@ -15,10 +15,10 @@ namespace GarneTia.Tests
         {
             string dir = Harness.DataDir("settings-log");
             string first = Harness.RunApp(dir, "click btnSearch; text tbSearch #getlog; click btnRenderer; click tbCoverArt; click tbLogFile; " +
-                "click tbPowerPlant; click btMusicService; click btnConntact; click btnSupport; wait 2500; click btSendLogFile; wait 3000; tree");
+                "click tbPowerPlant; click btMusicService; click btnConntact; click btnSupport; click btSendLogFile; wait 2500; tree");
             string[] cfg = File.ReadAllLines(Path.Combine(dir, "files", "ta_settings.cfg"));
             string[] leftOver = Directory.GetFiles(Log(dir), "LogFile *.txt");
-            string second = Harness.RunApp(dir, "wait 300; click button1; click btnRenderer; tree; key BACK; click button1; tree");
+            string second = Harness.RunApp(dir, "until A log file was recorded; click button1; click btnRenderer; tree; key BACK; click button1; tree");
 
             // Job 19: each setting shows its new state, is stored, and is shown again after the restart
             foreach (string output in new[] { first, second })
@@ -49,7 +49,7 @@ namespace GarneTia.Tests
             string dir = Harness.DataDir("settings-crash", "\n0\n\nTrue\nTrue\n\n\nTrue\nFalse\nTrue\n3\n\n\n\n");
             Directory.CreateDirectory(Log(dir));
             File.WriteAllText(Path.Combine(Log(dir), "UserLog.txt"), "last run\n");
-            string output = Harness.RunApp(dir, "wait 300; click button1");
+            string output = Harness.RunApp(dir, "until The app closed unexpectedly; click button1");
             Assert.Contains("dialog: \"The app closed unexpectedly", output);
             Assert.Matches(@"SUBJECT=1.9.7 / 26 / Error report / .*/LastLogFile .*txt, [1-9]\d* bytes\)", output);
             Assert.Equal(new[] { "False", "False" }, File.ReadAllLines(Path.Combine(dir, "files", "ta_settings.cfg")).Where((l, i) => i == 4 || i == 7));
@@ -61,7 +61,7 @@ namespace GarneTia.Tests
             string dir = Harness.DataDir("settings-getlog", Harness.StoredDevice());
             string output;
             using (Harness.Device())
-                output = Harness.RunApp(dir, "wait 7000; click btnUPnP; click btnSearch; text tbSearch #getlog; wait 1500");
+                output = Harness.RunApp(dir, "until #btnRendererText \"Device; click btnUPnP; click btnSearch; text tbSearch #getlog; until DeviceLogFile2.zip");
             Assert.Matches(@"SEND type=text/plain .*EMAIL=streaminglog@audio-vendor.example .*SUBJECT=1.9.7 / 26 / DeviceLog / .*STREAM=content://garnetia.garnetia.provider/sdcard/BRATAZA%20Control/DeviceLogFile2.zip \(attached file .*, [1-9]\d* bytes\)", output);
             Assert.Contains("MESSAGE=", File.ReadAllText(Path.Combine(Log(dir), "DeviceLogFile.txt")));
             Assert.StartsWith("PK\u0003\u0004", File.ReadAllText(Path.Combine(Log(dir), "DeviceLogFile2.zip")));

@@ -14,8 +14,7 @@ namespace GarneTia.Tests
     {
         static string[] Trees(string output) => output.Split(new[] { "> tree" }, StringSplitOptions.None);
 
-        // Cover art off: its downloads hold the thread pool the device link waits on.
-        static string NoCoverArt(string settings) { var l = settings.Split('\n'); l[3] = "False"; return string.Join("\n", l); }
+        const string Server = "until \"Media Server (sample)\"; ";
 
         static void Until(Func<bool> done)
         {
@@ -28,21 +27,22 @@ namespace GarneTia.Tests
         {
             using (Harness.Device())
             {
-                string data = null, output = null;
+                string data = null, output = null, me = "\"" + Harness.Address + "\"";
                 // Other devices on the loopback may be listed too: the tapped row must be the one with this address.
+                // Rescan comes before the tap: the app's late RoomRemoved handling may drop the connected renderer.
                 for (int row = 0, tries = 0; tries < 3; tries++)
                 {
                     data = Harness.DataDir("upnp-renderer");
-                    output = Harness.RunApp(data, "wait 1500; click btnRendererText; wait 300; tree; touch lbInterpret " + row +
-                        "; wait 3000; click btnRendererText; click btnRescanRenderer; wait 2000; tree");
-                    int shown = Trees(output)[1].Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains("\"" + Harness.Address + "\""));
+                    output = Harness.RunApp(data, "click btnRendererText; until " + me + "; tree; click btnRescanRenderer; wait 500; until " + me +
+                        "; tree; touch lbInterpret " + row + "; until toast:");
+                    int shown = Trees(output)[2].Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains(me));
                     if (shown == row) break;
-                    row = shown;
+                    if (shown >= 0) row = shown;
                 }
-                Assert.Contains("#lbInterpret \"" + Harness.Address + "\"", Trees(output)[1]);
+                Assert.Contains("#lbInterpret " + me, Trees(output)[1]);
                 Assert.Contains("toast: Connected to BRATAZA Streaming Board", output);
                 Assert.Equal(Harness.Address, File.ReadAllLines(Path.Combine(data, "files", "ta_settings.cfg"))[2]);
-                Assert.Contains("#lbInterpret \"" + Harness.Address + "\"", Trees(output)[2]);
+                Assert.Contains("#lbInterpret " + me, Trees(output)[2]);
             }
         }
 
@@ -51,8 +51,8 @@ namespace GarneTia.Tests
         {
             using (Harness.MediaServer())
             {
-                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-browse"), "wait 1500; item lvServer 0; wait 500; item lvServer 0; wait 1500; tree; " +
-                    "click btnBack; wait 1000; tree; item lvServer 0; wait 1500; click btnSearch; text tbSearch harbor; wait 1500; tree"));
+                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-browse"), Server + "item lvServer 0; until \"Collection\"; item lvServer 0; until rows=40; tree; " +
+                    "click btnBack; until #lvServer rows=4 ; tree; item lvServer 0; until rows=40; click btnSearch; text tbSearch harbor; until rows=10 ; tree"));
                 // Job 6: Collection's 40 tracks come in pages of 35; back shows the server's root folder again.
                 Assert.Contains("#lvServer rows=40", trees[1]);
                 Assert.Contains("#lbInterpret \"Mira Holt  /  MP3  /  0:", trees[1]);
@@ -70,10 +70,10 @@ namespace GarneTia.Tests
             using (Harness.Device())
             using (Harness.MediaServer())
             {
-                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-play", NoCoverArt(Harness.StoredDevice())), "wait 3000; item lvServer 0; wait 500; item lvServer 1; wait 1000; " +
-                    "item lvServer 1; wait 2000; click btnPlayView; wait 300; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
-                    "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; wait 500; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
-                    "wait 300; tree; item lvList_play 0; wait 2500; tree"));
+                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
+                    "item lvServer 1; until #linProgressSBP; click btnPlayView; until img=pause_normal; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
+                    "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; until #lvList_play rows=5 ; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
+                    "until #lvList_play rows=4 ; tree; item lvList_play 0; until #song \"Slow Rain\"; until #lbCurrentTimeSBP \"0:01\"; tree"));
                 // Job 6/9: the tapped server track plays on the device (its status on the play screen).
                 Assert.Contains("#Label_Playscreen_Song \"Blue Hour\"", trees[1]);
                 Assert.Contains("#imgPlay img=pause_normal", trees[1]);
@@ -92,10 +92,10 @@ namespace GarneTia.Tests
             using (Harness.MediaServer())
             {
                 string data = Harness.DataDir("upnp-playlists");
-                string output = Harness.RunApp(data, "wait 1500; item lvServer 0; wait 500; item lvServer 1; wait 1000; click btnModeToogle; item lvServer 0; " +
-                    "item lvServer 2; click btnModeToogle; click playlist_save; text plname Mix; click ibsave; wait 500; click playlist_save; click button3; " +
-                    "text plname Mix; click ibsave; click button1; wait 500; click playlist_load; wait 300; tree; click imgPlInfo 0; click relRemoveAllTracks; " +
-                    "click imgPlInfo 1; click relRemoveSelTrack; wait 300; tree; click playlist_load; wait 300; click imgPlInfo 1; click relRemoveAllTracks; click button1; wait 500");
+                string output = Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; click btnModeToogle; item lvServer 0; " +
+                    "item lvServer 2; click btnModeToogle; click playlist_save; text plname Mix; click ibsave; click playlist_save; click button3; " +
+                    "text plname Mix; click ibsave; click button1; click playlist_load; tree; click imgPlInfo 0; click relRemoveAllTracks; " +
+                    "click imgPlInfo 1; click relRemoveSelTrack; tree; click playlist_load; click imgPlInfo 1; click relRemoveAllTracks; click button1");
                 string[] trees = Trees(output);
                 Assert.Contains("dialog: \"A playlist with this name already exists. Overwrite it?\"", output);
                 Assert.Contains("#tvTitle \"Mix\"", trees[1]);
