@@ -24,7 +24,7 @@ namespace GarneTia.Tests
         static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
         static string[] Run(string name, string commands) =>
-            Harness.RunApp(Harness.DataDir(name, Harness.StoredDevice()), commands, 150000).Split(new[] { "> tree" }, StringSplitOptions.None);
+            Harness.Trees(Harness.RunApp(Harness.DataDir(name, Harness.StoredDevice()), commands, 150000));
 
         static void OpenRadioTab()
         {

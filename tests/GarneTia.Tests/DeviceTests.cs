@@ -14,12 +14,12 @@ namespace GarneTia.Tests
         /// <summary>Connected, and the source the device reported (retried until the tabs are up) is drawn as the selected tab.</summary>
         const string Settled = "until img=white_stream; ";
 
-        /// <summary>The host's print-out cut at each "> tree": [1] holds the first tree.</summary>
+        /// <summary>Runs the app with the device (and the media server) and cuts its print-out at each tree.</summary>
         static string[] Trees(string commands, bool mediaServer = false)
         {
             using (Harness.Device())
             using (mediaServer ? Harness.MediaServer() : null)
-                return Harness.RunApp(Harness.DataDir("device", Harness.StoredDevice()), commands).Split(new[] { "> tree" }, StringSplitOptions.None);
+                return Harness.Trees(Harness.RunApp(Harness.DataDir("device", Harness.StoredDevice()), commands));
         }
 
         [Fact]

@@ -75,6 +75,9 @@ namespace GarneTia.Tests
             }
         }
 
+        /// <summary>The host's print-out cut at each "> tree": [1] holds the first tree.</summary>
+        public static string[] Trees(string output) => output.Split(new[] { "> tree" }, StringSplitOptions.None);
+
         /// <summary>
         /// "until TEXT" looks at the screen (tree) every 300 ms, as a person waits for something to show, up to 40 s.
         /// The trees looked at are dropped from the output; what the host printed meanwhile (toasts, ...) stays.

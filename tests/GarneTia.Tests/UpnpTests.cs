@@ -12,8 +12,6 @@ namespace GarneTia.Tests
 {
     public class UpnpTests
     {
-        static string[] Trees(string output) => output.Split(new[] { "> tree" }, StringSplitOptions.None);
-
         const string Server = "until \"Media Server (sample)\"; ";
 
         static void Until(Func<bool> done)
@@ -35,14 +33,14 @@ namespace GarneTia.Tests
                     data = Harness.DataDir("upnp-renderer");
                     output = Harness.RunApp(data, "click btnRendererText; until " + me + "; tree; click btnRescanRenderer; wait 500; until " + me +
                         "; tree; touch lbInterpret " + row + "; until toast:");
-                    int shown = Trees(output)[2].Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains(me));
+                    int shown = Harness.Trees(output)[2].Split('\n').Where(l => l.Contains("#lbInterpret")).ToList().FindIndex(l => l.Contains(me));
                     if (shown == row) break;
                     if (shown >= 0) row = shown;
                 }
-                Assert.Contains("#lbInterpret " + me, Trees(output)[1]);
+                Assert.Contains("#lbInterpret " + me, Harness.Trees(output)[1]);
                 Assert.Contains("toast: Connected to BRATAZA Streaming Board", output);
                 Assert.Equal(Harness.Address, File.ReadAllLines(Path.Combine(data, "files", "ta_settings.cfg"))[2]);
-                Assert.Contains("#lbInterpret " + me, Trees(output)[2]);
+                Assert.Contains("#lbInterpret " + me, Harness.Trees(output)[2]);
             }
         }
 
@@ -51,7 +49,7 @@ namespace GarneTia.Tests
         {
             using (Harness.MediaServer())
             {
-                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-browse"), Server + "item lvServer 0; until \"Collection\"; item lvServer 0; until rows=40; tree; " +
+                string[] trees = Harness.Trees(Harness.RunApp(Harness.DataDir("upnp-browse"), Server + "item lvServer 0; until \"Collection\"; item lvServer 0; until rows=40; tree; " +
                     "click btnBack; until #lvServer rows=4 ; tree; item lvServer 0; until rows=40; click btnSearch; text tbSearch harbor; until rows=10 ; tree"));
                 // Job 6: Collection's 40 tracks come in pages of 35; back shows the server's root folder again.
                 Assert.Contains("#lvServer rows=40", trees[1]);
@@ -70,7 +68,7 @@ namespace GarneTia.Tests
             using (Harness.Device())
             using (Harness.MediaServer())
             {
-                string[] trees = Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
+                string[] trees = Harness.Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
                     "item lvServer 1; until #linProgressSBP; click btnPlayView; until img=pause_normal; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
                     "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; until #lvList_play rows=5 ; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
                     "until #lvList_play rows=4 ; tree; item lvList_play 0; until #song \"Slow Rain\"; until #lbCurrentTimeSBP \"0:01\"; tree"));
@@ -96,7 +94,7 @@ namespace GarneTia.Tests
                     "item lvServer 2; click btnModeToogle; click playlist_save; text plname Mix; click ibsave; click playlist_save; click button3; " +
                     "text plname Mix; click ibsave; click button1; click playlist_load; tree; click imgPlInfo 0; click relRemoveAllTracks; " +
                     "click imgPlInfo 1; click relRemoveSelTrack; tree; click playlist_load; click imgPlInfo 1; click relRemoveAllTracks; click button1");
-                string[] trees = Trees(output);
+                string[] trees = Harness.Trees(output);
                 Assert.Contains("dialog: \"A playlist with this name already exists. Overwrite it?\"", output);
                 Assert.Contains("#tvTitle \"Mix\"", trees[1]);
                 Assert.Contains("\"Title: 2\"", trees[1]);

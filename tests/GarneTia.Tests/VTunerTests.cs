@@ -27,7 +27,7 @@ namespace GarneTia.Tests
                     Settled + "until \"Genres\"; tree; touch lbName_sml 0; until \"Jazz\"; tree; click btnBack; until \"Countries\"; tree; " +
                     "touch lbName_sml 0; until \"Jazz\"; touch lbName_sml 0; until \"Cool Cats\"; touch lbName_sml 0; until #song \"Blue Note Radio\"; tree; " +
                     "longclick lbName_sml 0; click relAction; click btnGoFav; until #lvTunList rows=1; tree; longclick lbName_sml 0; click relAction; until #lvTunList rows=0; tree");
-            string[] trees = output.Split(new[] { "> tree" }, StringSplitOptions.None);
+            string[] trees = Harness.Trees(output);
             // Login and the top directory
             Assert.Contains("#lbName_sml \"Genres\"", trees[1]);
             // A folder opens, back returns
