@@ -8,7 +8,6 @@ using Android.App;
 using Android.Content;
 using Android.Widget;
 using Android.OS;
-using Android.Preferences;
 using TELLAVEL;
 
 using GarneTia;
@@ -16,7 +15,6 @@ using Android.Views;
 using Linn;
 
 using Android.Util;
-using Java.Net;
 using Android.Net.Wifi;
 using Linn.Topology;
 

@@ -6,14 +6,12 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Media;
 using Android.Text;
 using Linn.Topology;
 
 using System.Diagnostics.CodeAnalysis;
 
 #if __ANDROID_9__
-using Android.Support.V7.App;
 #endif
 
 namespace GarneTia

@@ -10,7 +10,6 @@ using UrlImageViewHelper;
 using System.Timers;
 using Android.OS;
 using Android.App;
-using Android.Media;
 
 namespace GarneTia
 {

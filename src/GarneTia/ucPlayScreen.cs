@@ -9,13 +9,11 @@ using Android.Views;
 using Android.Views.InputMethods;
 using TELLAVEL;
 using Linn;
-using Android.Graphics.Drawables.Shapes;
 using Android.Graphics.Drawables;
 using UrlImageViewHelper;
 using System.Threading;
 using System.Timers;
 using Java.Lang;
-using Java.Net;
 
 namespace GarneTia
 {

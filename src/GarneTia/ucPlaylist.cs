@@ -2,7 +2,6 @@ using Android.Widget;
 using TELLAVEL;
 using System.Linq;
 using Android.Graphics.Drawables;
-using Android.Views.Animations;
 using System;
 using Android.Content;
 using Android.Views;

@@ -9,14 +9,12 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Android.Media;
 using Android.Text;
 using Linn.Topology;
 
 using System.Diagnostics.CodeAnalysis;
 
 #if __ANDROID_9__
-using Android.Support.V7.App;
 #endif
 
 namespace GarneTia

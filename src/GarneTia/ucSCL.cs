@@ -11,8 +11,6 @@ using Android.Widget;
 using Android.Graphics;
 using TELLAVEL;
 using static TELLAVEL.TA_Net_API;
-using Android.Support.V4.View;
-using Android.Support.V4.App;
 #endregion
 
 namespace GarneTia

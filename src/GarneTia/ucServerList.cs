@@ -11,7 +11,6 @@ using Android.Widget;
 using Android.OS;
 using Android.Util;
 using Android.Text;
-using Android.Nfc;
 using TELLAVEL;
 using static TELLAVEL.TA_Net_API;
 using GarneTia;

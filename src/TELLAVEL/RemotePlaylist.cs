@@ -4,7 +4,6 @@ using Android.Net;
 using Linn.ControlPoint;
 using System.IO;
 using Android.Content;
-using Android.Media;
 using Android.OS;
 using Java.Util.Zip;
 using EventArgs = System.EventArgs;

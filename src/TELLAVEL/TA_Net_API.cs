@@ -189,8 +189,6 @@ namespace TELLAVEL
                 t.DataReceivedEvent -= DecodeMessage;
                 t.NotConnected -= LinkLost;
                 t.Dispose();
-                if (ReceiveKeepAlive != null)
-                    ReceiveKeepAlive(2);
             }
         }
 
@@ -317,7 +315,7 @@ namespace TELLAVEL
             {
                 foreach (ta_source source in Sources.Values)
                 {
-                    if (string.Equals(source.DeviceName.TrimStart('.'), name.TrimStart('.'), StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(source.DeviceName, name, StringComparison.OrdinalIgnoreCase))
                     {
                         return source;
                     }

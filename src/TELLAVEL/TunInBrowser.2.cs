@@ -7,12 +7,9 @@ using Android.OS;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Java.Security;
 using System.Net.Security;
 using Android.Runtime;
-using Java.Interop;
 using Android.Graphics;
-using Android.Database.Sqlite;
 using Android.App;
 using Android.Graphics.Drawables;
 

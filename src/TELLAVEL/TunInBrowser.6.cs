@@ -11,7 +11,6 @@ using Android.App;
 using Android.Graphics;
 using Android.Content;
 using Android.Widget;
-using Android.Animation;
 using Newtonsoft.Json;
 using GarneTia;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Android.Media;
 using Android.OS;
 using System.Collections;
 using System.Linq;

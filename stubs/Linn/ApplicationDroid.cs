@@ -7,8 +7,6 @@ namespace Linn
 {
 	public class ApplicationDroid : Application
 	{
-		private Activity iActivity;
-
 		public static ApplicationDroid Instance { get; private set; }
 
 		public ApplicationDroid(IntPtr aHandle, JniHandleOwnership aTransfer) : base(aHandle, aTransfer)
@@ -17,11 +15,10 @@ namespace Linn
 		}
 
 		/// <summary>
-		/// Remembers the activity in the foreground.
+		/// Told of the activity in the foreground; nothing here uses it.
 		/// </summary>
 		public void ActivityStarted(Activity aActivity)
 		{
-			iActivity = aActivity;
 		}
 	}
 }

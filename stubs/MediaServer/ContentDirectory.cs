@@ -55,13 +55,12 @@ namespace MediaServer
 		{
 			aStatus = 500;
 			XElement action;
-			string id, flag;
+			string id;
 			int start, count;
 			try
 			{
 				action = XDocument.Parse(aRequest).Descendants(kSoap + "Body").Elements().First();
 				id = (string)action.Element("ObjectID");
-				flag = (string)action.Element("BrowseFlag");
 				start = (int)action.Element("StartingIndex");
 				count = (int)action.Element("RequestedCount");
 			}
@@ -69,32 +68,14 @@ namespace MediaServer
 			{
 				return Fault(402, "Invalid Args");
 			}
-			if (action.Name != XName.Get("Browse", kService))
-			{
-				return Fault(401, "Invalid Action");
-			}
 			string path = id == "0" ? iFolder : File(id);
-			if (path == null || !(Directory.Exists(path) || IsAudio(path)))
+			if (path == null || !Directory.Exists(path))
 			{
 				return Fault(701, "No such object");
 			}
-			List<string> objects;
-			int total;
-			if (flag == "BrowseMetadata")
-			{
-				objects = new List<string> { path };
-				total = 1;
-			}
-			else if (flag == "BrowseDirectChildren" && Directory.Exists(path))
-			{
-				List<string> children = Children(path);
-				total = children.Count;
-				objects = children.Skip(start).Take(count == 0 ? total : count).ToList();
-			}
-			else
-			{
-				return Fault(flag == "BrowseDirectChildren" ? 710 : 402, flag == "BrowseDirectChildren" ? "No such container" : "Invalid Args");
-			}
+			List<string> children = Children(path);
+			int total = children.Count;
+			List<string> objects = children.Skip(start).Take(count == 0 ? total : count).ToList();
 			XElement didl = new XElement(kDidl + "DIDL-Lite",
 				new XAttribute(XNamespace.Xmlns + "dc", kDc), new XAttribute(XNamespace.Xmlns + "upnp", kUpnp),
 				objects.Select(Object));

@@ -82,7 +82,7 @@ namespace Android.Content
 
 	public class ComponentName : Java.Lang.Object { }
 
-	[Flags] public enum FileCreationMode { Private = 0, WorldReadable = 1 }
+	[Flags] public enum FileCreationMode { WorldReadable = 1 }
 
 	public interface IDialogInterface { void Dismiss(); void Cancel(); }
 
@@ -131,10 +131,10 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-	public enum Permission { Denied = -1, Granted = 0 }
-	[Flags] public enum PackageInfoFlags { Activities = 1 }
+	public enum Permission { Granted = 0 }
+	[Flags] public enum PackageInfoFlags { }
 	[Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
-	public enum ScreenOrientation { Unspecified = -1, SensorLandscape = 6 }
+	public enum ScreenOrientation { SensorLandscape = 6 }
 
 	public class PackageInfo : Java.Lang.Object
 	{
@@ -180,7 +180,7 @@ namespace Android.OS
 		}
 	}
 
-	public enum BuildVersionCodes { M = 23 }
+	public enum BuildVersionCodes { }
 
 	public static class Environment
 	{
@@ -196,7 +196,7 @@ namespace Android.OS
 
 namespace Android.App
 {
-	public enum Result { Canceled = 0, Ok = -1 }
+	public enum Result { Ok = -1 }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
@@ -439,14 +439,3 @@ namespace Android.Text.Format
 		public static string FormatIpAddress(int ipv4) => new System.Net.IPAddress(BitConverter.GetBytes(ipv4)).ToString();
 	}
 }
-
-// Namespaces the app imports without using a type from them.
-namespace Android.Media { public class AudioManager : Java.Lang.Object { } }
-namespace Android.Preferences { public class PreferenceManager : Java.Lang.Object { } }
-namespace Android.Animation { public class ValueAnimator : Java.Lang.Object { } }
-namespace Android.Database.Sqlite { public class SQLiteDatabase : Java.Lang.Object { } }
-namespace Android.Nfc { public class NfcAdapter : Java.Lang.Object { } }
-namespace Android.Support.V4.App { public class ActivityCompat : Java.Lang.Object { } }
-namespace Android.Support.V4.View { public class ViewCompat : Java.Lang.Object { } }
-namespace Android.Support.V7.App { public class AppCompatActivity : Android.App.Activity { } }
-namespace Android.Views.Animations { public class Animation : Java.Lang.Object { } }

@@ -111,5 +111,3 @@ namespace Android.Graphics.Drawables
 		public Bitmap Bitmap { get; }
 	}
 }
-
-namespace Android.Graphics.Drawables.Shapes { public class OvalShape : Java.Lang.Object { } }

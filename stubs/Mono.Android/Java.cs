@@ -48,7 +48,3 @@ namespace Java.Util.Zip
 		public override void Dispose() => Close();
 	}
 }
-
-namespace Java.Net { public class URLEncoder : Java.Lang.Object { } }
-namespace Java.Interop { public class JavaObjectExtensions { } }
-namespace Java.Security { public class MessageDigest : Java.Lang.Object { } }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Graphics;
@@ -34,12 +33,6 @@ namespace Android.Runtime
 namespace Android.Util
 {
 	public class DisplayMetrics : Java.Lang.Object { }
-
-	public interface IAttributeSet
-	{
-		int AttributeCount { get; }
-		string GetAttributeValue(string namespaceUri, string name);
-	}
 }
 
 namespace Android.Text
@@ -56,12 +49,12 @@ namespace Android.Text
 	}
 
 	[Flags]
-	public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, NumberFlagDecimal = 8192, TextVariationPassword = 128, TextFlagNoSuggestions = 524288 }
+	public enum InputTypes { ClassText = 1, ClassNumber = 2, NumberFlagDecimal = 8192, TextVariationPassword = 128, TextFlagNoSuggestions = 524288 }
 }
 
 namespace Android.Views.InputMethods
 {
-	[Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+	[Flags] public enum HideSoftInputFlags { ImplicitOnly = 1 }
 	[Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
 
 	public class InputMethodManager : Java.Lang.Object
@@ -75,14 +68,13 @@ namespace Android.Views.InputMethods
 namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-	[Flags] public enum GravityFlags { NoGravity = 0, CenterHorizontal = 1 }
-	[Flags] public enum SoftInput { StateUnspecified = 0, StateHidden = 2 }
+	[Flags] public enum GravityFlags { CenterHorizontal = 1 }
+	[Flags] public enum SoftInput { StateHidden = 2 }
 	public enum Keycode { Back = 4, Menu = 82, Enter = 66, Del = 67 }
 	public enum KeyEventActions { Down = 0, Up = 1 }
 	[Flags] public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Mask = 255 }
 
 	public interface IViewParent { }
-	public interface IViewManager { void RemoveView(View view); }
 
 	public class ContextThemeWrapper : ContextWrapper { }
 
@@ -219,7 +211,7 @@ namespace Android.Views
 		}
 	}
 
-	public class ViewGroup : View, IViewParent, IViewManager
+	public class ViewGroup : View, IViewParent
 	{
 		readonly List<View> children = new List<View>();
 		public ViewGroup(Context context) : base(context) { }
@@ -290,15 +282,9 @@ namespace Android.Views
 		View Build(XElement e, ViewGroup parent)
 		{
 			string name = e.Name.LocalName;
-			var type = name.Contains(".")
-				? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-				: typeof(View).Assembly.GetType("Android.Widget." + name) ?? typeof(View).Assembly.GetType("Android.Views." + name);
+			var type = typeof(View).Assembly.GetType("Android.Widget." + name) ?? typeof(View).Assembly.GetType("Android.Views." + name);
 			if (type == null) throw new InvalidOperationException("layout: unknown view " + name);
-			var attrs = new Attrs(e);
-			var ctor = type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
-			View v;
-			try { v = (View)(ctor != null ? ctor.Invoke(new object[] { Context, attrs }) : Activator.CreateInstance(type, Context)); }
-			catch (TargetInvocationException x) { throw x.InnerException; }
+			var v = (View)Activator.CreateInstance(type, Context);
 
 			string a(string n) => (string)e.Attribute(A + n);
 			if (a("id") is string id)
@@ -321,14 +307,6 @@ namespace Android.Views
 			if (v is ViewGroup g)
 				foreach (var c in e.Elements()) g.AddView(Build(c, g));
 			return v;
-		}
-
-		class Attrs : IAttributeSet
-		{
-			readonly XElement e;
-			public Attrs(XElement e) { this.e = e; }
-			public int AttributeCount => e.Attributes().Count();
-			public string GetAttributeValue(string namespaceUri, string name) => (string)e.Attribute(XNamespace.Get(namespaceUri ?? "") + name);
 		}
 	}
 }

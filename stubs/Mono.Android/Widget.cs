@@ -23,7 +23,7 @@ namespace Android.Database
 namespace Android.Widget
 {
 	public enum ToastLength { Short = 0, Long = 1 }
-	public enum ChoiceMode { None = 0, Single = 1, Multiple = 2 }
+	public enum ChoiceMode { Single = 1 }
 
 	public class Toast : Java.Lang.Object
 	{
@@ -86,19 +86,9 @@ namespace Android.Widget
 		}
 	}
 
-	public class CheckBox : CompoundButton
-	{
-		public CheckBox(Context context) : base(context) { }
-	}
-
 	public class ToggleButton : CompoundButton
 	{
 		public ToggleButton(Context context) : base(context) { }
-	}
-
-	public class Switch : CompoundButton
-	{
-		public Switch(Context context) : base(context) { }
 	}
 
 	public class ImageView : View
@@ -139,11 +129,6 @@ namespace Android.Widget
 		public int Progress { get; set; }
 	}
 
-	public class SeekBar : ProgressBar
-	{
-		public SeekBar(Context context) : base(context) { }
-	}
-
 	public class LinearLayout : ViewGroup
 	{
 		public LinearLayout(Context context) : base(context) { }
@@ -162,29 +147,9 @@ namespace Android.Widget
 		public RelativeLayout(Context context) : base(context) { }
 	}
 
-	public class FrameLayout : ViewGroup
-	{
-		public FrameLayout(Context context) : base(context) { }
-	}
-
-	public class ScrollView : FrameLayout
-	{
-		public ScrollView(Context context) : base(context) { }
-	}
-
-	public class HorizontalScrollView : FrameLayout
-	{
-		public HorizontalScrollView(Context context) : base(context) { }
-	}
-
 	public class AbsoluteLayout : ViewGroup
 	{
 		public AbsoluteLayout(Context context) : base(context) { }
-	}
-
-	public class GridLayout : ViewGroup
-	{
-		public GridLayout(Context context) : base(context) { }
 	}
 
 	// Adapters

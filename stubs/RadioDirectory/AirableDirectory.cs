@@ -295,11 +295,6 @@ namespace RadioDirectory
                 list["tracks"].FirstOrDefault(t => (string)t == q["r"].Split('/')[2])?.Remove();
                 return Message(svc, "playlist.remove", "Removed " + track + " from " + list["title"], null);
             }
-            if (action == "delete")
-            {
-                list.Remove();
-                return Message(svc, "playlist.delete", "Deleted playlist " + list["title"], B + "/" + svc + "/playlists");
-            }
             JObject playlist = PlaylistEntry(svc, list);
             playlist["content"] = Content(list["tracks"].Select(t => Entry(svc + "/track/" + t, (string)list["id"])).ToList(), page);
             return playlist;
@@ -310,7 +305,6 @@ namespace RadioDirectory
             JObject p = Reply(svc, "playlist", (string)list["id"], (string)list["title"], B + "/" + svc + "/playlists/" + list["id"]);
             p["tracks"] = list["tracks"].Count();
             p["description"] = list["tracks"].Count() + " tracks";
-            p["actions"] = new JArray(Reply(svc, "action", "playlist.delete", "Delete playlist", B + "/" + svc + "/playlists/" + list["id"] + "/delete"));
             return p;
         }
 

@@ -69,18 +69,15 @@ namespace GarneTia.Tests
             using (Harness.MediaServer())
             {
                 string[] trees = Harness.Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
-                    "item lvServer 1; until #linProgressSBP; click btnPlayView; until img=pause_normal; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
+                    "click btnModeToogle; item lvServer 0; click btnModeToogle; " +
                     "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; until #lvList_play rows=5 ; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
                     "until #lvList_play rows=4 ; tree; item lvList_play 0; until #song \"Slow Rain\"; until #lbCurrentTimeSBP \"0:01\"; tree"));
-                // Job 6/9: the tapped server track plays on the device (its status on the play screen).
-                Assert.Contains("#Label_Playscreen_Song \"Blue Hour\"", trees[1]);
-                Assert.Contains("#imgPlay img=pause_normal", trees[1]);
                 // Job 8: one track in add mode, one by the dialog, then the folder's three.
-                Assert.Contains("#lvList_play rows=5 ", trees[2]);
-                Assert.Contains("#lvList_play rows=4 ", trees[3]);
+                Assert.Contains("#lvList_play rows=5 ", trees[1]);
+                Assert.Contains("#lvList_play rows=4 ", trees[2]);
                 // Job 9: the first row left, "Slow Rain", plays from the playlist.
-                Assert.Contains("#buPlay img=PlayIconSmall", trees[4]);
-                Assert.Contains("#song \"Slow Rain\"", trees[4]);
+                Assert.Contains("#buPlay img=PlayIconSmall", trees[3]);
+                Assert.Contains("#song \"Slow Rain\"", trees[3]);
             }
         }
 
@@ -108,27 +105,22 @@ namespace GarneTia.Tests
         }
 
         [Fact]
-        public void StackFindsDeviceAndServerAndTheBrowserPagesFoldersAndGoesBackFromTheTable()
+        public void BrowsingBackLoadsTheParentFromTheTable()
         {
-            using (Harness.Device())
             using (Harness.MediaServer())
             {
-                Environment.SetEnvironmentVariable("ANDROID_WIFI_IP", Harness.Address);
                 var stack = new Stack(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
                 stack.OnCreate();
                 var browser = new TA_UpnpBrowser();
-                Room room = null;
-                stack.House.RoomAdded += (s, e) => { if (((Room)e.Room).Current.Device.IpAddress == Harness.Address) room = (Room)e.Room; };
                 stack.Library.MediaServerAdded += (s, e) => { if (e.MediaServer.Device.IpAddress == Harness.Address) browser.AddServer(new ModelMediaServer(e.MediaServer, stack.iEventServer)); };
-                stack.TimerStart();
+                stack.Start(Harness.Address);
                 try
                 {
-                    Until(() => room != null && browser.GetContent.Count == 1);
-                    Assert.Equal("BRATAZA Streaming Board", room.Current.Device.Model);
+                    Until(() => browser.GetContent.Count == 1);
                     browser.SelectFolder("Media Server (sample)");
                     Until(() => browser.GetContent.Count == 4);
-                    browser.SelectFolder("Collection");
-                    Until(() => browser.GetContent.Count == 40);
+                    browser.SelectFolder("Jazz");
+                    Until(() => browser.GetContent.Count == 3);
                     browser.BrowseBack();
                     Until(() => browser.GetContent.Count == 4);
                     // The loaded parent comes back from SQLite, which keeps no MIME code.

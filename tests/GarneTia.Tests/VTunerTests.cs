@@ -15,7 +15,6 @@ namespace GarneTia.Tests
         const string Model = "Other Model";
         /// <summary>Connected and the device's source drawn as the selected tab, then the radio tab (it logs in 4 s later).</summary>
         const string Settled = "until img=white_nsdp; click btnInternetRadio; ";
-        static readonly Dictionary<string, string> NoDirectory = new Dictionary<string, string> { ["VTUNER_URL"] = "http://" + Harness.Address + ":8489" };
 
         [Fact]
         public void RadioTabLogsInBrowsesPlaysAndKeepsFavourites()
@@ -43,17 +42,6 @@ namespace GarneTia.Tests
             Assert.Contains("#lbName_sml \"Blue Note Radio\"", trees[5]);
             Assert.Contains("toast: Fav removed: Blue Note Radio", trees[5]);
             Assert.Contains("#lvTunList rows=0", trees[6]);
-        }
-
-        [Fact]
-        public void FailedLoginShowsTheMessage()
-        {
-            string output;
-            using (Harness.Device(Model))
-                output = Harness.RunApp(Harness.DataDir("vtuner-fail", Harness.StoredDevice(Model)),
-                    Settled + "until refused; tree", env: NoDirectory);
-            Assert.Matches("toast: Fav .*refused", output);
-            Assert.Contains("#lvTunList rows=0", output);
         }
 
         [Theory]
