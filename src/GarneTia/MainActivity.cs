@@ -170,6 +170,7 @@ namespace GarneTia
 		public static bool InitByClick = false;
 
 		public static bool FirstStart = false;
+		static int radioChecks = 0;
 
 		public static BuildVersionCodes SdkInt;
 		const string permission = Manifest.Permission.WriteExternalStorage;
@@ -1388,6 +1389,8 @@ namespace GarneTia
 
 				ExceptionSetLogFile = false;
 				SettingsLogFile = false;
+				btnLogFile.Checked = false;
+				btnSendLogFile.Visibility = ViewStates.Invisible;
 
 				saveSettings();
 			}
@@ -2613,11 +2616,13 @@ namespace GarneTia
 			}
 
 			// Four seconds later the tuner connection is checked and the radio is set up again if
-			// it failed.
+			// it failed. A later call's check replaces one still waiting, so the device's report of
+			// the source a tap selected does not set the radio up a second time.
+			int check = ++radioChecks;
 			ThreadPool.QueueUserWorkItem (o =>
 				{
 						Thread.Sleep(4000);
-						if(!me.ucInternetRadio.Connected2Tuner())
+						if(check == radioChecks && !me.ucInternetRadio.Connected2Tuner())
 						{
 							me.ucInternetRadio.InitRadio();
 						}

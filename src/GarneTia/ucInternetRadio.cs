@@ -528,8 +528,13 @@ namespace GarneTia
 
 			WriteInLogFile("ucIntRa :\t\t\t", "InitRadio");
 			if (me.VTunerEnable) {
-				// Handlers are added with += each time. Calling InitRadio more than once
-				// subscribes them again, and each event then runs several times.
+				// Every handler is removed before it is added, so calling InitRadio again never
+				// attaches a handler twice.
+				me.vtBrowser.vTunerBrowserReceiveAck -=						new vTunerBrowserReceiveAck(HandleReceiveAck);
+				me.vtBrowser.vtuneritemclick -=								new vTunerItemClick(BrowserItemClick);
+				me.vtBrowser.Message -=										new TELLAVEL.Message(HandleMessage);
+				me.vtBrowser.vTunerBrowserLoadCompleted -=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
+				me.vtBrowser.vTunerBrowserDataCanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
 				me.vtBrowser.vTunerBrowserReceiveAck +=						new vTunerBrowserReceiveAck(HandleReceiveAck);
 				me.vtBrowser.vtuneritemclick +=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message +=										new TELLAVEL.Message(HandleMessage);
@@ -542,6 +547,11 @@ namespace GarneTia
 			} 
 			else 
 			{
+				me.tuneinBrowser.tuninBrowserReceiveAck -=					new TunInBrowserReceiveAck(HandleReceiveAck);
+				me.tuneinBrowser.tuninitemclick -=							new TunInItemClick(BrowserItemClick);
+				me.tuneinBrowser.tuninBrowserLoadCompleted -=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
+				me.tuneinBrowser.tuninBrowserDataCanged -=					new TunInBrowserDataCanged(HandleTuneInBrowserDataCanged);
+				me.tuneinBrowser.tuninBrowserSetSkips -=					new TunInSetSkips(HandleTuneInSetSkips);
 				me.tuneinBrowser.tuninBrowserReceiveAck +=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick +=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted +=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);

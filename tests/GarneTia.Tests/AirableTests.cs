@@ -17,7 +17,7 @@ namespace GarneTia.Tests
     public class AirableTests
     {
         // After the first run the device stays on Internet Radio, so the app opens the radio tab and logs in at start.
-        const string AtRoot = "wait 22000; tree; ";
+        const string AtRoot = "until \"Search\"; tree; ";
 
         static string Journal() => new WebClient().DownloadString("http://" + Harness.Address + ":19531/entries");
 
@@ -26,27 +26,19 @@ namespace GarneTia.Tests
         static string[] Run(string name, string commands) =>
             Harness.Trees(Harness.RunApp(Harness.DataDir(name, Harness.StoredDevice()), commands, 150000));
 
+        // The first opening of the tab logs in once and shows the root list, nothing doubled.
         static void OpenRadioTab()
         {
-            string[] o = Run("airable-tab", "wait 11000; click btnInternetRadio; wait 7000; tree");
+            string[] o = Run("airable-tab", "until img=white_stream; click btnInternetRadio; until \"Search\"; wait 2000; tree");
             Assert.Contains("#lbRadio \"Streaming\"", o[1]);
-            Assert.Contains("token signed", Journal());
-        }
-
-        // The app can log in twice at once when the radio tab opens (its own race, left as it is): a run it spoils is
-        // run again, and a job that is broken fails every time.
-        static void Retried(Action flow)
-        {
-            for (int attempt = 1; ; attempt++)
-                try { flow(); return; }
-                catch (Exception) when (attempt < 3) { }
+            Assert.Contains("#lvTunList rows=6 ", o[1]);
+            Assert.Equal(new[] { "Radio", "Podcasts", "TIDAL", "Qobuz", "Favourites", "Search" },
+                Regex.Matches(o[1], "#lbName_sml \"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Equal(1, Count(Journal(), "token signed"));
         }
 
         [Fact]
-        public void RadioLogsInBrowsesPagesGoesBackSearchesPlaysKeepsFavouritesAndReauthenticates() =>
-            Retried(() => RadioFlow().GetAwaiter().GetResult());
-
-        static async Task RadioFlow()
+        public void RadioLogsInBrowsesPagesGoesBackSearchesPlaysKeepsFavouritesAndReauthenticates()
         {
             using (Harness.Device())
             {
@@ -55,18 +47,21 @@ namespace GarneTia.Tests
                 {
                     OpenRadioTab();
                     int asked = Count(Journal(), "root URL asked");
-                    var app = Task.Run(() => Run("airable-radio", AtRoot + "wait 8000; item lvTunList 0; wait 3000; tree; "
-                        + "item lvTunList 4; wait 2500; item lvTunList 27; wait 3000; tree; click btnBack; wait 2500; tree; longclick btnBack; wait 2500; tree; "
-                        + "click btnSearch; text tbSearch jazz; key ENTER; wait 3000; tree; item lvTunList 0; wait 2500; item lvTunList 0; wait 3000; "
-                        + "click imgLook_sml 0; wait 1000; click linAdd; wait 2500; longclick btnBack; wait 2500; item lvTunList 4; wait 2500; tree; "
-                        + "click imgLook_sml 0; wait 1000; click linDel; wait 2500; tree; "
-                        + "longclick btnBack; wait 2500; item lvTunList 1; wait 2500; item lvTunList 0; wait 2500; item lvTunList 0; wait 2500; item lvTunList 0; wait 3000"));
+                    // The wait after the root list leaves the directory time to restart (below) before the next browse.
+                    var app = Task.Run(() => Run("airable-radio", AtRoot + "wait 5000; item lvTunList 0; until \"All stations\"; tree; "
+                        + "item lvTunList 4; until \"Rock Antenna\"; item lvTunList 27; until \"Choir Voices\"; tree; click btnBack; until #lbRadio \"Radio\"; tree; "
+                        + "longclick btnBack; until \"Podcasts\"; tree; click btnSearch; text tbSearch jazz; key ENTER; until \"Latin Jazz Plaza\"; tree; "
+                        + "item lvTunList 0; until #lbRadio \"Blue Hour Jazz\"; item lvTunList 0; until #song \"Blue Hour Jazz\"; click imgLook_sml 0; click linAdd; "
+                        + "until toast: Added to favourites; longclick btnBack; until \"Podcasts\"; item lvTunList 4; until #lvTunList rows=1 ; tree; "
+                        + "click imgLook_sml 0; click linDel; until \"No Content\"; tree; "
+                        + "longclick btnBack; until \"Podcasts\"; item lvTunList 1; until \"Kitchen Talk\"; item lvTunList 0; until \"Bird migration\"; "
+                        + "item lvTunList 0; until #lbRadio \"Black holes\"; item lvTunList 0; until #song \"Black holes\""));
                     // The directory restarts once the app has logged in: its token becomes unknown.
                     for (int i = 0; i < 200 && Count(Journal(), "root URL asked") == asked; i++) Thread.Sleep(100);
                     Thread.Sleep(2500);
                     directory.Dispose();
                     directory = Harness.RadioDirectory();
-                    string[] o = await app;
+                    string[] o = app.GetAwaiter().GetResult();
                     string journal = Journal();
                     Assert.Contains("\"TIDAL\"", o[1]);
                     Assert.Contains("\"Classical\"", o[2]);
@@ -89,19 +84,18 @@ namespace GarneTia.Tests
         }
 
         [Fact]
-        public void ServicesLogInShowArtistsAlbumsPlayTracksAndKeepPlaylists() => Retried(ServicesFlow);
-
-        static void ServicesFlow()
+        public void ServicesLogInShowArtistsAlbumsPlayTracksAndKeepPlaylists()
         {
             using (Harness.Device())
             using (Harness.RadioDirectory())
             {
                 OpenRadioTab();
-                string[] o = Run("airable-tidal", AtRoot + "item lvTunList 3; wait 3000; item lvTunList 2; wait 4000; item lvTunList 0; wait 2500; item lvTunList 0; wait 2500; tree; "
-                    + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linAddPl; wait 2500; click ButOk; wait 2500; "
-                    + "click imgLook_sml 1; wait 1000; click linAddPl; wait 2500; item spinner1 1; click ButOk; wait 2500; text new_playlist_name Morning; click ButOk; wait 2500; "
-                    + "item lvTunList 2; wait 3000; longclick btnBack; wait 2500; item lvTunList 2; wait 3000; item lvTunList 1; wait 2500; tree; "
-                    + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linDelPl; wait 2500; tree");
+                string[] o = Run("airable-tidal", AtRoot + "item lvTunList 3; until toast: No quboz; item lvTunList 2; until \"Artists\"; item lvTunList 0; until \"Mira Sol\"; "
+                    + "item lvTunList 0; until \"Night Ferry\"; tree; item lvTunList 0; until \"Salt Air  /; tree; click imgLook_sml 0; click linAddPl; until Select a playlist; "
+                    + "click ButOk; until toast: Added Low Tide; click imgLook_sml 1; click linAddPl; until Select a playlist; item spinner1 1; click ButOk; "
+                    + "until Enter a name; text new_playlist_name Morning; click ButOk; until toast: Added Lighthouse; item lvTunList 2; until #song \"Salt Air\"; "
+                    + "longclick btnBack; until \"Podcasts\"; item lvTunList 2; until \"Artists\"; item lvTunList 1; until \"Morning\"; tree; "
+                    + "item lvTunList 0; until \"Slow River  /; tree; click imgLook_sml 0; click linDelPl; until #lvTunList rows=2 ; tree");
                 string journal = Journal();
                 Assert.Contains("toast: No quboz login data", o[1]);
                 Assert.Contains("toast: Login user", o[1]);

@@ -49,10 +49,13 @@ namespace GarneTia.Tests
             string dir = Harness.DataDir("settings-crash", "\n0\n\nTrue\nTrue\n\n\nTrue\nFalse\nTrue\n3\n\n\n\n");
             Directory.CreateDirectory(Log(dir));
             File.WriteAllText(Path.Combine(Log(dir), "UserLog.txt"), "last run\n");
-            string output = Harness.RunApp(dir, "until The app closed unexpectedly; click button1");
+            string output = Harness.RunApp(dir, "until The app closed unexpectedly; click button1; click btnRenderer; tree");
             Assert.Contains("dialog: \"The app closed unexpectedly", output);
             Assert.Matches(@"SUBJECT=1.9.7 / 26 / Error report / .*/LastLogFile .*txt, [1-9]\d* bytes\)", output);
             Assert.Equal(new[] { "False", "False" }, File.ReadAllLines(Path.Combine(dir, "files", "ta_settings.cfg")).Where((l, i) => i == 4 || i == 7));
+            // The settings overlay shows logging off, as stored
+            Assert.Contains("#tbLogFile unchecked", Harness.Trees(output)[1]);
+            Assert.DoesNotContain("#btSendLogFile", Harness.Trees(output)[1]);
         }
 
         [Fact]
