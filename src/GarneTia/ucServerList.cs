@@ -499,9 +499,6 @@ namespace GarneTia
 			WriteInLogFile("ucServerList : \t\tBrowseBack");
 			DisableSearch();
 			var me = MainEngine.Instance;
-			adapter.Clear();
-			me.ServerBrowseBack = true;
-			pbMain.Visibility = ViewStates.Visible;
 			bool b = false;
 			if (me.mainActivity.ShowModeRenderer)
 			{
@@ -512,6 +509,9 @@ namespace GarneTia
 			{
 				if (!me.upnpBrowser.BrowseRoot)
 				{
+					adapter.Clear();
+					me.ServerBrowseBack = true;
+					pbMain.Visibility = ViewStates.Visible;
 					if (thread != null)
 					{
 						ClearList();

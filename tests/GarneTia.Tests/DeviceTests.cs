@@ -57,12 +57,15 @@ namespace GarneTia.Tests
         [Fact]
         public void ServerTrackPlaysPausesAndStopsOnThePlayScreen()
         {
-            var t = Trees(Settled + "until Media Server; item lvServer 0; until \"Hello\"; item lvServer 3; until #song \"Hello\"; click btnPlayView; until pause_normal; tree; "
+            var t = Trees(Settled + "until Media Server; key BACK; click button2; tree; item lvServer 0; until \"Hello\"; item lvServer 3; until #song \"Hello\"; click btnPlayView; until pause_normal; tree; "
                 + "click btn_play; until play_normal; tree; click btn_stop; until #layout_PB; tree", true);
-            Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[1]);
-            Assert.Contains("#imgPlay img=pause_normal", t[1]);
-            Assert.Contains("#imgPlay img=play_normal", t[2]);
-            Assert.DoesNotContain("#imgPlay", t[3]);
+            // BACK at the top of the server list asks to exit and leaves the list as it was.
+            Assert.Contains("\"Media Server (sample)\"", t[1]);
+            Assert.DoesNotContain("#pbServer", t[1]);
+            Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[2]);
+            Assert.Contains("#imgPlay img=pause_normal", t[2]);
+            Assert.Contains("#imgPlay img=play_normal", t[3]);
+            Assert.DoesNotContain("#imgPlay", t[4]);
         }
 
         [Fact]
