@@ -735,26 +735,14 @@ namespace GarneTia
 			}
 		}
 		/// <summary>
-		/// Ensures a playlist exists: it creates one when none exist, and saves when the current
-		/// one has the default name. Then it appends every non-folder music item in the adapter to
-		/// that playlist and to the playlist screen.
+		/// Appends every non-folder music item in the adapter to the playlist and to the playlist
+		/// screen. Then it ensures a playlist exists: it creates one when none exist, and saves
+		/// when the current one has the default name.
 		/// </summary>
 		public void AddFolder()
 		{
 			WriteInLogFile("ucServerList : \t\tAddFolder");
 			var me = MainEngine.Instance;
-			if( me.playlists.Count == 0)
-			{
-				me.SavePlaylist(true);
-			}
-			else
-			{
-				if(me.playlist.playlist != null && me.playlist.playlist.name ==me.mainActivity.PlNameDefault() )
-				{
-					me.SavePlaylist(false);
-				}
-			}
-
 				int count = adapter.Count;
 			for (int i = 0; i < count; i++)
 			{
@@ -768,6 +756,17 @@ namespace GarneTia
 
 				}
 
+			}
+			if( me.playlists.Count == 0)
+			{
+				me.SavePlaylist(true);
+			}
+			else
+			{
+				if(me.playlist.playlist != null && me.playlist.playlist.name ==me.mainActivity.PlNameDefault() )
+				{
+					me.SavePlaylist(false);
+				}
 			}
 			me.activity.RunOnUiThread(() =>
 			{

@@ -68,7 +68,8 @@ namespace GarneTia.Tests
             using (Harness.Device())
             using (Harness.MediaServer())
             {
-                string[] trees = Harness.Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
+                string data = Harness.DataDir("upnp-play", Harness.StoredDevice());
+                string[] trees = Harness.Trees(Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
                     "item lvServer 1; until #linProgressSBP; click btnPlayView; until img=pause_normal; tree; click btnPlayView; click btnModeToogle; item lvServer 0; click btnModeToogle; " +
                     "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; until #lvList_play rows=5 ; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
                     "until #lvList_play rows=4 ; tree; item lvList_play 0; until #song \"Slow Rain\"; until #lbCurrentTimeSBP \"0:01\"; tree"));
@@ -77,6 +78,7 @@ namespace GarneTia.Tests
                 Assert.Contains("#imgPlay img=pause_normal", trees[1]);
                 // Job 8: one track in add mode, one by the dialog, then the folder's three.
                 Assert.Contains("#lvList_play rows=5 ", trees[2]);
+                Assert.Contains("<Name>Blue Hour</Name>", File.ReadAllText(Path.Combine(data, "files", "playlist.xml")));
                 Assert.Contains("#lvList_play rows=4 ", trees[3]);
                 // Job 9: the first row left, "Slow Rain", plays from the playlist.
                 Assert.Contains("#buPlay img=PlayIconSmall", trees[4]);
