@@ -240,11 +240,10 @@ namespace GarneTia
                 Random rnd = new Random ();
 
                 int min = 0;
-                // max is Items.Count - 1 because the start item was removed. Slot 0 holds
-                // startIndex, and the other slots draw distinct values from 0 to max-1. Example:
-                // with 5 items and startIndex 3, max is 4, and slots 1 to 3 take three different
-                // values out of 0 to 3.
-                int max = TempShuffleList.Count;
+                // One slot per item: slot 0 holds startIndex, and the other slots draw distinct
+                // values from 0 to max-1. Example: with 5 items and startIndex 3, max is 5, and
+                // slots 1 to 4 take 0, 1, 2 and 4 in some order.
+                int max = Items.Count;
                 for (int i = 0; i < max; i++) {
                     ShuffleIndexCount.Add (-1);
                 }
@@ -273,7 +272,7 @@ namespace GarneTia
             } 
             if (SendNextTrack == true) {
                 // The next shuffled track is sent to the server only when there is a slot 1, that
-                // is, when Items holds at least three tracks.
+                // is, when Items holds at least two tracks.
                 if ((Items [ShuffleIndexCount [1]]) != null) {
                     me.SendNextTrackToServer (Items [ShuffleIndexCount [1]], "UPNP");
                 }

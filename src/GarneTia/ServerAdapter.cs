@@ -413,8 +413,7 @@ namespace GarneTia
 
         /// <summary>
         /// Builds ShuffleIndexCount as a play order over PlayingList indexes, with startIndex
-        /// always in slot 0. The order has one slot fewer than PlayingList, because the list it is
-        /// sized from has the start item removed.
+        /// always in slot 0. The order has one slot per PlayingList entry.
         /// </summary>
         public void Shuffle(int startIndex, bool SendNextTrack)
         {
@@ -428,13 +427,13 @@ namespace GarneTia
                 ShuffleIndexCount.Clear();
                 TempShuffleList = new List<TELLAVEL.mediaItem>();
                 TempShuffleList.AddRange(PlayingList);
-                // Removes the first entry equal to the start item, so the order is sized to
-                // PlayingList.Count - 1. For example, 5 items give 4 slots: startIndex plus 3
-                // random picks from 0..3.
+                // Removes the first entry equal to the start item; the order is sized to
+                // PlayingList. For example, 5 items give 5 slots: startIndex plus the other 4
+                // indexes in random order.
                 TempShuffleList.Remove(PlayingList[startIndex]);
                 Random rnd1 = new Random();
                 int start = 0;
-                int end = TempShuffleList.Count;
+                int end = PlayingList.Count;
                 int count;
                 for (count = 0; count < end; count++)
                 {
@@ -456,10 +455,8 @@ namespace GarneTia
                     }
                     else
                     {
-                        // Draws from 0 to end-1 until it finds an index not yet used. If
-                        // startIndex is below end, it is already taken, so the random slots fill
-                        // the other end-1 values. If startIndex equals end, the random slots cover
-                        // 0..end-1 apart from one value.
+                        // Draws from 0 to end-1 until it finds an index not yet used. startIndex is
+                        // already taken, so the random slots fill the other end-1 values.
                         int temp = rnd1.Next(start, end);
                         while (ShuffleIndexCount.Contains(temp))
                         {

@@ -220,10 +220,13 @@ namespace GarneTia.Tests
             adapter.Shuffle(3, false);
             Assert.Equal(0, me.playlist.currentIndex);
             Assert.Equal(3, adapter.ShuffleIndexCount[0]);
-            Assert.Equal(new[] { 0, 1, 2, 3 }, adapter.ShuffleIndexCount.OrderBy(i => i));
-            Assert.Same(adapter.Items[adapter.ShuffleIndexCount[2]], me.playlist.GetNextSongs(2));
-            Assert.Null(me.playlist.GetNextSongs(4));
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, adapter.ShuffleIndexCount.OrderBy(i => i));
+            Assert.Same(adapter.Items[adapter.ShuffleIndexCount[4]], me.playlist.GetNextSongs(4));
+            Assert.Null(me.playlist.GetNextSongs(5));
             Assert.True(me.playlist.isLastTrack);
+            var server = new ServerAdapter(null, 0) { PlayingList = adapter.Items };
+            server.Shuffle(3, false);
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, server.ShuffleIndexCount.OrderBy(i => i));
             me.playlist.isShuffle = false;
         }
 
