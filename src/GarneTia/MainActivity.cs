@@ -1308,9 +1308,7 @@ namespace GarneTia
 				}
 			}
 
-			// When the default playlist is not found, the title still shows the name of the
-			// deleted playlist.
-			me.ucPlaylist.lbTitle.Text = me.mainActivity.PlName() + " / "+ mainPL.name;
+			me.ucPlaylist.lbTitle.Text = me.mainActivity.PlName() + " / "+ LastPlayList;
 
 			UpdatePlayListItems();
 		}
@@ -1548,8 +1546,9 @@ namespace GarneTia
 				xmlPlaylist newpl = new xmlPlaylist();
 				newpl.name = tbSave.Text;
 				// The media list is copied, so later edits to the queue do not change the saved
-				// playlist.
+				// playlist; the loaded list goes back to its saved state.
 				newpl.mediaList = new List<mediaItem>(me.playlist.playlist.mediaList);
+				me.LoadOldPlaylist();
 
 				me.playlists.Add(newpl);
 
@@ -1591,6 +1590,7 @@ namespace GarneTia
 					xmlPlaylist newpl = new xmlPlaylist();
 					newpl.name = tbSave.Text;
 					newpl.mediaList = new List<mediaItem>(me.playlist.playlist.mediaList);
+					me.LoadOldPlaylist();
 
 					me.playlists.Add(newpl);
 					me.SavePlaylist(false);

@@ -95,12 +95,17 @@ namespace GarneTia.Tests
                 string output = Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; click btnModeToogle; item lvServer 0; " +
                     "item lvServer 2; click btnModeToogle; click playlist_save; text plname Mix; click ibsave; click playlist_save; click button3; " +
                     "text plname Mix; click ibsave; click button1; click playlist_load; tree; click imgPlInfo 0; click relRemoveAllTracks; " +
-                    "click imgPlInfo 1; click relRemoveSelTrack; tree; click playlist_load; click imgPlInfo 1; click relRemoveAllTracks; click button1");
+                    "click imgPlInfo 1; click relRemoveSelTrack; tree; click playlist_edit; item lvList_play 0; click playlist_edit; click playlist_save; click button3; " +
+                    "text plname Other; click ibsave; click playlist_load; tree; click imgPlInfo 1; click relRemoveAllTracks; click button1; tree");
                 string[] trees = Harness.Trees(output);
                 Assert.Contains("dialog: \"A playlist with this name already exists. Overwrite it?\"", output);
                 Assert.Contains("#tvTitle \"Mix\"", trees[1]);
                 Assert.Contains("\"Title: 2\"", trees[1]);
                 Assert.Contains("#lvHeadline \"Playlist / Mix\"", trees[2]);
+                // The edited Mix saved as "Other" leaves Mix as saved; deleting Mix keeps "Other" in the header.
+                Assert.Contains("\"Title: 2\"", trees[3]);
+                Assert.Contains("\"Title: 1\"", trees[3]);
+                Assert.Contains("#lvHeadline \"Playlist / Other\"", trees[4]);
                 // Only the named list asks to be deleted; the default list stays.
                 Assert.Single(output.Split('\n'), l => l.StartsWith("dialog: \"Delete this playlist?\""));
                 string xml = File.ReadAllText(Path.Combine(data, "files", "playlist.xml"));
