@@ -257,7 +257,7 @@ namespace GarneTia
             {
                 TELLAVEL.mediaItem retUItem = PlayingList[position];
                 setDeselectedItem();
-                setSelectedItem(position);
+                setSelectedItem(Items.FindIndex(i => i.Name == retUItem.Name));
                 return retUItem;
             }
             else
@@ -273,13 +273,11 @@ namespace GarneTia
             {
                 if (position < ShuffleIndexCount.Count)
                 {
-                    // Maps a shuffle slot to a PlayingList item, then marks a row by the item's
-                    // position in PlayingList. The highlight therefore lines up only while Items
-                    // and PlayingList share the same order.
+                    // Maps a shuffle slot to a PlayingList item, then marks the row of that name.
                     TELLAVEL.mediaItem retUItem = PlayingList[ShuffleIndexCount[position]];
-                    // IndexOf returns the first equal item, so if the list holds duplicates the
-                    // highlight goes to the earliest copy.
-                    int posPlayingItem = this.PlayingList.IndexOf(retUItem);
+                    // FindIndex returns the first row of that name, so if the folder holds
+                    // duplicates the highlight goes to the earliest copy.
+                    int posPlayingItem = Items.FindIndex(i => i.Name == retUItem.Name);
                     setDeselectedItem();
                     setSelectedItem(posPlayingItem);
                     return PlayingList[ShuffleIndexCount[position]];
@@ -378,7 +376,7 @@ namespace GarneTia
                 MainEngine mE = MainEngine.Instance;
                 // Entries are appended without clearing first, so ClearPlayingItems must run
                 // before this to avoid a doubled queue. PlayingList and PlayingURLList are kept
-                // index-aligned.
+                // index-aligned. Folder rows are left out, so a queue index is not a row index.
                 if (Items.Count != 0)
                 {
                     for (int i = 0; i < Items.Count; i++)
@@ -398,6 +396,7 @@ namespace GarneTia
                         {
                             WriteInLogFile("PLA : \t\t\t", "InPlItEx : " + e.ToString());
                         }
+                        if (tempItem.folder) continue;
                         PlayingList.Add(tempItem);
                         PlayingURLList.Add(tempItem.ContentURI);
                     }

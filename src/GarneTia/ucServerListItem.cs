@@ -208,7 +208,6 @@ namespace GarneTia {
 									// full list; IndexOf gives -1 if the item is not there.
 									int _derPosition = MainEngine.ucServerList.adapter.Items.IndexOf(mainDBItem);
 									MainEngine.ucServerList.adapter.setSelectedItem (_derPosition);
-									MainEngine.playlist.currentIndex = _derPosition;
 	
 									// Sending the track talks to the network, so it runs off the
 									// UI thread; the play flags below are set at once and do not
@@ -234,11 +233,14 @@ namespace GarneTia {
 										MainEngine.ucServerList.adapter.ClearPlayingItems ();
 										MainEngine.ucServerList.adapter.InitPlayingItems ();
 									}
+									// The play index is the track's place in the queue, which
+									// holds no folders.
+									MainEngine.playlist.currentIndex = MainEngine.ucServerList.adapter.PlayingURLList.IndexOf (mainMediaItem.ContentURI);
 								System.Threading.ThreadPool.QueueUserWorkItem(o =>{
 									if (MainEngine.playlist.isShuffle) {
-										MainEngine.ucServerList.adapter.Shuffle(position, true);
+										MainEngine.ucServerList.adapter.Shuffle(MainEngine.playlist.currentIndex, true);
 									} else {
-										MainEngine.ucServerList.adapter.Shuffle(position, false);
+										MainEngine.ucServerList.adapter.Shuffle(MainEngine.playlist.currentIndex, false);
 									}
 								});
 
@@ -250,9 +252,6 @@ namespace GarneTia {
 										MainEngine.SendTrackToServer (mainMediaItem, "UPNP");
 									});
 
-									// Outside search the play index is the item's own stored
-									// position rather than the row index.
-									MainEngine.playlist.currentIndex = mainDBItem.positionItem;
 								System.Threading.ThreadPool.QueueUserWorkItem(o =>{
 									MainEngine.ucServerList.adapter.setDeselectedItem();
 									MainEngine.ucServerList.adapter.setSelectedItem(position);
@@ -271,10 +270,11 @@ namespace GarneTia {
 										MainEngine.ucServerList.adapter.ClearPlayingItems ();
 										MainEngine.ucServerList.adapter.InitPlayingItems ();
 									}
+									MainEngine.playlist.currentIndex = MainEngine.ucServerList.adapter.PlayingURLList.IndexOf (mainMediaItem.ContentURI);
 							if (MainEngine.playlist.isShuffle) {
-								MainEngine.ucServerList.adapter.Shuffle(position, true);
+								MainEngine.ucServerList.adapter.Shuffle(MainEngine.playlist.currentIndex, true);
 							} else {
-								MainEngine.ucServerList.adapter.Shuffle(position, false);
+								MainEngine.ucServerList.adapter.Shuffle(MainEngine.playlist.currentIndex, false);
 							}
 							// The adapter refresh is posted to the UI thread because this handler
 							// may share state changed by the pool thread started above.

@@ -167,7 +167,7 @@ namespace GarneTia
             if (me.isDirectPlay == true) {
                 // The index can rise to Count, one past the last item. Only when it already equals
                 // Count does repeat wrap it to 0; without repeat it stays there.
-                if (currentIndex < me.ucServerList.adapter.Items.Count) {
+                if (currentIndex < me.ucServerList.adapter.PlayingList.Count) {
                     currentIndex++;
                 } else {
                     if (isRepeat == true) {
@@ -196,7 +196,7 @@ namespace GarneTia
                 } else {
                     if (isRepeat == true) {
                         if (me.isDirectPlay) {
-                            currentIndex = me.ucServerList.adapter.Items.Count;
+                            currentIndex = me.ucServerList.adapter.PlayingList.Count;
                         } else {
                             currentIndex = me.ucPlaylist.adapter.Items.Count;
                         }

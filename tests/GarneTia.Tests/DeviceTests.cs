@@ -58,14 +58,16 @@ namespace GarneTia.Tests
         public void ServerTrackPlaysPausesAndStopsOnThePlayScreen()
         {
             var t = Trees(Settled + "until Media Server; key BACK; click button2; tree; item lvServer 0; until \"Hello\"; item lvServer 3; until #song \"Hello\"; click btnPlayView; until pause_normal; tree; "
-                + "click btn_play; until play_normal; tree; click btn_stop; until #layout_PB; tree", true);
+                + "click btn_play; until play_normal; tree; click btn_skip_to_fb; until pause_normal; until #Label_PlayScreen_Time \"0:; tree; click btn_stop; until #layout_PB; tree", true);
             // BACK at the top of the server list asks to exit and leaves the list as it was.
             Assert.Contains("\"Media Server (sample)\"", t[1]);
             Assert.DoesNotContain("#pbServer", t[1]);
             Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[2]);
             Assert.Contains("#imgPlay img=pause_normal", t[2]);
             Assert.Contains("#imgPlay img=play_normal", t[3]);
-            Assert.DoesNotContain("#imgPlay", t[4]);
+            // Skip back from the folder's only track, listed after three sub-folders, plays that track again.
+            Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[4]);
+            Assert.DoesNotContain("#imgPlay", t[5]);
         }
 
         [Fact]
