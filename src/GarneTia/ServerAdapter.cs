@@ -257,7 +257,7 @@ namespace GarneTia
             {
                 TELLAVEL.mediaItem retUItem = PlayingList[position];
                 setDeselectedItem();
-                setSelectedItem(position);
+                setSelectedItem(Items.FindIndex(i => i.Name == retUItem.Name));
                 return retUItem;
             }
             else
@@ -273,13 +273,11 @@ namespace GarneTia
             {
                 if (position < ShuffleIndexCount.Count)
                 {
-                    // Maps a shuffle slot to a PlayingList item, then marks a row by the item's
-                    // position in PlayingList. The highlight therefore lines up only while Items
-                    // and PlayingList share the same order.
+                    // Maps a shuffle slot to a PlayingList item, then marks the row of that name.
                     TELLAVEL.mediaItem retUItem = PlayingList[ShuffleIndexCount[position]];
-                    // IndexOf returns the first equal item, so if the list holds duplicates the
-                    // highlight goes to the earliest copy.
-                    int posPlayingItem = this.PlayingList.IndexOf(retUItem);
+                    // FindIndex returns the first row of that name, so if the folder holds
+                    // duplicates the highlight goes to the earliest copy.
+                    int posPlayingItem = Items.FindIndex(i => i.Name == retUItem.Name);
                     setDeselectedItem();
                     setSelectedItem(posPlayingItem);
                     return PlayingList[ShuffleIndexCount[position]];
@@ -378,7 +376,7 @@ namespace GarneTia
                 MainEngine mE = MainEngine.Instance;
                 // Entries are appended without clearing first, so ClearPlayingItems must run
                 // before this to avoid a doubled queue. PlayingList and PlayingURLList are kept
-                // index-aligned.
+                // index-aligned. Folder rows are left out, so a queue index is not a row index.
                 if (Items.Count != 0)
                 {
                     for (int i = 0; i < Items.Count; i++)
@@ -398,6 +396,7 @@ namespace GarneTia
                         {
                             WriteInLogFile("PLA : \t\t\t", "InPlItEx : " + e.ToString());
                         }
+                        if (tempItem.folder) continue;
                         PlayingList.Add(tempItem);
                         PlayingURLList.Add(tempItem.ContentURI);
                     }
@@ -413,8 +412,7 @@ namespace GarneTia
 
         /// <summary>
         /// Builds ShuffleIndexCount as a play order over PlayingList indexes, with startIndex
-        /// always in slot 0. The order has one slot fewer than PlayingList, because the list it is
-        /// sized from has the start item removed.
+        /// always in slot 0. The order has one slot per PlayingList entry.
         /// </summary>
         public void Shuffle(int startIndex, bool SendNextTrack)
         {
@@ -428,13 +426,13 @@ namespace GarneTia
                 ShuffleIndexCount.Clear();
                 TempShuffleList = new List<TELLAVEL.mediaItem>();
                 TempShuffleList.AddRange(PlayingList);
-                // Removes the first entry equal to the start item, so the order is sized to
-                // PlayingList.Count - 1. For example, 5 items give 4 slots: startIndex plus 3
-                // random picks from 0..3.
+                // Removes the first entry equal to the start item; the order is sized to
+                // PlayingList. For example, 5 items give 5 slots: startIndex plus the other 4
+                // indexes in random order.
                 TempShuffleList.Remove(PlayingList[startIndex]);
                 Random rnd1 = new Random();
                 int start = 0;
-                int end = TempShuffleList.Count;
+                int end = PlayingList.Count;
                 int count;
                 for (count = 0; count < end; count++)
                 {
@@ -456,10 +454,8 @@ namespace GarneTia
                     }
                     else
                     {
-                        // Draws from 0 to end-1 until it finds an index not yet used. If
-                        // startIndex is below end, it is already taken, so the random slots fill
-                        // the other end-1 values. If startIndex equals end, the random slots cover
-                        // 0..end-1 apart from one value.
+                        // Draws from 0 to end-1 until it finds an index not yet used. startIndex is
+                        // already taken, so the random slots fill the other end-1 values.
                         int temp = rnd1.Next(start, end);
                         while (ShuffleIndexCount.Contains(temp))
                         {

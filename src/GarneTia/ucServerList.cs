@@ -498,9 +498,6 @@ namespace GarneTia
 			WriteInLogFile("ucServerList : \t\tBrowseBack");
 			DisableSearch();
 			var me = MainEngine.Instance;
-			adapter.Clear();
-			me.ServerBrowseBack = true;
-			pbMain.Visibility = ViewStates.Visible;
 			bool b = false;
 			if (me.mainActivity.ShowModeRenderer)
 			{
@@ -511,6 +508,9 @@ namespace GarneTia
 			{
 				if (!me.upnpBrowser.BrowseRoot)
 				{
+					adapter.Clear();
+					me.ServerBrowseBack = true;
+					pbMain.Visibility = ViewStates.Visible;
 					if (thread != null)
 					{
 						ClearList();
@@ -734,26 +734,14 @@ namespace GarneTia
 			}
 		}
 		/// <summary>
-		/// Ensures a playlist exists: it creates one when none exist, and saves when the current
-		/// one has the default name. Then it appends every non-folder music item in the adapter to
-		/// that playlist and to the playlist screen.
+		/// Appends every non-folder music item in the adapter to the playlist and to the playlist
+		/// screen. Then it ensures a playlist exists: it creates one when none exist, and saves
+		/// when the current one has the default name.
 		/// </summary>
 		public void AddFolder()
 		{
 			WriteInLogFile("ucServerList : \t\tAddFolder");
 			var me = MainEngine.Instance;
-			if( me.playlists.Count == 0)
-			{
-				me.SavePlaylist(true);
-			}
-			else
-			{
-				if(me.playlist.playlist != null && me.playlist.playlist.name ==me.mainActivity.PlNameDefault() )
-				{
-					me.SavePlaylist(false);
-				}
-			}
-
 				int count = adapter.Count;
 			for (int i = 0; i < count; i++)
 			{
@@ -767,6 +755,17 @@ namespace GarneTia
 
 				}
 
+			}
+			if( me.playlists.Count == 0)
+			{
+				me.SavePlaylist(true);
+			}
+			else
+			{
+				if(me.playlist.playlist != null && me.playlist.playlist.name ==me.mainActivity.PlNameDefault() )
+				{
+					me.SavePlaylist(false);
+				}
 			}
 			me.activity.RunOnUiThread(() =>
 			{

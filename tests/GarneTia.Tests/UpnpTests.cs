@@ -68,12 +68,14 @@ namespace GarneTia.Tests
             using (Harness.Device())
             using (Harness.MediaServer())
             {
-                string[] trees = Harness.Trees(Harness.RunApp(Harness.DataDir("upnp-play", Harness.StoredDevice()), Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
+                string data = Harness.DataDir("upnp-play", Harness.StoredDevice());
+                string[] trees = Harness.Trees(Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; until #btnRendererText \"Device; " +
                     "click btnModeToogle; item lvServer 0; click btnModeToogle; " +
                     "click imgInfo 2; click add_rel; click imgInfo 0; click add_all_rel; until #lvList_play rows=5 ; tree; click playlist_edit; item lvList_play 0; click playlist_edit; " +
                     "until #lvList_play rows=4 ; tree; item lvList_play 0; until #song \"Slow Rain\"; until #lbCurrentTimeSBP \"0:01\"; tree"));
                 // Job 8: one track in add mode, one by the dialog, then the folder's three.
                 Assert.Contains("#lvList_play rows=5 ", trees[1]);
+                Assert.Contains("<Name>Blue Hour</Name>", File.ReadAllText(Path.Combine(data, "files", "playlist.xml")));
                 Assert.Contains("#lvList_play rows=4 ", trees[2]);
                 // Job 9: the first row left, "Slow Rain", plays from the playlist.
                 Assert.Contains("#buPlay img=PlayIconSmall", trees[3]);
@@ -90,12 +92,17 @@ namespace GarneTia.Tests
                 string output = Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; click btnModeToogle; item lvServer 0; " +
                     "item lvServer 2; click btnModeToogle; click playlist_save; text plname Mix; click ibsave; click playlist_save; click button3; " +
                     "text plname Mix; click ibsave; click button1; click playlist_load; tree; click imgPlInfo 0; click relRemoveAllTracks; " +
-                    "click imgPlInfo 1; click relRemoveSelTrack; tree; click playlist_load; click imgPlInfo 1; click relRemoveAllTracks; click button1");
+                    "click imgPlInfo 1; click relRemoveSelTrack; tree; click playlist_edit; item lvList_play 0; click playlist_edit; click playlist_save; click button3; " +
+                    "text plname Other; click ibsave; click playlist_load; tree; click imgPlInfo 1; click relRemoveAllTracks; click button1; tree");
                 string[] trees = Harness.Trees(output);
                 Assert.Contains("dialog: \"A playlist with this name already exists. Overwrite it?\"", output);
                 Assert.Contains("#tvTitle \"Mix\"", trees[1]);
                 Assert.Contains("\"Title: 2\"", trees[1]);
                 Assert.Contains("#lvHeadline \"Playlist / Mix\"", trees[2]);
+                // The edited Mix saved as "Other" leaves Mix as saved; deleting Mix keeps "Other" in the header.
+                Assert.Contains("\"Title: 2\"", trees[3]);
+                Assert.Contains("\"Title: 1\"", trees[3]);
+                Assert.Contains("#lvHeadline \"Playlist / Other\"", trees[4]);
                 // Only the named list asks to be deleted; the default list stays.
                 Assert.Single(output.Split('\n'), l => l.StartsWith("dialog: \"Delete this playlist?\""));
                 string xml = File.ReadAllText(Path.Combine(data, "files", "playlist.xml"));
@@ -210,10 +217,13 @@ namespace GarneTia.Tests
             adapter.Shuffle(3, false);
             Assert.Equal(0, me.playlist.currentIndex);
             Assert.Equal(3, adapter.ShuffleIndexCount[0]);
-            Assert.Equal(new[] { 0, 1, 2, 3 }, adapter.ShuffleIndexCount.OrderBy(i => i));
-            Assert.Same(adapter.Items[adapter.ShuffleIndexCount[2]], me.playlist.GetNextSongs(2));
-            Assert.Null(me.playlist.GetNextSongs(4));
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, adapter.ShuffleIndexCount.OrderBy(i => i));
+            Assert.Same(adapter.Items[adapter.ShuffleIndexCount[4]], me.playlist.GetNextSongs(4));
+            Assert.Null(me.playlist.GetNextSongs(5));
             Assert.True(me.playlist.isLastTrack);
+            var server = new ServerAdapter(null, 0) { PlayingList = adapter.Items };
+            server.Shuffle(3, false);
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, server.ShuffleIndexCount.OrderBy(i => i));
             me.playlist.isShuffle = false;
         }
 
