@@ -212,9 +212,11 @@ static class Program
 				foreach (var x in Shown(c)) yield return x;
 	}
 
+	/// <summary>As Android before a frame: lists lay out their rows, then the shown views draw.</summary>
 	static void LayoutPass(Activity activity)
 	{
 		foreach (var v in Roots(activity).SelectMany(Shown).OfType<AbsListView>().ToList()) v.Layout();
+		foreach (var v in Roots(activity).SelectMany(Shown).ToList()) v.Draw();
 	}
 
 	static string IdName(int id)

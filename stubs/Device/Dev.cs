@@ -2,6 +2,7 @@
 // lines, menu, playback) and how each request of the control port changes it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using TELLAVEL;
@@ -57,6 +58,9 @@ namespace Device
         static int freq = 10170;
         static readonly int[] presetFreq = { 8790, 9420, 10170, 10480 };
         static readonly string[] presetName = { "Classic", "News 94", "Rock FM", "Jazz" };
+        static int dabService;
+        static readonly string[] dabName = { "Classic DAB", "News DAB", "Jazz DAB" };
+        static readonly string[] dabBlock = { "11D 222.064 MHz", "12B 225.648 MHz", "12D 229.072 MHz" };
 
         static bool menuOpen, sourcePopup, editing;
         static int menuCursor, inputItem = -1;
@@ -77,6 +81,7 @@ namespace Device
             }
             sources.Add(new Source(0x10, "Disc", false, "123", "Track list", "Program", "Info"));
             sources.Add(new Source(0x20, "Tuner", false, "123"));
+            sources.Add(new Source(0x21, "DAB Radio", false, "123"));
             sources.Add(new Source(MASTER, "Line In", false, "", "Volume", "Zone", "Loudness"));
             active = sources[0];
             new Thread(Tick) { IsBackground = true }.Start();
@@ -375,6 +380,8 @@ namespace Device
                 DiscKey(code);
             else if (src.Name == "Tuner")
                 TunerKey(code);
+            else if (src.Name == "DAB Radio")
+                DabKey(code);
             else
                 Program.Log("control: no function for this key on " + src.Name);
         }
@@ -481,9 +488,27 @@ namespace Device
             SendTuner();
         }
 
+        /// <summary>The tuner on DAB: a digit picks a service of the ensemble, next and previous step through them.</summary>
+        static void DabKey(int code)
+        {
+            int digit = Digit(code);
+            if (digit >= 1 && digit <= dabName.Length)
+                dabService = digit - 1;
+            else if (code == (int)TA_CMD.CMD_NEXT)
+                dabService = (dabService + 1) % dabName.Length;
+            else if (code == (int)TA_CMD.CMD_PREV)
+                dabService = (dabService + dabName.Length - 1) % dabName.Length;
+            else
+            {
+                Program.Log("control: no function for this key on DAB Radio");
+                return;
+            }
+            SendTuner();
+        }
+
         static void MenuKey(int code)
         {
-            int count = sourcePopup ? sources.Count : menuItems.Length;
+            int count = sourcePopup ? sources.Count : menuItems.Length + Services().Length;
             switch (code)
             {
                 case (int)TA_CMD.CMD_UP_NEXT:
@@ -528,6 +553,14 @@ namespace Device
         static void MenuOk()
         {
             editing = false;
+            if (menuCursor >= menuItems.Length)
+            {
+                string service = Services()[menuCursor - menuItems.Length];
+                TextChannel.LogOut(service);
+                menuCursor = Math.Min(menuCursor, menuItems.Length + Services().Length - 1);
+                Popup(service + " logged out");
+                return;
+            }
             string item = menuItems[menuCursor];
             if (menuCursor < menuChoices.Length)
             {
@@ -581,6 +614,13 @@ namespace Device
             return sleepTimer + " min";
         }
 
+        /// <summary>The services the app logged in to: the setup menu offers to log each out, a row each after its items.</summary>
+        static string[] Services()
+        {
+            lock (TextChannel.LoggedIn)
+                return TextChannel.LoggedIn.ToArray();
+        }
+
         static void SendMenu()
         {
             List<object> data = new List<object>();
@@ -595,11 +635,18 @@ namespace Device
             }
             else if (menuOpen)
             {
-                data.AddRange(new object[] { 1 | 4 | (editing ? 8 : 0), menuItems.Length, menuCursor, menuCursor, menuItems.Length, "Setup" });
+                string[] services = Services();
+                int count = menuItems.Length + services.Length;
+                data.AddRange(new object[] { 1 | 4 | (editing ? 8 : 0), count, menuCursor, menuCursor, count, "Setup" });
                 for (int i = 0; i < menuItems.Length; i++)
                 {
                     data.Add(menuItems[i]);
                     data.Add(MenuValue(i));
+                }
+                foreach (string service in services)
+                {
+                    data.Add("Log out");
+                    data.Add(service);
                 }
             }
             else
@@ -856,6 +903,7 @@ namespace Device
             int preset = Array.IndexOf(presetFreq, freq);
             string ps = preset >= 0 ? presetName[preset] : "";
             Send(0x20, 0xBF05, preset >= 0 ? 1 : 0, preset >= 0 ? 60 : 20, (freq / 100) + "." + (freq % 100).ToString("00") + " MHz", ps, ps != "" ? ps + " - on air" : "");
+            Send(0x21, 0xBF05, 1, 60, dabBlock[dabService], dabName[dabService], dabName[dabService] + " - on air");
         }
     }
 }

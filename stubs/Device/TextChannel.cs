@@ -1,5 +1,6 @@
 // The device stand-in's text channel (DEVICE_TEXT_PORT, lines ending in "\n"): hands out the streaming directory's
-// root and auth URLs, signs directory tokens, gives the service credentials it holds and takes the app's login notices.
+// root and auth URLs, signs directory tokens, gives the service credentials it holds and takes the app's login notices;
+// a service logged out in the device's menu is told to every connected app.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,9 @@ namespace Device
         static string directory;
         // service -> user name and password, from DEVICE_CREDENTIALS ("tidal user pass", more triples may follow)
         static readonly Dictionary<string, string[]> credentials = new Dictionary<string, string[]>();
+        // services the app logged in to (SERVICE_LOGGED_IN) and not out again
+        public static readonly SortedSet<string> LoggedIn = new SortedSet<string>();
+        static readonly List<Stream> clients = new List<Stream>();
 
         public static void Start()
         {
@@ -33,28 +37,53 @@ namespace Device
         static void Serve(TcpClient client)
         {
             Program.Log("text channel: app connected");
+            NetworkStream stream = client.GetStream();
+            lock (clients)
+                clients.Add(stream);
             try
             {
-                using (client)
+                StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+                string line;
+                while ((line = reader.ReadLine()) != null)
                 {
-                    NetworkStream stream = client.GetStream();
-                    StreamReader reader = new StreamReader(stream, Encoding.UTF8);
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        string answer = Answer(line.Trim());
-                        if (answer != null)
-                        {
-                            byte[] bytes = Encoding.UTF8.GetBytes(answer + "\n");
-                            stream.Write(bytes, 0, bytes.Length);
-                        }
-                    }
+                    string answer = Answer(line.Trim());
+                    if (answer != null)
+                        Write(stream, answer);
                 }
             }
             catch (IOException)
             {
             }
+            lock (clients)
+                clients.Remove(stream);
+            client.Close();
             Program.Log("text channel: app disconnected");
+        }
+
+        static void Write(Stream stream, string line)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
+            lock (stream)
+                stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>Logs the service out, as the device's menu does, and tells every connected app.</summary>
+        public static void LogOut(string service)
+        {
+            lock (LoggedIn)
+                LoggedIn.Remove(service);
+            Program.Log("text channel: " + service + " logged out on the device");
+            lock (clients)
+                foreach (Stream stream in clients)
+                {
+                    try
+                    {
+                        Write(stream, "SERVICE_LOGGED_OUT: " + service);
+                    }
+                    catch (IOException)
+                    {
+                    }
+                }
         }
 
         static string Answer(string line)
@@ -85,6 +114,11 @@ namespace Device
             if ((p[0] == "SERVICE_LOGGED_IN:" || p[0] == "SERVICE_LOGGED_OUT:") && p.Length > 1)
             {
                 Program.Log("text channel: " + p[1] + (p[0] == "SERVICE_LOGGED_IN:" ? " logged in as " + p.ElementAtOrDefault(2) : " logged out"));
+                lock (LoggedIn)
+                    if (p[0] == "SERVICE_LOGGED_IN:")
+                        LoggedIn.Add(p[1]);
+                    else
+                        LoggedIn.Remove(p[1]);
                 return null;
             }
             Program.Log("text channel: unknown line " + line);

@@ -271,7 +271,8 @@ namespace Android.App
 		public void PerformStart() => OnStart();
 		public void PerformResume() => OnResume();
 
-		public void RunOnUiThread(Action action) => HostState.Post(action);
+		/// <summary>As Android's: at once on the UI thread, else posted to it.</summary>
+		public void RunOnUiThread(Action action) { if (HostState.OnUiThread) action(); else HostState.Post(action); }
 		public void SetContentView(int layoutResID) => content = new LayoutInflater(this).Inflate(layoutResID, null);
 		public T FindViewById<T>(int id) where T : View => (T)content?.FindViewById(id);
 		public void RequestPermissions(string[] permissions, int requestCode) { }

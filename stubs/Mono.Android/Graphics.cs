@@ -94,7 +94,8 @@ namespace Android.Graphics
 
 	public class Canvas : Java.Lang.Object
 	{
-		public Rect ClipBounds { get; } = new Rect(0, 0, 480, 480);
+		internal Canvas(int width, int height) { ClipBounds = new Rect(0, 0, width, height); }
+		public Rect ClipBounds { get; }
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
 		public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint) { }
 		public void Rotate(float degrees, float px, float py) { }

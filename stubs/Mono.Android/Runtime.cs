@@ -43,7 +43,10 @@ namespace Android.Runtime
 		class Item { public long Due; public long Seq; public bool Idle; public Action Run; }
 		static readonly List<Item> queue = new List<Item>();
 		static long seq;
+		static Thread ui;
 		public static bool Ended;
+		/// <summary>True on the UI thread, the one that runs the queue.</summary>
+		public static bool OnUiThread => Thread.CurrentThread == ui;
 
 		/// <summary>Queues an action for the UI thread; an idle one (the host's input) runs only when nothing else is due.</summary>
 		public static void Post(Action action, long delayMs = 0, bool idle = false)
@@ -59,6 +62,7 @@ namespace Android.Runtime
 		public static void RunQueue(int waitMs)
 		{
 			long end = Environment.TickCount + waitMs;
+			ui = Thread.CurrentThread;
 			while (!Ended)
 			{
 				Item next = null;

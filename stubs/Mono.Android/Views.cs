@@ -147,7 +147,9 @@ namespace Android.Views
 		public virtual View FindViewById(int id) => Id == id ? this : null;
 		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
-		public void Invalidate() { }
+		public void Invalidate() => HostState.Post(Draw);
+		/// <summary>The host's way in: a shown view draws (after layout, on Invalidate) on a canvas of its size; nothing is drawn.</summary>
+		public void Draw() { if (IsShown) OnDraw(new Canvas(Width, Height)); }
 		public void RequestLayout() { }
 		public bool RequestFocus() { Focused = this; return true; }
 		public bool RequestFocusFromTouch() => RequestFocus();

@@ -88,6 +88,10 @@ namespace GarneTia.Tests
             }
         }
 
+        // Job 14: TIDAL logged out in the device's setup menu (its last row, through the RC keys), then visited again.
+        static readonly string DeviceLogout = "; click btnRadio; until MHz; click btnShuffleTrack; " + string.Concat(Enumerable.Repeat("click ImageButtonDn; ", 7))
+            + "click ImageButtonOk; until Tidal logged out; click btnShuffleTrack; click btnInternetRadio; until \"Qobuz\"; item lvTunList 2; until Login user";
+
         [Fact]
         public void ServicesLogInShowArtistsAlbumsPlayTracksAndKeepPlaylists() => Retried(ServicesFlow);
 
@@ -101,7 +105,7 @@ namespace GarneTia.Tests
                     + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linAddPl; wait 2500; click ButOk; wait 2500; "
                     + "click imgLook_sml 1; wait 1000; click linAddPl; wait 2500; item spinner1 1; click ButOk; wait 2500; text new_playlist_name Morning; click ButOk; wait 2500; "
                     + "item lvTunList 2; wait 3000; longclick btnBack; wait 2500; item lvTunList 2; wait 3000; item lvTunList 1; wait 2500; tree; "
-                    + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linDelPl; wait 2500; tree");
+                    + "item lvTunList 0; wait 2500; tree; click imgLook_sml 0; wait 1000; click linDelPl; wait 2500; tree" + DeviceLogout);
                 string journal = Journal();
                 Assert.Contains("toast: No quboz login data", o[1]);
                 Assert.Contains("toast: Login user", o[1]);
@@ -115,6 +119,9 @@ namespace GarneTia.Tests
                 Assert.Contains("\"Low Tide  /  The Harbour Lights  /  Low Tide\"", o[5]);
                 Assert.Contains("\"Lighthouse  /", o[5]);
                 Assert.DoesNotContain("\"Lighthouse  /", o[6]);
+                int loggedOut = journal.IndexOf("tidal logged out on the device");
+                Assert.Contains("toast: Tidal logged out", string.Concat(o)); // the app drops the credentials and asks for them again
+                Assert.True(loggedOut > 0 && journal.LastIndexOf("credentials for tidal given") > loggedOut);
             }
         }
 

@@ -25,25 +25,31 @@ namespace GarneTia.Tests
         [Fact]
         public void ConnectSourceTabKeypadCursorMenuAndTextInput()
         {
-            var t = Trees(Settled + "tree; click btnRadio; until 101.70 MHz; tree; click btnBtnPhone; until \" 94.20 MHz\"; tree; click ImageButtonRight; until \"94.25 MHz\"; tree; "
+            var t = Trees(Settled + "click btnUPnP; tree; click btnRadio; until 101.70 MHz; tree; click btnBtnPhone; until \" 94.20 MHz\"; tree; click ImageButtonRight; until \"94.25 MHz\"; tree; "
+                + "click btndab; until img=dabblue; until Classic DAB; tree; click btnfm; until img=fmblue; until \"94.25 MHz\"; tree; "
                 + "click btnShuffleTrack; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonDn; click ImageButtonOk; until #tvInputTextDescription; tree; "
                 + "text etInputText Kitchen; click btnOKTextInput; until \"Kitchen \"; tree; click ImageButtonOk; until #linTextInput; click btnCancelTextInput; wait 300; tree");
             Assert.Contains("toast: Connected to Device", string.Concat(t)); // connect: toast and a tab per reported source
             Assert.All(new[] { "#btnSCL", "#btnCD", "#btnRadio", "#btnSources" }, tab => Assert.Contains(tab, t[1]));
+            Assert.Contains("#btnUPnP img=white_stream", t[1]); // the selected tab tapped again keeps its highlight
             Assert.Contains("#btnRadio img=white_radio", t[2]); // tab switch: tuner header
             Assert.Contains("101.70 MHz", t[2]);
             Assert.Contains("\" 94.20 MHz\"", t[3]); // keypad digit 2: preset 2
             Assert.Contains("\"94.25 MHz\"", t[4]); // cursor right: tuned up
-            Assert.Contains("#textView1 \" Setup\"", t[5]); // setup menu, then its text-input request
-            Assert.Contains("#tvInputTextDescription \"Device name\"", t[5]);
-            Assert.Contains("#HLine2ItemName \"Kitchen \"", t[6]); // OK sent the text; Cancel closes the frame
-            Assert.DoesNotContain("#linTextInput", t[6] + t[7]);
+            Assert.Contains("#btnfm img=fmblue", t[4]); // a DAB source: the band buttons show, FM lit
+            Assert.Contains("#btndab img=dabblue", t[5]); // DAB: the tuner's DAB service
+            Assert.Contains("\"Classic DAB\"", t[5]);
+            Assert.Contains("\"94.25 MHz\"", t[6]); // FM again
+            Assert.Contains("#textView1 \" Setup\"", t[7]); // setup menu, then its text-input request
+            Assert.Contains("#tvInputTextDescription \"Device name\"", t[7]);
+            Assert.Contains("#HLine2ItemName \"Kitchen \"", t[8]); // OK sent the text; Cancel closes the frame
+            Assert.DoesNotContain("#linTextInput", t[8] + t[9]);
         }
 
         [Fact]
         public void VolumeWheelZoneSpeakerMuteTonePopupAndPower()
         {
-            var t = Trees(Settled + "drag linVolume 480 0 0 480; until Volume : 25; tree; click btnZoneControl; until function_select; tree; click btnSpeaker; until volume_onsr; tree; "
+            var t = Trees(Settled + "drag linVolume 0 0 480 0; until Volume : 26; tree; click btnZoneControl; until function_select; tree; click btnSpeaker; until volume_onsr; tree; "
                 + "longclick btnSpeaker; until volume_off; tree; click btnUpperToneControl; until Loudness on; tree; longclick btnPowerButton; until power_on; tree; longclick btnPowerButton; until #StartUpFrame; tree");
             Assert.True(int.Parse(Regex.Match(t[1], "Volume : (\\d+)").Groups[1].Value) > 20);
             Assert.Contains("#btnZoneControl img=function_select", t[2]); // A/B mode: zone button is speaker A
