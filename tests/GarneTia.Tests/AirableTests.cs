@@ -83,6 +83,10 @@ namespace GarneTia.Tests
             }
         }
 
+        // Job 14: TIDAL logged out in the device's setup menu (its last row, through the RC keys), then visited again.
+        static readonly string DeviceLogout = "; click btnRadio; until MHz; click btnShuffleTrack; " + string.Concat(Enumerable.Repeat("click ImageButtonDn; ", 7))
+            + "click ImageButtonOk; until Tidal logged out; click btnShuffleTrack; click btnInternetRadio; until \"Qobuz\"; item lvTunList 2; until Login user";
+
         [Fact]
         public void ServicesLogInShowArtistsAlbumsPlayTracksAndKeepPlaylists()
         {
@@ -95,7 +99,7 @@ namespace GarneTia.Tests
                     + "click ButOk; until toast: Added Low Tide; click imgLook_sml 1; click linAddPl; until Select a playlist; item spinner1 1; click ButOk; "
                     + "until Enter a name; text new_playlist_name Morning; click ButOk; until toast: Added Lighthouse; item lvTunList 2; until #song \"Salt Air\"; "
                     + "longclick btnBack; until \"Podcasts\"; item lvTunList 2; until \"Artists\"; item lvTunList 1; until \"Morning\"; tree; "
-                    + "item lvTunList 0; until \"Slow River  /; tree; click imgLook_sml 0; click linDelPl; until #lvTunList rows=2 ; tree");
+                    + "item lvTunList 0; until \"Slow River  /; tree; click imgLook_sml 0; click linDelPl; until #lvTunList rows=2 ; tree" + DeviceLogout);
                 string journal = Journal();
                 Assert.Contains("toast: No quboz login data", o[1]);
                 Assert.Contains("toast: Login user", o[1]);
@@ -109,6 +113,9 @@ namespace GarneTia.Tests
                 Assert.Contains("\"Low Tide  /  The Harbour Lights  /  Low Tide\"", o[5]);
                 Assert.Contains("\"Lighthouse  /", o[5]);
                 Assert.DoesNotContain("\"Lighthouse  /", o[6]);
+                int loggedOut = journal.IndexOf("tidal logged out on the device");
+                Assert.Contains("toast: Tidal logged out", string.Concat(o)); // the app drops the credentials and asks for them again
+                Assert.True(loggedOut > 0 && journal.LastIndexOf("credentials for tidal given") > loggedOut);
             }
         }
 
