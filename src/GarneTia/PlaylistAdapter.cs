@@ -23,7 +23,6 @@ namespace GarneTia
         public List<mediaItem> Items;
         public string searchStr = "";
         public int playingIndex = -1;
-        public List<mediaItem> TempShuffleList = new List<mediaItem> ();
         public List<int> ShuffleIndexCount = new List<int> ();
 
         public PlaylistAdapter (Context context, int textViewResourceId)
@@ -234,9 +233,6 @@ namespace GarneTia
 
             try {
                 ShuffleIndexCount.Clear ();
-                TempShuffleList = new List<mediaItem> ();
-                TempShuffleList.AddRange (Items);
-                TempShuffleList.Remove (Items [startIndex]);
                 Random rnd = new Random ();
 
                 int min = 0;

@@ -21,7 +21,6 @@ namespace GarneTia
         public List<TELLAVEL.dbItem> Items = new List<TELLAVEL.dbItem>();
         public List<TELLAVEL.dbItem> SearchItems = new List<TELLAVEL.dbItem>();
 
-        public List<TELLAVEL.mediaItem> TempShuffleList = new List<TELLAVEL.mediaItem>();
         public List<int> ShuffleIndexCount = new List<int>();
         public List<string> PlayingURLList = new List<string>();
         public List<TELLAVEL.mediaItem> PlayingList = new List<TELLAVEL.mediaItem>();
@@ -424,12 +423,8 @@ namespace GarneTia
             try
             {
                 ShuffleIndexCount.Clear();
-                TempShuffleList = new List<TELLAVEL.mediaItem>();
-                TempShuffleList.AddRange(PlayingList);
-                // Removes the first entry equal to the start item; the order is sized to
-                // PlayingList. For example, 5 items give 5 slots: startIndex plus the other 4
-                // indexes in random order.
-                TempShuffleList.Remove(PlayingList[startIndex]);
+                // The order is sized to PlayingList. For example, 5 items give 5 slots:
+                // startIndex plus the other 4 indexes in random order.
                 Random rnd1 = new Random();
                 int start = 0;
                 int end = PlayingList.Count;
@@ -470,7 +465,7 @@ namespace GarneTia
                 WriteInLogFile("PLA:: \t\t\t", "Shuffle::\t\t" + e.ToString());
             }
             // Slot 1 is the first track after the start item, so sending the next track needs at
-            // least two slots, which means at least three items in PlayingList.
+            // least two slots, which means at least two items in PlayingList.
             if(SendNextTrack == true && ShuffleIndexCount.Count > 1)
             {
                 if (PlayingList[ShuffleIndexCount[1]] != null)
