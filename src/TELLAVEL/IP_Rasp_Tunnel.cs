@@ -37,6 +37,9 @@ namespace TELLAVEL
 
         private int buffcounter;
 
+        // Each read is handled after the one before it, so the device's answers keep their order.
+        System.Threading.Tasks.Task handled = System.Threading.Tasks.Task.FromResult(0);
+
 
         public IP_Rasp_Tunnel(String url, int port)
         {
@@ -266,7 +269,7 @@ namespace TELLAVEL
             var me = MainEngine.Instance;
             string message_string = "";
 
-            System.Threading.ThreadPool.QueueUserWorkItem(o =>
+            handled = handled.ContinueWith(o =>
             {
                 message_string = Encoding.UTF8.GetString(message, 0, message.Length);
 
