@@ -54,8 +54,9 @@ namespace GarneTia.Tests
             Assert.Matches(@"SUBJECT=1.9.7 / 26 / Error report / .*/LastLogFile .*txt, [1-9]\d* bytes\)", output);
             Assert.Equal(new[] { "False", "False" }, File.ReadAllLines(Path.Combine(dir, "files", "ta_settings.cfg")).Where((l, i) => i == 4 || i == 7));
             // The settings overlay shows logging off, as stored
-            Assert.Contains("#tbLogFile unchecked", Harness.Trees(output)[1]);
-            Assert.DoesNotContain("#btSendLogFile", Harness.Trees(output)[1]);
+            string overlay = Harness.Trees(output)[1];
+            Assert.Contains("#tbLogFile unchecked", overlay);
+            Assert.DoesNotContain("#btSendLogFile", overlay);
         }
 
         [Fact]
