@@ -377,8 +377,9 @@ namespace GarneTia
 						adapter.NotifyDataSetInvalidated ();
 					});
 
+					// Emptied before HandlevTunerBrowserDataCanged below copies it.
+					me.tuneinBrowser.MediaList.Clear();
 					ThreadPool.QueueUserWorkItem(o => {
-						me.tuneinBrowser.MediaList.Clear();
 						me.tuneinBrowser.LoadPages.Clear ();
 						me.tuneinBrowser.LoadedPages.Clear ();
 						me.tuneinBrowser.SetRaspCounter();

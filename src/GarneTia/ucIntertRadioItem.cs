@@ -173,6 +173,8 @@ namespace GarneTia
         private void HandleClick()
         {
             MainEngine me = MainEngine.Instance;
+            // The next layout may give this row view to another item; the work items keep the one tapped.
+            VTunerItem vti = this.vti;
             WriteInLogFile("ucIntRaIt :\t\t", "OnToEvItSe :\t\t" + vti.URL + "  /  " + vti.Name);
             // "Artist" appears twice in this list; removing one copy changes nothing. Any ItemType
             // not listed here, and not in the later branches, falls through to the direct-URL
