@@ -51,7 +51,7 @@ namespace GarneTia.Tests
                     var app = Task.Run(() => Run("airable-radio", AtRoot + "wait 5000; item lvTunList 0; until \"All stations\"; tree; "
                         + "item lvTunList 4; until \"Rock Antenna\"; item lvTunList 27; until \"Choir Voices\"; tree; click btnBack; until #lbRadio \"Radio\"; tree; "
                         + "longclick btnBack; until \"Podcasts\"; tree; click btnSearch; text tbSearch jazz; key ENTER; until \"Latin Jazz Plaza\"; tree; "
-                        + "item lvTunList 0; until #lbRadio \"Blue Hour Jazz\"; item lvTunList 0; until #song \"Blue Hour Jazz\"; click imgLook_sml 0; click linAdd; "
+                        + "item lvTunList 0; until #lvTunList rows=2 ; item lvTunList 0; until #song \"Blue Hour Jazz\"; click imgLook_sml 0; click linAdd; "
                         + "until toast: Added to favourites; longclick btnBack; until \"Podcasts\"; item lvTunList 4; until #lvTunList rows=1 ; tree; "
                         + "click imgLook_sml 0; click linDel; until \"No Content\"; tree; "
                         + "longclick btnBack; until \"Podcasts\"; item lvTunList 1; until \"Kitchen Talk\"; item lvTunList 0; until \"Bird migration\"; "
