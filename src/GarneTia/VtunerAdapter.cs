@@ -47,9 +47,8 @@ namespace GarneTia
                 mE.activity.RunOnUiThread(() =>
                 {
                     // Re-checked on the UI thread because the count can change between the check
-                    // in AddNoContent and when this runs; the duplicate Count test is redundant
-                    // but harmless.
-                    if (Items.Count > 0 && Items[0].ItemType == "Placeholder" && Items.Count > 0)
+                    // in AddNoContent and when this runs; a placeholder that is the only row stays.
+                    if (Items.Count > 0 && Items[0].ItemType == "Placeholder" && Items.Count > 1)
                     {
                         Items.RemoveAt(0);
                         NotifyDataSetChanged();

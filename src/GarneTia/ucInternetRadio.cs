@@ -724,17 +724,16 @@ namespace GarneTia
 						me.activity.RunOnUiThread(() =>
 						{
 							// In TuneIn mode the adapter and search lists are replaced wholesale
-							// on the UI thread. The AddNoContent check below still reads the copy
-							// taken before this runs.
+							// on the UI thread, and the AddNoContent check below reads the new list.
 							adapter.Items = new List<VTunerItem>((IEnumerable<VTunerItem>)me.tuneinBrowser.MediaList);
 							SearchItems = new List<VTunerItem>((IEnumerable<VTunerItem>)me.tuneinBrowser.MediaList);
-						});
-					}
 
-					// An empty TuneIn result shows a placeholder row instead of a blank list.
-					if (!me.VTunerEnable && wt_list.Count == 0)
-					{
-						adapter.AddNoContent();
+							// An empty TuneIn result shows a placeholder row instead of a blank list.
+							if (!me.VTunerEnable && wt_list.Count == 0)
+							{
+								adapter.AddNoContent();
+							}
+						});
 					}
 
 					if (me.VTunerEnable)

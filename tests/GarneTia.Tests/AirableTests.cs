@@ -53,7 +53,7 @@ namespace GarneTia.Tests
                         + "longclick btnBack; until \"Podcasts\"; tree; click btnSearch; text tbSearch jazz; key ENTER; until \"Latin Jazz Plaza\"; tree; "
                         + "item lvTunList 0; until #lvTunList rows=2 ; item lvTunList 0; until #song \"Blue Hour Jazz\"; click imgLook_sml 0; click linAdd; "
                         + "until toast: Added to favourites; longclick btnBack; until \"Podcasts\"; item lvTunList 4; until #lvTunList rows=1 ; tree; "
-                        + "click imgLook_sml 0; click linDel; until \"No Content\"; tree; "
+                        + "click imgLook_sml 0; click linDel; until \"No Content\"; wait 2000; tree; "
                         + "longclick btnBack; until \"Podcasts\"; item lvTunList 1; until \"Kitchen Talk\"; item lvTunList 0; until \"Bird migration\"; "
                         + "item lvTunList 0; until #lbRadio \"Black holes\"; item lvTunList 0; until #song \"Black holes\""));
                     // The directory restarts once the app has logged in: its token becomes unknown.
