@@ -206,10 +206,13 @@ namespace GarneTia
                                         // Value, angle and lastAngle are all set to the same
                                         // level, so the dial shows no pending movement after it is
                                         // redrawn.
-                                        vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                        vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                        vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                        vol.DrawNew(1);
+                                        if (vol != null)
+                                        {
+                                            vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                            vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                            vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                            vol.DrawNew(1);
+                                        }
 
                                         break;
 
@@ -221,10 +224,13 @@ namespace GarneTia
 
                                         btnZoneControl.SetImageResource(Resource.Drawable.function_onsc1);
 
-                                        vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_2);
-                                        vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_2);
-                                        vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_2);
-                                        vol.DrawNew(2);
+                                        if (vol != null)
+                                        {
+                                            vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_2);
+                                            vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_2);
+                                            vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_2);
+                                            vol.DrawNew(2);
+                                        }
                                         break;
 
                                     case 3:
@@ -235,10 +241,13 @@ namespace GarneTia
 
                                         btnZoneControl.SetImageResource(Resource.Drawable.function_onzc2);
 
-                                        vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_3);
-                                        vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_3);
-                                        vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_3);
-                                        vol.DrawNew(3);
+                                        if (vol != null)
+                                        {
+                                            vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_3);
+                                            vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_3);
+                                            vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_3);
+                                            vol.DrawNew(3);
+                                        }
                                         break;
 
                                     case 4:
@@ -249,10 +258,13 @@ namespace GarneTia
 
                                         btnZoneControl.SetImageResource(Resource.Drawable.function_on);
 
-                                        vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_4);
-                                        vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_4);
-                                        vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_4);
-                                        vol.DrawNew(4);
+                                        if (vol != null)
+                                        {
+                                            vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_4);
+                                            vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_4);
+                                            vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_4);
+                                            vol.DrawNew(4);
+                                        }
                                         break;
 
                                     default:
@@ -282,10 +294,13 @@ namespace GarneTia
                                     else
                                     { btnSpeaker.SetImageResource(Resource.Drawable.volume_off); }
 
-                                    vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                    vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                    vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                    vol.DrawNew(5);
+                                    if (vol != null)
+                                    {
+                                        vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                        vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                        vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                        vol.DrawNew(5);
+                                    }
                                 }
                                 else
                                 {
@@ -304,12 +319,15 @@ namespace GarneTia
                                     else
                                     { btnSpeaker.SetImageResource(Resource.Drawable.volume_on); }
 
-                                    vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                    vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
-                                    vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                    if (vol != null)
+                                    {
+                                        vol.Value = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                        vol.angle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
+                                        vol.lastAngle = (TELLAVEL.TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1);
 
 
-                                   vol.DrawNew(6);
+                                        vol.DrawNew(6);
+                                    }
                                 }
                             }
                         });

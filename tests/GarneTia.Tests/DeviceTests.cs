@@ -1,9 +1,13 @@
-// Device jobs (issue 6) through the app in the Android host with the device stand-in; then TA_Net_API's decoder in-process.
+// Device jobs (issue 6) through the app in the Android host with the device stand-in; then TA_Net_API's decoder and screen controls in-process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Android.App;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
 using TELLAVEL;
 using Xunit;
 
@@ -105,6 +109,29 @@ namespace GarneTia.Tests
             var api = new TA_Net_API();
             api.DecodeMessage(Concat(Frame(0xE4, 0xBE01, 1, "Line In"), Frame(1, 0xBE01, 0, "SCL")));
             return api;
+        }
+
+        /// <summary>Runs <paramref name="body"/> in-process on the host's stand-in screen (this thread its UI thread) with Api() as the service.</summary>
+        static void OnScreen(Action<TA_Net_API> body)
+        {
+            var me = MainEngine.Instance;
+            me.context = me.activity = new Activity();
+            TA_Net_API.net_api = Api();
+            HostState.RunQueue(0);
+            try { body(TA_Net_API.net_api); }
+            finally { me.context = me.activity = null; me.ucHeader = null; me.ucSidebarPlayer = null; TA_Net_API.net_api = null; }
+        }
+
+        [Fact]
+        public void SpeakerStatusBeforeTheVolumeDialIsMadeSetsTheButtons()
+        {
+            OnScreen(api =>
+            {
+                var sidebar = new ucSidebarPlayer();
+                sidebar.HandleUpdateSpeakerInformations("SourceInit"); // the dial comes 100 ms after the sidebar
+                HostState.RunQueue(300);
+                Assert.Equal(ViewStates.Gone, sidebar.btnZoneControl.Visibility); // single output
+            });
         }
 
         [Fact]
