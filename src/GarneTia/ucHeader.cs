@@ -637,12 +637,12 @@ namespace GarneTia{
 			InitMenuComp();
 
 
-			// The window scrolls by one row at a time. This keeps the active item in rows
-			// menuecounter to menuecounter+2 only if the active item moves one step per call.
+			// The window scrolls just far enough to keep the active item in rows menuecounter to
+			// menuecounter+2, also when it jumps or wraps.
 			if(menu.ListView.ActiveItem < menuecounter)
-			menuecounter--;
+			menuecounter = menu.ListView.ActiveItem;
 			if(menu.ListView.ActiveItem > (menuecounter+2))
-			menuecounter++;	
+			menuecounter = menu.ListView.ActiveItem - 2;
 			// On the first draw after a reset, the window starts at the active item, which becomes
 			// the top row. Example: active item 7 shows items 7, 8 and 9.
 			if(!menueOpen){
@@ -654,8 +654,8 @@ namespace GarneTia{
 				StatusLabel.Text = " ("+(menu.ListView.ListViewItemNum+1)+"/"+(menu.ListView.ListViewItemMax)+")";
 				if(Line0item!=null && Line1item!=null && Line2item!=null){
 					if(menu.ListView.ShowValues){
-						// Row 0 is read without a bound check against UsedItems, so menuecounter
-						// must be below UsedItems and within the arrays.
+						// Row 0 is read without a bound check against UsedItems: menuecounter is at
+						// most the active item.
 						Line0Value.Text = menu.ListView.ListViewValues[menuecounter]+" ";
 						// Rows past UsedItems are blanked, so a short list shows empty lower rows
 						// instead of stale text.

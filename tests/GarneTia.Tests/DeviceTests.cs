@@ -123,6 +123,23 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void DeviceMenuWindowFollowsAnActiveItemThatWraps()
+        {
+            OnScreen(api =>
+            {
+                var header = new ucHeader(MainEngine.Instance.context);
+                var rows = new object[] { "Setup", "Display", "Bright", "Standby", "On", "Zones", "A/B", "Plant", "None", "Name", "", "Key", "", "Sleep", "0" };
+                foreach (int active in new[] { 0, 6 }) // cursor up from the first item to the last
+                {
+                    api.DecodeMessage(Frame(0xE4, 0xBF07, new object[] { 1 | 4, 7, active, active, 7 }.Concat(rows).ToArray()));
+                    header.ShowMenueSCL(null, null);
+                }
+                var last = header.FindViewById<TextView>(Resource.Id.HLine2ItemValue);
+                Assert.Equal((" Sleep", true), (last.Text, last.Enabled));
+            });
+        }
+
+        [Fact]
         public void SpeakerStatusBeforeTheVolumeDialIsMadeSetsTheButtons()
         {
             OnScreen(api =>
