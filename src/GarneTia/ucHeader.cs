@@ -619,7 +619,7 @@ namespace GarneTia{
 				}
 				catch(Exception e)
 				{
-					WriteInLogFile("ucHeader :\t\t", "ShowMenue :\t\t" + source.DeviceName +"  /  "+ e.ToString());
+					WriteInLogFile("ucHeader :\t\t", "ShowMenue :\t\t" + source?.DeviceName +"  /  "+ e.ToString());
 				}
 			}));
 		}

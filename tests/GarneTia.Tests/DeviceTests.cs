@@ -136,6 +136,7 @@ namespace GarneTia.Tests
                 }
                 var last = header.FindViewById<TextView>(Resource.Id.HLine2ItemValue);
                 Assert.Equal((" Sleep", true), (last.Text, last.Enabled));
+                header.ShowMenue(null, api.master); // no source selected yet: logged, not thrown
             });
         }
 
