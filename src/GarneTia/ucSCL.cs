@@ -637,7 +637,7 @@ namespace GarneTia
             {
                 MainEngine me = MainEngine.Instance;
 
-                if (me.selectedSource.DeviceName == "SCL")
+                if (me.selectedSource != null && me.selectedSource.DeviceName == "SCL")
                 {
                     if (me.isDirectPlay == true || me.isPlayLiPlay == true)
                     {
@@ -665,7 +665,7 @@ namespace GarneTia
             {
                 MainEngine me = MainEngine.Instance;
 
-                if (me.selectedSource.DeviceName == "SCL")
+                if (me.selectedSource != null && me.selectedSource.DeviceName == "SCL")
                 {
                     if (me.isDirectPlay == true || me.isPlayLiPlay == true)
                     {

@@ -141,6 +141,18 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void NextAndPreviousKeysBeforeASourceIsSelectedDoNotThrow()
+        {
+            OnScreen(api =>
+            {
+                var rc = new ucSCL(MainEngine.Instance.context);
+                rc.InitThis();
+                rc.FindViewById<ImageView>(Resource.Id.btnCrossfadeS).PerformClick();
+                rc.FindViewById<ImageView>(Resource.Id.btnPlayPrev).PerformClick();
+            });
+        }
+
+        [Fact]
         public void SpeakerStatusBeforeTheVolumeDialIsMadeSetsTheButtons()
         {
             OnScreen(api =>
