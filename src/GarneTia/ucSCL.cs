@@ -728,17 +728,9 @@ namespace GarneTia
 
             };
 
-            // btnDimmerF receives this handler twice, here and below, so one tap sends command 137
-            // twice.
             this.FindViewById<ImageView>(Resource.Id.btnDimmerF).Click += delegate (object sender, EventArgs e)
             {
                 net_api.SendCmdCheckMaster(137, net_api.SelectedDevice);
-
-            };
-
-            this.FindViewById<ImageView>(Resource.Id.btnDimmerF).Click += delegate (object sender, EventArgs e)
-            {
-                   net_api.SendCmdCheckMaster(137, net_api.SelectedDevice);
 
             };
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
@@ -78,6 +79,17 @@ namespace GarneTia.Tests
             // Skip back from the folder's only track, listed after three sub-folders, plays that track again.
             Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[4]);
             Assert.DoesNotContain("#imgPlay", t[5]);
+        }
+
+        [Fact]
+        public void KeypadKeySendsItsCommandOnce()
+        {
+            using (Harness.Device())
+            {
+                Harness.RunApp(Harness.DataDir("device", Harness.StoredDevice()), Settled + "click btnSCL; until #btnDimmerF; click btnDimmerF; wait 500");
+                string journal = new WebClient().DownloadString("http://" + Harness.Address + ":19531/entries");
+                Assert.Single(Regex.Matches(journal, "control: key " + (TA_CMD)137 + " "));
+            }
         }
 
         [Fact]
