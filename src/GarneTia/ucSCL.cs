@@ -411,12 +411,9 @@ namespace GarneTia
  
                     lock (net_api.Sources)
                     {
-                        TempSources = new SortedList<string, ta_source>();
-                        // This keeps a reference to net_api.Sources, not a copy. The new list
-                        // allocated on the previous line is discarded at once, and enumerating
-                        // outside the lock can throw if another thread modifies Sources. The catch
-                        // below then resets the guard.
-                        TempSources = net_api.Sources;
+                        // A copy, so the loop below does not enumerate Sources while another
+                        // thread changes it.
+                        TempSources = new SortedList<string, ta_source>(net_api.Sources);
                     }
             }
 
@@ -445,10 +442,7 @@ namespace GarneTia
                                             this.linSources.AddView(sli);
                                         });
 
-                                        // me.selectedSource is not null-checked here. A
-                                        // NullReferenceException ends the loop early and is logged
-                                        // by the catch.
-                                        if (me.selectedSource.DeviceIndex == source.DeviceIndex)
+                                        if (me.selectedSource != null && me.selectedSource.DeviceIndex == source.DeviceIndex)
                                         {
                                             me.activity.RunOnUiThread(() =>
                                             {
