@@ -371,6 +371,7 @@ namespace GarneTia
                 // iterate the live collection.
                 sourceList = new List<ta_source>(TA_Net_API.net_api.Sources.Values);
                 TA_Net_API.net_api.sourcelistcount = sourceList.Count;
+                TA_Net_API.dab_is_available = false;
                 int result = 0;
 
                 foreach (ta_source source in sourceList)
@@ -403,16 +404,11 @@ namespace GarneTia
                     }
                     if (source.DeviceName.ToUpper() == "FM RADIO" || source.DeviceName.ToUpper() == "TUNER" || source.DeviceName.ToUpper() == "RADIO" || source.DeviceName.ToUpper() == "DAB RADIO")
                     {
-                        // When there are several radio-type sources, the last one in the list
-                        // decides the flag. With "DAB Radio" followed by "FM Radio",
-                        // dab_is_available ends as false.
+                        // With several radio-type sources, any DAB source among them sets the
+                        // flag.
                         if (source.DeviceName.ToUpper() == "DAB RADIO")
                         {
                             TA_Net_API.dab_is_available = true;
-                        }
-                        else
-                        {
-                            TA_Net_API.dab_is_available = false;
                         }
 
                         if (btnRadio.Visibility == ViewStates.Invisible)
@@ -486,35 +482,36 @@ namespace GarneTia
             try
             {
                 
-                // The hide is posted to the UI thread, and the visibility checks below read the
-                // state at the time each check runs.
+                // The hide is posted to the UI thread, so each show below is posted after it and
+                // checks the visibility there.
                 ClearButtons();
                 sourceList = new List<ta_source>(TA_Net_API.net_api.Sources.Values);
                 TA_Net_API.net_api.sourcelistcount = sourceList.Count;
+                TA_Net_API.dab_is_available = false;
                 int result = 0;
 
                 foreach (ta_source source in sourceList)
                 {
                     if (source.DeviceName.ToUpper() == "SCL" || source.DeviceName.ToUpper() == "USB MEDIA")
                     {
-                        if (btnSCL.Visibility == ViewStates.Invisible)
-                        {                           
-                            engine.activity.RunOnUiThread(() =>
+                        engine.activity.RunOnUiThread(() =>
+                        {
+                            if (btnSCL.Visibility == ViewStates.Invisible)
                             {
                                 btnSCL.Visibility = ViewStates.Visible;
-                            });
-                        }
+                            }
+                        });
                         result++;
                     }
                     if (source.DeviceName == "Disc")
                     {
-                        if (btnCD.Visibility == ViewStates.Invisible)
+                        engine.activity.RunOnUiThread(() =>
                         {
-                            engine.activity.RunOnUiThread(() =>
+                            if (btnCD.Visibility == ViewStates.Invisible)
                             {
                                 btnCD.Visibility = ViewStates.Visible;
-                            });
-                        }                        
+                            }
+                        });
                         result++;
                     }
                     if (source.DeviceName.ToUpper() == "FM RADIO" || source.DeviceName.ToUpper() == "TUNER" || source.DeviceName.ToUpper() == "RADIO" || source.DeviceName.ToUpper() == "DAB RADIO")
@@ -523,48 +520,44 @@ namespace GarneTia
                         {
                             TA_Net_API.dab_is_available = true;
                         }
-                        else
-                        {
-                            TA_Net_API.dab_is_available = false;
-                        }
 
-                        if (btnRadio.Visibility == ViewStates.Invisible)
+                        engine.activity.RunOnUiThread(() =>
                         {
-                            engine.activity.RunOnUiThread(() =>
+                            if (btnRadio.Visibility == ViewStates.Invisible)
                             {
                                 btnRadio.Visibility = ViewStates.Visible;
-                            });
-                        }
+                            }
+                        });
                         result++;
                     }
                 }
 
                 if (result < TA_Net_API.net_api.Sources.Values.Count)
                 {
-                    if(btnSources.Visibility != ViewStates.Visible)
+                    engine.activity.RunOnUiThread(() =>
                     {
-                        engine.activity.RunOnUiThread(() =>
+                        if (btnSources.Visibility != ViewStates.Visible)
                         {
                             btnSources.Visibility = ViewStates.Visible;
-                        });
-                    }
+                        }
+                    });
                 }
                
-                if (btnUpnp.Visibility != ViewStates.Visible)
+                engine.activity.RunOnUiThread(() =>
                 {
-                    engine.activity.RunOnUiThread(() =>
+                    if (btnUpnp.Visibility != ViewStates.Visible)
                     {
                         btnUpnp.Visibility = ViewStates.Visible;
-                    });
-                }
+                    }
+                });
                 
-                if (btnInternetRadio.Visibility != ViewStates.Visible)
+                engine.activity.RunOnUiThread(() =>
                 {
-                    engine.activity.RunOnUiThread(() =>
+                    if (btnInternetRadio.Visibility != ViewStates.Visible)
                     {
                         btnInternetRadio.Visibility = ViewStates.Visible;
-                    });
-                }
+                    }
+                });
                 
                 if (engine.ucSCL != null)
                 {

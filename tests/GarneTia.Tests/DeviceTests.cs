@@ -135,6 +135,21 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void TabsRebuiltFromAPoolThreadStayShownAndADabSourceBeforeFmCounts()
+        {
+            OnScreen(api =>
+            {
+                api.DecodeMessage(Concat(Frame(0x10, 0xBE01, 0, "DAB Radio"), Frame(0x20, 0xBE01, 0, "FM Radio")));
+                var tabs = new ucNavigation(MainEngine.Instance.context);
+                tabs.InitTabs(); // shown
+                System.Threading.Tasks.Task.Run(() => tabs.InitTabs()).Wait(); // the source list again, from the service
+                HostState.RunQueue(100);
+                Assert.Equal(ViewStates.Visible, tabs.btnRadio.Visibility);
+                Assert.True(TA_Net_API.dab_is_available);
+            });
+        }
+
+        [Fact]
         public void DeviceMenuWindowFollowsAnActiveItemThatWraps()
         {
             OnScreen(api =>
