@@ -278,12 +278,13 @@ namespace GarneTia
                 case MotionEventActions.Move:
                     MainActivity.touched = true;
                     MainActivity.touchcount = 0;
-                    // Move work runs off the UI thread; X and Y are copied into locals so the
-                    // callback does not read the event after it is recycled.
-                    System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback((o) =>
+                    // Moves are handled on the UI thread one at a time in the order they come, so
+                    // they do not race over the drag state or start two sender threads; X and Y are
+                    // copied into locals so the callback does not read the event after it is recycled.
+                    _context.RunOnUiThread(() =>
                     {
                         TouchesMoved(new PointF(X, Y));
-                    })
+                    }
                     );
                     break;
             }
