@@ -48,8 +48,8 @@ namespace GarneTia
         byte CMD = 0;
         /// <summary>
         /// Shared between the touch handler and the sender thread: set when a change is waiting to
-        /// be sent, cleared by the sender after sending. While it is set, incoming volume updates
-        /// from the device are ignored.
+        /// be sent, cleared by the sender before sending, so a change made during a send is sent
+        /// next. While it is set, incoming volume updates from the device are ignored.
         /// </summary>
         volatile bool newValue = false;
         Thread thread = null;
@@ -210,9 +210,9 @@ namespace GarneTia
                     }
                     else
                     {
-                        Wheel = Android.Graphics.Bitmap.CreateScaledBitmap(Wheel, (int)height, (int)width, true);
-                        BackgroundImage = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage, (int)height, (int)width, false);
-                        BackgroundImage1 = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage1, (int)height, (int)width, false);
+                        Wheel = Android.Graphics.Bitmap.CreateScaledBitmap(Wheel, (int)width, (int)height, true);
+                        BackgroundImage = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage, (int)width, (int)height, false);
+                        BackgroundImage1 = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage1, (int)width, (int)height, false);
                     }
                     BoolWheel = true;
                 }
@@ -476,8 +476,8 @@ namespace GarneTia
             {
                 if (TA_Net_API.net_api != null)
                 {
-                    TA_Net_API.net_api.SendCmdToMaster(CMD);
                     newValue = false;
+                    TA_Net_API.net_api.SendCmdToMaster(CMD);
                     Thread.Sleep(50);
                 }
             }
@@ -490,8 +490,8 @@ namespace GarneTia
         {
             while (newValue == true)
             {
-                TA_Net_API.net_api.SendVolume((byte)Value);
                 newValue = false;
+                TA_Net_API.net_api.SendVolume((byte)Value);
                 Thread.Sleep(100);
             }
         }
