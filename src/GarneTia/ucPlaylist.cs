@@ -171,16 +171,21 @@ namespace GarneTia
                 {
                     if (pl == null)
                     {
-                        // With no name match, i equals Count and pl stays null, so the current
-                        // playlist becomes null and the list shows empty.
+                        // With no name match, i equals Count and the first saved playlist is
+                        // loaded instead.
+                        if(i == me.playlists.Count)
+                        {
+                            i = 0;
+                        }
                         if(i < me.playlists.Count)
                         {
                             pl = me.playlists[i];
-                            // LastPlayList is only written on a name change; a match found above
-                            // never changes it.
+                            // LastPlayList is only written on a name change, that is when no
+                            // match was found above; the header then names the loaded playlist.
                             if(MainActivity.LastPlayList != pl.name)
                             {
                                 MainActivity.LastPlayList = pl.name;
+                                me.activity.RunOnUiThread(() => lbTitle.Text = me.mainActivity.PlName() + " / " + MainActivity.LastPlayList);
                             }
                         }
                     }

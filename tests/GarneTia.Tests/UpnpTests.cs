@@ -112,6 +112,17 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void ALastUsedPlaylistNoLongerSavedGivesWayToTheFirstSavedOne()
+        {
+            string data = Harness.DataDir("upnp-playlist-gone", "\n0\n\nTrue\nFalse\n\nGone\nFalse\nFalse\nFalse\n3\n\n\n\n");
+            File.WriteAllText(Path.Combine(data, "files", "playlist.xml"), "<ArrayOfXmlPlaylist><xmlPlaylist><name>Current playlist</name>" +
+                "<mediaList><mediaItem><Name>Blue Hour</Name><music>true</music></mediaItem></mediaList></xmlPlaylist></ArrayOfXmlPlaylist>");
+            string tree = Harness.Trees(Harness.RunApp(data, "until #lvList_play rows=1 ; tree"))[1];
+            Assert.Contains("#lvHeadline \"Playlist / Current playlist\"", tree);
+            Assert.Contains("#tvTitle \"Blue Hour\"", tree);
+        }
+
+        [Fact]
         public void BrowsingBackLoadsTheParentFromTheTable()
         {
             using (Harness.MediaServer())
