@@ -151,8 +151,7 @@ namespace GarneTia
                 me.playlist.playlist.mediaList.Clear();
 
                 int i = 0;
-                // Null entries are skipped and not counted, so i only equals a list index while no
-                // null precedes the match.
+                // Null entries are counted too, so i is the list index of the match.
                 foreach (var currPlaylist in me.playlists)
                 {
                     if (currPlaylist != null)
@@ -165,6 +164,10 @@ namespace GarneTia
                         {
                             i++;
                         }
+                    }
+                    else
+                    {
+                        i++;
                     }
                 }
                 try
