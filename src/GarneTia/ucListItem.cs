@@ -241,11 +241,13 @@ namespace GarneTia
             if (mainEle != null)
             {
 
-                // Only a row holding child elements, which is a folder, collapses its contents.
+                // Only a row holding child elements, which is a folder, collapses its contents; it
+                // holds no track to play or remove.
                 if (mainEle.elements.Count > 0)
                 {
 
                     HideElementsInFolder();
+                    return;
 
                 }
 
