@@ -806,6 +806,7 @@ namespace GarneTia
             ele2.name = name;
 
             ele2.elements.AddRange(tmpList);
+            tmpList.ForEach(e => e.parent = ele2);
 
             this.elements.Add(ele2);
 
@@ -825,6 +826,7 @@ namespace GarneTia
 
             xmlPlaylistElement mItem = new xmlPlaylistElement();
             mItem.mediaItem = item;
+            mItem.parent = this;
 
             this.elements.Add(mItem);
         }
@@ -852,7 +854,7 @@ namespace GarneTia
                             if (count == index)
                             {
 
-                                return tmp;
+                                return tmp2;
 
                             }
                             else
@@ -923,8 +925,10 @@ namespace GarneTia
 
 
 
-            // Only removes when called on the element itself, and it needs a non-null parent.
+            // Called on the element itself it leaves its parent; called on a parent it removes
+            // that child.
             if (delElement == this) { this.parent.elements.Remove(this); }
+            else { this.elements.Remove(delElement); }
 
 
         }

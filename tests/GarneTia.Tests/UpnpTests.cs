@@ -123,6 +123,20 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void PlaylistTreeFindsTheSongInAFolderAndRemovesChildren()
+        {
+            var root = new xmlPlaylistElement();
+            root.AddItem("Jazz", new[] { "a", "b" }.Select(n => new mediaItem { Name = n }).ToList());
+            root.AddItem(new mediaItem { Name = "c" });
+            var folder = root.elements[0];
+            Assert.Equal("b", root.GetItem(1).mediaItem.Name);
+            folder.elements[0].RemoveItem(folder.elements[0]);
+            root.RemoveItem(root.elements[1]);
+            Assert.Equal(new[] { "b" }, folder.elements.Select(e => e.mediaItem.Name));
+            Assert.Equal(new[] { folder }, root.elements);
+        }
+
+        [Fact]
         public void BrowsingBackLoadsTheParentFromTheTable()
         {
             using (Harness.MediaServer())
