@@ -87,8 +87,6 @@ namespace GarneTia
         {
             MainEngine me = MainEngine.Instance;
 
-            // The marking branch reads mainMediaItem.Name after its null checks, so it needs a
-            // media item even when cover art falls back to the default images.
             if (isPlaying == true) {
                 imgPlay.Visibility = ViewStates.Visible;
                 me.ucPlayScreen.imgPlay.Visibility = ViewStates.Visible;
@@ -101,8 +99,10 @@ namespace GarneTia
                 } else {
                     me.SetDefaultImages();
                 }
-                me.ucSidebarPlayer.UpdateInformation (mainMediaItem.Name, mainMediaItem.Interpret, mainMediaItem.Album);
-                me.ucPlayScreen.UpdateTextInformation (mainMediaItem.Name, mainMediaItem.Interpret, mainMediaItem.Album);
+                if (mainMediaItem != null) {
+                    me.ucSidebarPlayer.UpdateInformation (mainMediaItem.Name, mainMediaItem.Interpret, mainMediaItem.Album);
+                    me.ucPlayScreen.UpdateTextInformation (mainMediaItem.Name, mainMediaItem.Interpret, mainMediaItem.Album);
+                }
                 // Marking a row makes its item the current one for both the engine and the queue,
                 // and clears any current radio item.
                 me.playlist.currentMediaItem = mainMediaItem;
