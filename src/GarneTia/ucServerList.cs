@@ -106,9 +106,10 @@ namespace GarneTia
 				SearchTimer.Elapsed += (d, e) =>
 								{
 								// The timer is stopped first so SetSearch runs once per pause in
-								// typing, not every second.
+								// typing, not every second; it runs on the UI thread, which reads the
+								// adapter.
 								SearchTimer.Stop();
-								SetSearch();
+								me.activity.RunOnUiThread(SetSearch);
 								};
 					
 					}
