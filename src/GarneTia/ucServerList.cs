@@ -417,9 +417,7 @@ namespace GarneTia
 		{
 			string zipLocation = Path.Combine(path, zipname);
 			string fileLocation = Path.Combine(path, filename);
-			// OpenOrCreate does not truncate, so if the new archive is shorter than an existing
-			// file, trailing bytes from the old file stay on disk.
-			FileStream outStream = new FileStream(zipLocation, FileMode.OpenOrCreate);
+			FileStream outStream = new FileStream(zipLocation, FileMode.Create);
 			ZipOutputStream zipOut =
 				new ZipOutputStream(outStream);
 			var zipEntry = new ZipEntry(filename);

@@ -63,12 +63,17 @@ namespace GarneTia.Tests
         public void GetlogMailsTheDeviceJournalZipped()
         {
             string dir = Harness.DataDir("settings-getlog", Harness.StoredDevice());
+            // A larger archive from an earlier fetch is replaced, not overwritten in part
+            Directory.CreateDirectory(Log(dir));
+            File.WriteAllBytes(Path.Combine(Log(dir), "DeviceLogFile2.zip"), new byte[100000]);
             string output;
             using (Harness.Device())
                 output = Harness.RunApp(dir, "until #btnRendererText \"Device; click btnUPnP; click btnSearch; text tbSearch #getlog; until DeviceLogFile2.zip");
             Assert.Matches(@"SEND type=text/plain .*EMAIL=streaminglog@audio-vendor.example .*SUBJECT=1.9.7 / 26 / DeviceLog / .*STREAM=content://garnetia.garnetia.provider/sdcard/BRATAZA%20Control/DeviceLogFile2.zip \(attached file .*, [1-9]\d* bytes\)", output);
             Assert.Contains("MESSAGE=", File.ReadAllText(Path.Combine(Log(dir), "DeviceLogFile.txt")));
             Assert.StartsWith("PK\u0003\u0004", File.ReadAllText(Path.Combine(Log(dir), "DeviceLogFile2.zip")));
+            byte[] zip = File.ReadAllBytes(Path.Combine(Log(dir), "DeviceLogFile2.zip"));
+            Assert.Equal("PK\u0005\u0006", System.Text.Encoding.ASCII.GetString(zip, zip.Length - 22, 4));
         }
 
         [Theory]
