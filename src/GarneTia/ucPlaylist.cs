@@ -151,8 +151,7 @@ namespace GarneTia
                 me.playlist.playlist.mediaList.Clear();
 
                 int i = 0;
-                // Null entries are skipped and not counted, so i only equals a list index while no
-                // null precedes the match.
+                // Null entries are counted too, so i is the list index of the match.
                 foreach (var currPlaylist in me.playlists)
                 {
                     if (currPlaylist != null)
@@ -166,21 +165,30 @@ namespace GarneTia
                             i++;
                         }
                     }
+                    else
+                    {
+                        i++;
+                    }
                 }
                 try
                 {
                     if (pl == null)
                     {
-                        // With no name match, i equals Count and pl stays null, so the current
-                        // playlist becomes null and the list shows empty.
+                        // With no name match, i equals Count and the first saved playlist is
+                        // loaded instead.
+                        if(i == me.playlists.Count)
+                        {
+                            i = 0;
+                        }
                         if(i < me.playlists.Count)
                         {
                             pl = me.playlists[i];
-                            // LastPlayList is only written on a name change; a match found above
-                            // never changes it.
+                            // LastPlayList is only written on a name change, that is when no
+                            // match was found above; the header then names the loaded playlist.
                             if(MainActivity.LastPlayList != pl.name)
                             {
                                 MainActivity.LastPlayList = pl.name;
+                                me.activity.RunOnUiThread(() => lbTitle.Text = me.mainActivity.PlName() + " / " + MainActivity.LastPlayList);
                             }
                         }
                     }

@@ -106,9 +106,10 @@ namespace GarneTia
 				SearchTimer.Elapsed += (d, e) =>
 								{
 								// The timer is stopped first so SetSearch runs once per pause in
-								// typing, not every second.
+								// typing, not every second; it runs on the UI thread, which reads the
+								// adapter.
 								SearchTimer.Stop();
-								SetSearch();
+								me.activity.RunOnUiThread(SetSearch);
 								};
 					
 					}
@@ -416,9 +417,7 @@ namespace GarneTia
 		{
 			string zipLocation = Path.Combine(path, zipname);
 			string fileLocation = Path.Combine(path, filename);
-			// OpenOrCreate does not truncate, so if the new archive is shorter than an existing
-			// file, trailing bytes from the old file stay on disk.
-			FileStream outStream = new FileStream(zipLocation, FileMode.OpenOrCreate);
+			FileStream outStream = new FileStream(zipLocation, FileMode.Create);
 			ZipOutputStream zipOut =
 				new ZipOutputStream(outStream);
 			var zipEntry = new ZipEntry(filename);

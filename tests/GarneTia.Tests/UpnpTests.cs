@@ -112,6 +112,31 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void ALastUsedPlaylistNoLongerSavedGivesWayToTheFirstSavedOne()
+        {
+            string data = Harness.DataDir("upnp-playlist-gone", "\n0\n\nTrue\nFalse\n\nGone\nFalse\nFalse\nFalse\n3\n\n\n\n");
+            File.WriteAllText(Path.Combine(data, "files", "playlist.xml"), "<ArrayOfXmlPlaylist><xmlPlaylist><name>Current playlist</name>" +
+                "<mediaList><mediaItem><Name>Blue Hour</Name><music>true</music></mediaItem></mediaList></xmlPlaylist></ArrayOfXmlPlaylist>");
+            string tree = Harness.Trees(Harness.RunApp(data, "until #lvList_play rows=1 ; tree"))[1];
+            Assert.Contains("#lvHeadline \"Playlist / Current playlist\"", tree);
+            Assert.Contains("#tvTitle \"Blue Hour\"", tree);
+        }
+
+        [Fact]
+        public void PlaylistTreeFindsTheSongInAFolderAndRemovesChildren()
+        {
+            var root = new xmlPlaylistElement();
+            root.AddItem("Jazz", new[] { "a", "b" }.Select(n => new mediaItem { Name = n }).ToList());
+            root.AddItem(new mediaItem { Name = "c" });
+            var folder = root.elements[0];
+            Assert.Equal("b", root.GetItem(1).mediaItem.Name);
+            folder.elements[0].RemoveItem(folder.elements[0]);
+            root.RemoveItem(root.elements[1]);
+            Assert.Equal(new[] { "b" }, folder.elements.Select(e => e.mediaItem.Name));
+            Assert.Equal(new[] { folder }, root.elements);
+        }
+
+        [Fact]
         public void BrowsingBackLoadsTheParentFromTheTable()
         {
             using (Harness.MediaServer())
