@@ -769,10 +769,7 @@ namespace GarneTia
 				}
 				else
 				{
-					// The busy path also resets in_progress to false, so a third call arriving now
-					// is not locked out and can run at the same time as the first.
 					progress_req = true;
-					in_progress = false;
 				}
 			}
 			catch (Exception e)
