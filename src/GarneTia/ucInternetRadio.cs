@@ -764,7 +764,7 @@ namespace GarneTia
 					if (progress_req)
 					{
 						progress_req = false;
-						HandlevTunerBrowserDataCanged();
+						HandleTuneInBrowserDataCanged(comingfrom);
 					}
 				}
 				else
