@@ -857,7 +857,6 @@ namespace GarneTia
 				else
 				{
 					progress_req = true;
-					in_progress = false;
 				}
 			}
 			catch (Exception e)
