@@ -292,9 +292,9 @@ namespace GarneTia
 			adapter.searchStr = str;
 
 			adapter.Clear();
-			// Runs on a pool thread. The adapter was cleared synchronously just above, and
-			// HandlevTunerBrowserSearchDataCanged refills it afterwards.
-			ThreadPool.QueueUserWorkItem(o => HandlevTunerBrowserSearchDataCanged());
+			// Runs on the UI thread, after the clear just above, so the rebuilds for quickly typed
+			// characters run one after another and not over each other.
+			me.activity.RunOnUiThread(() => HandlevTunerBrowserSearchDataCanged());
 		}
 
 		#endregion
