@@ -364,7 +364,9 @@ namespace GarneTia
                         me.currentFocus = 1;
                         // A 25 000 ms watchdog. If no item information has arrived by then,
                         // TimerTick clears the now-playing display. A new timer is created on each
-                        // tap; the previous one is not disposed.
+                        // tap; the previous one is disposed, so it cannot fire for this tap.
+                        if (t != null)
+                            t.Dispose();
                         t = new System.Timers.Timer();
                         t.Elapsed += TimerTick;
                         t.Interval = 25000;
