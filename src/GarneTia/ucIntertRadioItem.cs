@@ -1699,11 +1699,12 @@ namespace GarneTia
             MainEngine me = MainEngine.Instance;
             if (t != null)
                 t.Stop();
-			vti = me.tuneinBrowser.GetNextInfoSong(0,false);
-            if (vti == null)
+			VTunerItem next = me.tuneinBrowser.GetNextInfoSong(0,false);
+            if (next == null)
             {
                 return;
             }
+            vti = next;
 
             me.activity.RunOnUiThread(() =>
             {
