@@ -68,6 +68,7 @@ namespace GarneTia
         /// wait. It decides whether Up counts as a tap and whether the delayed long press fires.
         /// </summary>
         bool TouchDownIsActive;
+        int TouchDownCount;
         float StartDownX;
         /// <summary>
         /// Builds the row from a layout. The layout's background Tag names the screen-size style,
@@ -1515,10 +1516,16 @@ namespace GarneTia
                             // The long press is detected by polling, not by a system callback. A
                             // worker sleeps 1000 ms and opens the info dialog only if
                             // TouchDownIsActive is still set. Up, Cancel or a horizontal drag of
-                            // 20 px or more clears the flag first and suppresses it.
+                            // 20 px or more clears the flag first and suppresses it. A worker
+                            // whose press was followed by another leaves the flag to the newer one.
+                            int down = ++TouchDownCount;
                             ThreadPool.QueueUserWorkItem(o =>
                             {
                                 System.Threading.Thread.Sleep(1000);
+                                if (down != TouchDownCount)
+                                {
+                                    return;
+                                }
                                 if (TouchDownIsActive)
                                 {
                                 	me.activity.RunOnUiThread(() =>
