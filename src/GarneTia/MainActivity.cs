@@ -2772,13 +2772,9 @@ namespace GarneTia
 			{
 				if(me.selectedSource != null && me.selectedSource.DeviceName != null)
 				{
-					if(me.selectedSource.DeviceName.ToUpper() != "SCL")
+					if(me.selectedSource.DeviceName.ToUpper() != "SCL" && me.selectedSource.DeviceName.ToUpper() != "UPNP/DLNA")
 					{
 						TA_Net_API.net_api.SelectSource("SCL");
-					}
-					else if(me.selectedSource.DeviceName.ToUpper() != "UPNP/DLNA")
-					{
-						TA_Net_API.net_api.SelectSource("UPNP/DLNA");
 					}
 				}
 			}
