@@ -3345,7 +3345,7 @@ namespace GarneTia
 				}
 			}
 
-			return base.OnKeyDown ( keyCode, e );
+			return base.OnKeyUp ( keyCode, e );
 		}
 
 
