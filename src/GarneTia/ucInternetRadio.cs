@@ -292,9 +292,9 @@ namespace GarneTia
 			adapter.searchStr = str;
 
 			adapter.Clear();
-			// Runs on a pool thread. The adapter was cleared synchronously just above, and
-			// HandlevTunerBrowserSearchDataCanged refills it afterwards.
-			ThreadPool.QueueUserWorkItem(o => HandlevTunerBrowserSearchDataCanged());
+			// Runs on the UI thread, after the clear just above, so the rebuilds for quickly typed
+			// characters run one after another and not over each other.
+			me.activity.RunOnUiThread(() => HandlevTunerBrowserSearchDataCanged());
 		}
 
 		#endregion
@@ -764,15 +764,12 @@ namespace GarneTia
 					if (progress_req)
 					{
 						progress_req = false;
-						HandlevTunerBrowserDataCanged();
+						HandleTuneInBrowserDataCanged(comingfrom);
 					}
 				}
 				else
 				{
-					// The busy path also resets in_progress to false, so a third call arriving now
-					// is not locked out and can run at the same time as the first.
 					progress_req = true;
-					in_progress = false;
 				}
 			}
 			catch (Exception e)
@@ -860,7 +857,6 @@ namespace GarneTia
 				else
 				{
 					progress_req = true;
-					in_progress = false;
 				}
 			}
 			catch (Exception e)

@@ -68,6 +68,7 @@ namespace GarneTia
         /// wait. It decides whether Up counts as a tap and whether the delayed long press fires.
         /// </summary>
         bool TouchDownIsActive;
+        int TouchDownCount;
         float StartDownX;
         /// <summary>
         /// Builds the row from a layout. The layout's background Tag names the screen-size style,
@@ -364,7 +365,9 @@ namespace GarneTia
                         me.currentFocus = 1;
                         // A 25 000 ms watchdog. If no item information has arrived by then,
                         // TimerTick clears the now-playing display. A new timer is created on each
-                        // tap; the previous one is not disposed.
+                        // tap; the previous one is disposed, so it cannot fire for this tap.
+                        if (t != null)
+                            t.Dispose();
                         t = new System.Timers.Timer();
                         t.Elapsed += TimerTick;
                         t.Interval = 25000;
@@ -1513,10 +1516,16 @@ namespace GarneTia
                             // The long press is detected by polling, not by a system callback. A
                             // worker sleeps 1000 ms and opens the info dialog only if
                             // TouchDownIsActive is still set. Up, Cancel or a horizontal drag of
-                            // 20 px or more clears the flag first and suppresses it.
+                            // 20 px or more clears the flag first and suppresses it. A worker
+                            // whose press was followed by another leaves the flag to the newer one.
+                            int down = ++TouchDownCount;
                             ThreadPool.QueueUserWorkItem(o =>
                             {
                                 System.Threading.Thread.Sleep(1000);
+                                if (down != TouchDownCount)
+                                {
+                                    return;
+                                }
                                 if (TouchDownIsActive)
                                 {
                                 	me.activity.RunOnUiThread(() =>
@@ -1697,11 +1706,12 @@ namespace GarneTia
             MainEngine me = MainEngine.Instance;
             if (t != null)
                 t.Stop();
-			vti = me.tuneinBrowser.GetNextInfoSong(0,false);
-            if (vti == null)
+			VTunerItem next = me.tuneinBrowser.GetNextInfoSong(0,false);
+            if (next == null)
             {
                 return;
             }
+            vti = next;
 
             me.activity.RunOnUiThread(() =>
             {
