@@ -282,7 +282,7 @@ namespace TELLAVEL
                         SelectedContainer.completed = true;
                     }
 
-                    // aborted must be set on every exit, including the ServiceException path, or
+                    // aborted must be set on every exit, including the exception paths, or
                     // SelectFolder and BrowseBack would wait forever.
                     SetAborted(true);
                     if (ServerLoadCompleted != null)
@@ -300,6 +300,11 @@ namespace TELLAVEL
                         // list.
                         db.InsertItem(new mediaItem(e.Description));
                     }
+                    SetAborted(true);
+                }
+                catch (Exception e)
+                {
+                    WriteInLogFile("HaDaFa_ : ", e.ToString());
                     SetAborted(true);
                 }
             }
