@@ -358,22 +358,25 @@ namespace TELLAVEL
         /// </summary>
         public void DeleteTable()
         {
-            string stm = "DROP TABLE " + name;
-            cmd.CommandText = stm;
-            try
+            lock (mutex)
             {
+                string stm = "DROP TABLE " + name;
+                cmd.CommandText = stm;
+                try
+                {
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception ex)
+                {
+                    UserLog.WriteLine("Delete Table :  " + ex);
+                }
+
+                stm = "CREATE TABLE " + name + "(row INTEGER , ID TEXT, ParentID TEXT, Album TEXT, AlbumArtURL TEXT, ContentURI TEXT, folder BOOL, music BOOL, Interpret TEXT, Name TEXT, Mime BYTE, Duration TEXT)";
+                cmd.CommandText = stm;
+
                 cmd.ExecuteNonQuery();
+                MediaList.Clear();
             }
-            catch (Exception ex)
-            {
-                UserLog.WriteLine("Delete Table :  " + ex);
-            }
-
-            stm = "CREATE TABLE " + name + "(row INTEGER , ID TEXT, ParentID TEXT, Album TEXT, AlbumArtURL TEXT, ContentURI TEXT, folder BOOL, music BOOL, Interpret TEXT, Name TEXT, Mime BYTE, Duration TEXT)";
-            cmd.CommandText = stm;
-
-            cmd.ExecuteNonQuery();
-            MediaList.Clear();
         }
 
         /// <summary>
