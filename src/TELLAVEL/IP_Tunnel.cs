@@ -63,7 +63,8 @@ namespace TELLAVEL
         public void Dispose()
         {
 
-            // The cleanup runs once. Later calls only suppress finalization.
+            // The cleanup runs once for each connection. Later calls only suppress finalization
+            // until CreateNewIpTunnel connects again.
             if (!disposed)
             {
                 if (client != null && client.Connected)
@@ -236,6 +237,7 @@ namespace TELLAVEL
                 {
                     return;
                 }
+                disposed = false;
                 netStream = client.GetStream();
                 ThreadPool.QueueUserWorkItem((o) =>
                 {

@@ -2,7 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Text.RegularExpressions;
 using TELLAVEL;
 using Xunit;
@@ -209,6 +212,34 @@ namespace GarneTia.Tests
             finally { TA_Net_API.PlayMode = ""; }
             Assert.True(browser.Items[1].IsPlaying && !browser.Items[0].IsPlaying);
             Assert.Equal(1, browser.SendIndex);
+        }
+
+        [Fact]
+        public void ALinkRebuiltAfterAFailedSendIsClosedByDispose()
+        {
+            TA_Net_API saved = TA_Net_API.net_api;
+            TA_Net_API.net_api = new TA_Net_API();
+            var listener = new TcpListener(IPAddress.Parse(Harness.Address), 0);
+            listener.Start();
+            try
+            {
+                var tunnel = new IP_Tunnel(Harness.Address, ((IPEndPoint)listener.LocalEndpoint).Port, "test");
+                listener.AcceptTcpClient().Close(); // the device drops the link: a send fails and the tunnel connects again
+                for (int i = 0; i < 10 && !listener.Pending(); i++, Thread.Sleep(100))
+                    tunnel.send(new byte[] { 0 }, 1, false);
+                using (var again = listener.AcceptTcpClient())
+                {
+                    tunnel.Dispose();
+                    again.ReceiveTimeout = 5000;
+                    var buffer = new byte[16];
+                    while (again.GetStream().Read(buffer, 0, buffer.Length) > 0) { } // the end of the stream, not the timeout
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                TA_Net_API.net_api = saved;
+            }
         }
 
         [Theory]
