@@ -33,7 +33,10 @@ namespace TELLAVEL
         NetworkStream RaspNetStream;
         Thread RaspReceiveThread;
 
+        // The text after the last newline read so far; a line split between two reads is
+        // handled once its end arrives. The decoder keeps a character split between two reads.
         string RaspData = "";
+        Decoder decoder = Encoding.UTF8.GetDecoder();
 
         private int buffcounter;
 
@@ -174,9 +177,9 @@ namespace TELLAVEL
                     try
                     {
                         byte[] bytes = new byte[1024];
-                        RaspNetStream.Read(bytes, 0, bytes.Length);
+                        int count = RaspNetStream.Read(bytes, 0, bytes.Length);
 
-                        RaspDesyncMessage(bytes);
+                        RaspDesyncMessage(bytes, count);
 
                         if (bytes[0] == 0 && bytes[1] == 0 && bytes[2] == 0 && bytes[3] == 0 && bytes[4] == 0)
                         {
@@ -263,7 +266,7 @@ namespace TELLAVEL
 
 
 
-        public void RaspDesyncMessage(byte[] message)
+        public void RaspDesyncMessage(byte[] message, int count)
         {
 
             var me = MainEngine.Instance;
@@ -271,9 +274,12 @@ namespace TELLAVEL
 
             handled = handled.ContinueWith(o =>
             {
-                message_string = Encoding.UTF8.GetString(message, 0, message.Length);
+                char[] chars = new char[count];
+                message_string = RaspData + new string(chars, 0, decoder.GetChars(message, 0, count, chars, 0));
 
                 String[] loglines = message_string.Split('\n');
+                RaspData = loglines[loglines.Length - 1];
+                loglines[loglines.Length - 1] = "";
                 foreach (String line in loglines)
                 {
                     if (line.Contains("AIRABLE_ROOT_URL"))

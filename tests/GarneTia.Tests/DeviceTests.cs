@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -239,6 +240,34 @@ namespace GarneTia.Tests
             {
                 listener.Stop();
                 TA_Net_API.net_api = saved;
+            }
+        }
+
+        [Fact]
+        public void TextLinkLineSplitBetweenTwoReadsIsHandledWhole()
+        {
+            var browser = MainEngine.Instance.tuneinBrowser;
+            FieldInfo root = typeof(TunInBrowser).GetField("airable_root_url", BindingFlags.NonPublic | BindingFlags.Instance);
+            var listener = new TcpListener(IPAddress.Parse(Harness.Address), 0);
+            listener.Start();
+            var tunnel = new IP_Rasp_Tunnel(Harness.Address, ((IPEndPoint)listener.LocalEndpoint).Port);
+            try
+            {
+                using (var device = listener.AcceptTcpClient())
+                {
+                    // The second read starts inside the last character.
+                    byte[] line = Encoding.UTF8.GetBytes("AIRABLE_ROOT_URL: http://h/caf\u00e9\n");
+                    device.GetStream().Write(line, 0, line.Length - 2);
+                    Thread.Sleep(300);
+                    device.GetStream().Write(line, line.Length - 2, 2);
+                    for (int i = 0; i < 50 && (string)root.GetValue(browser) != "http://h/caf\u00e9"; i++) Thread.Sleep(100);
+                    Assert.Equal("http://h/caf\u00e9", root.GetValue(browser));
+                }
+            }
+            finally
+            {
+                tunnel.Dispose();
+                listener.Stop();
             }
         }
 
