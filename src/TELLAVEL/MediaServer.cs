@@ -198,6 +198,9 @@ namespace TELLAVEL
 
         private void GetItemsContentDirectory()
         {
+            // The container is taken once, so a folder selected meanwhile does not get this
+            // load's completed flag.
+            mediaItem container = SelectedContainer;
             // Both flags are reset before taking the mutex, so an earlier abort request does not
             // cancel this new load.
             SetAbort(false);
@@ -221,13 +224,13 @@ namespace TELLAVEL
                     UInt32 NumberReturned, TotalMatches, UpdateID;
                     string browseID;
 
-                    if (SelectedContainer == null)
+                    if (container == null)
                     {
                         browseID = "0";
                     }
                     else
                     {
-                        browseID = SelectedContainer.ID;
+                        browseID = container.ID;
                     }
 
                     db.MediaList.Clear();
@@ -275,11 +278,11 @@ namespace TELLAVEL
                     // by BrowseBack without browsing again.
                     if (GetAbort() == true)
                     {
-                        SelectedContainer.completed = false;
+                        container.completed = false;
                     }
                     else
                     {
-                        SelectedContainer.completed = true;
+                        container.completed = true;
                     }
 
                     // aborted must be set on every exit, including the exception paths, or
