@@ -354,7 +354,8 @@ namespace TELLAVEL
 
         /// <summary>
         /// DeleteTable performs the same drop and create as MakeTable, but reuses the connection
-        /// that is already open. It also empties MediaList so memory matches the empty table.
+        /// that is already open. It also empties MediaList and resets index so memory matches the
+        /// empty table.
         /// </summary>
         public void DeleteTable()
         {
@@ -376,6 +377,7 @@ namespace TELLAVEL
 
                 cmd.ExecuteNonQuery();
                 MediaList.Clear();
+                index = 0;
             }
         }
 
