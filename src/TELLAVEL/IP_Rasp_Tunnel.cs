@@ -87,7 +87,7 @@ namespace TELLAVEL
         public void Dispose()
         {
             GC.SuppressFinalize(this);
-            if (RaspTcpClient != null && RaspTcpClient.Connected)
+            if (RaspTcpClient != null)
             {
                 abort = true;
                 if (RaspNetStream != null)
