@@ -171,11 +171,10 @@ namespace TELLAVEL
             this.ParentID = pID;
             this.Name = container.Title;
             this.AlbumArtURL = null;
-            // With no break, the last album-art URI is kept here, whereas the constructor without
-            // a parent ID keeps the first.
             foreach (string st in container.AlbumArtUri)
             {
                 this.AlbumArtURL = st;
+                break;
             }
         }
        
