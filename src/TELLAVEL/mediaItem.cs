@@ -178,14 +178,12 @@ namespace TELLAVEL
             }
         }
        
-        /// <summary>
-        /// The MIME argument is not stored; MIME keeps its default of 0.
-        /// </summary>
         public mediaItem(string name, string albumURL, string contenturl, bool f,byte MIME)
         {
             this.Name = name;
             this.AlbumArtURL = albumURL;
             this.ContentURI = contenturl;
+            this.MIME = MIME;
             ParentID = "root";
             folder = f;
         }
