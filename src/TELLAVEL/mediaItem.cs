@@ -308,7 +308,8 @@ namespace TELLAVEL
         }
         /// <summary>
         /// Maps a protocol-info string to the same byte codes. A null argument throws on ToLower.
-        /// Unmatched types fall back to 30, which ConvMimeType shows as "AIFF".
+        /// Unmatched types give 48, the code of an unknown stream, which ConvMimeType shows as
+        /// "unknown".
         /// </summary>
         public byte MimeType(string x)
         {
@@ -344,7 +345,7 @@ namespace TELLAVEL
             {
                 return 86;
             }
-            return 30;
+            return 48;
         }
         public string ConvMimeType(int mime_code)
         {

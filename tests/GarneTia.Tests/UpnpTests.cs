@@ -232,7 +232,7 @@ namespace GarneTia.Tests
         [InlineData("http-get:*:audio/x-wav:*", 52)]
         [InlineData("http-get:*:audio/x-m4a:*", 83)]
         [InlineData("http-get:*:audio/flac:*", 86)]
-        [InlineData("http-get:*:audio/L16:*", 30)]
+        [InlineData("http-get:*:audio/L16:*", 48)]
         public void ProtocolInfoMapsToMimeCode(string protocolInfo, byte code)
         {
             Assert.Equal(code, new mediaItem().MimeType(protocolInfo));
