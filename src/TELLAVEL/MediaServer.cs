@@ -303,6 +303,10 @@ namespace TELLAVEL
                         // list.
                         db.InsertItem(new mediaItem(e.Description));
                     }
+                    if (GetAbort() == false && DataReaded != null)
+                    {
+                        DataReaded();
+                    }
                     SetAborted(true);
                 }
                 catch (Exception e)

@@ -155,9 +155,12 @@ namespace GarneTia.Tests
                     browser.SelectFolder("Media Server (sample)");
                     Until(() => browser.GetContent.Count == 4);
                 }
+                int changed = 0;
+                browser.dataChanged += () => changed++;
                 browser.SelectFolder("Jazz");
                 Until(() => browser.GetContent.Count == 1);
                 Assert.Contains("refused", browser.GetContent[0].Name);
+                Until(() => changed > 0); // the pane is told, so the row shows
                 Assert.False(browser.GetContent[0].folder || browser.GetContent[0].music);
             }
             finally { stack.ConnectStop(); }
