@@ -590,8 +590,7 @@ namespace TELLAVEL
 
         /// <summary>
         /// Rebuilds MediaList from the rows cached for folder ID and renumbers them from 0 in read
-        /// order. Album is not read back, so every item gets the same placeholder album and a MIME
-        /// value of 0.
+        /// order.
         /// </summary>
         public void GetExistsMediaList(string ID)
         {
@@ -612,6 +611,8 @@ namespace TELLAVEL
                     int nameIndex = reader.GetOrdinal("Name");
                     int interpretIndex = reader.GetOrdinal("Interpret");
                     int durationIndex = reader.GetOrdinal("Duration");
+                    int albumIndex = reader.GetOrdinal("Album");
+                    int mimeIndex = reader.GetOrdinal("Mime");
 
                     while (reader.Read())
                     {
@@ -621,8 +622,10 @@ namespace TELLAVEL
                         string interpret = reader.IsDBNull(interpretIndex) ? "" : reader.GetString(interpretIndex);
                         string picURL = reader.IsDBNull(picIndex) ? "" : reader.GetString(picIndex);
                         string Duration = reader.IsDBNull(durationIndex) ? "" : reader.GetString(durationIndex);
+                        string album = reader.IsDBNull(albumIndex) ? "" : reader.GetString(albumIndex);
+                        int mime = reader.IsDBNull(mimeIndex) ? 0 : reader.GetByte(mimeIndex);
 
-                        MediaList.Add(new dbItem(index, name, interpret, picURL, music, folder, "empty!x!", 0, Duration));
+                        MediaList.Add(new dbItem(index, name, interpret, picURL, music, folder, album, mime, Duration));
                         index++;
                     }
                     // This makes ID the current parent, so the lookups below search this folder.

@@ -130,9 +130,9 @@ namespace GarneTia.Tests
                     Until(() => browser.GetContent.Count == 3);
                     browser.BrowseBack();
                     Until(() => browser.GetContent.Count == 4);
-                    // The loaded parent comes back from SQLite, which keeps no MIME code.
+                    // The loaded parent comes back from SQLite with its format and album.
                     Assert.Equal(new[] { "Collection", "Jazz", "Rock", "Hello" }, browser.GetContent.Select(i => i.Name));
-                    Assert.Equal("unknown", browser.GetContent[3].Mime);
+                    Assert.Equal(("MP3", ""), (browser.GetContent[3].Mime, browser.GetContent[3].album));
                     Assert.EndsWith("/content/Loose%20Ends%20-%20Hello.mp3", browser.GetDB().GetMediaItem(3).ContentURI);
                 }
                 finally { stack.ConnectStop(); }
