@@ -354,26 +354,31 @@ namespace TELLAVEL
 
         /// <summary>
         /// DeleteTable performs the same drop and create as MakeTable, but reuses the connection
-        /// that is already open. It also empties MediaList so memory matches the empty table.
+        /// that is already open. It also empties MediaList and resets index so memory matches the
+        /// empty table.
         /// </summary>
         public void DeleteTable()
         {
-            string stm = "DROP TABLE " + name;
-            cmd.CommandText = stm;
-            try
+            lock (mutex)
             {
+                string stm = "DROP TABLE " + name;
+                cmd.CommandText = stm;
+                try
+                {
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception ex)
+                {
+                    UserLog.WriteLine("Delete Table :  " + ex);
+                }
+
+                stm = "CREATE TABLE " + name + "(row INTEGER , ID TEXT, ParentID TEXT, Album TEXT, AlbumArtURL TEXT, ContentURI TEXT, folder BOOL, music BOOL, Interpret TEXT, Name TEXT, Mime BYTE, Duration TEXT)";
+                cmd.CommandText = stm;
+
                 cmd.ExecuteNonQuery();
+                MediaList.Clear();
+                index = 0;
             }
-            catch (Exception ex)
-            {
-                UserLog.WriteLine("Delete Table :  " + ex);
-            }
-
-            stm = "CREATE TABLE " + name + "(row INTEGER , ID TEXT, ParentID TEXT, Album TEXT, AlbumArtURL TEXT, ContentURI TEXT, folder BOOL, music BOOL, Interpret TEXT, Name TEXT, Mime BYTE, Duration TEXT)";
-            cmd.CommandText = stm;
-
-            cmd.ExecuteNonQuery();
-            MediaList.Clear();
         }
 
         /// <summary>
@@ -585,8 +590,7 @@ namespace TELLAVEL
 
         /// <summary>
         /// Rebuilds MediaList from the rows cached for folder ID and renumbers them from 0 in read
-        /// order. Album is not read back, so every item gets the same placeholder album and a MIME
-        /// value of 0.
+        /// order.
         /// </summary>
         public void GetExistsMediaList(string ID)
         {
@@ -607,6 +611,8 @@ namespace TELLAVEL
                     int nameIndex = reader.GetOrdinal("Name");
                     int interpretIndex = reader.GetOrdinal("Interpret");
                     int durationIndex = reader.GetOrdinal("Duration");
+                    int albumIndex = reader.GetOrdinal("Album");
+                    int mimeIndex = reader.GetOrdinal("Mime");
 
                     while (reader.Read())
                     {
@@ -616,8 +622,10 @@ namespace TELLAVEL
                         string interpret = reader.IsDBNull(interpretIndex) ? "" : reader.GetString(interpretIndex);
                         string picURL = reader.IsDBNull(picIndex) ? "" : reader.GetString(picIndex);
                         string Duration = reader.IsDBNull(durationIndex) ? "" : reader.GetString(durationIndex);
+                        string album = reader.IsDBNull(albumIndex) ? "" : reader.GetString(albumIndex);
+                        int mime = reader.IsDBNull(mimeIndex) ? 0 : reader.GetByte(mimeIndex);
 
-                        MediaList.Add(new dbItem(index, name, interpret, picURL, music, folder, "empty!x!", 0, Duration));
+                        MediaList.Add(new dbItem(index, name, interpret, picURL, music, folder, album, mime, Duration));
                         index++;
                     }
                     // This makes ID the current parent, so the lookups below search this folder.

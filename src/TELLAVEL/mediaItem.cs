@@ -171,22 +171,19 @@ namespace TELLAVEL
             this.ParentID = pID;
             this.Name = container.Title;
             this.AlbumArtURL = null;
-            // With no break, the last album-art URI is kept here, whereas the constructor without
-            // a parent ID keeps the first.
             foreach (string st in container.AlbumArtUri)
             {
                 this.AlbumArtURL = st;
+                break;
             }
         }
        
-        /// <summary>
-        /// The MIME argument is not stored; MIME keeps its default of 0.
-        /// </summary>
         public mediaItem(string name, string albumURL, string contenturl, bool f,byte MIME)
         {
             this.Name = name;
             this.AlbumArtURL = albumURL;
             this.ContentURI = contenturl;
+            this.MIME = MIME;
             ParentID = "root";
             folder = f;
         }
@@ -311,7 +308,8 @@ namespace TELLAVEL
         }
         /// <summary>
         /// Maps a protocol-info string to the same byte codes. A null argument throws on ToLower.
-        /// Unmatched types fall back to 30, which ConvMimeType shows as "AIFF".
+        /// Unmatched types give 48, the code of an unknown stream, which ConvMimeType shows as
+        /// "unknown".
         /// </summary>
         public byte MimeType(string x)
         {
@@ -347,7 +345,7 @@ namespace TELLAVEL
             {
                 return 86;
             }
-            return 30;
+            return 48;
         }
         public string ConvMimeType(int mime_code)
         {

@@ -155,9 +155,9 @@ namespace GarneTia.Tests
                     Until(() => browser.GetContent.Count == 3);
                     browser.BrowseBack();
                     Until(() => browser.GetContent.Count == 4);
-                    // The loaded parent comes back from SQLite, which keeps no MIME code.
+                    // The loaded parent comes back from SQLite with its format and album.
                     Assert.Equal(new[] { "Collection", "Jazz", "Rock", "Hello" }, browser.GetContent.Select(i => i.Name));
-                    Assert.Equal("unknown", browser.GetContent[3].Mime);
+                    Assert.Equal(("MP3", ""), (browser.GetContent[3].Mime, browser.GetContent[3].album));
                     Assert.EndsWith("/content/Loose%20Ends%20-%20Hello.mp3", browser.GetDB().GetMediaItem(3).ContentURI);
                 }
                 finally { stack.ConnectStop(); }
@@ -180,9 +180,12 @@ namespace GarneTia.Tests
                     browser.SelectFolder("Media Server (sample)");
                     Until(() => browser.GetContent.Count == 4);
                 }
+                int changed = 0;
+                browser.dataChanged += () => changed++;
                 browser.SelectFolder("Jazz");
                 Until(() => browser.GetContent.Count == 1);
                 Assert.Contains("refused", browser.GetContent[0].Name);
+                Until(() => changed > 0); // the pane is told, so the row shows
                 Assert.False(browser.GetContent[0].folder || browser.GetContent[0].music);
             }
             finally { stack.ConnectStop(); }
@@ -257,7 +260,7 @@ namespace GarneTia.Tests
         [InlineData("http-get:*:audio/x-wav:*", 52)]
         [InlineData("http-get:*:audio/x-m4a:*", 83)]
         [InlineData("http-get:*:audio/flac:*", 86)]
-        [InlineData("http-get:*:audio/L16:*", 30)]
+        [InlineData("http-get:*:audio/L16:*", 48)]
         public void ProtocolInfoMapsToMimeCode(string protocolInfo, byte code)
         {
             Assert.Equal(code, new mediaItem().MimeType(protocolInfo));
