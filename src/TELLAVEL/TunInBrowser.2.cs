@@ -412,7 +412,7 @@ namespace TELLAVEL
 
                             if (MediaList.Count == 0)
                             {
-                                string UniqueKey = PageUrl.Replace(Replacement, CurrentPage.ToString());
+                                string UniqueKey = Replacement == "" ? PageUrl : PageUrl.Replace(Replacement, CurrentPage.ToString());
                                 LoadedPages.Add(UniqueKey);
 
                                 if (TotalTracks == 0)
@@ -423,7 +423,7 @@ namespace TELLAVEL
                                 {
                                     VTunerItem ags = new VTunerItem();
                                     ags.MaxPage = MaxPage;
-                                    ags.PageURL = PageUrl.Replace(Replacement, (bb / Limit + 1).ToString());
+                                    ags.PageURL = Replacement == "" ? PageUrl : PageUrl.Replace(Replacement, (bb / Limit + 1).ToString());
                                     ags.TrackPosition = Offset + bb;
                                     ags.CurrentPage = bb / Limit + 1;
                                     ags.Name = "-  -  -";

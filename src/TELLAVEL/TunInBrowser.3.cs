@@ -169,7 +169,7 @@ namespace TELLAVEL
                             // Records the URL of the page being loaded, built by putting
                             // CurrentPage in place of the replace token, so the page is not
                             // requested again.
-                            string PageURL = url.Replace(replace, CurrentPage.ToString());
+                            string PageURL = replace == "" ? url : url.Replace(replace, CurrentPage.ToString());
                             LoadedPages.Add(PageURL);
                             // An empty collection ends the method here, so
                             // tuninBrowserLoadCompleted is not raised for it.
@@ -192,7 +192,7 @@ namespace TELLAVEL
                                 // page number is i / limit + 1, so with limit 25, index 30 is on
                                 // page 2. This relies on limit being positive whenever TotalTracks
                                 // is.
-                                string ReplString = PageUrl.Replace(PageRep, (i / limit + 1).ToString());
+                                string ReplString = PageRep == "" ? PageUrl : PageUrl.Replace(PageRep, (i / limit + 1).ToString());
 
                                 VTunerItem itm = new VTunerItem();
                                 itm.MaxPage = MaxPage;
@@ -724,7 +724,7 @@ namespace TELLAVEL
                         if (MediaList.Count == 0)
                         {
 
-                            string PageURL = url.Replace(replace, CurrentPage.ToString());
+                            string PageURL = replace == "" ? url : url.Replace(replace, CurrentPage.ToString());
                             LoadedPages.Add(PageURL);
                             if (TotalTracks == 0)
                             {
@@ -735,7 +735,7 @@ namespace TELLAVEL
                                 string PageUrl = url;
                                 string PageRep = replace;
                                 // Same page arithmetic: page = i / limit + 1.
-                                string ReplString = PageUrl.Replace(PageRep, (i / limit + 1).ToString());
+                                string ReplString = PageRep == "" ? PageUrl : PageUrl.Replace(PageRep, (i / limit + 1).ToString());
 
                                 VTunerItem itms = new VTunerItem();
                                 itms.MaxPage = MaxPage;

@@ -198,9 +198,8 @@ namespace TELLAVEL
                 if (MediaList.Count == 0)
                 {
                     // The page template is filled by plain text replacement of ReplaceString with
-                    // the page number. If ReplaceString is empty, string.Replace throws, which no
-                    // handler in this method catches.
-                    string url = PageURLString.Replace(ReplaceString, CurrentPage.ToString());
+                    // the page number; without a ReplaceString the template is the page URL.
+                    string url = ReplaceString == "" ? PageURLString : PageURLString.Replace(ReplaceString, CurrentPage.ToString());
                     LoadedPages.Add(url);
 
                     // An empty collection ends loading here, before any placeholder or worker is
@@ -221,7 +220,7 @@ namespace TELLAVEL
                         // on page 1 and track 25 on page 2.
                         int pageindex = Tracks / limit + 1;
 
-                        string pageurl = PageURLString.Replace(ReplaceString, pageindex.ToString());
+                        string pageurl = ReplaceString == "" ? PageURLString : PageURLString.Replace(ReplaceString, pageindex.ToString());
 
                         VTunerItem NewMediaList = new VTunerItem();
                         NewMediaList.MaxPage = MaxPage;

@@ -157,6 +157,23 @@ namespace GarneTia.Tests
             Assert.Equal(skips, TunInBrowser.DeezerSkips);
         }
 
+        [Theory]
+        // A paged reply whose pagination has no pages block, so no page URL and no replace token.
+        [InlineData("playlist")]
+        [InlineData("artist")]
+        [InlineData("feed")]
+        [InlineData("listing")]
+        public void PagedReplyWithoutPagesLoadsItsEntries(string kind)
+        {
+            var browser = new TunInBrowser();
+            var loaded = new ManualResetEventSlim();
+            browser.tuninBrowserLoadCompleted += () => loaded.Set();
+            Dispatch(browser, "{\"id\":[\"tidal\",\"" + kind + "\",\"k\"],\"url\":\"http://s/k\",\"content\":{\"collection\":{\"size\":1,\"limit\":25},"
+                + "\"pagination\":{},\"entries\":[{\"id\":[\"tidal\",\"directory\",\"e\"],\"title\":\"Entry\",\"url\":\"http://s/e\"}]}}");
+            Assert.True(loaded.Wait(5000));
+            Assert.Equal(new[] { "Entry" }, browser.MediaList.Select(i => i.Name));
+        }
+
         [Fact]
         public void AccessTokenIsKeptWithTheServerClockDifference()
         {
