@@ -404,7 +404,7 @@ namespace TELLAVEL
 							// MediaList is still empty, so the first page sizes the list and later
 							// pages only replace slots.
 							if (MediaList.Count == 0) {
-								string URL = patern.Replace (replace, CurrentPage.ToString ());
+								string URL = replace == "" ? patern : patern.Replace (replace, CurrentPage.ToString ());
 								LoadedPages.Add (URL);
 								// An empty collection stops after recording the page URL. No
 								// entries are parsed and no completion event is raised.
@@ -417,7 +417,7 @@ namespace TELLAVEL
 									// page 2, substituted into the page URL pattern. A limit of 0
 									// throws DivideByZeroException, which is logged by the outer
 									// catch.
-									string url_neu = patern.Replace (replace, ((i / limit) + 1).ToString ());
+									string url_neu = replace == "" ? patern : patern.Replace (replace, ((i / limit) + 1).ToString ());
 									VTunerItem LocalTuInItemOBJ = new VTunerItem ();
 									LocalTuInItemOBJ.MaxPage = MaxPage;
 									LocalTuInItemOBJ.PageURL = url_neu;
