@@ -258,7 +258,7 @@ namespace TELLAVEL
 					}
 
 					if (SendCurItem.MIME == "" || SendCurItem.MIME == null) {
-						SendCurItem.MIME = SendCurItem.GetMimeType (SendCurItem.SURL);
+						SendCurItem.MIME = SendCurItem.GetMimeType (station_stream.url);
 					}
 					SendCurItem.BURL = stream_info.url;
 					SendCurItem.ItemType = "Stream";

@@ -175,6 +175,14 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void StreamReplyTakesItsTypeFromTheStreamUrl()
+        {
+            var browser = new TunInBrowser();
+            Dispatch(browser, "{\"id\":[\"airable\",\"redirect\",\"x\"],\"url\":\"http://s/x/0.aac\",\"content\":{\"id\":[\"airable\",\"radio\",\"x\"],\"title\":\"X\"}}");
+            Assert.Equal("AAC", browser.SendCurItem.MIME);
+        }
+
+        [Fact]
         public void AccessTokenIsKeptWithTheServerClockDifference()
         {
             var browser = new TunInBrowser();
