@@ -136,10 +136,10 @@ namespace TELLAVEL
                                         {
                                             if (browse_url_request)
                                             {
-                                                if (ExceptionURL.Contains("tidal/play/") || 
-                                                    ExceptionURL.Contains("qobuz/play/") || 
-                                                    ExceptionURL.Contains("deezer/play/") || 
-                                                    ExceptionURL.Contains("airable/play/"))
+                                                if (BrowsingURL.Contains("tidal/play/") || 
+                                                    BrowsingURL.Contains("qobuz/play/") || 
+                                                    BrowsingURL.Contains("deezer/play/") || 
+                                                    BrowsingURL.Contains("airable/play/"))
                                                 {
                                                     TunInBrowseUrl(BrowsingURL, false, false, false);
                                                 }

@@ -183,6 +183,17 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void FinishButtonToAPlayUrlKeepsTheList()
+        {
+            var browser = new TunInBrowser { CurItem = new VTunerItem { ItemType = "Stream" } };
+            Dispatch(browser, "{\"id\":[\"airable\",\"message\",\"m\"],\"buttons\":[{\"id\":[\"airable\",\"button\",\"finish\"],\"url\":\"http://"
+                + Harness.Address + ":8478/airable/play/radio/r1\"}]}");
+            browser.MediaList.Add(new VTunerItem());
+            browser.SetPassword("AIRABLE_PASSWORD: pw");
+            Assert.Single(browser.MediaList);
+        }
+
+        [Fact]
         public void AccessTokenIsKeptWithTheServerClockDifference()
         {
             var browser = new TunInBrowser();
