@@ -76,7 +76,7 @@ namespace TELLAVEL
                         return null;
                     }
                 }
-                else if (Items.Count == tempIndex && Items[tempIndex - 1] != null)
+                else if (Items.Count == tempIndex && tempIndex > 0 && Items[tempIndex - 1] != null)
                 {
                     if (Items[tempIndex - 1].NextPageUrl != null && Items[tempIndex - 1].MaxPage > Items[tempIndex - 1].CurrentPage)
                     {
@@ -166,7 +166,7 @@ namespace TELLAVEL
                         return null;
                     }
                 }
-                else if (Items.Count == tempIndex && Items[tempIndex - 1] != null)
+                else if (Items.Count == tempIndex && tempIndex > 0 && Items[tempIndex - 1] != null)
                 {
                     if (Items[tempIndex - 1].NextPageUrl != null && Items[tempIndex - 1].MaxPage > Items[tempIndex - 1].CurrentPage)
                     {

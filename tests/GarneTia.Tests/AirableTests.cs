@@ -194,6 +194,14 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void NextSongOfAnEmptyListIsNone()
+        {
+            var browser = new TunInBrowser();
+            Assert.Null(browser.GetNextInfoSong(0, false));
+            Assert.Null(browser.GetNextSong(0, true));
+        }
+
+        [Fact]
         public void AccessTokenIsKeptWithTheServerClockDifference()
         {
             var browser = new TunInBrowser();
