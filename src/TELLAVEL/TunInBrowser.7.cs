@@ -256,19 +256,19 @@ namespace TELLAVEL
                         switch (entription.name.ToUpper())
                         {
                             case "MP3":
-                                temp_item.RancList.Add(entription.bitrate * RancMP3, entription);
+                                temp_item.RancList[entription.bitrate * RancMP3] = entription;
                                 break;
 
                             case "AAC":
-                                temp_item.RancList.Add(entription.bitrate * RancAAC, entription);
+                                temp_item.RancList[entription.bitrate * RancAAC] = entription;
                                 break;
 
                             case "WAV":
-                                temp_item.RancList.Add(entription.bitrate * RancWAV, entription);
+                                temp_item.RancList[entription.bitrate * RancWAV] = entription;
                                 break;
 
                             case "FLAC":
-                                temp_item.RancList.Add(entription.bitrate * RancFLAC, entription);
+                                temp_item.RancList[entription.bitrate * RancFLAC] = entription;
                                 break;
 
                             default:
@@ -276,23 +276,23 @@ namespace TELLAVEL
                                 {
                                     if (entription.name.Contains("=<"))
                                     {
-                                        temp_item.RancList.Add(4500 * (RancFLAC + 2), entription);
+                                        temp_item.RancList[4500 * (RancFLAC + 2)] = entription;
                                     }
                                     else
                                     {
                                         if (entription.name.Contains(">"))
                                         {
-                                            temp_item.RancList.Add(4600 * (RancFLAC + 4), entription);
+                                            temp_item.RancList[4600 * (RancFLAC + 4)] = entription;
                                         }
                                         else
                                         {
-                                            temp_item.RancList.Add(entription.bitrate, entription);
+                                            temp_item.RancList[entription.bitrate] = entription;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    temp_item.RancList.Add(entription.bitrate, entription);
+                                    temp_item.RancList[entription.bitrate] = entription;
                                 }
                                 break;
                         }

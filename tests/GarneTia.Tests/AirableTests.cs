@@ -242,6 +242,7 @@ namespace GarneTia.Tests
         [InlineData(3, "MP3:320 FLAC:1411 AAC:320", "FLAC", "program", "ProgramTrack")]
         [InlineData(2, "MP3:128 AAC:320 FLAC:1411 FLAC Hi-Res >:0", "FLAC", "track", "Track")]
         [InlineData(3, "MP3:128 AAC:320 FLAC:1411 FLAC Hi-Res >:0", "FLAC Hi-Res >", "track", "Track")]
+        [InlineData(3, "MP3:128 MP3:128", "MP3", "track", "Track")]
         public void GetStreamsChoosesByTheQualitySetting(int quality, string codecs, string chosen, string type, string itemType)
         {
             var streams = new JArray(Regex.Matches(codecs, @"([^:]+):(\d+) ?").Cast<Match>().Select(m => new JObject
