@@ -235,10 +235,7 @@ namespace TELLAVEL
                                 {
                                     if (formfield.type == "select")
                                     {
-                                        string ss = formfield.options.ToString();
-                                        ss = ss.Substring(1, ss.Length - 2);
-                                        ss = ss.Replace("\n", "");
-                                        Plist_split = ss.Split(',');
+                                        Plist_split = ((JObject)formfield.options).Properties().Select(p => p.Name).ToArray();
                                     }
                                     int Counter = 0;
                                     foreach (var splitted_item in Plist_split)
@@ -246,19 +243,19 @@ namespace TELLAVEL
                                         if (splitted_item != null)
                                         {
                                             VTunerItem _vt = new VTunerItem();
-                                            string[] split = splitted_item.Split('"');
-                                            _vt.Name = split[3];
+                                            string title = (string)((JObject)formfield.options)[splitted_item];
+                                            _vt.Name = title;
                                             _vt.ItemType = "ChoosePlaylist";
-                                            _vt.BURL = Plist_Add_String + "?" + formfield.id[2] + "=" + split[1];
-                                            if (PlistList.Keys.Contains(split[3]))
+                                            _vt.BURL = Plist_Add_String + "?" + formfield.id[2] + "=" + splitted_item;
+                                            if (PlistList.Keys.Contains(title))
                                             {
                                                 Counter++;
-                                                string NewKey = split[3] + "  (" + Counter + ")";
+                                                string NewKey = title + "  (" + Counter + ")";
                                                 PlistList.Add(NewKey, _vt);
                                             }
                                             else
                                             {
-                                                PlistList.Add(split[3], _vt);
+                                                PlistList.Add(title, _vt);
                                             }
                                         }
 

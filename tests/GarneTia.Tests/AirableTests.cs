@@ -202,6 +202,17 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void PlaylistChoiceKeepsTitlesWithCommasAndQuotes()
+        {
+            var browser = new TunInBrowser();
+            Dispatch(browser, "{\"id\":[\"tidal\",\"form\",\"playlist.choose\"],\"url\":\"http://s/insert\",\"fields\":[{\"id\":[\"tidal\",\"field\",\"playlist\"],"
+                + "\"type\":\"select\",\"options\":{\"p1\":\"Rock, Pop\",\"p2\":\"The \\\"Best\\\"\"}}]}");
+            var lists = (System.Collections.Generic.SortedList<string, VTunerItem>)Field(browser, "PlistList");
+            Assert.Equal(new[] { "Rock, Pop", "The \"Best\"" }, lists.Keys.OrderBy(k => k.Length));
+            Assert.Equal("http://s/insert?playlist=p1", lists["Rock, Pop"].BURL);
+        }
+
+        [Fact]
         public void AccessTokenIsKeptWithTheServerClockDifference()
         {
             var browser = new TunInBrowser();
