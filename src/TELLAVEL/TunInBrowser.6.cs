@@ -746,18 +746,25 @@ namespace TELLAVEL
                 }
                 catch
                 {
-                    // One retry after 1 s on the pool, using the https field. Exceptions in the
-                    // retry are not caught here.
+                    // One retry after 1 s on the pool, using the https field. A failing retry is
+                    // only logged.
                     ThreadPool.QueueUserWorkItem(o =>
                     {
                         Thread.Sleep(1000);
 
-                        https = (HttpWebRequest)WebRequest.Create(item.URL);
+                        try
+                        {
+                            https = (HttpWebRequest)WebRequest.Create(item.URL);
 
-                        https.Headers["Accept-Language"] = "Accept-Language: " + MainActivity.TuneInLanguage;
-                        https.Headers["Authorization"] = "Basic " + airable_com_auth;
+                            https.Headers["Accept-Language"] = "Accept-Language: " + MainActivity.TuneInLanguage;
+                            https.Headers["Authorization"] = "Basic " + airable_com_auth;
 
-                        https.BeginGetResponse(new AsyncCallback(AsyncContentHandler), https);
+                            https.BeginGetResponse(new AsyncCallback(AsyncContentHandler), https);
+                        }
+                        catch (Exception asx)
+                        {
+                            WriteInLogFile("ucTuIn :\t\t\t", "BrowSt retry :\t\t" + asx.ToString());
+                        }
                     });
                 }
 
