@@ -623,26 +623,26 @@ namespace TELLAVEL
 
                                     // Action ids are compared in upper case, and each of the four
                                     // known actions fills its own text and URL pair; other actions
-                                    // are ignored. The third id part must not be null.
-                                    if (rar.id[2].ToUpper() == "FAVORITE.INSERT")
+                                    // are ignored.
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.INSERT")
                                     {
                                         NewMediaList.ActionAddString = rar.title;
                                         NewMediaList.ActionAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.REMOVE")
                                     {
                                         NewMediaList.ActionDelString = rar.title;
                                         NewMediaList.ActionDelURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.INSERT")
                                     {
                                         NewMediaList.ActionPLAddString = rar.title;
                                         NewMediaList.ActionPLAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.REMOVE")
                                     {
                                         NewMediaList.ActionPLDelString = rar.title;
                                         NewMediaList.ActionPLDelURL = rar.url;
@@ -703,25 +703,25 @@ namespace TELLAVEL
                                 {
                                     var rar = JsonConvert.DeserializeObject<Actions>(j.ToString());
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.INSERT")
                                     {
                                         NewMediaList.ActionAddString = rar.title;
                                         NewMediaList.ActionAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.REMOVE")
                                     {
                                         NewMediaList.ActionDelString = rar.title;
                                         NewMediaList.ActionDelURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.INSERT")
                                     {
                                         NewMediaList.ActionPLAddString = rar.title;
                                         NewMediaList.ActionPLAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.REMOVE")
                                     {
                                         NewMediaList.ActionPLDelString = rar.title;
                                         NewMediaList.ActionPLDelURL = rar.url;
@@ -796,25 +796,25 @@ namespace TELLAVEL
                                 {
                                     var rar = JsonConvert.DeserializeObject<Actions>(j.ToString());
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.INSERT")
                                     {
                                         NewMediaList.ActionAddString = rar.title;
                                         NewMediaList.ActionAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.REMOVE")
                                     {
                                         NewMediaList.ActionDelString = rar.title;
                                         NewMediaList.ActionDelURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.INSERT")
                                     {
                                         NewMediaList.ActionPLAddString = rar.title;
                                         NewMediaList.ActionPLAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.REMOVE")
                                     {
                                         NewMediaList.ActionPLDelString = rar.title;
                                         NewMediaList.ActionPLDelURL = rar.url;
