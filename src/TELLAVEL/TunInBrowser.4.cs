@@ -20,9 +20,8 @@ namespace TELLAVEL
 
                 if (FeedEpi.streams != null)
                 {
-                    // Each stream in turn overwrites URL, MIME and bitrate on the same object.
-                    // Every pass appends that same object again, so all the appended rows end up
-                    // showing the last stream.
+                    // Each stream in turn overwrites URL, MIME and bitrate on the same object, so
+                    // the episode's row shows the last stream.
                     foreach (var j in FeedEpi.streams)
                     {
                         NewMediaList.URL = FeedEpi.url;
@@ -53,8 +52,7 @@ namespace TELLAVEL
                                 NewMediaList.CurrentPage = CurrentPage;
 
                                 // Replaces the row at the slot only if it still belongs to the
-                                // same parent item. The row is then also appended below, so a
-                                // matched slot yields the episode row twice.
+                                // same parent item.
                                 if (MediaList.Count > ItemCounter)
                                     if (MediaList[ItemCounter].ItemID == itemId)
                                     {
@@ -65,8 +63,6 @@ namespace TELLAVEL
                                 if (SetMoreContent && NewMediaList.ItemID == ItemsID)
                                     if (!Items.Contains(NewMediaList))
                                         Items.Add(NewMediaList);
-
-                                MediaList.Add(NewMediaList);
                             }
                         }
                     }

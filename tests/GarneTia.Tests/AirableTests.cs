@@ -55,7 +55,7 @@ namespace GarneTia.Tests
                         + "until toast: Added to favourites; longclick btnBack; until \"Podcasts\"; item lvTunList 4; until #lvTunList rows=1 ; tree; "
                         + "click imgLook_sml 0; click linDel; until \"No Content\"; wait 2000; tree; "
                         + "longclick btnBack; until \"Podcasts\"; item lvTunList 1; until \"Kitchen Talk\"; item lvTunList 0; until \"Bird migration\"; "
-                        + "item lvTunList 0; until #lbRadio \"Black holes\"; item lvTunList 0; until #song \"Black holes\""));
+                        + "item lvTunList 0; until #lbRadio \"Black holes\"; item lvTunList 0; until #song \"Black holes\"; tree"));
                     // The directory restarts once the app has logged in: its token becomes unknown.
                     for (int i = 0; i < 200 && Count(Journal(), "root URL asked") == asked; i++) Thread.Sleep(100);
                     Thread.Sleep(2500);
@@ -75,6 +75,7 @@ namespace GarneTia.Tests
                     Assert.Contains("\"Blue Hour Jazz\"", o[7]);
                     Assert.Contains("\"No Content\"", o[8]);
                     Assert.Contains("URL slot 0 IRADIO http://" + Harness.Address + ":8480/stream/airable/feed.episode/e11/", journal);
+                    Assert.Contains("#lvTunList rows=1 ", o[9]);
                 }
                 finally
                 {
