@@ -276,10 +276,9 @@ namespace TELLAVEL
 
                     VTunerItem NewMediaList = new VTunerItem();
 
-                    // One entry with a missing id part ends the whole page: the loop returns
-                    // early, so neither the data-changed nor the load-completed event is raised.
+                    // An entry with a missing id part is skipped and its placeholder stays.
                     if (entr.id[0] == null || entr.id[1] == null || entr.id[2]==null)
-                        return;
+                        continue;
 
                     // A "search" entry is not kept for itself alone; its url becomes the search
                     // target and the search button is enabled, and the entry still goes through
