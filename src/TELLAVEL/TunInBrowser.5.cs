@@ -716,14 +716,14 @@ namespace TELLAVEL
 		public void SetAutUrl(string message)
 		{
 			WriteInLogFile("ucTuIn :\t\t\t", "SetAutURL");
-			// If the marker is missing, LastIndexOf gives -1, so start equals the marker length
-			// minus one; start is only zero for a one-character marker, so the guard below rejects
-			// little beyond that case and a message with nothing after the marker (end zero).
+			// If the marker is missing, LastIndexOf gives -1, so start falls short of the marker
+			// length and the guard below rejects the message, as it does one with nothing after
+			// the marker (end zero).
 			int start = message.LastIndexOf(AIRABLE_AUTH_URL) + AIRABLE_AUTH_URL.Length;
 		    int end = message.Length;
             end -= start;
 
-		if (start > 0 && end >0 )
+		if (start >= AIRABLE_AUTH_URL.Length && end >0 )
 		{
 			airable_auth_url = message.Substring(start, end);
 			// The client type and firmware version are appended on every call, so the stored URL
@@ -767,7 +767,7 @@ namespace TELLAVEL
 		    int end = message.Length;
             end -= start;
 
-		if (start > 0 && end >0 )
+		if (start >= AIRABLE_ROOT_URL.Length && end >0 )
 		{
 			airable_root_url = message.Substring(start, end);
 		}

@@ -35,9 +35,9 @@ namespace TELLAVEL
             int len = message.Length;
             len = len - start;
 
-            // When nothing follows the marker, the old password is kept and the auth value is
-            // rebuilt from it.
-            if (start > 0 && len > 0)
+            // When the marker is missing or nothing follows it, the old password is kept and the
+            // auth value is rebuilt from it.
+            if (start >= AIRABLE_PASSWORD.Length && len > 0)
                 airable_password = message.Substring(start, len);
 
             if (Passord_Request_Is_Send == true)
