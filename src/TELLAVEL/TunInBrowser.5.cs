@@ -842,9 +842,7 @@ namespace TELLAVEL
 		{
 			string str1 = message.Substring(start, end);
 			string[] mstr = str1.Split(' ');
-			// Split always returns non-null entries, so this check never fails; fewer than three
-			// fields throw IndexOutOfRangeException instead.
-			if (mstr[1] != null && mstr[2] != null) 
+			if (mstr.Length > 2) 
 			{
 				logInString = " logged in : ";
 				logInString = mstr[1] + logInString;
