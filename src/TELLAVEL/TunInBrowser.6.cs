@@ -915,7 +915,7 @@ namespace TELLAVEL
 
             VTunerItem temp_item = new VTunerItem();
 
-            temp_item.BURL = tunein_search_url + "?q=" + search_string + "&t=all";
+            temp_item.BURL = tunein_search_url + "?q=" + Uri.EscapeDataString(search_string) + "&t=all";
             temp_item.ItemType = "SeachString";
             temp_item.Name = search_string;
 
