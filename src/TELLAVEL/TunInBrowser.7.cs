@@ -125,7 +125,7 @@ namespace TELLAVEL
                         {
                             Thread.Sleep(2000);
 
-                            if (!LoadPages.Contains(Items[tempIndex].PageURL))
+                            if (!LoadPages.Contains(Items[tempIndex].NextPageUrl))
                             {
                                 LoadPages.Add(Items[tempIndex].NextPageUrl);
                                 if (IsLoadPage == false)
