@@ -20,9 +20,8 @@ namespace TELLAVEL
 
                 if (FeedEpi.streams != null)
                 {
-                    // Each stream in turn overwrites URL, MIME and bitrate on the same object.
-                    // Every pass appends that same object again, so all the appended rows end up
-                    // showing the last stream.
+                    // Each stream in turn overwrites URL, MIME and bitrate on the same object, so
+                    // the episode's row shows the last stream.
                     foreach (var j in FeedEpi.streams)
                     {
                         NewMediaList.URL = FeedEpi.url;
@@ -53,8 +52,7 @@ namespace TELLAVEL
                                 NewMediaList.CurrentPage = CurrentPage;
 
                                 // Replaces the row at the slot only if it still belongs to the
-                                // same parent item. The row is then also appended below, so a
-                                // matched slot yields the episode row twice.
+                                // same parent item.
                                 if (MediaList.Count > ItemCounter)
                                     if (MediaList[ItemCounter].ItemID == itemId)
                                     {
@@ -65,8 +63,6 @@ namespace TELLAVEL
                                 if (SetMoreContent && NewMediaList.ItemID == ItemsID)
                                     if (!Items.Contains(NewMediaList))
                                         Items.Add(NewMediaList);
-
-                                MediaList.Add(NewMediaList);
                             }
                         }
                     }
@@ -198,9 +194,8 @@ namespace TELLAVEL
                 if (MediaList.Count == 0)
                 {
                     // The page template is filled by plain text replacement of ReplaceString with
-                    // the page number. If ReplaceString is empty, string.Replace throws, which no
-                    // handler in this method catches.
-                    string url = PageURLString.Replace(ReplaceString, CurrentPage.ToString());
+                    // the page number; without a ReplaceString the template is the page URL.
+                    string url = ReplaceString == "" ? PageURLString : PageURLString.Replace(ReplaceString, CurrentPage.ToString());
                     LoadedPages.Add(url);
 
                     // An empty collection ends loading here, before any placeholder or worker is
@@ -221,7 +216,7 @@ namespace TELLAVEL
                         // on page 1 and track 25 on page 2.
                         int pageindex = Tracks / limit + 1;
 
-                        string pageurl = PageURLString.Replace(ReplaceString, pageindex.ToString());
+                        string pageurl = ReplaceString == "" ? PageURLString : PageURLString.Replace(ReplaceString, pageindex.ToString());
 
                         VTunerItem NewMediaList = new VTunerItem();
                         NewMediaList.MaxPage = MaxPage;
@@ -281,10 +276,9 @@ namespace TELLAVEL
 
                     VTunerItem NewMediaList = new VTunerItem();
 
-                    // One entry with a missing id part ends the whole page: the loop returns
-                    // early, so neither the data-changed nor the load-completed event is raised.
+                    // An entry with a missing id part is skipped and its placeholder stays.
                     if (entr.id[0] == null || entr.id[1] == null || entr.id[2]==null)
-                        return;
+                        continue;
 
                     // A "search" entry is not kept for itself alone; its url becomes the search
                     // target and the search button is enabled, and the entry still goes through
@@ -624,26 +618,26 @@ namespace TELLAVEL
 
                                     // Action ids are compared in upper case, and each of the four
                                     // known actions fills its own text and URL pair; other actions
-                                    // are ignored. The third id part must not be null.
-                                    if (rar.id[2].ToUpper() == "FAVORITE.INSERT")
+                                    // are ignored.
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.INSERT")
                                     {
                                         NewMediaList.ActionAddString = rar.title;
                                         NewMediaList.ActionAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.REMOVE")
                                     {
                                         NewMediaList.ActionDelString = rar.title;
                                         NewMediaList.ActionDelURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.INSERT")
                                     {
                                         NewMediaList.ActionPLAddString = rar.title;
                                         NewMediaList.ActionPLAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.REMOVE")
                                     {
                                         NewMediaList.ActionPLDelString = rar.title;
                                         NewMediaList.ActionPLDelURL = rar.url;
@@ -704,25 +698,25 @@ namespace TELLAVEL
                                 {
                                     var rar = JsonConvert.DeserializeObject<Actions>(j.ToString());
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.INSERT")
                                     {
                                         NewMediaList.ActionAddString = rar.title;
                                         NewMediaList.ActionAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.REMOVE")
                                     {
                                         NewMediaList.ActionDelString = rar.title;
                                         NewMediaList.ActionDelURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.INSERT")
                                     {
                                         NewMediaList.ActionPLAddString = rar.title;
                                         NewMediaList.ActionPLAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.REMOVE")
                                     {
                                         NewMediaList.ActionPLDelString = rar.title;
                                         NewMediaList.ActionPLDelURL = rar.url;
@@ -797,25 +791,25 @@ namespace TELLAVEL
                                 {
                                     var rar = JsonConvert.DeserializeObject<Actions>(j.ToString());
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.INSERT")
                                     {
                                         NewMediaList.ActionAddString = rar.title;
                                         NewMediaList.ActionAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "FAVORITE.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "FAVORITE.REMOVE")
                                     {
                                         NewMediaList.ActionDelString = rar.title;
                                         NewMediaList.ActionDelURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.INSERT")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.INSERT")
                                     {
                                         NewMediaList.ActionPLAddString = rar.title;
                                         NewMediaList.ActionPLAddURL = rar.url;
                                     }
 
-                                    if (rar.id[2].ToUpper() == "PLAYLIST.REMOVE")
+                                    if (rar.id[2]?.ToUpper() == "PLAYLIST.REMOVE")
                                     {
                                         NewMediaList.ActionPLDelString = rar.title;
                                         NewMediaList.ActionPLDelURL = rar.url;

@@ -35,9 +35,9 @@ namespace TELLAVEL
             int len = message.Length;
             len = len - start;
 
-            // When nothing follows the marker, the old password is kept and the auth value is
-            // rebuilt from it.
-            if (start > 0 && len > 0)
+            // When the marker is missing or nothing follows it, the old password is kept and the
+            // auth value is rebuilt from it.
+            if (start >= AIRABLE_PASSWORD.Length && len > 0)
                 airable_password = message.Substring(start, len);
 
             if (Passord_Request_Is_Send == true)
@@ -136,10 +136,10 @@ namespace TELLAVEL
                                         {
                                             if (browse_url_request)
                                             {
-                                                if (ExceptionURL.Contains("tidal/play/") || 
-                                                    ExceptionURL.Contains("qobuz/play/") || 
-                                                    ExceptionURL.Contains("deezer/play/") || 
-                                                    ExceptionURL.Contains("airable/play/"))
+                                                if (BrowsingURL.Contains("tidal/play/") || 
+                                                    BrowsingURL.Contains("qobuz/play/") || 
+                                                    BrowsingURL.Contains("deezer/play/") || 
+                                                    BrowsingURL.Contains("airable/play/"))
                                                 {
                                                     TunInBrowseUrl(BrowsingURL, false, false, false);
                                                 }
@@ -746,18 +746,25 @@ namespace TELLAVEL
                 }
                 catch
                 {
-                    // One retry after 1 s on the pool, using the https field. Exceptions in the
-                    // retry are not caught here.
+                    // One retry after 1 s on the pool, using the https field. A failing retry is
+                    // only logged.
                     ThreadPool.QueueUserWorkItem(o =>
                     {
                         Thread.Sleep(1000);
 
-                        https = (HttpWebRequest)WebRequest.Create(item.URL);
+                        try
+                        {
+                            https = (HttpWebRequest)WebRequest.Create(item.URL);
 
-                        https.Headers["Accept-Language"] = "Accept-Language: " + MainActivity.TuneInLanguage;
-                        https.Headers["Authorization"] = "Basic " + airable_com_auth;
+                            https.Headers["Accept-Language"] = "Accept-Language: " + MainActivity.TuneInLanguage;
+                            https.Headers["Authorization"] = "Basic " + airable_com_auth;
 
-                        https.BeginGetResponse(new AsyncCallback(AsyncContentHandler), https);
+                            https.BeginGetResponse(new AsyncCallback(AsyncContentHandler), https);
+                        }
+                        catch (Exception asx)
+                        {
+                            WriteInLogFile("ucTuIn :\t\t\t", "BrowSt retry :\t\t" + asx.ToString());
+                        }
                     });
                 }
 
@@ -908,7 +915,7 @@ namespace TELLAVEL
 
             VTunerItem temp_item = new VTunerItem();
 
-            temp_item.BURL = tunein_search_url + "?q=" + search_string + "&t=all";
+            temp_item.BURL = tunein_search_url + "?q=" + Uri.EscapeDataString(search_string) + "&t=all";
             temp_item.ItemType = "SeachString";
             temp_item.Name = search_string;
 

@@ -76,7 +76,7 @@ namespace TELLAVEL
                         return null;
                     }
                 }
-                else if (Items.Count == tempIndex && Items[tempIndex - 1] != null)
+                else if (Items.Count == tempIndex && tempIndex > 0 && Items[tempIndex - 1] != null)
                 {
                     if (Items[tempIndex - 1].NextPageUrl != null && Items[tempIndex - 1].MaxPage > Items[tempIndex - 1].CurrentPage)
                     {
@@ -125,7 +125,7 @@ namespace TELLAVEL
                         {
                             Thread.Sleep(2000);
 
-                            if (!LoadPages.Contains(Items[tempIndex].PageURL))
+                            if (!LoadPages.Contains(Items[tempIndex].NextPageUrl))
                             {
                                 LoadPages.Add(Items[tempIndex].NextPageUrl);
                                 if (IsLoadPage == false)
@@ -166,7 +166,7 @@ namespace TELLAVEL
                         return null;
                     }
                 }
-                else if (Items.Count == tempIndex && Items[tempIndex - 1] != null)
+                else if (Items.Count == tempIndex && tempIndex > 0 && Items[tempIndex - 1] != null)
                 {
                     if (Items[tempIndex - 1].NextPageUrl != null && Items[tempIndex - 1].MaxPage > Items[tempIndex - 1].CurrentPage)
                     {
@@ -256,19 +256,19 @@ namespace TELLAVEL
                         switch (entription.name.ToUpper())
                         {
                             case "MP3":
-                                temp_item.RancList.Add(entription.bitrate * RancMP3, entription);
+                                temp_item.RancList[entription.bitrate * RancMP3] = entription;
                                 break;
 
                             case "AAC":
-                                temp_item.RancList.Add(entription.bitrate * RancAAC, entription);
+                                temp_item.RancList[entription.bitrate * RancAAC] = entription;
                                 break;
 
                             case "WAV":
-                                temp_item.RancList.Add(entription.bitrate * RancWAV, entription);
+                                temp_item.RancList[entription.bitrate * RancWAV] = entription;
                                 break;
 
                             case "FLAC":
-                                temp_item.RancList.Add(entription.bitrate * RancFLAC, entription);
+                                temp_item.RancList[entription.bitrate * RancFLAC] = entription;
                                 break;
 
                             default:
@@ -276,23 +276,23 @@ namespace TELLAVEL
                                 {
                                     if (entription.name.Contains("=<"))
                                     {
-                                        temp_item.RancList.Add(4500 * (RancFLAC + 2), entription);
+                                        temp_item.RancList[4500 * (RancFLAC + 2)] = entription;
                                     }
                                     else
                                     {
                                         if (entription.name.Contains(">"))
                                         {
-                                            temp_item.RancList.Add(4600 * (RancFLAC + 4), entription);
+                                            temp_item.RancList[4600 * (RancFLAC + 4)] = entription;
                                         }
                                         else
                                         {
-                                            temp_item.RancList.Add(entription.bitrate, entription);
+                                            temp_item.RancList[entription.bitrate] = entription;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    temp_item.RancList.Add(entription.bitrate, entription);
+                                    temp_item.RancList[entription.bitrate] = entription;
                                 }
                                 break;
                         }

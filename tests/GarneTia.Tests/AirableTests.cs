@@ -55,7 +55,7 @@ namespace GarneTia.Tests
                         + "until toast: Added to favourites; longclick btnBack; until \"Podcasts\"; item lvTunList 4; until #lvTunList rows=1 ; tree; "
                         + "click imgLook_sml 0; click linDel; until \"No Content\"; wait 2000; tree; "
                         + "longclick btnBack; until \"Podcasts\"; item lvTunList 1; until \"Kitchen Talk\"; item lvTunList 0; until \"Bird migration\"; "
-                        + "item lvTunList 0; until #lbRadio \"Black holes\"; item lvTunList 0; until #song \"Black holes\""));
+                        + "item lvTunList 0; until #lbRadio \"Black holes\"; item lvTunList 0; until #song \"Black holes\"; tree"));
                     // The directory restarts once the app has logged in: its token becomes unknown.
                     for (int i = 0; i < 200 && Count(Journal(), "root URL asked") == asked; i++) Thread.Sleep(100);
                     Thread.Sleep(2500);
@@ -75,6 +75,7 @@ namespace GarneTia.Tests
                     Assert.Contains("\"Blue Hour Jazz\"", o[7]);
                     Assert.Contains("\"No Content\"", o[8]);
                     Assert.Contains("URL slot 0 IRADIO http://" + Harness.Address + ":8480/stream/airable/feed.episode/e11/", journal);
+                    Assert.Contains("#lvTunList rows=1 ", o[9]);
                 }
                 finally
                 {
@@ -157,6 +158,61 @@ namespace GarneTia.Tests
             Assert.Equal(skips, TunInBrowser.DeezerSkips);
         }
 
+        [Theory]
+        // A paged reply whose pagination has no pages block, so no page URL and no replace token.
+        [InlineData("playlist")]
+        [InlineData("artist")]
+        [InlineData("feed")]
+        [InlineData("listing")]
+        public void PagedReplyWithoutPagesLoadsItsEntries(string kind)
+        {
+            var browser = new TunInBrowser();
+            var loaded = new ManualResetEventSlim();
+            browser.tuninBrowserLoadCompleted += () => loaded.Set();
+            Dispatch(browser, "{\"id\":[\"tidal\",\"" + kind + "\",\"k\"],\"url\":\"http://s/k\",\"content\":{\"collection\":{\"size\":1,\"limit\":25},"
+                + "\"pagination\":{},\"entries\":[{\"id\":[\"tidal\",\"directory\",\"e\"],\"title\":\"Entry\",\"url\":\"http://s/e\"}]}}");
+            Assert.True(loaded.Wait(5000));
+            Assert.Equal(new[] { "Entry" }, browser.MediaList.Select(i => i.Name));
+        }
+
+        [Fact]
+        public void StreamReplyTakesItsTypeFromTheStreamUrl()
+        {
+            var browser = new TunInBrowser();
+            Dispatch(browser, "{\"id\":[\"airable\",\"redirect\",\"x\"],\"url\":\"http://s/x/0.aac\",\"content\":{\"id\":[\"airable\",\"radio\",\"x\"],\"title\":\"X\"}}");
+            Assert.Equal("AAC", browser.SendCurItem.MIME);
+        }
+
+        [Fact]
+        public void FinishButtonToAPlayUrlKeepsTheList()
+        {
+            var browser = new TunInBrowser { CurItem = new VTunerItem { ItemType = "Stream" } };
+            Dispatch(browser, "{\"id\":[\"airable\",\"message\",\"m\"],\"buttons\":[{\"id\":[\"airable\",\"button\",\"finish\"],\"url\":\"http://"
+                + Harness.Address + ":8478/airable/play/radio/r1\"}]}");
+            browser.MediaList.Add(new VTunerItem());
+            browser.SetPassword("AIRABLE_PASSWORD: pw");
+            Assert.Single(browser.MediaList);
+        }
+
+        [Fact]
+        public void NextSongOfAnEmptyListIsNone()
+        {
+            var browser = new TunInBrowser();
+            Assert.Null(browser.GetNextInfoSong(0, false));
+            Assert.Null(browser.GetNextSong(0, true));
+        }
+
+        [Fact]
+        public void PlaylistChoiceKeepsTitlesWithCommasAndQuotes()
+        {
+            var browser = new TunInBrowser();
+            Dispatch(browser, "{\"id\":[\"tidal\",\"form\",\"playlist.choose\"],\"url\":\"http://s/insert\",\"fields\":[{\"id\":[\"tidal\",\"field\",\"playlist\"],"
+                + "\"type\":\"select\",\"options\":{\"p1\":\"Rock, Pop\",\"p2\":\"The \\\"Best\\\"\"}}]}");
+            var lists = (System.Collections.Generic.SortedList<string, VTunerItem>)Field(browser, "PlistList");
+            Assert.Equal(new[] { "Rock, Pop", "The \"Best\"" }, lists.Keys.OrderBy(k => k.Length));
+            Assert.Equal("http://s/insert?playlist=p1", lists["Rock, Pop"].BURL);
+        }
+
         [Fact]
         public void AccessTokenIsKeptWithTheServerClockDifference()
         {
@@ -198,6 +254,7 @@ namespace GarneTia.Tests
         [InlineData(3, "MP3:320 FLAC:1411 AAC:320", "FLAC", "program", "ProgramTrack")]
         [InlineData(2, "MP3:128 AAC:320 FLAC:1411 FLAC Hi-Res >:0", "FLAC", "track", "Track")]
         [InlineData(3, "MP3:128 AAC:320 FLAC:1411 FLAC Hi-Res >:0", "FLAC Hi-Res >", "track", "Track")]
+        [InlineData(3, "MP3:128 MP3:128", "MP3", "track", "Track")]
         public void GetStreamsChoosesByTheQualitySetting(int quality, string codecs, string chosen, string type, string itemType)
         {
             var streams = new JArray(Regex.Matches(codecs, @"([^:]+):(\d+) ?").Cast<Match>().Select(m => new JObject
