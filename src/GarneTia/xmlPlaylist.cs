@@ -165,9 +165,9 @@ namespace GarneTia
         {
             MainEngine me = MainEngine.Instance;
             if (me.isDirectPlay == true) {
-                // The index can rise to Count, one past the last item. Only when it already equals
-                // Count does repeat wrap it to 0; without repeat it stays there.
-                if (currentIndex < me.ucServerList.adapter.PlayingList.Count) {
+                // The index rises to the last item. From the last item repeat wraps it to 0;
+                // without repeat it stays there.
+                if (currentIndex < me.ucServerList.adapter.PlayingList.Count - 1) {
                     currentIndex++;
                 } else {
                     if (isRepeat == true) {
@@ -175,7 +175,7 @@ namespace GarneTia
                     }
                 }
             } else {
-                if (currentIndex < me.ucPlaylist.adapter.Items.Count) {
+                if (currentIndex < me.ucPlaylist.adapter.Items.Count - 1) {
                     currentIndex++;
                 } else {
                     if (isRepeat == true) {
@@ -189,16 +189,16 @@ namespace GarneTia
         {
             MainEngine me = MainEngine.Instance;
             try {
-                // Stepping back from 0 with repeat jumps to Count, not Count - 1. Without repeat
-                // the index stays at 0.
+                // Stepping back from 0 with repeat jumps to the last item. Without repeat the index
+                // stays at 0.
                 if (currentIndex > 0) {
                     currentIndex--;
                 } else {
                     if (isRepeat == true) {
                         if (me.isDirectPlay) {
-                            currentIndex = me.ucServerList.adapter.PlayingList.Count;
+                            currentIndex = me.ucServerList.adapter.PlayingList.Count - 1;
                         } else {
-                            currentIndex = me.ucPlaylist.adapter.Items.Count;
+                            currentIndex = me.ucPlaylist.adapter.Items.Count - 1;
                         }
                     }
                 }

@@ -192,12 +192,12 @@ namespace GarneTia.Tests
         }
 
         [Theory]
-        // The index may reach Count; repeat wraps from Count to 0 and from 0 back to Count.
+        // The index stops at the last item; repeat wraps from it to 0 and from 0 back to it.
         [InlineData(true, 1, false, 2)]
-        [InlineData(true, 3, false, 3)]
-        [InlineData(true, 3, true, 0)]
+        [InlineData(true, 2, false, 2)]
+        [InlineData(true, 2, true, 0)]
         [InlineData(false, 0, false, 0)]
-        [InlineData(false, 0, true, 3)]
+        [InlineData(false, 0, true, 2)]
         public void PlayIndexStepsAndWrapsOnlyWithRepeat(bool up, int start, bool repeat, int expected)
         {
             Queue(3);
