@@ -266,7 +266,7 @@ namespace GarneTia
             } catch (Exception ex) {
                 WriteInLogFile ("PLA:: \t\t\t", "Shuffle::\t\t" + ex.ToString ());
             } 
-            if (SendNextTrack == true) {
+            if (SendNextTrack == true && ShuffleIndexCount.Count > 1) {
                 // The next shuffled track is sent to the server only when there is a slot 1, that
                 // is, when Items holds at least two tracks.
                 if ((Items [ShuffleIndexCount [1]]) != null) {

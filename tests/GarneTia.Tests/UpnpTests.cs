@@ -224,6 +224,8 @@ namespace GarneTia.Tests
             var server = new ServerAdapter(null, 0) { PlayingList = adapter.Items };
             server.Shuffle(3, false);
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, server.ShuffleIndexCount.OrderBy(i => i));
+            // A queue of one track has no next track to send.
+            Queue(1).Shuffle(0, true);
             me.playlist.isShuffle = false;
         }
 
