@@ -343,9 +343,9 @@ namespace GarneTia
 
         public void setSelectedItem(int position)
         {
-            if (position < Items.Count)
+            // A position of -1, from a track not in the folder shown, marks no row.
+            if (position >= 0 && position < Items.Count)
             {
-                // Only the upper bound is checked, so a position of -1 from IndexOf throws.
                 Items[position].IsPlaying = true;
             }         
         }

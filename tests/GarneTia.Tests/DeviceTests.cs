@@ -64,7 +64,8 @@ namespace GarneTia.Tests
         public void ServerTrackPlaysPausesAndStopsOnThePlayScreen()
         {
             var t = Trees(Settled + "until Media Server; key BACK; click button2; tree; item lvServer 0; until \"Hello\"; item lvServer 3; until #song \"Hello\"; click btnPlayView; until pause_normal; tree; "
-                + "click btn_play; until play_normal; tree; click btn_skip_to_fb; until pause_normal; until #Label_PlayScreen_Time \"0:; tree; click btn_stop; until #layout_PB; tree", true);
+                + "click btn_play; until play_normal; tree; click btn_skip_to_fb; until pause_normal; until #Label_PlayScreen_Time \"0:; tree; click btn_stop; until #layout_PB; tree; "
+                + "click btnPlayView; item lvServer 1; until \"Slow Rain\"; item lvServer 0; until #song \"Late Train\"; click btnBack; until \"Collection\"; click btnPlayView; click btn_skip_fr; until #Label_Playscreen_Song \"Blue Hour\"; tree", true);
             // BACK at the top of the server list asks to exit and leaves the list as it was.
             Assert.Contains("\"Media Server (sample)\"", t[1]);
             Assert.DoesNotContain("#pbServer", t[1]);
@@ -74,6 +75,8 @@ namespace GarneTia.Tests
             // Skip back from the folder's only track, listed after three sub-folders, plays that track again.
             Assert.Contains("#Label_Playscreen_Song \"Hello\"", t[4]);
             Assert.DoesNotContain("#imgPlay", t[5]);
+            // Skip goes on in Jazz's queue while the root folder is shown.
+            Assert.Contains("#Label_Playscreen_Song \"Blue Hour\"", t[6]);
         }
 
         [Fact]
