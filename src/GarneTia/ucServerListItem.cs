@@ -150,6 +150,9 @@ namespace GarneTia {
 
 									xmlPlaylistElement newEle = new xmlPlaylistElement ();
 									newEle.mediaItem = mainMediaItem;
+									if (MainEngine.playlist.playlist == null) {
+										MainEngine.playlist.playlist = new xmlPlaylist ();
+									}
 									MainEngine.playlist.playlist.mediaList.Add (mainMediaItem);
 									MainEngine.ucPlaylist.adapter.Add (mainMediaItem);
 									MainEngine.ucPlaylist.MediaSourceChanged ();
@@ -173,8 +176,7 @@ namespace GarneTia {
 									xmlPlaylistElement newEle = new xmlPlaylistElement ();
 									newEle.mediaItem = mainMediaItem;
 
-									// The first add creates the playlist; the search branch above
-									// has no such check and relies on one already existing.
+									// The first add creates the playlist.
 									if (MainEngine.playlist.playlist == null) {
 										MainEngine.playlist.playlist = new xmlPlaylist ();
 									}
@@ -558,6 +560,9 @@ namespace GarneTia {
 
 					xmlPlaylistElement newEle = new xmlPlaylistElement();
 					newEle.mediaItem = mainMediaItem;
+					if (MainEngine.playlist.playlist == null) {
+						MainEngine.playlist.playlist = new xmlPlaylist ();
+					}
 					MainEngine.playlist.playlist.mediaList.Add(mainMediaItem);
 					MainEngine.ucPlaylist.adapter.Add(mainMediaItem);
 					MainEngine.ucPlaylist.MediaSourceChanged ();
