@@ -211,9 +211,7 @@ namespace GarneTia
             if (position < Items.Count) {
                 mediaItem mi = (Items [position]);
 
-                // The item returned comes from the browser database at the same position; the
-                // bounds check uses Items.Count.
-                return me.upnpBrowser.GetDB ().GetMediaItem (position);
+                return mi;
             } else {
                 return null;
             }
