@@ -306,7 +306,7 @@ namespace GarneTia
 		}	
 		public void SendNextTrackToServer(mediaItem mi, string playtype)
 		{
-			mainActivity.TA_WriteLogFile("MainEngine  :\t\tSendNextTrackToServer :\t", mi.Name + " : " + mi.ContentURI);
+			mainActivity.TA_WriteLogFile("MainEngine  :\t\tSendNextTrackToServer :\t", mi?.Name + " : " + mi?.ContentURI);
 			if(mi != null)
 			{
 				if(TA_Net_API.net_api != null && TA_Net_API.net_api.Connected)
@@ -354,7 +354,7 @@ namespace GarneTia
 		}
 		public void SendTrackToServer(mediaItem mi, string playtype)
 		{
-			mainActivity.TA_WriteLogFile("MainEngine  :\t\tSendTrackToServer :\t", playtype + "  :  " + mi.Name + " : " + mi.ContentURI);
+			mainActivity.TA_WriteLogFile("MainEngine  :\t\tSendTrackToServer :\t", playtype + "  :  " + mi?.Name + " : " + mi?.ContentURI);
 			if(mi != null)
 			{
 				if(TA_Net_API.net_api != null && TA_Net_API.net_api.Connected)
@@ -638,10 +638,8 @@ namespace GarneTia
 			{
 				try
 				{
-			    	// Replaces the list object instead of clearing it, so callers that already
-			    	// hold the old reference keep their contents. The lock is on the old object.
-			    	SortedList<string, Renderer> temp_sl = new SortedList<string, Renderer>();
-			    	RendererList = temp_sl;	
+			    	// Clears the list in place, so the lock stays on the one list object.
+			    	RendererList.Clear();
 				}catch(Exception ex){mainActivity.TA_WriteLogFile("MainEngine  Clean List  : ", ex.ToString());}
 			}
 		}	
@@ -1638,7 +1636,7 @@ namespace GarneTia
 		}
 		public void UpdateCoverInformation(mediaItem mi)
 		{
-			mainActivity.TA_WriteLogFile("MainEngine  :\t\tUpdCoInfo : \t\t", mi.Name + " : " + mi.AlbumArtURL);
+			mainActivity.TA_WriteLogFile("MainEngine  :\t\tUpdCoInfo : \t\t", mi?.Name + " : " + mi?.AlbumArtURL);
 			if(mi != null)
 			{
 				if(mi.AlbumArtURL != null)

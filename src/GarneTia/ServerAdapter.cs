@@ -210,13 +210,13 @@ namespace GarneTia
                     // history entry and clears the flag. Otherwise it scrolls to the end of the
                     // list and leaves the flag set, so later GetView calls try again as more items
                     // load.
-                    if (this.Items.Count >= mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
+                    if (this.Items.Count > mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
                     {
                         mE.ucServerList.ScrollSmoothToPosition(mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem);
                         mE.BrowserHistory.RemoveAt(mE.BrowserHistory.Count - 1);
                         mE.ServerBrowseBack = false;
                     }
-                    else if(this.Items.Count < mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
+                    else if(this.Items.Count <= mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
                     {
                         mE.ucServerList.ScrollSmoothToPosition(this.Items.Count);
                         
