@@ -211,9 +211,7 @@ namespace GarneTia
             if (position < Items.Count) {
                 mediaItem mi = (Items [position]);
 
-                // The item returned comes from the browser database at the same position; the
-                // bounds check uses Items.Count.
-                return me.upnpBrowser.GetDB ().GetMediaItem (position);
+                return mi;
             } else {
                 return null;
             }
@@ -266,7 +264,7 @@ namespace GarneTia
             } catch (Exception ex) {
                 WriteInLogFile ("PLA:: \t\t\t", "Shuffle::\t\t" + ex.ToString ());
             } 
-            if (SendNextTrack == true) {
+            if (SendNextTrack == true && ShuffleIndexCount.Count > 1) {
                 // The next shuffled track is sent to the server only when there is a slot 1, that
                 // is, when Items holds at least two tracks.
                 if ((Items [ShuffleIndexCount [1]]) != null) {

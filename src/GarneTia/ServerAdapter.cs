@@ -210,13 +210,13 @@ namespace GarneTia
                     // history entry and clears the flag. Otherwise it scrolls to the end of the
                     // list and leaves the flag set, so later GetView calls try again as more items
                     // load.
-                    if (this.Items.Count >= mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
+                    if (this.Items.Count > mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
                     {
                         mE.ucServerList.ScrollSmoothToPosition(mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem);
                         mE.BrowserHistory.RemoveAt(mE.BrowserHistory.Count - 1);
                         mE.ServerBrowseBack = false;
                     }
-                    else if(this.Items.Count < mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
+                    else if(this.Items.Count <= mE.BrowserHistory[mE.BrowserHistory.Count - 1].positionItem)
                     {
                         mE.ucServerList.ScrollSmoothToPosition(this.Items.Count);
                         
@@ -343,9 +343,9 @@ namespace GarneTia
 
         public void setSelectedItem(int position)
         {
-            if (position < Items.Count)
+            // A position of -1, from a track not in the folder shown, marks no row.
+            if (position >= 0 && position < Items.Count)
             {
-                // Only the upper bound is checked, so a position of -1 from IndexOf throws.
                 Items[position].IsPlaying = true;
             }         
         }

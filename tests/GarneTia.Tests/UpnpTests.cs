@@ -84,6 +84,20 @@ namespace GarneTia.Tests
         }
 
         [Fact]
+        public void AddModeWhileSearchingAddsTheTrackWhenNoSavedListWasLastUsed()
+        {
+            using (Harness.MediaServer())
+            {
+                // The stored settings name no last playlist, so the saved default list is not loaded at start.
+                string data = Harness.DataDir("upnp-add-search", Harness.StoredDevice());
+                File.WriteAllText(Path.Combine(data, "files", "playlist.xml"), "<ArrayOfXmlPlaylist><xmlPlaylist><name>Current playlist</name><mediaList /></xmlPlaylist></ArrayOfXmlPlaylist>");
+                string[] trees = Harness.Trees(Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; click btnModeToogle; " +
+                    "click btnSearch; text tbSearch slow; until #lvServer rows=1 ; item lvServer 0; until #lvList_play rows=1 ; tree"));
+                Assert.Contains("#lvList_play rows=1 ", trees[1]);
+            }
+        }
+
+        [Fact]
         public void PlaylistIsSavedOverwrittenLoadedAndDeletedButNotTheDefaultList()
         {
             using (Harness.MediaServer())
@@ -220,12 +234,12 @@ namespace GarneTia.Tests
         }
 
         [Theory]
-        // The index may reach Count; repeat wraps from Count to 0 and from 0 back to Count.
+        // The index stops at the last item; repeat wraps from it to 0 and from 0 back to it.
         [InlineData(true, 1, false, 2)]
-        [InlineData(true, 3, false, 3)]
-        [InlineData(true, 3, true, 0)]
+        [InlineData(true, 2, false, 2)]
+        [InlineData(true, 2, true, 0)]
         [InlineData(false, 0, false, 0)]
-        [InlineData(false, 0, true, 3)]
+        [InlineData(false, 0, true, 2)]
         public void PlayIndexStepsAndWrapsOnlyWithRepeat(bool up, int start, bool repeat, int expected)
         {
             Queue(3);
@@ -252,6 +266,8 @@ namespace GarneTia.Tests
             var server = new ServerAdapter(null, 0) { PlayingList = adapter.Items };
             server.Shuffle(3, false);
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, server.ShuffleIndexCount.OrderBy(i => i));
+            // A queue of one track has no next track to send.
+            Queue(1).Shuffle(0, true);
             me.playlist.isShuffle = false;
         }
 
