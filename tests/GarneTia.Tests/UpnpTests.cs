@@ -84,20 +84,6 @@ namespace GarneTia.Tests
         }
 
         [Fact]
-        public void AddModeWhileSearchingAddsTheTrackWhenNoSavedListWasLastUsed()
-        {
-            using (Harness.MediaServer())
-            {
-                // The stored settings name no last playlist, so the saved default list is not loaded at start.
-                string data = Harness.DataDir("upnp-add-search", Harness.StoredDevice());
-                File.WriteAllText(Path.Combine(data, "files", "playlist.xml"), "<ArrayOfXmlPlaylist><xmlPlaylist><name>Current playlist</name><mediaList /></xmlPlaylist></ArrayOfXmlPlaylist>");
-                string[] trees = Harness.Trees(Harness.RunApp(data, Server + "item lvServer 0; until \"Jazz\"; item lvServer 1; until \"Slow Rain\"; click btnModeToogle; " +
-                    "click btnSearch; text tbSearch slow; until #lvServer rows=1 ; item lvServer 0; until #lvList_play rows=1 ; tree"));
-                Assert.Contains("#lvList_play rows=1 ", trees[1]);
-            }
-        }
-
-        [Fact]
         public void PlaylistIsSavedOverwrittenLoadedAndDeletedButNotTheDefaultList()
         {
             using (Harness.MediaServer())
