@@ -907,14 +907,14 @@ namespace GarneTia
 
 				// Only the list in focus is refreshed, so it redraws with or without cover art: 3
 				// is the server list and 1 is internet radio.
-				if(me.currentFocus == 3)
+				if(me.currentFocus == MainEngine.FOCUS_SL)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
 							me.ucServerList.adapter.NotifyDataSetChanged();
 						});	
 				}
-				else if(me.currentFocus == 1)
+				else if(me.currentFocus == MainEngine.FOCUS_IR)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
@@ -931,14 +931,14 @@ namespace GarneTia
 					btnCoverArt.Checked = true;
 				});
 
-				if(me.currentFocus == 3)
+				if(me.currentFocus == MainEngine.FOCUS_SL)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
 							me.ucServerList.adapter.NotifyDataSetChanged();
 						});	
 				}
-				else if(me.currentFocus == 1)
+				else if(me.currentFocus == MainEngine.FOCUS_IR)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
@@ -2448,7 +2448,7 @@ namespace GarneTia
 					me.ucPlayScreen.layoutPB.Visibility = ViewStates.Visible;
 				});
 
-			if(me.currentFocus != 1 && me.currentFocus != 3)
+			if(me.currentFocus != MainEngine.FOCUS_IR && me.currentFocus != MainEngine.FOCUS_SL)
 			{
 				me.ucSidebarPlayer.DefaultCoverArt(Resource.Drawable.empty);
 			}
@@ -2501,7 +2501,7 @@ namespace GarneTia
 				}
 			}
 
-			if(me.currentFocus == 1)	// iRadio
+			if(me.currentFocus == MainEngine.FOCUS_IR)	// iRadio
 			{
 				if(me.currentRadioItem != null)
 				{
@@ -2527,7 +2527,7 @@ namespace GarneTia
 					}
 				}
 			}
-			else if(me.currentFocus == 2) // playlist
+			else if(me.currentFocus == MainEngine.FOCUS_PL) // playlist
 			{
 				if(me.playlist.currentMediaItem != null)
 				{
@@ -2553,7 +2553,7 @@ namespace GarneTia
 					}
 				}
 			}
-			else if(me.currentFocus == 3) // server
+			else if(me.currentFocus == MainEngine.FOCUS_SL) // server
 			{
 				if(me.currentMediaItem != null)
 				{
@@ -2629,7 +2629,7 @@ namespace GarneTia
 				});
 
 
-			if(me.currentFocus == 1)	// iRadio
+			if(me.currentFocus == MainEngine.FOCUS_IR)	// iRadio
 			{
 				if(TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "QOBUZ")
 				{
@@ -2685,7 +2685,7 @@ namespace GarneTia
 
 				}
 			}
-			else if(me.currentFocus == 2) // playlist
+			else if(me.currentFocus == MainEngine.FOCUS_PL) // playlist
 			{
 				if(me.playlist.currentMediaItem != null)
 				{
@@ -2711,7 +2711,7 @@ namespace GarneTia
 					}
 				}
 			}
-			else if(me.currentFocus == 3) // server
+			else if(me.currentFocus == MainEngine.FOCUS_SL) // server
 			{
 				if(me.currentMediaItem != null)
 				{
@@ -3002,7 +3002,7 @@ namespace GarneTia
 
 			if(source == "SCL")
 			{
-				if(me.currentFocus == 1)	// iRadio
+				if(me.currentFocus == MainEngine.FOCUS_IR)	// iRadio
 				{
 					if(me.currentRadioItem != null)
 					{
@@ -3025,7 +3025,7 @@ namespace GarneTia
 						me.ucSidebarPlayer.DefaultCoverArt(Resource.Drawable.radio);
 					}
 				}
-				else if(me.currentFocus == 2) // playlist
+				else if(me.currentFocus == MainEngine.FOCUS_PL) // playlist
 				{
 					if(me.playlist.currentMediaItem != null)
 					{
@@ -3046,7 +3046,7 @@ namespace GarneTia
 						}
 					}
 				}
-				else if(me.currentFocus == 3) // server
+				else if(me.currentFocus == MainEngine.FOCUS_SL) // server
 				{
 					if(me.currentMediaItem != null)
 					{
