@@ -208,10 +208,10 @@ namespace GarneTia
 				if (this.CheckCallingOrSelfPermission(permission) != Android.Content.PM.Permission.Granted)
 				{
 					base.RequestPermissions(new string[]{ permission }, REQUEST_CODE);
-					bool stay=false;
-					while (!stay) {
+					bool granted=false;
+					while (!granted) {
 						if (this.CheckCallingOrSelfPermission(permission) == Android.Content.PM.Permission.Granted) {
-							stay=true;
+							granted=true;
 						}
 					}
 				}
