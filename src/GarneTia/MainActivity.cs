@@ -1139,7 +1139,7 @@ namespace GarneTia
 				// The timestamp makes each attachment name unique, for example "LogFile 2024-01-31
 				// 13-05-09.txt", so appending never mixes two sends.
 				string path = System.IO.Path.Combine(headPath.ToString(),filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss")+".txt");
-				string text2 ="Can not read LogFile";
+				string logText ="Can not read LogFile";
 
 				lastsendedfilepath = filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss") + ".txt";
 
@@ -1154,7 +1154,7 @@ namespace GarneTia
 							try
 							{
 								StreamReader sr1 = new StreamReader (logfilepath);
-								text2 = sr1.ReadToEnd ();
+								logText = sr1.ReadToEnd ();
 								sr1.Close ();
 							}
 							catch
@@ -1164,19 +1164,19 @@ namespace GarneTia
 								// shows "Mail not sent".
 								Thread.Sleep(20);
 								StreamReader sr1 = new StreamReader (logfilepath);
-								text2 = sr1.ReadToEnd ();
+								logText = sr1.ReadToEnd ();
 								sr1.Close ();
 							}
 						}
 					}
 					else
 					{
-						text2 = Linn.UserLog.Text;
+						logText = Linn.UserLog.Text;
 					}
 
 					using (StreamWriter outputFile = new StreamWriter(path, true))
 					{
-						outputFile.WriteLine(text2);
+						outputFile.WriteLine(logText);
 					}
 
 					Java.IO.File attachedfile = new Java.IO.File(path);
