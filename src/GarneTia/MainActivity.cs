@@ -1514,7 +1514,7 @@ namespace GarneTia
 		{
 			TA_WriteLogFile("MainActivity :\t\t","SavePlayList");
 			MainEngine me =MainEngine.Instance;
-			bool start=false;
+			bool nameExists=false;
 
 			if(me.playlists != null)
 			{
@@ -1522,7 +1522,7 @@ namespace GarneTia
 				{
 					if(pl != null && tbSave != null && pl.name == tbSave.Text)
 					{
-						start = true;
+						nameExists = true;
 						Android.App.AlertDialog.Builder ad = new Android.App.AlertDialog.Builder(this);
 						ad.SetTitle(Resource.String.AskOverwrite);
 
@@ -1544,7 +1544,7 @@ namespace GarneTia
 
 			// Runs only when no playlist with that name was found. With an existing name, the
 			// dialog handlers do the rest.
-			if(!start)
+			if(!nameExists)
 			{
 				xmlPlaylist newpl = new xmlPlaylist();
 				newpl.name = tbSave.Text;
