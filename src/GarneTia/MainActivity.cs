@@ -1919,7 +1919,7 @@ namespace GarneTia
 		public void ButtonSaveClicked(object Sender, EventArgs e)
 		{
 			MainEngine me =MainEngine.Instance;
-			bool start=false;
+			bool dialogShown=false;
 			TA_WriteLogFile("MainActivity :\t\t","ButtonSaveClicked");
 			if(!showSaveMenu)
 			{
@@ -1945,10 +1945,10 @@ namespace GarneTia
 							showSaveMenu = true;
 						});
 					ad.Show();
-					start=true;
+					dialogShown=true;
 				}
 
-				if(!start)
+				if(!dialogShown)
 				{
 					PopUpBackground.Visibility = ViewStates.Visible;
 					canSave.Visibility = ViewStates.Visible;
