@@ -1128,7 +1128,7 @@ namespace GarneTia
 
 				// OnActivityResult deletes the file named here, so it must be set before the
 				// activity is started.
-				lastsendedfilepath = filename;
+				lastSentFileName = filename;
 				String headPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 				headPath = System.IO.Path.Combine(headPath, "BRATAZA Control");
 				if (!File.Exists(headPath))
@@ -1141,7 +1141,7 @@ namespace GarneTia
 				string path = System.IO.Path.Combine(headPath.ToString(),filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss")+".txt");
 				string logText ="Can not read LogFile";
 
-				lastsendedfilepath = filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss") + ".txt";
+				lastSentFileName = filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss") + ".txt";
 
 				if(with_logfile)
 				{
@@ -1229,12 +1229,12 @@ namespace GarneTia
 			ThreadPool.QueueUserWorkItem(o =>
 				{
 					Thread.Sleep(2000);
-					if(lastsendedfilepath.Contains("LastLogFile") || lastsendedfilepath.Contains("LogFile"))
+					if(lastSentFileName.Contains("LastLogFile") || lastSentFileName.Contains("LogFile"))
 					{
 						String chosenPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 						chosenPath = System.IO.Path.Combine(chosenPath, "BRATAZA Control");
 
-						Java.IO.File fdelete = new Java.IO.File(System.IO.Path.Combine(chosenPath.ToString(),lastsendedfilepath));
+						Java.IO.File fdelete = new Java.IO.File(System.IO.Path.Combine(chosenPath.ToString(),lastSentFileName));
 						fdelete.Delete();
 					}
 				});
@@ -3386,7 +3386,7 @@ namespace GarneTia
 			imm.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
 		}
 
-		private string lastsendedfilepath = "";
+		private string lastSentFileName = "";
 		private string action = "";
 
 		public string currentView = "Server";
