@@ -1209,12 +1209,12 @@ namespace GarneTia
 			}
 		}
 
-		private Intent CreateIntent(string type, string parth)
+		private Intent CreateIntent(string type, string path)
 		{
 			Intent email = new Intent(Android.Content.Intent.ActionSend);
 
 			email.SetType(type);
-			Android.Net.Uri uri = Android.Net.Uri.FromFile(GetFileStreamPath(parth));
+			Android.Net.Uri uri = Android.Net.Uri.FromFile(GetFileStreamPath(path));
 			email.PutExtra(Android.Content.Intent.ExtraStream, uri);
 
 			return email;
@@ -1430,9 +1430,9 @@ namespace GarneTia
 		/// A crash switches logging on and sets the marker, so that the next start shows the report
 		/// prompt in CheckLogFileState.
 		/// </summary>
-		public void HandleAndroidException(object sender, Android.Runtime.RaiseThrowableEventArgs xy)
+		public void HandleAndroidException(object sender, Android.Runtime.RaiseThrowableEventArgs e)
 		{
-			TA_WriteLogFile("MainActivity :\t\tHandleAndroidException : ",xy.Exception.ToString());
+			TA_WriteLogFile("MainActivity :\t\tHandleAndroidException : ",e.Exception.ToString());
 
 			if(!SettingsLogFile)
 			{
