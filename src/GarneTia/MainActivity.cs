@@ -2869,7 +2869,7 @@ namespace GarneTia
 				{
 					if(!is_second_try)
 					{
-						ThreadPool.QueueUserWorkItem (checkFM =>
+						ThreadPool.QueueUserWorkItem (o =>
 						{
 								Thread.Sleep(1000);
 								CheckFMDABButtonState(true);
