@@ -272,7 +272,7 @@ namespace GarneTia
 
 
 			// Nothing is written here yet: SettingsLogFile is still its default false until
-			// CeckLoadedSettings runs below.
+			// CheckLoadedSettings runs below.
 			TA_WriteLogFile("Main Activity :\t\t"," OnCreate");
 
 			tasettings = new TA_settings();
@@ -280,7 +280,7 @@ namespace GarneTia
 
 			// Copies the stored values into the static fields, and TryConnect and the toggle
 			// buttons set up in FinishStartUp read those fields.
-			CeckLoadedSettings();
+			CheckLoadedSettings();
 
 			// Copy notification resource to newMusic
 			string newLocation1 = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),"newMusic");
@@ -1451,7 +1451,7 @@ namespace GarneTia
 		/// Copies each stored value only when it is not null, so fields with no stored value keep
 		/// their defaults; a missing LastPlayList becomes the default playlist name.
 		/// </summary>
-		public void CeckLoadedSettings()
+		public void CheckLoadedSettings()
 		{
 			TA_WriteLogFile("MainActivity :\t\t","CeckLoadedSettings");
 			if(tasettings.RendererIP != null)
