@@ -1703,7 +1703,7 @@ namespace GarneTia
 				});
 		}
 
-		public void ShowPlayListStoped()
+		public void ShowPlayListStopped()
 		{
 			TA_WriteLogFile("MainActivity :\t\t","ShowPlayListStoped");
 			MainEngine me =MainEngine.Instance;

@@ -607,7 +607,7 @@ namespace GarneTia
 			if(MainActivity.isPlayScreenMode)
 				mainActivity.SwitchToPlayScreen("PlayListStopp");
 			if(FireAlert)
-				mainActivity.ShowPlayListStoped();
+				mainActivity.ShowPlayListStopped();
 		}	
 		private void HandleNotConnected()
 		{
