@@ -1050,13 +1050,13 @@ namespace GarneTia
 
 
 		/// <summary>
-		/// Writes only while logging is enabled; f and message are joined with no separator.
+		/// Writes only while logging is enabled; prefix and message are joined with no separator.
 		/// </summary>
-		public void TA_WriteLogFile(String f, String message)
+		public void TA_WriteLogFile(String prefix, String message)
 		{
 			if(SettingsLogFile)
 			{
-				Linn.UserLog.WriteLine(f+message);
+				Linn.UserLog.WriteLine(prefix+message);
 			}
 		}
 
