@@ -283,10 +283,10 @@ namespace GarneTia
 			CheckLoadedSettings();
 
 			// Copy notification resource to newMusic
-			string newLocation1 = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),"newMusic");
-			Stream fis1 = this.Resources.OpenRawResource(Resource.Raw.notification);
-			Stream fos1 = new FileStream(newLocation1, FileMode.OpenOrCreate, FileAccess.Write);
-			ReadWriteStream(fis1, fos1);
+			string notificationPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),"newMusic");
+			Stream rawStream = this.Resources.OpenRawResource(Resource.Raw.notification);
+			Stream fileStream = new FileStream(notificationPath, FileMode.OpenOrCreate, FileAccess.Write);
+			ReadWriteStream(rawStream, fileStream);
 
 			// If the first start of the network service throws, it is retried once after 200 ms,
 			// and a second failure is not caught.
