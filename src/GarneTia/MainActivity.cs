@@ -227,14 +227,14 @@ namespace GarneTia
 			// attaches.
 			String headPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 			headPath = System.IO.Path.Combine(headPath, "BRATAZA Control");
-			headPath = System.IO.Path.Combine(headPath.ToString(),"UserLog.txt");
+			headPath = System.IO.Path.Combine(headPath,"UserLog.txt");
 			FilePath = headPath;
 
 			// LastUserLog.txt keeps the previous run's log, filled by CheckLogOldFile before this
 			// run writes anything new.
 			String headPath2 = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 			headPath2 = System.IO.Path.Combine(headPath2, "BRATAZA Control");
-			headPath2 = System.IO.Path.Combine(headPath2.ToString(),LastLogFile);
+			headPath2 = System.IO.Path.Combine(headPath2,LastLogFile);
 			LastFilePath = headPath2;
 
 			// This has to run before the listener is added and before any log line is written, or
@@ -1087,7 +1087,7 @@ namespace GarneTia
 			email.PutExtra(Android.Content.Intent.ExtraText, "\r\n" + GetString(Resource.String.mesTextWithLastLogFile));
 
 			String nameheaderPath =  System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "BRATAZA Control");
-			string logfilePath = System.IO.Path.Combine(nameheaderPath.ToString(),"DeviceLogFile2.zip");
+			string logfilePath = System.IO.Path.Combine(nameheaderPath,"DeviceLogFile2.zip");
 
 			if(!File.Exists(logfilePath))
 			{
@@ -1138,7 +1138,7 @@ namespace GarneTia
 
 				// The timestamp makes each attachment name unique, for example "LogFile 2024-01-31
 				// 13-05-09.txt", so appending never mixes two sends.
-				string path = System.IO.Path.Combine(headPath.ToString(),filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss")+".txt");
+				string path = System.IO.Path.Combine(headPath,filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss")+".txt");
 				string logText ="Can not read LogFile";
 
 				lastSentFileName = filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss") + ".txt";
@@ -1234,7 +1234,7 @@ namespace GarneTia
 						String chosenPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 						chosenPath = System.IO.Path.Combine(chosenPath, "BRATAZA Control");
 
-						Java.IO.File fdelete = new Java.IO.File(System.IO.Path.Combine(chosenPath.ToString(),lastSentFileName));
+						Java.IO.File fdelete = new Java.IO.File(System.IO.Path.Combine(chosenPath,lastSentFileName));
 						fdelete.Delete();
 					}
 				});
