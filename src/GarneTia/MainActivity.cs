@@ -36,7 +36,7 @@ namespace GarneTia
 
 		public static string IRadioLanguage = "";
 		public static string TuneInLanguage = "";
-		public static string CommingSoon = "";
+		public static string ComingSoon = "";
 		public static string NoStream = "";
 		public static string InfoAndAction = "";
 		public static string SelectPlaylist = "";
@@ -249,7 +249,7 @@ namespace GarneTia
 			// Strings
 			IRadioLanguage	= GetString(Resource.String.IRadioF);
 			TuneInLanguage	= GetString(Resource.String.TuneInF);
-			CommingSoon		= GetString(Resource.String.ComingSoon);
+			ComingSoon		= GetString(Resource.String.ComingSoon);
 			NoStream		= GetString(Resource.String.NoStream);
 			InfoAndAction	= GetString(Resource.String.InfoAndAction);
 			SelectPlaylist	= GetString(Resource.String.SelectPlaylist);

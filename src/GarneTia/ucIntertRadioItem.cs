@@ -1295,7 +1295,7 @@ namespace GarneTia
 
                         case "CommingSoon":  
                             lbTitle.Text = item.Name;
-                            lbInterpret.Text = MainActivity.CommingSoon;
+                            lbInterpret.Text = MainActivity.ComingSoon;
                             imgNotAvailable.Visibility = ViewStates.Visible;
                             break;
                         
