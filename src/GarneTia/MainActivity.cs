@@ -127,7 +127,7 @@ namespace GarneTia
 
 		public static bool ShowSourceList = false;
 
-		public Android.Widget.Button btnConntact;
+		public Android.Widget.Button btnContact;
 
 		public Android.Content.Intent      NetApiIntent;
 
@@ -687,10 +687,10 @@ namespace GarneTia
 			PopUpFrame.Click	+= new System.EventHandler(PopUpFrame_Click);
 			PopUpMessage		= FindViewById<TextView>(Resource.Id.targetText);
 
-			btnConntact			= FindViewById<Button>(Resource.Id.btnConntact);
-			btnConntact.Click	+= new System.EventHandler(ButtonConntactClicked);
+			btnContact			= FindViewById<Button>(Resource.Id.btnConntact);
+			btnContact.Click	+= new System.EventHandler(ButtonContactClicked);
 			contact				= FindViewById<LinearLayout>(Resource.Id.linConntact);
-			contact.Click		+= new System.EventHandler(ButtonConntactClicked);
+			contact.Click		+= new System.EventHandler(ButtonContactClicked);
 
 			Support				= FindViewById<LinearLayout>(Resource.Id.linSupport);
 			Support.Click		+= new System.EventHandler(GoToSupport);
@@ -786,7 +786,7 @@ namespace GarneTia
 			me.iStack.ConnectStop();
 		}
 
-		public void ButtonConntactClicked(object sender, EventArgs e)
+		public void ButtonContactClicked(object sender, EventArgs e)
 		{
 			TA_WriteLogFile("MainActivity :\t\t","ButtonConntactClicked");
 			SendEMail(GetString(Resource.String.mesSubjectWithFile),GetString(Resource.String.mesTextWithLastLogFile),false,"","");
