@@ -36,7 +36,7 @@ namespace GarneTia
 
 		public static string IRadioLanguage = "";
 		public static string TuneInLanguage = "";
-		public static string CommingSoon = "";
+		public static string ComingSoon = "";
 		public static string NoStream = "";
 		public static string InfoAndAction = "";
 		public static string SelectPlaylist = "";
@@ -127,7 +127,7 @@ namespace GarneTia
 
 		public static bool ShowSourceList = false;
 
-		public Android.Widget.Button btnConntact;
+		public Android.Widget.Button btnContact;
 
 		public Android.Content.Intent      NetApiIntent;
 
@@ -208,10 +208,10 @@ namespace GarneTia
 				if (this.CheckCallingOrSelfPermission(permission) != Android.Content.PM.Permission.Granted)
 				{
 					base.RequestPermissions(new string[]{ permission }, REQUEST_CODE);
-					bool stay=false;
-					while (!stay) {
+					bool granted=false;
+					while (!granted) {
 						if (this.CheckCallingOrSelfPermission(permission) == Android.Content.PM.Permission.Granted) {
-							stay=true;
+							granted=true;
 						}
 					}
 				}
@@ -227,14 +227,14 @@ namespace GarneTia
 			// attaches.
 			String headPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 			headPath = System.IO.Path.Combine(headPath, "BRATAZA Control");
-			headPath = System.IO.Path.Combine(headPath.ToString(),"UserLog.txt");
+			headPath = System.IO.Path.Combine(headPath,"UserLog.txt");
 			FilePath = headPath;
 
 			// LastUserLog.txt keeps the previous run's log, filled by CheckLogOldFile before this
 			// run writes anything new.
 			String headPath2 = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 			headPath2 = System.IO.Path.Combine(headPath2, "BRATAZA Control");
-			headPath2 = System.IO.Path.Combine(headPath2.ToString(),LastLogFile);
+			headPath2 = System.IO.Path.Combine(headPath2,LastLogFile);
 			LastFilePath = headPath2;
 
 			// This has to run before the listener is added and before any log line is written, or
@@ -249,7 +249,7 @@ namespace GarneTia
 			// Strings
 			IRadioLanguage	= GetString(Resource.String.IRadioF);
 			TuneInLanguage	= GetString(Resource.String.TuneInF);
-			CommingSoon		= GetString(Resource.String.ComingSoon);
+			ComingSoon		= GetString(Resource.String.ComingSoon);
 			NoStream		= GetString(Resource.String.NoStream);
 			InfoAndAction	= GetString(Resource.String.InfoAndAction);
 			SelectPlaylist	= GetString(Resource.String.SelectPlaylist);
@@ -272,7 +272,7 @@ namespace GarneTia
 
 
 			// Nothing is written here yet: SettingsLogFile is still its default false until
-			// CeckLoadedSettings runs below.
+			// CheckLoadedSettings runs below.
 			TA_WriteLogFile("Main Activity :\t\t"," OnCreate");
 
 			tasettings = new TA_settings();
@@ -280,13 +280,13 @@ namespace GarneTia
 
 			// Copies the stored values into the static fields, and TryConnect and the toggle
 			// buttons set up in FinishStartUp read those fields.
-			CeckLoadedSettings();
+			CheckLoadedSettings();
 
 			// Copy notification resource to newMusic
-			string newLocation1 = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),"newMusic");
-			Stream fis1 = this.Resources.OpenRawResource(Resource.Raw.notification);
-			Stream fos1 = new FileStream(newLocation1, FileMode.OpenOrCreate, FileAccess.Write);
-			ReadWriteStream(fis1, fos1);
+			string notificationPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),"newMusic");
+			Stream rawStream = this.Resources.OpenRawResource(Resource.Raw.notification);
+			Stream fileStream = new FileStream(notificationPath, FileMode.OpenOrCreate, FileAccess.Write);
+			ReadWriteStream(rawStream, fileStream);
 
 			// If the first start of the network service throws, it is retried once after 200 ms,
 			// and a second failure is not caught.
@@ -687,10 +687,10 @@ namespace GarneTia
 			PopUpFrame.Click	+= new System.EventHandler(PopUpFrame_Click);
 			PopUpMessage		= FindViewById<TextView>(Resource.Id.targetText);
 
-			btnConntact			= FindViewById<Button>(Resource.Id.btnConntact);
-			btnConntact.Click	+= new System.EventHandler(ButtonConntactClicked);
+			btnContact			= FindViewById<Button>(Resource.Id.btnConntact);
+			btnContact.Click	+= new System.EventHandler(ButtonContactClicked);
 			contact				= FindViewById<LinearLayout>(Resource.Id.linConntact);
-			contact.Click		+= new System.EventHandler(ButtonConntactClicked);
+			contact.Click		+= new System.EventHandler(ButtonContactClicked);
 
 			Support				= FindViewById<LinearLayout>(Resource.Id.linSupport);
 			Support.Click		+= new System.EventHandler(GoToSupport);
@@ -786,7 +786,7 @@ namespace GarneTia
 			me.iStack.ConnectStop();
 		}
 
-		public void ButtonConntactClicked(object sender, EventArgs e)
+		public void ButtonContactClicked(object sender, EventArgs e)
 		{
 			TA_WriteLogFile("MainActivity :\t\t","ButtonConntactClicked");
 			SendEMail(GetString(Resource.String.mesSubjectWithFile),GetString(Resource.String.mesTextWithLastLogFile),false,"","");
@@ -907,14 +907,14 @@ namespace GarneTia
 
 				// Only the list in focus is refreshed, so it redraws with or without cover art: 3
 				// is the server list and 1 is internet radio.
-				if(me.currentFocus == 3)
+				if(me.currentFocus == MainEngine.FOCUS_SL)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
 							me.ucServerList.adapter.NotifyDataSetChanged();
 						});	
 				}
-				else if(me.currentFocus == 1)
+				else if(me.currentFocus == MainEngine.FOCUS_IR)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
@@ -931,14 +931,14 @@ namespace GarneTia
 					btnCoverArt.Checked = true;
 				});
 
-				if(me.currentFocus == 3)
+				if(me.currentFocus == MainEngine.FOCUS_SL)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
 							me.ucServerList.adapter.NotifyDataSetChanged();
 						});	
 				}
-				else if(me.currentFocus == 1)
+				else if(me.currentFocus == MainEngine.FOCUS_IR)
 				{
 					me.activity.RunOnUiThread( () =>
 						{	
@@ -1050,13 +1050,13 @@ namespace GarneTia
 
 
 		/// <summary>
-		/// Writes only while logging is enabled; f and message are joined with no separator.
+		/// Writes only while logging is enabled; prefix and message are joined with no separator.
 		/// </summary>
-		public void TA_WriteLogFile(String f, String message)
+		public void TA_WriteLogFile(String prefix, String message)
 		{
 			if(SettingsLogFile)
 			{
-				Linn.UserLog.WriteLine(f+message);
+				Linn.UserLog.WriteLine(prefix+message);
 			}
 		}
 
@@ -1087,7 +1087,7 @@ namespace GarneTia
 			email.PutExtra(Android.Content.Intent.ExtraText, "\r\n" + GetString(Resource.String.mesTextWithLastLogFile));
 
 			String nameheaderPath =  System.IO.Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "BRATAZA Control");
-			string logfilePath = System.IO.Path.Combine(nameheaderPath.ToString(),"DeviceLogFile2.zip");
+			string logfilePath = System.IO.Path.Combine(nameheaderPath,"DeviceLogFile2.zip");
 
 			if(!File.Exists(logfilePath))
 			{
@@ -1128,7 +1128,7 @@ namespace GarneTia
 
 				// OnActivityResult deletes the file named here, so it must be set before the
 				// activity is started.
-				lastsendedfilepath = filename;
+				lastSentFileName = filename;
 				String headPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 				headPath = System.IO.Path.Combine(headPath, "BRATAZA Control");
 				if (!File.Exists(headPath))
@@ -1138,10 +1138,10 @@ namespace GarneTia
 
 				// The timestamp makes each attachment name unique, for example "LogFile 2024-01-31
 				// 13-05-09.txt", so appending never mixes two sends.
-				string path = System.IO.Path.Combine(headPath.ToString(),filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss")+".txt");
-				string text2 ="Can not read LogFile";
+				string path = System.IO.Path.Combine(headPath,filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss")+".txt");
+				string logText ="Can not read LogFile";
 
-				lastsendedfilepath = filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss") + ".txt";
+				lastSentFileName = filename+" "+ datetime.ToString("yyyy-MM-dd HH-mm-ss") + ".txt";
 
 				if(with_logfile)
 				{
@@ -1154,7 +1154,7 @@ namespace GarneTia
 							try
 							{
 								StreamReader sr1 = new StreamReader (logfilepath);
-								text2 = sr1.ReadToEnd ();
+								logText = sr1.ReadToEnd ();
 								sr1.Close ();
 							}
 							catch
@@ -1164,19 +1164,19 @@ namespace GarneTia
 								// shows "Mail not sent".
 								Thread.Sleep(20);
 								StreamReader sr1 = new StreamReader (logfilepath);
-								text2 = sr1.ReadToEnd ();
+								logText = sr1.ReadToEnd ();
 								sr1.Close ();
 							}
 						}
 					}
 					else
 					{
-						text2 = Linn.UserLog.Text;
+						logText = Linn.UserLog.Text;
 					}
 
 					using (StreamWriter outputFile = new StreamWriter(path, true))
 					{
-						outputFile.WriteLine(text2);
+						outputFile.WriteLine(logText);
 					}
 
 					Java.IO.File attachedfile = new Java.IO.File(path);
@@ -1209,12 +1209,12 @@ namespace GarneTia
 			}
 		}
 
-		private Intent CreateIntent(string type, string parth)
+		private Intent CreateIntent(string type, string path)
 		{
 			Intent email = new Intent(Android.Content.Intent.ActionSend);
 
 			email.SetType(type);
-			Android.Net.Uri uri = Android.Net.Uri.FromFile(GetFileStreamPath(parth));
+			Android.Net.Uri uri = Android.Net.Uri.FromFile(GetFileStreamPath(path));
 			email.PutExtra(Android.Content.Intent.ExtraStream, uri);
 
 			return email;
@@ -1229,12 +1229,12 @@ namespace GarneTia
 			ThreadPool.QueueUserWorkItem(o =>
 				{
 					Thread.Sleep(2000);
-					if(lastsendedfilepath.Contains("LastLogFile") || lastsendedfilepath.Contains("LogFile"))
+					if(lastSentFileName.Contains("LastLogFile") || lastSentFileName.Contains("LogFile"))
 					{
 						String chosenPath = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
 						chosenPath = System.IO.Path.Combine(chosenPath, "BRATAZA Control");
 
-						Java.IO.File fdelete = new Java.IO.File(System.IO.Path.Combine(chosenPath.ToString(),lastsendedfilepath));
+						Java.IO.File fdelete = new Java.IO.File(System.IO.Path.Combine(chosenPath,lastSentFileName));
 						fdelete.Delete();
 					}
 				});
@@ -1430,9 +1430,9 @@ namespace GarneTia
 		/// A crash switches logging on and sets the marker, so that the next start shows the report
 		/// prompt in CheckLogFileState.
 		/// </summary>
-		public void HandleAndroidException(object sender, Android.Runtime.RaiseThrowableEventArgs xy)
+		public void HandleAndroidException(object sender, Android.Runtime.RaiseThrowableEventArgs e)
 		{
-			TA_WriteLogFile("MainActivity :\t\tHandleAndroidException : ",xy.Exception.ToString());
+			TA_WriteLogFile("MainActivity :\t\tHandleAndroidException : ",e.Exception.ToString());
 
 			if(!SettingsLogFile)
 			{
@@ -1451,7 +1451,7 @@ namespace GarneTia
 		/// Copies each stored value only when it is not null, so fields with no stored value keep
 		/// their defaults; a missing LastPlayList becomes the default playlist name.
 		/// </summary>
-		public void CeckLoadedSettings()
+		public void CheckLoadedSettings()
 		{
 			TA_WriteLogFile("MainActivity :\t\t","CeckLoadedSettings");
 			if(tasettings.RendererIP != null)
@@ -1514,7 +1514,7 @@ namespace GarneTia
 		{
 			TA_WriteLogFile("MainActivity :\t\t","SavePlayList");
 			MainEngine me =MainEngine.Instance;
-			bool start=false;
+			bool nameExists=false;
 
 			if(me.playlists != null)
 			{
@@ -1522,7 +1522,7 @@ namespace GarneTia
 				{
 					if(pl != null && tbSave != null && pl.name == tbSave.Text)
 					{
-						start = true;
+						nameExists = true;
 						Android.App.AlertDialog.Builder ad = new Android.App.AlertDialog.Builder(this);
 						ad.SetTitle(Resource.String.AskOverwrite);
 
@@ -1544,7 +1544,7 @@ namespace GarneTia
 
 			// Runs only when no playlist with that name was found. With an existing name, the
 			// dialog handlers do the rest.
-			if(!start)
+			if(!nameExists)
 			{
 				xmlPlaylist newpl = new xmlPlaylist();
 				newpl.name = tbSave.Text;
@@ -1703,7 +1703,7 @@ namespace GarneTia
 				});
 		}
 
-		public void ShowPlayListStoped()
+		public void ShowPlayListStopped()
 		{
 			TA_WriteLogFile("MainActivity :\t\t","ShowPlayListStoped");
 			MainEngine me =MainEngine.Instance;
@@ -1919,7 +1919,7 @@ namespace GarneTia
 		public void ButtonSaveClicked(object Sender, EventArgs e)
 		{
 			MainEngine me =MainEngine.Instance;
-			bool start=false;
+			bool dialogShown=false;
 			TA_WriteLogFile("MainActivity :\t\t","ButtonSaveClicked");
 			if(!showSaveMenu)
 			{
@@ -1945,10 +1945,10 @@ namespace GarneTia
 							showSaveMenu = true;
 						});
 					ad.Show();
-					start=true;
+					dialogShown=true;
 				}
 
-				if(!start)
+				if(!dialogShown)
 				{
 					PopUpBackground.Visibility = ViewStates.Visible;
 					canSave.Visibility = ViewStates.Visible;
@@ -2448,7 +2448,7 @@ namespace GarneTia
 					me.ucPlayScreen.layoutPB.Visibility = ViewStates.Visible;
 				});
 
-			if(me.currentFocus != 1 && me.currentFocus != 3)
+			if(me.currentFocus != MainEngine.FOCUS_IR && me.currentFocus != MainEngine.FOCUS_SL)
 			{
 				me.ucSidebarPlayer.DefaultCoverArt(Resource.Drawable.empty);
 			}
@@ -2501,7 +2501,7 @@ namespace GarneTia
 				}
 			}
 
-			if(me.currentFocus == 1)	// iRadio
+			if(me.currentFocus == MainEngine.FOCUS_IR)	// iRadio
 			{
 				if(me.currentRadioItem != null)
 				{
@@ -2527,7 +2527,7 @@ namespace GarneTia
 					}
 				}
 			}
-			else if(me.currentFocus == 2) // playlist
+			else if(me.currentFocus == MainEngine.FOCUS_PL) // playlist
 			{
 				if(me.playlist.currentMediaItem != null)
 				{
@@ -2553,7 +2553,7 @@ namespace GarneTia
 					}
 				}
 			}
-			else if(me.currentFocus == 3) // server
+			else if(me.currentFocus == MainEngine.FOCUS_SL) // server
 			{
 				if(me.currentMediaItem != null)
 				{
@@ -2629,7 +2629,7 @@ namespace GarneTia
 				});
 
 
-			if(me.currentFocus == 1)	// iRadio
+			if(me.currentFocus == MainEngine.FOCUS_IR)	// iRadio
 			{
 				if(TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "QOBUZ")
 				{
@@ -2685,7 +2685,7 @@ namespace GarneTia
 
 				}
 			}
-			else if(me.currentFocus == 2) // playlist
+			else if(me.currentFocus == MainEngine.FOCUS_PL) // playlist
 			{
 				if(me.playlist.currentMediaItem != null)
 				{
@@ -2711,7 +2711,7 @@ namespace GarneTia
 					}
 				}
 			}
-			else if(me.currentFocus == 3) // server
+			else if(me.currentFocus == MainEngine.FOCUS_SL) // server
 			{
 				if(me.currentMediaItem != null)
 				{
@@ -2869,7 +2869,7 @@ namespace GarneTia
 				{
 					if(!is_second_try)
 					{
-						ThreadPool.QueueUserWorkItem (checkFM =>
+						ThreadPool.QueueUserWorkItem (o =>
 						{
 								Thread.Sleep(1000);
 								CheckFMDABButtonState(true);
@@ -3002,7 +3002,7 @@ namespace GarneTia
 
 			if(source == "SCL")
 			{
-				if(me.currentFocus == 1)	// iRadio
+				if(me.currentFocus == MainEngine.FOCUS_IR)	// iRadio
 				{
 					if(me.currentRadioItem != null)
 					{
@@ -3025,7 +3025,7 @@ namespace GarneTia
 						me.ucSidebarPlayer.DefaultCoverArt(Resource.Drawable.radio);
 					}
 				}
-				else if(me.currentFocus == 2) // playlist
+				else if(me.currentFocus == MainEngine.FOCUS_PL) // playlist
 				{
 					if(me.playlist.currentMediaItem != null)
 					{
@@ -3046,7 +3046,7 @@ namespace GarneTia
 						}
 					}
 				}
-				else if(me.currentFocus == 3) // server
+				else if(me.currentFocus == MainEngine.FOCUS_SL) // server
 				{
 					if(me.currentMediaItem != null)
 					{
@@ -3386,7 +3386,7 @@ namespace GarneTia
 			imm.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
 		}
 
-		private string lastsendedfilepath = "";
+		private string lastSentFileName = "";
 		private string action = "";
 
 		public string currentView = "Server";
