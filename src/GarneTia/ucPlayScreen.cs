@@ -813,7 +813,7 @@ namespace GarneTia
         {
             WriteInLogFile("ucPlaScr :\t\t", "UpdCoverArt :\t\t" + url);
             MainEngine me = MainEngine.Instance;
-            if (me.currentFocus == 1) // tunein
+            if (me.currentFocus == MainEngine.FOCUS_IR) // tunein
             {
                 if (TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "QOBUZ")
                 {
@@ -845,7 +845,7 @@ namespace GarneTia
                     else DefaultCoverArt();
                 }
             }
-            else if (me.currentFocus == 2) // playlist
+            else if (me.currentFocus == MainEngine.FOCUS_PL) // playlist
             {
                 if (me.playlist.currentMediaItem != null)
                 {
@@ -858,7 +858,7 @@ namespace GarneTia
                 }
                 else DefaultCoverArt();
             }
-            else if (me.currentFocus == 3) // space
+            else if (me.currentFocus == MainEngine.FOCUS_SL) // space
             {
                 if (me.currentMediaItem != null)
                 {

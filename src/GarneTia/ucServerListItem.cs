@@ -224,7 +224,7 @@ namespace GarneTia {
 									// Focus 3 marks that playback comes from the server list;
 									// ReInitElement and InitElement show the play icon only for
 									// this value.
-									MainEngine.currentFocus = 3;
+									MainEngine.currentFocus = MainEngine.FOCUS_SL;
 									MainEngine.playlist.playingItem = mainMediaItem;
 									MainEngine.RefreshPlayDisplay ();
 
@@ -264,7 +264,7 @@ namespace GarneTia {
 									MainEngine.isPlayLiPlay = false;
 									MainEngine.isPause = false;
 									MainEngine.isPlay = true;
-									MainEngine.currentFocus = 3;
+									MainEngine.currentFocus = MainEngine.FOCUS_SL;
 									MainEngine.playlist.playingItem = mainMediaItem;
 									MainEngine.RefreshPlayDisplay ();
 
@@ -374,7 +374,7 @@ namespace GarneTia {
 
 					// Only the playing entry shows a state icon; with shuffle active the play
 					// state uses the shuffle icon.
-					if (dbi.IsPlaying && MainEngine.currentFocus == 3) {
+					if (dbi.IsPlaying && MainEngine.currentFocus == MainEngine.FOCUS_SL) {
 						imgPlay.Visibility = ViewStates.Visible;
 						if (MainEngine.isPlay) {
 							if (MainEngine.playlist.isShuffle == true) {
@@ -444,7 +444,7 @@ namespace GarneTia {
 
 
 
-					if (dbi.IsPlaying && MainEngine.currentFocus == 3) {
+					if (dbi.IsPlaying && MainEngine.currentFocus == MainEngine.FOCUS_SL) {
 						imgPlay.Visibility = ViewStates.Visible;
 						if (MainEngine.isPlay) {
 							if (MainEngine.playlist.isShuffle == true) {

@@ -115,7 +115,7 @@ namespace GarneTia
         {
             MainEngine me = MainEngine.Instance;
             try {
-                if ((me.currentFocus == 3) || (me.currentFocus == 2)) {
+                if ((me.currentFocus == MainEngine.FOCUS_SL) || (me.currentFocus == MainEngine.FOCUS_PL)) {
                     if (me.isDirectPlay == false) {
                         isLastTrack = false;
                         if (me.playlist.isShuffle == true) {
