@@ -105,14 +105,14 @@ namespace GarneTia
                 {
                     imgPlay.Visibility = ViewStates.Visible;
                 });
-                if ((source.MediaStatus.status & 0x0F) == 2) // playing
+                if ((source.MediaStatus.status & 0x0F) == ta_source.MS_PLAY) // playing
                 {
                     engine.activity.RunOnUiThread(() =>
                     {
                         imgPlay.SetImageResource(Resource.Drawable.pause_normal);
                     });
                 }
-                else if ((source.MediaStatus.status & 0x0F) == 3) // paused
+                else if ((source.MediaStatus.status & 0x0F) == ta_source.MS_PAUSE) // paused
                 {
                     engine.activity.RunOnUiThread(() =>
                     {
