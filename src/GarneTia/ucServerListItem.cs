@@ -156,7 +156,7 @@ namespace GarneTia {
 									MainEngine.playlist.playlist.mediaList.Add (mainMediaItem);
 									MainEngine.ucPlaylist.adapter.Add (mainMediaItem);
 									MainEngine.ucPlaylist.MediaSourceChanged ();
-									(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+									MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 									// With no stored playlists the current one is saved as new;
 									// otherwise it is saved only while it is the default playlist,
 									// so a named playlist is not overwritten.
@@ -184,7 +184,7 @@ namespace GarneTia {
 									MainEngine.playlist.playlist.mediaList.Add (mainMediaItem);
 									MainEngine.ucPlaylist.adapter.Add (mainMediaItem);
 									MainEngine.ucPlaylist.MediaSourceChanged ();
-									(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+									MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 									if (MainEngine.playlists.Count == 0) {
 										MainEngine.SavePlaylist (true);
 									} else if (MainEngine.playlist.playlist != null && MainEngine.playlist.playlist.name == MainEngine.mainActivity.PlNameDefault ()) {
@@ -281,7 +281,7 @@ namespace GarneTia {
 							// The adapter refresh is posted to the UI thread because this handler
 							// may share state changed by the pool thread started above.
 							MainEngine.activity.RunOnUiThread(()=>{
-								(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+								MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 							});
 
 									MainEngine.UpdateCoverInformation (mainMediaItem);
@@ -566,7 +566,7 @@ namespace GarneTia {
 					MainEngine.playlist.playlist.mediaList.Add(mainMediaItem);
 					MainEngine.ucPlaylist.adapter.Add(mainMediaItem);
 					MainEngine.ucPlaylist.MediaSourceChanged ();
-					(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+					MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 				if (MainEngine.playlists.Count == 0) {
 					MainEngine.SavePlaylist (true);
 				} else if (MainEngine.playlist.playlist != null && MainEngine.playlist.playlist.name == MainEngine.mainActivity.PlNameDefault ()) {
@@ -591,7 +591,7 @@ namespace GarneTia {
 				MainEngine.playlist.playlist.mediaList.Add(mainMediaItem);
 				MainEngine.ucPlaylist.adapter.Add(mainMediaItem);
 				MainEngine.ucPlaylist.MediaSourceChanged ();
-				(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+				MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 				if (MainEngine.playlists.Count == 0) {
 					MainEngine.SavePlaylist(true);
 				} else if (MainEngine.playlist.playlist != null && MainEngine.playlist.playlist.name == MainEngine.mainActivity.PlNameDefault()) {
