@@ -209,9 +209,7 @@ namespace GarneTia
             WriteInLogFile ("PLA : \t\t\t", "GetMediaItem :\t\t" + position);
             MainEngine me = MainEngine.Instance;
             if (position < Items.Count) {
-                mediaItem mi = (Items [position]);
-
-                return mi;
+                return Items [position];
             } else {
                 return null;
             }
