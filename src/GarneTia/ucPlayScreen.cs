@@ -49,7 +49,7 @@ namespace GarneTia
         private int temp_time;
         private Bitmap temp_Cover_Image;
         public ProgressBar pbProgress;
-        private System.Timers.Timer SkipThread;
+        private System.Timers.Timer SkipTimer;
 
         public ucPlayScreen(Context context) : base(context)
         {
@@ -304,25 +304,25 @@ namespace GarneTia
                 else if (TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "QOBUZ")
                 {
                     // For the streaming services the index moves right away, but the track request
-                    // waits until SkipThread fires. Each tap restarts the timer, so a burst of
+                    // waits until SkipTimer fires. Each tap restarts the timer, so a burst of
                     // taps sends only one request, after the last tap.
                     me.tuneinBrowser.IncrementPlayIndex();
                     me.activity.RunOnUiThread(() =>
                    {
-                       if (SkipThread == null)
+                       if (SkipTimer == null)
                        {
-                           SkipThread = new System.Timers.Timer();
+                           SkipTimer = new System.Timers.Timer();
                            // The interval is set only when the timer is first made. Whichever skip
                            // button is tapped first fixes the delay for both buttons: 1500 ms from
                            // forward, 750 ms from back.
-                           SkipThread.Interval = 1500;
-                           SkipThread.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
-                           SkipThread.Start();
+                           SkipTimer.Interval = 1500;
+                           SkipTimer.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
+                           SkipTimer.Start();
                        }
                        else
                        {
-                           SkipThread.Stop();
-                           SkipThread.Start();
+                           SkipTimer.Stop();
+                           SkipTimer.Start();
                        }
                    });
                 }
@@ -341,22 +341,22 @@ namespace GarneTia
                 }
                 else if (TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "QOBUZ")
                 {
-                    // Same debounce as the forward button; both buttons share the one SkipThread
+                    // Same debounce as the forward button; both buttons share the one SkipTimer
                     // and the same NextTrack handler.
                     me.tuneinBrowser.DecreasePlayIndex();
                     me.activity.RunOnUiThread(() =>
                     {
-                        if (SkipThread == null)
+                        if (SkipTimer == null)
                         {
-                            SkipThread = new System.Timers.Timer();
-                            SkipThread.Interval = 750;
-                            SkipThread.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
-                            SkipThread.Start();
+                            SkipTimer = new System.Timers.Timer();
+                            SkipTimer.Interval = 750;
+                            SkipTimer.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
+                            SkipTimer.Start();
                         }
                         else
                         {
-                            SkipThread.Stop();
-                            SkipThread.Start();
+                            SkipTimer.Stop();
+                            SkipTimer.Start();
                         }
                     });
                 }
@@ -369,7 +369,7 @@ namespace GarneTia
         /// </summary>
         protected void NextTrack(object sender, ElapsedEventArgs e)
         {
-            SkipThread.Stop();
+            SkipTimer.Stop();
             MainEngine engine = MainEngine.Instance;
             if (engine.tuneinBrowser != null)
             {
