@@ -26,8 +26,8 @@ namespace GarneTia
 	/// </summary>
 	public class ucServerList
 	{
-		public static string document_1 = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
-		public static string document = Path.Combine(document_1, "BRATAZA Control");
+		public static string storageRoot = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+		public static string document = Path.Combine(storageRoot, "BRATAZA Control");
 		public static string devicelogfilepath = Path.Combine(document, "DeviceLogFile.txt");
 		public static string deviceziplogfilepath = Path.Combine(document, "DeviceLogFile1.zip");
 		public  System.IO.StreamWriter sw;
@@ -51,7 +51,7 @@ namespace GarneTia
 		private const double BrowseBackTimeOut = 100;
 		private const double SearchTimeOut = 1000;
 		private int savedposition;
-		private System.Net.HttpWebRequest https;
+		private System.Net.HttpWebRequest logRequest;
 		private bool DeviceLogFileExist;
 
 		public static  bool isRunning; 
@@ -60,7 +60,7 @@ namespace GarneTia
 
 		public ListView lvServer;
 		public ServerAdapter adapter;
-		private string replace= "device.example";
+		private string placeholderHost= "device.example";
 		private string LogFileUrl= "http://device.example:19531/entries";
 		public ucServerList()
 		{
@@ -323,16 +323,16 @@ namespace GarneTia
 					
 					// The placeholder host in LogFileUrl is swapped for the connected player's IP,
 					// so the request goes to port 19531 on that player.
-					string url = LogFileUrl.Replace(replace, net_api.connectedIP);
+					string url = LogFileUrl.Replace(placeholderHost, net_api.connectedIP);
 					
-					https = (HttpWebRequest)HttpWebRequest.Create(url);
+					logRequest = (HttpWebRequest)HttpWebRequest.Create(url);
 					
 					// Asks the journal endpoint for its export format; the response body is
 					// written to disk as text without parsing.
-					https.Accept = "application/vnd.fdo.journal";
+					logRequest.Accept = "application/vnd.fdo.journal";
 					// Runs asynchronously, so AsyncContentHandler runs on a thread-pool thread; UI
 					// changes there must go through RunOnUiThread.
-					https.BeginGetResponse(AsyncContentHandler, https);
+					logRequest.BeginGetResponse(AsyncContentHandler, logRequest);
 					// Stopping the debounce timer keeps the command text from being run as a
 					// search before DisableSearch clears the box.
 					SearchTimer.Stop();
@@ -354,10 +354,10 @@ namespace GarneTia
 		/// </summary>
 		void AsyncContentHandler(IAsyncResult result)
 		{
-			string keyXML=Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
-			keyXML = Path.Combine(keyXML, "BRATAZA Control");
-			string listLocation = Path.Combine(keyXML, "DeviceLogFile.txt");
-			string Ziplocation = Path.Combine(keyXML, "DeviceLogFile1.zip");
+			string logFolder=Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+			logFolder = Path.Combine(logFolder, "BRATAZA Control");
+			string listLocation = Path.Combine(logFolder, "DeviceLogFile.txt");
+			string Ziplocation = Path.Combine(logFolder, "DeviceLogFile1.zip");
 			try
 			{
 
@@ -383,7 +383,7 @@ namespace GarneTia
 						
 						sw.AutoFlush = true;
 						sw.Close();
-						Compress(keyXML,"DeviceLogFile.txt","DeviceLogFile2.zip");
+						Compress(logFolder,"DeviceLogFile.txt","DeviceLogFile2.zip");
 
 						MainEngine me1 = MainEngine.Instance;
 						me1.mainActivity.SendDMail("Test");
@@ -497,11 +497,11 @@ namespace GarneTia
 			WriteInLogFile("ucServerList : \t\tBrowseBack");
 			DisableSearch();
 			var me = MainEngine.Instance;
-			bool b = false;
+			bool handled = false;
 			if (me.mainActivity.ShowModeRenderer)
 			{
 				me.mainActivity.ButtonRendererClicked(null, null);
-				b = true;
+				handled = true;
 			}
 			else
 			{
@@ -518,10 +518,10 @@ namespace GarneTia
 					}
 					addIndex = 0;
 					me.upnpBrowser.BrowseBack();
-					b = true;
+					handled = true;
 				}
 			}
-			return b;
+			return handled;
 		}
 		public void ScrollSmoothToPosition(int position)
 		{
@@ -557,13 +557,13 @@ namespace GarneTia
 			double result = System.Math.Ceiling(
 				(float)lvServer.MeasuredHeight);
 				// ToInt16 throws if the measured height exceeds 32767 pixels.
-				int res = System.Convert.ToInt16(result.ToString());
-				parms.Height = res;
+				int height = System.Convert.ToInt16(result.ToString());
+				parms.Height = height;
 				me.activity.RunOnUiThread(() =>
 				{
 					lvServer.RequestLayout();
 				});
-				me.ucPlaylist.lvPlaylist.LayoutParameters.Height = res;
+				me.ucPlaylist.lvPlaylist.LayoutParameters.Height = height;
 				me.activity.RunOnUiThread(() =>
 				{
 					me.ucPlaylist.lvPlaylist.RequestLayout();
