@@ -357,11 +357,11 @@ namespace GarneTia
             // The adapter is cleared on the calling thread, but the redraw is posted to the UI
             // thread.
             this.adapter.Clear();
-            Action action2 = delegate
+            Action refreshPlaylist = delegate
             {
                 this.adapter.NotifyDataSetChanged();
             };
-            me.activity.RunOnUiThread(action2);
+            me.activity.RunOnUiThread(refreshPlaylist);
 
             try
             {
@@ -388,28 +388,28 @@ namespace GarneTia
             if (this.editPlaylist == true)
             {
                 this.editPlaylist = false;
-                Action action2 = delegate
+                Action showEditIcon = delegate
                 {
                     this.btnEditPlaylist.SetImageResource(Resource.Drawable.edit);
                 };
-                me.activity.RunOnUiThread(action2);
+                me.activity.RunOnUiThread(showEditIcon);
                 this.editStat = "None";
             }
             else
             {
                 this.editPlaylist = true;
-                Action action2 = delegate
+                Action showCloseIcon = delegate
                 {
                     this.btnEditPlaylist.SetImageResource(Resource.Drawable.close);
                 };
-                me.activity.RunOnUiThread(action2);
+                me.activity.RunOnUiThread(showCloseIcon);
                 this.editStat = "Delete";
             }
-            Action action3 = delegate
+            Action refreshPlaylist = delegate
             {
                 this.adapter.NotifyDataSetChanged();
             };
-            me.activity.RunOnUiThread(action3);
+            me.activity.RunOnUiThread(refreshPlaylist);
 
             me.mainActivity.UpdatePlayListItems();
         }

@@ -48,7 +48,7 @@ namespace GarneTia
             WriteInLogFile("ucSerMa :\t\t\t", "InitThis");
             // Child views are created and attached on the UI thread, so InitThis may be called
             // from any thread.
-            Action action2 = delegate ()
+            Action addPanes = delegate ()
             {
                 // Constructing ucPlaylist also registers it on MainEngine and starts loading the
                 // saved playlists in the background.
@@ -57,7 +57,7 @@ namespace GarneTia
                 var ucsv = new ucServerList();
                 this.linServer.AddView(ucsv.view);
             };
-            MainEngine.Instance.activity.RunOnUiThread(action2);
+            MainEngine.Instance.activity.RunOnUiThread(addPanes);
 
         }
         private void WriteInLogFile(string routine, string message)
