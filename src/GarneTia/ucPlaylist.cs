@@ -249,8 +249,8 @@ namespace GarneTia
                 ViewGroup.LayoutParams layoutParams = lvPlaylist.LayoutParameters;
                 double d = System.Math.Ceiling((double)lvPlaylist.MeasuredHeight);
                 // Convert.ToInt16 throws for heights above 32767 pixels; 1280.0 becomes 1280.
-                int i = System.Convert.ToInt16(d.ToString());
-                layoutParams.Height = i;
+                int height = System.Convert.ToInt16(d.ToString());
+                layoutParams.Height = height;
                 lvPlaylist.RequestLayout();
                 MainActivity.InitLvplaylist = true;
             }
@@ -267,9 +267,9 @@ namespace GarneTia
         public void AddItemRange(List<mediaItem> miList)
         {
             WriteInLogFile("ucPl :\t\t\t", "AddItemRange : \t\t" + miList.Count);
-            foreach (var collection in miList)
+            foreach (var mi in miList)
             {
-                this.AddItem(collection);
+                this.AddItem(mi);
             }
         }
 
