@@ -67,11 +67,11 @@ namespace GarneTia
             layout.FindViewById<TextView>(Resource.Id.tvAllLines).Text = MainActivity.RemoveThisPLString;
 
 
-            RelativeLayout relOne = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveSelTrack);
-            RelativeLayout relTwo = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveAllTracks);
+            RelativeLayout relLoadList = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveSelTrack);
+            RelativeLayout relDeleteList = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveAllTracks);
 
-            relOne.Click += new System.EventHandler(HandleLoadListClick);
-            relTwo.Click += new System.EventHandler(HandleDeleteListClick);
+            relLoadList.Click += new System.EventHandler(HandleLoadListClick);
+            relDeleteList.Click += new System.EventHandler(HandleDeleteListClick);
 
 
             me.activity.RunOnUiThread(delegate

@@ -66,13 +66,13 @@ namespace GarneTia
             WriteInLogFile ("ucListPlIt :\t\t", "InitElement :\t\t" + pl.name);
             mainPL = pl; 
             MainEngine me = MainEngine.Instance;
-            TextView txtD = FindViewById<TextView> (Resource.Id.txtPlaylistItemPlaylistname);
-            txtD.Text = pl.name;
-            txtD.SetTextColor (Android.Graphics.Color.WhiteSmoke);
+            TextView txtName = FindViewById<TextView> (Resource.Id.txtPlaylistItemPlaylistname);
+            txtName.Text = pl.name;
+            txtName.SetTextColor (Android.Graphics.Color.WhiteSmoke);
 
-            TextView txtT = FindViewById<TextView> (Resource.Id.txtPlaylistItemPlaylistitems);
+            TextView txtCount = FindViewById<TextView> (Resource.Id.txtPlaylistItemPlaylistitems);
             // The count shows the stored tracks in mediaList, not the rows in serverPlayList.
-            txtT.Text = "Title: " + pl.mediaList.Count;
+            txtCount.Text = "Title: " + pl.mediaList.Count;
         }
 
         private void HandleElapsed (object sender, ElapsedEventArgs e)

@@ -34,7 +34,7 @@ namespace GarneTia {
 		AlertDialog.Builder ad;
 		AlertDialog alertdialog;
 
-		public ucServerListItem (Context contex) : base (contex){
+		public ucServerListItem (Context context) : base (context){
 			try{
 			MainEngine MainEngine = MainEngine.Instance;
 			LayoutInflater inflater = (LayoutInflater)MainEngine.context.GetSystemService (Context.LayoutInflaterService);
@@ -208,8 +208,8 @@ namespace GarneTia {
 									// The selection index comes from the tapped item's place in
 									// the adapter, which after leaving search is its place in the
 									// full list; IndexOf gives -1 if the item is not there.
-									int _derPosition = MainEngine.ucServerList.adapter.Items.IndexOf(mainDBItem);
-									MainEngine.ucServerList.adapter.setSelectedItem (_derPosition);
+									int itemPosition = MainEngine.ucServerList.adapter.Items.IndexOf(mainDBItem);
+									MainEngine.ucServerList.adapter.setSelectedItem (itemPosition);
 	
 									// Sending the track talks to the network, so it runs off the
 									// UI thread; the play flags below are set at once and do not

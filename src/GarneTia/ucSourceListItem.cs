@@ -83,10 +83,10 @@ namespace GarneTia
             {
                 if(_source.DeviceName != "")
                 {
-                    string aux = _source.DeviceName;
-                    if(aux.Substring(0,1) == ".")
+                    string deviceName = _source.DeviceName;
+                    if(deviceName.Substring(0,1) == ".")
                     {
-                            this.lbTitle.Text = aux.Substring(1);
+                            this.lbTitle.Text = deviceName.Substring(1);
                     }
                     else
                     {
