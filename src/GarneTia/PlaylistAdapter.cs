@@ -248,13 +248,13 @@ namespace GarneTia
                             me.playlist.currentIndex = i;
                         }
                     } else {
-                        int tmp = rnd.Next (min, max);
+                        int index = rnd.Next (min, max);
                         // The retry loop rejects values already taken, including startIndex, so
                         // the draw ends as long as enough values are still free.
-                        while (ShuffleIndexCount.Contains (tmp)) {
-                            tmp = rnd.Next (min, max);
+                        while (ShuffleIndexCount.Contains (index)) {
+                            index = rnd.Next (min, max);
                         }
-                        ShuffleIndexCount [i] = tmp;
+                        ShuffleIndexCount [i] = index;
                     }
                 }
 

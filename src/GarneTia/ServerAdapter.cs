@@ -451,12 +451,12 @@ namespace GarneTia
                     {
                         // Draws from 0 to end-1 until it finds an index not yet used. startIndex is
                         // already taken, so the random slots fill the other end-1 values.
-                        int temp = rnd1.Next(start, end);
-                        while (ShuffleIndexCount.Contains(temp))
+                        int index = rnd1.Next(start, end);
+                        while (ShuffleIndexCount.Contains(index))
                         {
-                            temp = rnd1.Next(start, end);
+                            index = rnd1.Next(start, end);
                         }
-                        ShuffleIndexCount[count] = temp;
+                        ShuffleIndexCount[count] = index;
                     }
                 }
             }
