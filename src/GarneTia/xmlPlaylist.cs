@@ -32,7 +32,7 @@ namespace GarneTia
         public bool isLocalPlaylist = true;
 
         public List<mediaItem> shuffledList = new List<mediaItem> ();
-        public List<int> suffledListIndex = new List<int> ();
+        public List<int> shuffledListIndex = new List<int> ();
         public xmlPlaylist playlist = new xmlPlaylist ();
 
         public csPlaylist ()
