@@ -75,12 +75,12 @@ namespace GarneTia
                 }
                 // In both branches currentIndex is read through the adapter's shuffle order, so
                 // that order must already be built and must hold an entry at currentIndex.
-                mediaItem mimi = me.ucPlaylist.adapter.Items [me.ucPlaylist.adapter.ShuffleIndexCount [me.playlist.currentIndex]];
-                int newIndex = me.ucPlaylist.adapter.Items.IndexOf (mimi);
+                mediaItem track = me.ucPlaylist.adapter.Items [me.ucPlaylist.adapter.ShuffleIndexCount [me.playlist.currentIndex]];
+                int newIndex = me.ucPlaylist.adapter.Items.IndexOf (track);
                 // The track sent to the player is the one after the looked-up track; at the end of
                 // the list the looked-up track itself is sent.
                 if ((newIndex + 1) < me.ucPlaylist.adapter.Items.Count) {
-                    mimi = me.ucPlaylist.adapter.Items [newIndex + 1];
+                    track = me.ucPlaylist.adapter.Items [newIndex + 1];
                 }
                 // currentIndex becomes the list position of the looked-up track, not its shuffle
                 // slot.
@@ -88,21 +88,21 @@ namespace GarneTia
 
                 // A URL is sent only when a network API exists, a track was found and the play
                 // mode is "UPNP".
-                if ((TA_Net_API.net_api != null) && (mimi != null) && TA_Net_API.PlayMode == "UPNP") {
-                    TA_Net_API.net_api.SendURL (mimi.ContentURI, 1, mimi.Name, mimi.MimeType (),"UPNP");
+                if ((TA_Net_API.net_api != null) && (track != null) && TA_Net_API.PlayMode == "UPNP") {
+                    TA_Net_API.net_api.SendURL (track.ContentURI, 1, track.Name, track.MimeType (),"UPNP");
                 }
             } else {
                 if (me.ucServerList.adapter.PlayingList.Count == 0) {
                     return;
                 }
-                mediaItem mimi = me.ucServerList.adapter.PlayingList [me.ucServerList.adapter.ShuffleIndexCount [me.playlist.currentIndex]];
-                int newIndex = me.ucServerList.adapter.PlayingList.IndexOf (mimi);
+                mediaItem track = me.ucServerList.adapter.PlayingList [me.ucServerList.adapter.ShuffleIndexCount [me.playlist.currentIndex]];
+                int newIndex = me.ucServerList.adapter.PlayingList.IndexOf (track);
                 if ((newIndex + 1) < me.ucServerList.adapter.PlayingList.Count) {
-                    mimi = me.ucServerList.adapter.PlayingList [newIndex + 1];
+                    track = me.ucServerList.adapter.PlayingList [newIndex + 1];
                 }
                 currentIndex = newIndex;
-                if ((TA_Net_API.net_api != null) && (mimi != null) && TA_Net_API.PlayMode == "UPNP") {
-                    TA_Net_API.net_api.SendURL (mimi.ContentURI, 1, mimi.Name, mimi.MimeType (),"UPNP");
+                if ((TA_Net_API.net_api != null) && (track != null) && TA_Net_API.PlayMode == "UPNP") {
+                    TA_Net_API.net_api.SendURL (track.ContentURI, 1, track.Name, track.MimeType (),"UPNP");
                 }
             }
         }
