@@ -49,7 +49,7 @@ namespace GarneTia
         private int temp_time;
         private Bitmap temp_Cover_Image;
         public ProgressBar pbProgress;
-        private System.Timers.Timer SkipThread;
+        private System.Timers.Timer SkipTimer;
 
         public ucPlayScreen(Context context) : base(context)
         {
@@ -105,14 +105,14 @@ namespace GarneTia
                 {
                     imgPlay.Visibility = ViewStates.Visible;
                 });
-                if ((source.MediaStatus.status & 0x0F) == 2) // playing
+                if ((source.MediaStatus.status & 0x0F) == ta_source.MS_PLAY) // playing
                 {
                     engine.activity.RunOnUiThread(() =>
                     {
                         imgPlay.SetImageResource(Resource.Drawable.pause_normal);
                     });
                 }
-                else if ((source.MediaStatus.status & 0x0F) == 3) // paused
+                else if ((source.MediaStatus.status & 0x0F) == ta_source.MS_PAUSE) // paused
                 {
                     engine.activity.RunOnUiThread(() =>
                     {
@@ -304,25 +304,25 @@ namespace GarneTia
                 else if (TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "QOBUZ")
                 {
                     // For the streaming services the index moves right away, but the track request
-                    // waits until SkipThread fires. Each tap restarts the timer, so a burst of
+                    // waits until SkipTimer fires. Each tap restarts the timer, so a burst of
                     // taps sends only one request, after the last tap.
                     me.tuneinBrowser.IncrementPlayIndex();
                     me.activity.RunOnUiThread(() =>
                    {
-                       if (SkipThread == null)
+                       if (SkipTimer == null)
                        {
-                           SkipThread = new System.Timers.Timer();
+                           SkipTimer = new System.Timers.Timer();
                            // The interval is set only when the timer is first made. Whichever skip
                            // button is tapped first fixes the delay for both buttons: 1500 ms from
                            // forward, 750 ms from back.
-                           SkipThread.Interval = 1500;
-                           SkipThread.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
-                           SkipThread.Start();
+                           SkipTimer.Interval = 1500;
+                           SkipTimer.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
+                           SkipTimer.Start();
                        }
                        else
                        {
-                           SkipThread.Stop();
-                           SkipThread.Start();
+                           SkipTimer.Stop();
+                           SkipTimer.Start();
                        }
                    });
                 }
@@ -341,22 +341,22 @@ namespace GarneTia
                 }
                 else if (TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "QOBUZ")
                 {
-                    // Same debounce as the forward button; both buttons share the one SkipThread
+                    // Same debounce as the forward button; both buttons share the one SkipTimer
                     // and the same NextTrack handler.
                     me.tuneinBrowser.DecreasePlayIndex();
                     me.activity.RunOnUiThread(() =>
                     {
-                        if (SkipThread == null)
+                        if (SkipTimer == null)
                         {
-                            SkipThread = new System.Timers.Timer();
-                            SkipThread.Interval = 750;
-                            SkipThread.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
-                            SkipThread.Start();
+                            SkipTimer = new System.Timers.Timer();
+                            SkipTimer.Interval = 750;
+                            SkipTimer.Elapsed += new System.Timers.ElapsedEventHandler(NextTrack);
+                            SkipTimer.Start();
                         }
                         else
                         {
-                            SkipThread.Stop();
-                            SkipThread.Start();
+                            SkipTimer.Stop();
+                            SkipTimer.Start();
                         }
                     });
                 }
@@ -369,7 +369,7 @@ namespace GarneTia
         /// </summary>
         protected void NextTrack(object sender, ElapsedEventArgs e)
         {
-            SkipThread.Stop();
+            SkipTimer.Stop();
             MainEngine engine = MainEngine.Instance;
             if (engine.tuneinBrowser != null)
             {
@@ -813,7 +813,7 @@ namespace GarneTia
         {
             WriteInLogFile("ucPlaScr :\t\t", "UpdCoverArt :\t\t" + url);
             MainEngine me = MainEngine.Instance;
-            if (me.currentFocus == 1) // tunein
+            if (me.currentFocus == MainEngine.FOCUS_IR) // tunein
             {
                 if (TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "QOBUZ")
                 {
@@ -845,7 +845,7 @@ namespace GarneTia
                     else DefaultCoverArt();
                 }
             }
-            else if (me.currentFocus == 2) // playlist
+            else if (me.currentFocus == MainEngine.FOCUS_PL) // playlist
             {
                 if (me.playlist.currentMediaItem != null)
                 {
@@ -858,7 +858,7 @@ namespace GarneTia
                 }
                 else DefaultCoverArt();
             }
-            else if (me.currentFocus == 3) // space
+            else if (me.currentFocus == MainEngine.FOCUS_SL) // space
             {
                 if (me.currentMediaItem != null)
                 {

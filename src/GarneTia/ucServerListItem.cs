@@ -34,7 +34,7 @@ namespace GarneTia {
 		AlertDialog.Builder ad;
 		AlertDialog alertdialog;
 
-		public ucServerListItem (Context contex) : base (contex){
+		public ucServerListItem (Context context) : base (context){
 			try{
 			MainEngine MainEngine = MainEngine.Instance;
 			LayoutInflater inflater = (LayoutInflater)MainEngine.context.GetSystemService (Context.LayoutInflaterService);
@@ -156,7 +156,7 @@ namespace GarneTia {
 									MainEngine.playlist.playlist.mediaList.Add (mainMediaItem);
 									MainEngine.ucPlaylist.adapter.Add (mainMediaItem);
 									MainEngine.ucPlaylist.MediaSourceChanged ();
-									(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+									MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 									// With no stored playlists the current one is saved as new;
 									// otherwise it is saved only while it is the default playlist,
 									// so a named playlist is not overwritten.
@@ -184,7 +184,7 @@ namespace GarneTia {
 									MainEngine.playlist.playlist.mediaList.Add (mainMediaItem);
 									MainEngine.ucPlaylist.adapter.Add (mainMediaItem);
 									MainEngine.ucPlaylist.MediaSourceChanged ();
-									(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+									MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 									if (MainEngine.playlists.Count == 0) {
 										MainEngine.SavePlaylist (true);
 									} else if (MainEngine.playlist.playlist != null && MainEngine.playlist.playlist.name == MainEngine.mainActivity.PlNameDefault ()) {
@@ -208,8 +208,8 @@ namespace GarneTia {
 									// The selection index comes from the tapped item's place in
 									// the adapter, which after leaving search is its place in the
 									// full list; IndexOf gives -1 if the item is not there.
-									int _derPosition = MainEngine.ucServerList.adapter.Items.IndexOf(mainDBItem);
-									MainEngine.ucServerList.adapter.setSelectedItem (_derPosition);
+									int itemPosition = MainEngine.ucServerList.adapter.Items.IndexOf(mainDBItem);
+									MainEngine.ucServerList.adapter.setSelectedItem (itemPosition);
 	
 									// Sending the track talks to the network, so it runs off the
 									// UI thread; the play flags below are set at once and do not
@@ -224,7 +224,7 @@ namespace GarneTia {
 									// Focus 3 marks that playback comes from the server list;
 									// ReInitElement and InitElement show the play icon only for
 									// this value.
-									MainEngine.currentFocus = 3;
+									MainEngine.currentFocus = MainEngine.FOCUS_SL;
 									MainEngine.playlist.playingItem = mainMediaItem;
 									MainEngine.RefreshPlayDisplay ();
 
@@ -264,7 +264,7 @@ namespace GarneTia {
 									MainEngine.isPlayLiPlay = false;
 									MainEngine.isPause = false;
 									MainEngine.isPlay = true;
-									MainEngine.currentFocus = 3;
+									MainEngine.currentFocus = MainEngine.FOCUS_SL;
 									MainEngine.playlist.playingItem = mainMediaItem;
 									MainEngine.RefreshPlayDisplay ();
 
@@ -281,7 +281,7 @@ namespace GarneTia {
 							// The adapter refresh is posted to the UI thread because this handler
 							// may share state changed by the pool thread started above.
 							MainEngine.activity.RunOnUiThread(()=>{
-								(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+								MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 							});
 
 									MainEngine.UpdateCoverInformation (mainMediaItem);
@@ -374,7 +374,7 @@ namespace GarneTia {
 
 					// Only the playing entry shows a state icon; with shuffle active the play
 					// state uses the shuffle icon.
-					if (dbi.IsPlaying && MainEngine.currentFocus == 3) {
+					if (dbi.IsPlaying && MainEngine.currentFocus == MainEngine.FOCUS_SL) {
 						imgPlay.Visibility = ViewStates.Visible;
 						if (MainEngine.isPlay) {
 							if (MainEngine.playlist.isShuffle == true) {
@@ -444,7 +444,7 @@ namespace GarneTia {
 
 
 
-					if (dbi.IsPlaying && MainEngine.currentFocus == 3) {
+					if (dbi.IsPlaying && MainEngine.currentFocus == MainEngine.FOCUS_SL) {
 						imgPlay.Visibility = ViewStates.Visible;
 						if (MainEngine.isPlay) {
 							if (MainEngine.playlist.isShuffle == true) {
@@ -566,7 +566,7 @@ namespace GarneTia {
 					MainEngine.playlist.playlist.mediaList.Add(mainMediaItem);
 					MainEngine.ucPlaylist.adapter.Add(mainMediaItem);
 					MainEngine.ucPlaylist.MediaSourceChanged ();
-					(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+					MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 				if (MainEngine.playlists.Count == 0) {
 					MainEngine.SavePlaylist (true);
 				} else if (MainEngine.playlist.playlist != null && MainEngine.playlist.playlist.name == MainEngine.mainActivity.PlNameDefault ()) {
@@ -591,7 +591,7 @@ namespace GarneTia {
 				MainEngine.playlist.playlist.mediaList.Add(mainMediaItem);
 				MainEngine.ucPlaylist.adapter.Add(mainMediaItem);
 				MainEngine.ucPlaylist.MediaSourceChanged ();
-				(MainEngine.ucServerList.adapter as BaseAdapter).NotifyDataSetChanged();
+				MainEngine.ucServerList.adapter.NotifyDataSetChanged();
 				if (MainEngine.playlists.Count == 0) {
 					MainEngine.SavePlaylist(true);
 				} else if (MainEngine.playlist.playlist != null && MainEngine.playlist.playlist.name == MainEngine.mainActivity.PlNameDefault()) {
