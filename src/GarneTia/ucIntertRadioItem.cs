@@ -362,7 +362,7 @@ namespace GarneTia
                         WriteInLogFile("ucIntRaIt :\t\t", "OnToEvItSe_1 :\t\t" + vti.URL + "  /  " + vti.Name);
                         TELLAVEL.TA_Net_API.net_api.SendURL(vti.URL, 0, vti.Name, vti.MimeType(), "IRADIO");
                         
-                        me.currentFocus = 1;
+                        me.currentFocus = MainEngine.FOCUS_IR;
                         // A 25 000 ms watchdog. If no item information has arrived by then,
                         // TimerTick clears the now-playing display. A new timer is created on each
                         // tap; the previous one is disposed, so it cannot fire for this tap.

@@ -285,7 +285,7 @@ namespace GarneTia
             me.isDirectPlay = false;
             me.isPlayLiPlay = true;
 
-            me.currentFocus = 2;
+            me.currentFocus = MainEngine.FOCUS_PL;
 
             me.currentMediaItem = this.mainMediaItem;
 
@@ -585,7 +585,7 @@ namespace GarneTia
                     {
                         if (me.isPlay == true || me.isPause == true)
                         {
-                            if (me.currentFocus == 2)
+                            if (me.currentFocus == MainEngine.FOCUS_PL)
                             {
                                 this.imgPlay.Visibility = ViewStates.Visible;
                                 me.ucPlayScreen.imgPlay.Visibility = ViewStates.Visible;
@@ -723,7 +723,7 @@ namespace GarneTia
             {
                 if (position == me.playlist.currentIndex)
                 {
-                    if (me.currentFocus == 2)
+                    if (me.currentFocus == MainEngine.FOCUS_PL)
                     {
                         return true;
                     }
