@@ -282,7 +282,6 @@ namespace GarneTia
                 {
                     // A non-zero Hash means something is currently playing. Its Stop event URL is
                     // sent and the event list is emptied before the new stream is requested.
-                    uint h = TELLAVEL.TA_Net_API.net_api.current_item.Hash;
                     if (TELLAVEL.TA_Net_API.net_api.current_item.Hash != 0)
                     {
                         me.tuneinBrowser.BrowseEventURL(TELLAVEL.TA_Net_API.net_api.current_item.Stop, false);
@@ -316,7 +315,6 @@ namespace GarneTia
                 // takes over as current.
                 if (me.currentRadioItem != null)
                 {
-                    bool isloading = me.currentRadioItem.isLoading;
                     me.activity.RunOnUiThread(() =>
                     {
                         me.currentRadioItem.pbProgress.Visibility = ViewStates.Invisible;
@@ -1178,7 +1176,6 @@ namespace GarneTia
 
                     if (item.PageURL != null)
                     {
-                        int n = item.TotlaTracks;
                         // A "---" entry with a PageURL acts as a page marker. Showing it queues
                         // that page once, only when there are more than 25 tracks and the page is
                         // neither loaded nor already queued. A fetch starts only if no page load
