@@ -39,7 +39,7 @@ namespace GarneTia
         /// The watchdog started when a radio URL is sent. It is stopped by TimerTick and by the
         /// SetItemInformations methods.
         /// </summary>
-        public System.Timers.Timer t;
+        public System.Timers.Timer loadTimer;
         public bool isFolder;                                                         // Gibt an, ob es sich hier um einen Ordner handelt
         public String CurrentFolderString = "";                                       // Aktueller Ordner
         /// <summary>
@@ -364,12 +364,12 @@ namespace GarneTia
                         // A 25 000 ms watchdog. If no item information has arrived by then,
                         // TimerTick clears the now-playing display. A new timer is created on each
                         // tap; the previous one is disposed, so it cannot fire for this tap.
-                        if (t != null)
-                            t.Dispose();
-                        t = new System.Timers.Timer();
-                        t.Elapsed += TimerTick;
-                        t.Interval = 25000;
-                        t.Start();
+                        if (loadTimer != null)
+                            loadTimer.Dispose();
+                        loadTimer = new System.Timers.Timer();
+                        loadTimer.Elapsed += TimerTick;
+                        loadTimer.Interval = 25000;
+                        loadTimer.Start();
                     }
                     else
                     {
@@ -1650,7 +1650,7 @@ namespace GarneTia
 		/// </summary>
 		private void TimerTick(Object sender, EventArgs e)
 		{
-			t.Stop ();
+			loadTimer.Stop ();
             if (isLoading)
             {
                 ClearInfo();
@@ -1701,8 +1701,8 @@ namespace GarneTia
             WriteInLogFile("ucIntRaIt :\t\t", "SetAirableItemInformations");
 
             MainEngine me = MainEngine.Instance;
-            if (t != null)
-                t.Stop();
+            if (loadTimer != null)
+                loadTimer.Stop();
 			VTunerItem next = me.tuneinBrowser.GetNextInfoSong(0,false);
             if (next == null)
             {
@@ -1784,8 +1784,8 @@ namespace GarneTia
 
             MainEngine me = MainEngine.Instance;
             this.isLoading = false;
-            if (t != null)
-                t.Stop();
+            if (loadTimer != null)
+                loadTimer.Stop();
 
             // Only bookmarkable vTuner items become the selected station for favourite actions.
             if (vti.Bookmark != null)
