@@ -1170,9 +1170,9 @@ namespace GarneTia
                         imgPlay.Visibility = ViewStates.Gone;
                     }
 
-                    // Pages hold 25 entries, so p is the index where the page after the current
-                    // one starts. With CurrentPage 2, p = 50.
-                    int p = item.CurrentPage * 25;
+                    // Pages hold 25 entries, so nextPageStart is the index where the page after the current
+                    // one starts. With CurrentPage 2, nextPageStart = 50.
+                    int nextPageStart = item.CurrentPage * 25;
 
                     if (item.PageURL != null)
                     {
@@ -1191,7 +1191,7 @@ namespace GarneTia
 
                         }
                     }
-                    else if (item.CurrentPage < item.MaxPage && (item.TrackPosition >= p - 7 && item.TrackPosition < item.TotlaTracks) && !me.tuneinBrowser.LoadedPages.Contains(item.NextPageUrl))
+                    else if (item.CurrentPage < item.MaxPage && (item.TrackPosition >= nextPageStart - 7 && item.TrackPosition < item.TotlaTracks) && !me.tuneinBrowser.LoadedPages.Contains(item.NextPageUrl))
                     {
                         IsSetPage = false;
                         if (!me.tuneinBrowser.LoadPages.Contains(item.PageURL))
