@@ -311,9 +311,9 @@ namespace GarneTia
 
             // The current item is pushed onto history before navigating, so Back returns here. Its
             // position records the last clicked row for restoring the scroll.
-            VTunerItem goto_favaorites = me.vtBrowser.CurItem;
-            goto_favaorites.position = ClickedItemPosition;
-			me.vTunerHistory.Add(goto_favaorites);
+            VTunerItem historyEntry = me.vtBrowser.CurItem;
+            historyEntry.position = ClickedItemPosition;
+			me.vTunerHistory.Add(historyEntry);
 
 			ThreadPool.QueueUserWorkItem(o => me.vtBrowser.GoToFavorites());
 

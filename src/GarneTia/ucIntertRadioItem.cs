@@ -202,27 +202,27 @@ namespace GarneTia
                 // The new instance is immediately replaced by the current item of whichever
                 // browser is active. Only the position copied below changes the object that goes
                 // onto the history stack.
-                VTunerItem i = new VTunerItem();
+                VTunerItem historyEntry = new VTunerItem();
 
                 if (me.VTunerEnable)
                 {
-                    i = me.vtBrowser.CurItem;
+                    historyEntry = me.vtBrowser.CurItem;
                 }
                 else
                 {
-                    i = me.tuneinBrowser.CurItem;
+                    historyEntry = me.tuneinBrowser.CurItem;
                 }
 
                 // The item's position is saved on the history entry so the list can return to the
                 // same scroll position when going back.
-                i.position = vti.position;
+                historyEntry.position = vti.position;
 
                 me.ucInternetRadio.ClickedItemPosition = vti.position;
 
                 /// Setzen des Directory Stack, bis auf Sort und Logout
                 if (vti.ItemType != "Logout" && vti.ItemType != "Sort")
                 {
-                    me.vTunerHistory.Add(i);
+                    me.vTunerHistory.Add(historyEntry);
                 }
 
 
