@@ -725,8 +725,8 @@ namespace GarneTia
 						{
 							// In TuneIn mode the adapter and search lists are replaced wholesale
 							// on the UI thread, and the AddNoContent check below reads the new list.
-							adapter.Items = new List<VTunerItem>((IEnumerable<VTunerItem>)me.tuneinBrowser.MediaList);
-							SearchItems = new List<VTunerItem>((IEnumerable<VTunerItem>)me.tuneinBrowser.MediaList);
+							adapter.Items = new List<VTunerItem>(me.tuneinBrowser.MediaList);
+							SearchItems = new List<VTunerItem>(me.tuneinBrowser.MediaList);
 
 							// An empty TuneIn result shows a placeholder row instead of a blank list.
 							if (!me.VTunerEnable && wt_list.Count == 0)
@@ -1060,7 +1060,7 @@ namespace GarneTia
 			WriteInLogFile("ucIntRa :\t\t\t", "keyCode" + keyCode);
 			// Back is the only key handled here. For any other key, false tells the caller it was
 			// not consumed.
-			if ((int)keyCode == (int)Keycode.Back)
+			if (keyCode == Keycode.Back)
 			{
 				return BrowseBack();
 			}
