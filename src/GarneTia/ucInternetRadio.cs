@@ -578,11 +578,11 @@ namespace GarneTia
 
             // mainContent's measured height becomes the screen height. Convert.ToInt16 throws if
             // the value is above 32767.
-            double d = System.Math.Ceiling ((float)(me.mainActivity.mainContent.MeasuredHeight));
-			int y = System.Convert.ToInt16 (d.ToString ());
+            double measuredHeight = System.Math.Ceiling ((float)(me.mainActivity.mainContent.MeasuredHeight));
+			int height = System.Convert.ToInt16 (measuredHeight.ToString ());
 
             me.activity.RunOnUiThread(() => {
-                view_Parms.Height = y;
+                view_Parms.Height = height;
                 view.RequestLayout();
             });
 			}
