@@ -946,7 +946,7 @@ namespace GarneTia
 					});
 
 					int waitTime = 100;
-					int j2 = 1;
+					int sleepEvery = 1;
 
 					// Throttles item creation with sleeps: 100 ms per item up to index 50, then
 					// 200 ms. Past 150 the last assignment applies, so it sleeps 550 ms on every
@@ -958,15 +958,15 @@ namespace GarneTia
 					if (addIndex > 150)
 					{
 						waitTime = 350;
-						j2 = 2;
+						sleepEvery = 2;
 					}
 					if (addIndex > 150)
 					{
                         waitTime = 550;
-                        j2 = 5;
+                        sleepEvery = 5;
                     }
 
-					if (addIndex % j2 == 0) {
+					if (addIndex % sleepEvery == 0) {
 						Thread.Sleep(waitTime);
 					}
 
