@@ -294,7 +294,7 @@ namespace GarneTia
 			adapter.Clear();
 			// Runs on the UI thread, after the clear just above, so the rebuilds for quickly typed
 			// characters run one after another and not over each other.
-			me.activity.RunOnUiThread(() => HandlevTunerBrowserSearchDataCanged());
+			me.activity.RunOnUiThread(() => HandlevTunerBrowserSearchDataChanged());
 		}
 
 		#endregion
@@ -377,7 +377,7 @@ namespace GarneTia
 						adapter.NotifyDataSetInvalidated ();
 					});
 
-					// Emptied before HandlevTunerBrowserDataCanged below copies it.
+					// Emptied before HandlevTunerBrowserDataChanged below copies it.
 					me.tuneinBrowser.MediaList.Clear();
 					ThreadPool.QueueUserWorkItem(o => {
 						me.tuneinBrowser.LoadPages.Clear ();
@@ -400,7 +400,7 @@ namespace GarneTia
 				me.activity.RunOnUiThread(() => {
 					me.ucInternetRadio.pbMain.Visibility = ViewStates.Visible;
 				});
-				HandlevTunerBrowserDataCanged();
+				HandlevTunerBrowserDataChanged();
 			} 
 
 			DisableSearch();
@@ -535,12 +535,12 @@ namespace GarneTia
 				me.vtBrowser.vtuneritemclick -=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message -=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted -=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataCanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
+				me.vtBrowser.vTunerBrowserDataCanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataChanged);
 				me.vtBrowser.vTunerBrowserReceiveAck +=						new vTunerBrowserReceiveAck(HandleReceiveAck);
 				me.vtBrowser.vtuneritemclick +=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message +=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted +=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataCanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
+				me.vtBrowser.vTunerBrowserDataCanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataChanged);
 
 				EnableSearchButton();
 
@@ -551,12 +551,12 @@ namespace GarneTia
 				me.tuneinBrowser.tuninBrowserReceiveAck -=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick -=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted -=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.tuneinBrowser.tuninBrowserDataCanged -=					new TunInBrowserDataCanged(HandleTuneInBrowserDataCanged);
+				me.tuneinBrowser.tuninBrowserDataCanged -=					new TunInBrowserDataCanged(HandleTuneInBrowserDataChanged);
 				me.tuneinBrowser.tuninBrowserSetSkips -=					new TunInSetSkips(HandleTuneInSetSkips);
 				me.tuneinBrowser.tuninBrowserReceiveAck +=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick +=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted +=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.tuneinBrowser.tuninBrowserDataCanged +=					new TunInBrowserDataCanged(HandleTuneInBrowserDataCanged);
+				me.tuneinBrowser.tuninBrowserDataCanged +=					new TunInBrowserDataCanged(HandleTuneInBrowserDataChanged);
 				me.tuneinBrowser.tuninBrowserSetSkips +=					new TunInSetSkips(HandleTuneInSetSkips);
 
 				DisableSearchButton();
@@ -689,7 +689,7 @@ namespace GarneTia
 			MainEngine.Instance.ucPlayScreen.SetSkips();
 		}
 
-		void HandleTuneInBrowserDataCanged(string comingfrom)
+		void HandleTuneInBrowserDataChanged(string comingfrom)
 		{
 			WriteInLogFile("ucIntRa :\t\t\t", "HaTuIBrDaCa : " + comingfrom);
 			MainEngine me = MainEngine.Instance;
@@ -764,7 +764,7 @@ namespace GarneTia
 					if (progress_req)
 					{
 						progress_req = false;
-						HandleTuneInBrowserDataCanged(comingfrom);
+						HandleTuneInBrowserDataChanged(comingfrom);
 					}
 				}
 				else
@@ -779,7 +779,7 @@ namespace GarneTia
 			}
 		}
 
-		void HandlevTunerBrowserDataCanged()
+		void HandlevTunerBrowserDataChanged()
 		{
 			WriteInLogFile("ucIntRa :\t\t\t", "HaVTuBrDaCa");
 
@@ -847,7 +847,7 @@ namespace GarneTia
 					if (progress_req)
 					{
 						progress_req = false;
-						HandlevTunerBrowserDataCanged();
+						HandlevTunerBrowserDataChanged();
 					}
 
 					// The tuneinBrowser MediaList is emptied after every pass, including in vTuner
@@ -866,7 +866,7 @@ namespace GarneTia
 			}
 		}
 
-		void HandlevTunerBrowserSearchDataCanged()
+		void HandlevTunerBrowserSearchDataChanged()
 		{
 			WriteInLogFile("ucIntRa :\t\t\t", "HaVTuBrDaCa");
 
