@@ -269,14 +269,14 @@ namespace GarneTia
             net_api.SelectSource("Radio");
             net_api.SelectSource("FM Radio");
             TA_Net_API.dab_is_selected = false;
-            CeckFmDabButtonAndLogoState();
+            CheckFmDabButtonAndLogoState();
         }
 
         void ButtonDABClicked(System.Object sender, EventArgs e)
         {
             net_api.SelectSource("DAB Radio");
             TA_Net_API.dab_is_selected = true;
-            CeckFmDabButtonAndLogoState();
+            CheckFmDabButtonAndLogoState();
         }
 
         void ButtonABCClicked(System.Object sender, EventArgs e)
@@ -287,7 +287,7 @@ namespace GarneTia
         /// Button images and the sidebar cover art are both derived from
         /// TA_Net_API.dab_is_selected. Set that flag before calling this.
         /// </summary>
-        void CeckFmDabButtonAndLogoState()
+        void CheckFmDabButtonAndLogoState()
         {
             MainEngine me = MainEngine.Instance;
            
