@@ -528,11 +528,11 @@ namespace GarneTia{
 			// The view is chosen from the engine's selected source name, but the data drawn comes
 			// from the source argument.
 			if(me.selectedSource.DeviceName.ToUpper()=="FM RADIO" || me.selectedSource.DeviceName.ToUpper()=="RADIO"  || me.selectedSource.DeviceName.ToUpper()=="TUNER"  || me.selectedSource.DeviceName.ToUpper()=="DAB RADIO"){
-				me.ucSCL.SyncSelectedSourceLable(false,"");
+				me.ucSCL.SyncSelectedSourceLabel(false,"");
 				ShowListTuner(source);
 				}
 			else if(me.selectedSource.DeviceName=="SCL"){
-				me.ucSCL.SyncSelectedSourceLable(false,"");
+				me.ucSCL.SyncSelectedSourceLabel(false,"");
 				// All three tabs make the same cover-art update. Any other focus value skips it.
 				if(me.currentFocus==(int)Screen.Tab1){
 					me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
@@ -545,12 +545,12 @@ namespace GarneTia{
 				ShowListSCL(source);
 			}
 			else if(me.selectedSource.DeviceName=="Disc"){
-				me.ucSCL.SyncSelectedSourceLable(false,"");
+				me.ucSCL.SyncSelectedSourceLabel(false,"");
 				ShowListDisc(source);
 			}
 			else{
 				// Other sources get their name on the SCL label and the generic view.
-				me.ucSCL.SyncSelectedSourceLable(true,source.DeviceName);
+				me.ucSCL.SyncSelectedSourceLabel(true,source.DeviceName);
 				ShowListSources(source);
 				}		
 			GeneralSourceUpdates(source,master);

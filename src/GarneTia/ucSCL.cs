@@ -110,7 +110,7 @@ namespace GarneTia
         /// before display, so ".Tuner" shows as "Tuner". The label is rewritten only when the shown
         /// text would change.
         /// </summary>
-        public void SyncSelectedSourceLable(bool show, string text)
+        public void SyncSelectedSourceLabel(bool show, string text)
         {
            MainEngine me = MainEngine.Instance;
            if (SelectSourceLable != null)
