@@ -92,19 +92,19 @@ namespace GarneTia
 
         public void HandleIClick(object sender, System.EventArgs e)
         {
-            IsLongClick();
+            ShowLongClickMenu();
         }
 
         void HandleLongClick(object sender, System.EventArgs e)
         {
-            IsLongClick();
+            ShowLongClickMenu();
         }
 
         /// <summary>
         /// Builds the long-press menu with "remove one" and "remove all". The dialog is created and
         /// shown on the UI thread because this may be reached from other threads.
         /// </summary>
-        private void IsLongClick()
+        private void ShowLongClickMenu()
         {
             MainEngine me = MainEngine.Instance;
 
