@@ -117,12 +117,12 @@ namespace GarneTia
             layout.FindViewById<TextView>(Resource.Id.tvAllLines).Text = MainActivity.RemoveAllTrackString;
 
 
-            RelativeLayout relOne = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveSelTrack);
-            RelativeLayout relTwo = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveAllTracks);
+            RelativeLayout relRemoveOne = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveSelTrack);
+            RelativeLayout relRemoveAll = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveAllTracks);
 
 
-            relOne.Click += new System.EventHandler(HandleDeleteTrackClick);
-            relTwo.Click += new System.EventHandler(HandleDeleteAllTracksClick);
+            relRemoveOne.Click += new System.EventHandler(HandleDeleteTrackClick);
+            relRemoveAll.Click += new System.EventHandler(HandleDeleteAllTracksClick);
 
 
             me.activity.RunOnUiThread(delegate
