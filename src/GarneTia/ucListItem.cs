@@ -791,24 +791,24 @@ namespace GarneTia
         {
             WriteInLogFile("xmPlLiEl :\t\t\t", "AddItem_ :\t\t" + list.Count);
 
-            List<xmlPlaylistElement> tmpList = new List<xmlPlaylistElement>();
+            List<xmlPlaylistElement> children = new List<xmlPlaylistElement>();
 
             foreach (var item in list)
             {
                 xmlPlaylistElement ele = new xmlPlaylistElement();
                 ele.mediaItem = item;
-                tmpList.Add(ele);
+                children.Add(ele);
             }
 
 
-            xmlPlaylistElement ele2 = new xmlPlaylistElement();
-            ele2.parent = this;
-            ele2.name = name;
+            xmlPlaylistElement folder = new xmlPlaylistElement();
+            folder.parent = this;
+            folder.name = name;
 
-            ele2.elements.AddRange(tmpList);
-            tmpList.ForEach(e => e.parent = ele2);
+            folder.elements.AddRange(children);
+            children.ForEach(e => e.parent = folder);
 
-            this.elements.Add(ele2);
+            this.elements.Add(folder);
 
 
 
@@ -824,11 +824,11 @@ namespace GarneTia
             WriteInLogFile("xmPlLiEl :\t\t\t", "AddItem :\t\t" + item.ContentURI);
 
 
-            xmlPlaylistElement mItem = new xmlPlaylistElement();
-            mItem.mediaItem = item;
-            mItem.parent = this;
+            xmlPlaylistElement element = new xmlPlaylistElement();
+            element.mediaItem = item;
+            element.parent = this;
 
-            this.elements.Add(mItem);
+            this.elements.Add(element);
         }
 
         /// <summary>
