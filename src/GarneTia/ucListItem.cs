@@ -842,19 +842,19 @@ namespace GarneTia
 
             int count = 0;
 
-            foreach (var tmp in elements)
+            foreach (var element in elements)
             {
 
-                if (tmp.type == "folder")
+                if (element.type == "folder")
                 {
-                    foreach (var tmp2 in tmp.elements)
+                    foreach (var child in element.elements)
                     {
-                        if (tmp2.isLocked == false)
+                        if (child.isLocked == false)
                         {
                             if (count == index)
                             {
 
-                                return tmp2;
+                                return child;
 
                             }
                             else
@@ -868,12 +868,12 @@ namespace GarneTia
                 }
                 else
                 {
-                    if (tmp.isLocked == false)
+                    if (element.isLocked == false)
                     {
                         if (count == index)
                         {
 
-                            return tmp;
+                            return element;
 
                         }
                         else
