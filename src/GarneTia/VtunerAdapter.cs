@@ -26,9 +26,9 @@ namespace GarneTia
         public void AddNoContent()
         {
             MainEngine mE = MainEngine.Instance;
-            VTunerItem tempItem = new VTunerItem();
-            tempItem.Name = "No Content";
-            tempItem.ItemType = "Placeholder";
+            VTunerItem placeholder = new VTunerItem();
+            placeholder.Name = "No Content";
+            placeholder.ItemType = "Placeholder";
             if (Items.Count == 0)
             {
                 mE.activity.RunOnUiThread(() =>
@@ -37,7 +37,7 @@ namespace GarneTia
                     // insert a placeholder.
                     if (Items.Count == 0)
                     {
-                        Items.Insert(0, tempItem);
+                        Items.Insert(0, placeholder);
                         NotifyDataSetChanged();
                     } 
                 });
