@@ -294,7 +294,7 @@ namespace GarneTia
 			adapter.Clear();
 			// Runs on the UI thread, after the clear just above, so the rebuilds for quickly typed
 			// characters run one after another and not over each other.
-			me.activity.RunOnUiThread(() => HandlevTunerBrowserSearchDataCanged());
+			me.activity.RunOnUiThread(() => HandlevTunerBrowserSearchDataChanged());
 		}
 
 		#endregion
@@ -311,9 +311,9 @@ namespace GarneTia
 
             // The current item is pushed onto history before navigating, so Back returns here. Its
             // position records the last clicked row for restoring the scroll.
-            VTunerItem goto_favaorites = me.vtBrowser.CurItem;
-            goto_favaorites.position = ClickedItemPosition;
-			me.vTunerHistory.Add(goto_favaorites);
+            VTunerItem historyEntry = me.vtBrowser.CurItem;
+            historyEntry.position = ClickedItemPosition;
+			me.vTunerHistory.Add(historyEntry);
 
 			ThreadPool.QueueUserWorkItem(o => me.vtBrowser.GoToFavorites());
 
@@ -377,7 +377,7 @@ namespace GarneTia
 						adapter.NotifyDataSetInvalidated ();
 					});
 
-					// Emptied before HandlevTunerBrowserDataCanged below copies it.
+					// Emptied before HandlevTunerBrowserDataChanged below copies it.
 					me.tuneinBrowser.MediaList.Clear();
 					ThreadPool.QueueUserWorkItem(o => {
 						me.tuneinBrowser.LoadPages.Clear ();
@@ -400,7 +400,7 @@ namespace GarneTia
 				me.activity.RunOnUiThread(() => {
 					me.ucInternetRadio.pbMain.Visibility = ViewStates.Visible;
 				});
-				HandlevTunerBrowserDataCanged();
+				HandlevTunerBrowserDataChanged();
 			} 
 
 			DisableSearch();
@@ -535,12 +535,12 @@ namespace GarneTia
 				me.vtBrowser.vtuneritemclick -=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message -=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted -=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataCanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
+				me.vtBrowser.vTunerBrowserDataCanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataChanged);
 				me.vtBrowser.vTunerBrowserReceiveAck +=						new vTunerBrowserReceiveAck(HandleReceiveAck);
 				me.vtBrowser.vtuneritemclick +=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message +=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted +=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataCanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
+				me.vtBrowser.vTunerBrowserDataCanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataChanged);
 
 				EnableSearchButton();
 
@@ -551,12 +551,12 @@ namespace GarneTia
 				me.tuneinBrowser.tuninBrowserReceiveAck -=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick -=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted -=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.tuneinBrowser.tuninBrowserDataCanged -=					new TunInBrowserDataCanged(HandleTuneInBrowserDataCanged);
+				me.tuneinBrowser.tuninBrowserDataCanged -=					new TunInBrowserDataCanged(HandleTuneInBrowserDataChanged);
 				me.tuneinBrowser.tuninBrowserSetSkips -=					new TunInSetSkips(HandleTuneInSetSkips);
 				me.tuneinBrowser.tuninBrowserReceiveAck +=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick +=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted +=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.tuneinBrowser.tuninBrowserDataCanged +=					new TunInBrowserDataCanged(HandleTuneInBrowserDataCanged);
+				me.tuneinBrowser.tuninBrowserDataCanged +=					new TunInBrowserDataCanged(HandleTuneInBrowserDataChanged);
 				me.tuneinBrowser.tuninBrowserSetSkips +=					new TunInSetSkips(HandleTuneInSetSkips);
 
 				DisableSearchButton();
@@ -578,11 +578,11 @@ namespace GarneTia
 
             // mainContent's measured height becomes the screen height. Convert.ToInt16 throws if
             // the value is above 32767.
-            double d = System.Math.Ceiling ((float)(me.mainActivity.mainContent.MeasuredHeight));
-			int y = System.Convert.ToInt16 (d.ToString ());
+            double measuredHeight = System.Math.Ceiling ((float)(me.mainActivity.mainContent.MeasuredHeight));
+			int height = System.Convert.ToInt16 (measuredHeight.ToString ());
 
             me.activity.RunOnUiThread(() => {
-                view_Parms.Height = y;
+                view_Parms.Height = height;
                 view.RequestLayout();
             });
 			}
@@ -689,7 +689,7 @@ namespace GarneTia
 			MainEngine.Instance.ucPlayScreen.SetSkips();
 		}
 
-		void HandleTuneInBrowserDataCanged(string comingfrom)
+		void HandleTuneInBrowserDataChanged(string comingfrom)
 		{
 			WriteInLogFile("ucIntRa :\t\t\t", "HaTuIBrDaCa : " + comingfrom);
 			MainEngine me = MainEngine.Instance;
@@ -725,8 +725,8 @@ namespace GarneTia
 						{
 							// In TuneIn mode the adapter and search lists are replaced wholesale
 							// on the UI thread, and the AddNoContent check below reads the new list.
-							adapter.Items = new List<VTunerItem>((IEnumerable<VTunerItem>)me.tuneinBrowser.MediaList);
-							SearchItems = new List<VTunerItem>((IEnumerable<VTunerItem>)me.tuneinBrowser.MediaList);
+							adapter.Items = new List<VTunerItem>(me.tuneinBrowser.MediaList);
+							SearchItems = new List<VTunerItem>(me.tuneinBrowser.MediaList);
 
 							// An empty TuneIn result shows a placeholder row instead of a blank list.
 							if (!me.VTunerEnable && wt_list.Count == 0)
@@ -764,7 +764,7 @@ namespace GarneTia
 					if (progress_req)
 					{
 						progress_req = false;
-						HandleTuneInBrowserDataCanged(comingfrom);
+						HandleTuneInBrowserDataChanged(comingfrom);
 					}
 				}
 				else
@@ -779,7 +779,7 @@ namespace GarneTia
 			}
 		}
 
-		void HandlevTunerBrowserDataCanged()
+		void HandlevTunerBrowserDataChanged()
 		{
 			WriteInLogFile("ucIntRa :\t\t\t", "HaVTuBrDaCa");
 
@@ -847,7 +847,7 @@ namespace GarneTia
 					if (progress_req)
 					{
 						progress_req = false;
-						HandlevTunerBrowserDataCanged();
+						HandlevTunerBrowserDataChanged();
 					}
 
 					// The tuneinBrowser MediaList is emptied after every pass, including in vTuner
@@ -866,7 +866,7 @@ namespace GarneTia
 			}
 		}
 
-		void HandlevTunerBrowserSearchDataCanged()
+		void HandlevTunerBrowserSearchDataChanged()
 		{
 			WriteInLogFile("ucIntRa :\t\t\t", "HaVTuBrDaCa");
 
@@ -946,7 +946,7 @@ namespace GarneTia
 					});
 
 					int waitTime = 100;
-					int j2 = 1;
+					int sleepEvery = 1;
 
 					// Throttles item creation with sleeps: 100 ms per item up to index 50, then
 					// 200 ms. Past 150 the last assignment applies, so it sleeps 550 ms on every
@@ -958,15 +958,15 @@ namespace GarneTia
 					if (addIndex > 150)
 					{
 						waitTime = 350;
-						j2 = 2;
+						sleepEvery = 2;
 					}
 					if (addIndex > 150)
 					{
                         waitTime = 550;
-                        j2 = 5;
+                        sleepEvery = 5;
                     }
 
-					if (addIndex % j2 == 0) {
+					if (addIndex % sleepEvery == 0) {
 						Thread.Sleep(waitTime);
 					}
 
@@ -1060,7 +1060,7 @@ namespace GarneTia
 			WriteInLogFile("ucIntRa :\t\t\t", "keyCode" + keyCode);
 			// Back is the only key handled here. For any other key, false tells the caller it was
 			// not consumed.
-			if ((int)keyCode == (int)Keycode.Back)
+			if (keyCode == Keycode.Back)
 			{
 				return BrowseBack();
 			}

@@ -39,7 +39,7 @@ namespace GarneTia
         /// The watchdog started when a radio URL is sent. It is stopped by TimerTick and by the
         /// SetItemInformations methods.
         /// </summary>
-        public System.Timers.Timer t;
+        public System.Timers.Timer loadTimer;
         public bool isFolder;                                                         // Gibt an, ob es sich hier um einen Ordner handelt
         public String CurrentFolderString = "";                                       // Aktueller Ordner
         /// <summary>
@@ -202,27 +202,27 @@ namespace GarneTia
                 // The new instance is immediately replaced by the current item of whichever
                 // browser is active. Only the position copied below changes the object that goes
                 // onto the history stack.
-                VTunerItem i = new VTunerItem();
+                VTunerItem historyEntry = new VTunerItem();
 
                 if (me.VTunerEnable)
                 {
-                    i = me.vtBrowser.CurItem;
+                    historyEntry = me.vtBrowser.CurItem;
                 }
                 else
                 {
-                    i = me.tuneinBrowser.CurItem;
+                    historyEntry = me.tuneinBrowser.CurItem;
                 }
 
                 // The item's position is saved on the history entry so the list can return to the
                 // same scroll position when going back.
-                i.position = vti.position;
+                historyEntry.position = vti.position;
 
                 me.ucInternetRadio.ClickedItemPosition = vti.position;
 
                 /// Setzen des Directory Stack, bis auf Sort und Logout
                 if (vti.ItemType != "Logout" && vti.ItemType != "Sort")
                 {
-                    me.vTunerHistory.Add(i);
+                    me.vTunerHistory.Add(historyEntry);
                 }
 
 
@@ -282,7 +282,6 @@ namespace GarneTia
                 {
                     // A non-zero Hash means something is currently playing. Its Stop event URL is
                     // sent and the event list is emptied before the new stream is requested.
-                    uint h = TELLAVEL.TA_Net_API.net_api.current_item.Hash;
                     if (TELLAVEL.TA_Net_API.net_api.current_item.Hash != 0)
                     {
                         me.tuneinBrowser.BrowseEventURL(TELLAVEL.TA_Net_API.net_api.current_item.Stop, false);
@@ -316,7 +315,6 @@ namespace GarneTia
                 // takes over as current.
                 if (me.currentRadioItem != null)
                 {
-                    bool isloading = me.currentRadioItem.isLoading;
                     me.activity.RunOnUiThread(() =>
                     {
                         me.currentRadioItem.pbProgress.Visibility = ViewStates.Invisible;
@@ -362,16 +360,16 @@ namespace GarneTia
                         WriteInLogFile("ucIntRaIt :\t\t", "OnToEvItSe_1 :\t\t" + vti.URL + "  /  " + vti.Name);
                         TELLAVEL.TA_Net_API.net_api.SendURL(vti.URL, 0, vti.Name, vti.MimeType(), "IRADIO");
                         
-                        me.currentFocus = 1;
+                        me.currentFocus = MainEngine.FOCUS_IR;
                         // A 25 000 ms watchdog. If no item information has arrived by then,
                         // TimerTick clears the now-playing display. A new timer is created on each
                         // tap; the previous one is disposed, so it cannot fire for this tap.
-                        if (t != null)
-                            t.Dispose();
-                        t = new System.Timers.Timer();
-                        t.Elapsed += TimerTick;
-                        t.Interval = 25000;
-                        t.Start();
+                        if (loadTimer != null)
+                            loadTimer.Dispose();
+                        loadTimer = new System.Timers.Timer();
+                        loadTimer.Elapsed += TimerTick;
+                        loadTimer.Interval = 25000;
+                        loadTimer.Start();
                     }
                     else
                     {
@@ -1172,13 +1170,12 @@ namespace GarneTia
                         imgPlay.Visibility = ViewStates.Gone;
                     }
 
-                    // Pages hold 25 entries, so p is the index where the page after the current
-                    // one starts. With CurrentPage 2, p = 50.
-                    int p = item.CurrentPage * 25;
+                    // Pages hold 25 entries, so nextPageStart is the index where the page after the current
+                    // one starts. With CurrentPage 2, nextPageStart = 50.
+                    int nextPageStart = item.CurrentPage * 25;
 
                     if (item.PageURL != null)
                     {
-                        int n = item.TotlaTracks;
                         // A "---" entry with a PageURL acts as a page marker. Showing it queues
                         // that page once, only when there are more than 25 tracks and the page is
                         // neither loaded nor already queued. A fetch starts only if no page load
@@ -1194,7 +1191,7 @@ namespace GarneTia
 
                         }
                     }
-                    else if (item.CurrentPage < item.MaxPage && (item.TrackPosition >= p - 7 && item.TrackPosition < item.TotlaTracks) && !me.tuneinBrowser.LoadedPages.Contains(item.NextPageUrl))
+                    else if (item.CurrentPage < item.MaxPage && (item.TrackPosition >= nextPageStart - 7 && item.TrackPosition < item.TotlaTracks) && !me.tuneinBrowser.LoadedPages.Contains(item.NextPageUrl))
                     {
                         IsSetPage = false;
                         if (!me.tuneinBrowser.LoadPages.Contains(item.PageURL))
@@ -1653,7 +1650,7 @@ namespace GarneTia
 		/// </summary>
 		private void TimerTick(Object sender, EventArgs e)
 		{
-			t.Stop ();
+			loadTimer.Stop ();
             if (isLoading)
             {
                 ClearInfo();
@@ -1704,8 +1701,8 @@ namespace GarneTia
             WriteInLogFile("ucIntRaIt :\t\t", "SetAirableItemInformations");
 
             MainEngine me = MainEngine.Instance;
-            if (t != null)
-                t.Stop();
+            if (loadTimer != null)
+                loadTimer.Stop();
 			VTunerItem next = me.tuneinBrowser.GetNextInfoSong(0,false);
             if (next == null)
             {
@@ -1787,8 +1784,8 @@ namespace GarneTia
 
             MainEngine me = MainEngine.Instance;
             this.isLoading = false;
-            if (t != null)
-                t.Stop();
+            if (loadTimer != null)
+                loadTimer.Stop();
 
             // Only bookmarkable vTuner items become the selected station for favourite actions.
             if (vti.Bookmark != null)

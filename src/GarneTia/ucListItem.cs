@@ -92,19 +92,19 @@ namespace GarneTia
 
         public void HandleIClick(object sender, System.EventArgs e)
         {
-            IsLongClick();
+            ShowLongClickMenu();
         }
 
         void HandleLongClick(object sender, System.EventArgs e)
         {
-            IsLongClick();
+            ShowLongClickMenu();
         }
 
         /// <summary>
         /// Builds the long-press menu with "remove one" and "remove all". The dialog is created and
         /// shown on the UI thread because this may be reached from other threads.
         /// </summary>
-        private void IsLongClick()
+        private void ShowLongClickMenu()
         {
             MainEngine me = MainEngine.Instance;
 
@@ -117,12 +117,12 @@ namespace GarneTia
             layout.FindViewById<TextView>(Resource.Id.tvAllLines).Text = MainActivity.RemoveAllTrackString;
 
 
-            RelativeLayout relOne = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveSelTrack);
-            RelativeLayout relTwo = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveAllTracks);
+            RelativeLayout relRemoveOne = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveSelTrack);
+            RelativeLayout relRemoveAll = (RelativeLayout)layout.FindViewById(Resource.Id.relRemoveAllTracks);
 
 
-            relOne.Click += new System.EventHandler(HandleDeleteTrackClick);
-            relTwo.Click += new System.EventHandler(HandleDeleteAllTracksClick);
+            relRemoveOne.Click += new System.EventHandler(HandleDeleteTrackClick);
+            relRemoveAll.Click += new System.EventHandler(HandleDeleteAllTracksClick);
 
 
             me.activity.RunOnUiThread(delegate
@@ -285,7 +285,7 @@ namespace GarneTia
             me.isDirectPlay = false;
             me.isPlayLiPlay = true;
 
-            me.currentFocus = 2;
+            me.currentFocus = MainEngine.FOCUS_PL;
 
             me.currentMediaItem = this.mainMediaItem;
 
@@ -585,7 +585,7 @@ namespace GarneTia
                     {
                         if (me.isPlay == true || me.isPause == true)
                         {
-                            if (me.currentFocus == 2)
+                            if (me.currentFocus == MainEngine.FOCUS_PL)
                             {
                                 this.imgPlay.Visibility = ViewStates.Visible;
                                 me.ucPlayScreen.imgPlay.Visibility = ViewStates.Visible;
@@ -723,7 +723,7 @@ namespace GarneTia
             {
                 if (position == me.playlist.currentIndex)
                 {
-                    if (me.currentFocus == 2)
+                    if (me.currentFocus == MainEngine.FOCUS_PL)
                     {
                         return true;
                     }
@@ -791,24 +791,24 @@ namespace GarneTia
         {
             WriteInLogFile("xmPlLiEl :\t\t\t", "AddItem_ :\t\t" + list.Count);
 
-            List<xmlPlaylistElement> tmpList = new List<xmlPlaylistElement>();
+            List<xmlPlaylistElement> children = new List<xmlPlaylistElement>();
 
             foreach (var item in list)
             {
                 xmlPlaylistElement ele = new xmlPlaylistElement();
                 ele.mediaItem = item;
-                tmpList.Add(ele);
+                children.Add(ele);
             }
 
 
-            xmlPlaylistElement ele2 = new xmlPlaylistElement();
-            ele2.parent = this;
-            ele2.name = name;
+            xmlPlaylistElement folder = new xmlPlaylistElement();
+            folder.parent = this;
+            folder.name = name;
 
-            ele2.elements.AddRange(tmpList);
-            tmpList.ForEach(e => e.parent = ele2);
+            folder.elements.AddRange(children);
+            children.ForEach(e => e.parent = folder);
 
-            this.elements.Add(ele2);
+            this.elements.Add(folder);
 
 
 
@@ -824,11 +824,11 @@ namespace GarneTia
             WriteInLogFile("xmPlLiEl :\t\t\t", "AddItem :\t\t" + item.ContentURI);
 
 
-            xmlPlaylistElement mItem = new xmlPlaylistElement();
-            mItem.mediaItem = item;
-            mItem.parent = this;
+            xmlPlaylistElement element = new xmlPlaylistElement();
+            element.mediaItem = item;
+            element.parent = this;
 
-            this.elements.Add(mItem);
+            this.elements.Add(element);
         }
 
         /// <summary>
@@ -842,19 +842,19 @@ namespace GarneTia
 
             int count = 0;
 
-            foreach (var tmp in elements)
+            foreach (var element in elements)
             {
 
-                if (tmp.type == "folder")
+                if (element.type == "folder")
                 {
-                    foreach (var tmp2 in tmp.elements)
+                    foreach (var child in element.elements)
                     {
-                        if (tmp2.isLocked == false)
+                        if (child.isLocked == false)
                         {
                             if (count == index)
                             {
 
-                                return tmp2;
+                                return child;
 
                             }
                             else
@@ -868,12 +868,12 @@ namespace GarneTia
                 }
                 else
                 {
-                    if (tmp.isLocked == false)
+                    if (element.isLocked == false)
                     {
                         if (count == index)
                         {
 
-                            return tmp;
+                            return element;
 
                         }
                         else
