@@ -70,11 +70,11 @@ namespace TELLAVEL
 
             // Seed = constant + byte length + initval, wrapping in uint arithmetic. Callers that
             // use a different initval get unrelated hashes for the same text.
-            uint zwei_pots = (uint)(0xdeadbeef + length + initval);
+            uint seed = (uint)(0xdeadbeef + length + initval);
 
-            c = zwei_pots;
-            b = zwei_pots;
-            a = zwei_pots;
+            c = seed;
+            b = seed;
+            a = seed;
             u = 0;
 
             // Uses ">" rather than ">=", so a 12-byte tail is left for the switch. A 24-byte key
