@@ -152,10 +152,10 @@ namespace TELLAVEL
                         abort = true;
                         if (ex.Message.Contains("is down") || ex.Message.Contains("reset by peer") || ex.Message.Contains("shut down"))
                         {
-                            byte[] buff2 = new byte[2];
-                            buff2[0] = 0;
-                            buff2[1] = 0;
-                            send(buff2, 2, false);
+                            byte[] probe = new byte[2];
+                            probe[0] = 0;
+                            probe[1] = 0;
+                            send(probe, 2, false);
                         }                                               
                     }
                 }
