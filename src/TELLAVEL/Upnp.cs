@@ -90,13 +90,13 @@ namespace TELLAVEL
                         {
                             SelectedServer.DataReaded -= new MediaServerDataChanged(MediaServerHandler);
                             SelectedServer.ServerLoadCompleted -= new ServerLoadCompleted(HandleServerLoadCompleted);
-                            SelectedServer.MediaServerWriteInLogFile -= new MediaServerWriteInLogFile(HandleSercerWriteInLog);
+                            SelectedServer.MediaServerWriteInLogFile -= new MediaServerWriteInLogFile(HandleServerWriteInLog);
                         }
 
                         SelectedServer = (MediaServer)ServerList[Key];
                         SelectedServer.DataReaded += new MediaServerDataChanged(MediaServerHandler);
                         SelectedServer.ServerLoadCompleted += new ServerLoadCompleted(HandleServerLoadCompleted);
-                        SelectedServer.MediaServerWriteInLogFile += new MediaServerWriteInLogFile(HandleSercerWriteInLog);
+                        SelectedServer.MediaServerWriteInLogFile += new MediaServerWriteInLogFile(HandleServerWriteInLog);
 
                         // From here on, GetContent, GetSearchContent and GetDB read the selected
                         // server's db instead of the root table.
@@ -124,9 +124,9 @@ namespace TELLAVEL
 
         #region Handler
 
-        void HandleSercerWriteInLog(string del, string message)
+        void HandleServerWriteInLog(string routine, string message)
         {
-            WriteInLogFile(del, message);
+            WriteInLogFile(routine, message);
         }
 
         void HandleServerLoadCompleted()
