@@ -298,8 +298,7 @@ namespace TELLAVEL
         public string GetDBPath()
         {
             string documentsPath = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); // Documents folder
-            string dbPath = Path.Combine(documentsPath, "Media_db.sqlite");
-            return dbPath;
+            return Path.Combine(documentsPath, "Media_db.sqlite");
         }
 
         public SqliteConnection CreateConnection()
