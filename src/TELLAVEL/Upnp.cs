@@ -303,10 +303,10 @@ namespace TELLAVEL
 
         public SqliteConnection CreateConnection()
         {
-            var connectionString = GetDBPath();
+            var dbPath = GetDBPath();
             // DefaultTimeout limits how long a command waits, for example on a database file that
             // is locked.
-            return new SqliteConnection("Data Source=" + connectionString)
+            return new SqliteConnection("Data Source=" + dbPath)
             {
                 DefaultTimeout = 500
             };
