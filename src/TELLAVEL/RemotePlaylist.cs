@@ -286,8 +286,7 @@ namespace TELLAVEL
 			WriteInLogFile ("RePl :\t\t\t", "CreateConnection");
 			string db_path=GetDBPath ();
 			// The 5000 default timeout applies to commands run on this connection.
-			SqliteConnection con =new SqliteConnection("Data Source="+db_path) { DefaultTimeout = 5000 };
-			return con;
+			return new SqliteConnection("Data Source="+db_path) { DefaultTimeout = 5000 };
 		}
 
 		private void MakeTable ()
