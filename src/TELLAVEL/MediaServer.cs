@@ -29,7 +29,7 @@ namespace TELLAVEL
         Stack ContainerStack;
         private Thread thread = null;
         public SQL_db db;
-        public event MediaServerDataChanged DataReaded;
+        public event MediaServerDataChanged DataRead;
         public event ServerLoadCompleted ServerLoadCompleted;
         public event MediaServerWriteInLogFile MediaServerWriteInLogFile;
 
@@ -168,9 +168,9 @@ namespace TELLAVEL
                             db.GetExistsMediaList(SelectedContainer.ID);
 
 
-                            if (DataReaded != null)
+                            if (DataRead != null)
                             {
-                                DataReaded();
+                                DataRead();
                             }
                             if (ServerLoadCompleted != null)
                             {
@@ -266,9 +266,9 @@ namespace TELLAVEL
 
                         result = null;
 
-                        if (GetAbort() == false && DataReaded != null)
+                        if (GetAbort() == false && DataRead != null)
                         {
-                            DataReaded();
+                            DataRead();
                         }
 
                     }
@@ -303,9 +303,9 @@ namespace TELLAVEL
                         // list.
                         db.InsertItem(new mediaItem(e.Description));
                     }
-                    if (GetAbort() == false && DataReaded != null)
+                    if (GetAbort() == false && DataRead != null)
                     {
-                        DataReaded();
+                        DataRead();
                     }
                     SetAborted(true);
                 }

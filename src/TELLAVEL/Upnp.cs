@@ -88,13 +88,13 @@ namespace TELLAVEL
                         // subscription per event rather than two.
                         if (SelectedServer != null)
                         {
-                            SelectedServer.DataReaded -= new MediaServerDataChanged(MediaServerHandler);
+                            SelectedServer.DataRead -= new MediaServerDataChanged(MediaServerHandler);
                             SelectedServer.ServerLoadCompleted -= new ServerLoadCompleted(HandleServerLoadCompleted);
                             SelectedServer.MediaServerWriteInLogFile -= new MediaServerWriteInLogFile(HandleServerWriteInLog);
                         }
 
                         SelectedServer = (MediaServer)ServerList[Key];
-                        SelectedServer.DataReaded += new MediaServerDataChanged(MediaServerHandler);
+                        SelectedServer.DataRead += new MediaServerDataChanged(MediaServerHandler);
                         SelectedServer.ServerLoadCompleted += new ServerLoadCompleted(HandleServerLoadCompleted);
                         SelectedServer.MediaServerWriteInLogFile += new MediaServerWriteInLogFile(HandleServerWriteInLog);
 
@@ -149,7 +149,7 @@ namespace TELLAVEL
             if (SelectedServer != null)
                 BrowseRoot = SelectedServer.BrowseBack();
             // Events are raised here only on returning to the root. Below the root, the server's
-            // own DataReaded and ServerLoadCompleted events drive the refresh through the
+            // own DataRead and ServerLoadCompleted events drive the refresh through the
             // handlers.
             if (BrowseRoot)
             {
