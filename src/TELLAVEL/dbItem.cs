@@ -4,18 +4,18 @@ namespace TELLAVEL
 {
     public class dbItem
     {
-        public dbItem(int index, string n, string i, string AlbumArtURL, bool m, bool f, string _album, int mime ,string dur)
+        public dbItem(int index, string name, string interpret, string AlbumArtURL, bool music, bool folder, string album, int mime ,string duration)
         {
-            this.Name = n;
-            this.Interpret = i;
-            this.folder = f;
-            this.music = m;
-            this.album = _album;
+            this.Name = name;
+            this.Interpret = interpret;
+            this.folder = folder;
+            this.music = music;
+            this.album = album;
             // The raw code is not kept, only its label, so an unmapped code cannot be recovered
             // from this object.
             this.Mime = ConvMimeType(mime);
             this.positionItem = index;
-            this.Duration = dur;
+            this.Duration = duration;
             this.AlbumArtURL = AlbumArtURL;
 
         }
