@@ -178,14 +178,14 @@ namespace TELLAVEL
             }
         }
        
-        public mediaItem(string name, string albumURL, string contenturl, bool f,byte MIME)
+        public mediaItem(string name, string albumURL, string contenturl, bool isFolder,byte MIME)
         {
             this.Name = name;
             this.AlbumArtURL = albumURL;
             this.ContentURI = contenturl;
             this.MIME = MIME;
             ParentID = "root";
-            folder = f;
+            folder = isFolder;
         }
 
         public string ID;
