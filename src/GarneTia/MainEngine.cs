@@ -448,7 +448,7 @@ namespace GarneTia
 			TA_Net_API.net_api.DataChanged -= ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton -= SetPowerButton;
 			TA_Net_API.net_api.SourceInit -= SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdtae -= SourceNameUpdtae;
+			TA_Net_API.net_api.SourceNameUpdate -= SourceNameUpdtae;
 			TA_Net_API.net_api.ABCButtonUpdate -= ABCButtonUpdtae;
 			TA_Net_API.net_api.DataVolumeChanged -= ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive -= ReceiveKeepAlive;
@@ -463,7 +463,7 @@ namespace GarneTia
 			TA_Net_API.net_api.DataChanged += ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton += SetPowerButton;
 			TA_Net_API.net_api.SourceInit += SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdtae += SourceNameUpdtae;
+			TA_Net_API.net_api.SourceNameUpdate += SourceNameUpdtae;
 			TA_Net_API.net_api.ABCButtonUpdate += ABCButtonUpdtae;
 			TA_Net_API.net_api.DataVolumeChanged += ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive += ReceiveKeepAlive;

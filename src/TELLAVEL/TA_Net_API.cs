@@ -87,7 +87,7 @@ namespace TELLAVEL
         public event NewMediaStatusData DataMediaStatusChanged;
         public event PowerButtonChanged PowerButton;
         public event InitSource SourceInit;
-        public event UpdateSourceName SourceNameUpdtae;
+        public event UpdateSourceName SourceNameUpdate;
         public event UpdateABCButtonName ABCButtonUpdate;
         public event receivekeepalive ReceiveKeepAlive;
         public event sourcechanged SourceChanged;
@@ -536,8 +536,8 @@ namespace TELLAVEL
             source.DeviceName = name;
             if (isNew && DataChanged != null)
                 DataChanged(index, true, isMaster, 0xFF);
-            if (renamed && SourceNameUpdtae != null)
-                SourceNameUpdtae();
+            if (renamed && SourceNameUpdate != null)
+                SourceNameUpdate();
         }
 
         private void DeviceStatusReceived(ta_source source, ushort[] w, bool isMaster)

@@ -203,7 +203,7 @@ namespace GarneTia.Tests
             var api = new TA_Net_API();
             var seen = new List<string>();
             api.DataChanged += (i, isNew, m, s) => seen.Add($"data {i:X} {isNew} {m}");
-            api.SourceNameUpdtae += () => seen.Add("renamed");
+            api.SourceNameUpdate += () => seen.Add("renamed");
             api.SourceChanged += (d, r, id) => seen.Add("selected " + d);
             api.SourceInit += m => seen.Add("init " + m.DeviceName);
             api.ReceiveKeepAlive += a => seen.Add("alive " + a);
