@@ -456,7 +456,7 @@ namespace GarneTia
 			TA_Net_API.net_api.NetAPIConnectionFail -= HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant -= HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected -= HandleNotConnected;
-			TA_Net_API.net_api.PlayListStoped -= HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStopped -= HandlePlayListStoped;
 			TA_Net_API.net_api.UpdateSpeaker -= HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged -= HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow -= HandleNetApiShowinputFrame;
@@ -471,7 +471,7 @@ namespace GarneTia
 			TA_Net_API.net_api.NetAPIConnectionFail += HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant += HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected += HandleNotConnected;
-			TA_Net_API.net_api.PlayListStoped += HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStopped += HandlePlayListStoped;
 			TA_Net_API.net_api.UpdateSpeaker += HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged += HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow += HandleNetApiShowinputFrame;

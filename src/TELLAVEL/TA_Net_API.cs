@@ -94,7 +94,7 @@ namespace TELLAVEL
         public event NotConnected NetAPIConnectionFail;
         public event FoundpowerPlantNetApi FoundPowerPlant;
         public event NotConnected NotConnected;
-        public event PlayListStoped PlayListStoped;
+        public event PlayListStoped PlayListStopped;
         public event UpdateSpeakerInformations UpdateSpeaker;
         public event ShowInputFrame InputFrameShow;
 
@@ -372,8 +372,8 @@ namespace TELLAVEL
                     NextTrackRequested(w[3] >> 8);
                     return;
                 case 0xBA03:
-                    if (PlayListStoped != null)
-                        PlayListStoped(w[2] != 0);
+                    if (PlayListStopped != null)
+                        PlayListStopped(w[2] != 0);
                     return;
                 case 0xFA01:
                     if (NetAPIConnectionFail != null)

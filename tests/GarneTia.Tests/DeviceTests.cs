@@ -208,7 +208,7 @@ namespace GarneTia.Tests
             api.SourceInit += m => seen.Add("init " + m.DeviceName);
             api.ReceiveKeepAlive += a => seen.Add("alive " + a);
             api.NetAPIConnectionFail += () => seen.Add("busy");
-            api.PlayListStoped += alert => seen.Add("stopped " + alert);
+            api.PlayListStopped += alert => seen.Add("stopped " + alert);
             api.DecodeMessage(Concat(Frame(0xE4, 0xBE01, 1, "Line In"), Frame(1, 0xBE01, 0, "SCL")));
             var scl = api.Sources["1"];
             api.DecodeMessage(Concat(Frame(1, 0xBE01, 0, "USB Media"), Frame(1, 0xBE02), Frame(0xE4, 0xF900), Frame(0xE4, 0xFA02, 1), Frame(0xE4, 0xFA01), Frame(1, 0xBA03, 1)));
