@@ -535,12 +535,12 @@ namespace GarneTia
 				me.vtBrowser.vtuneritemclick -=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message -=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted -=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataCanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
+				me.vtBrowser.vTunerBrowserDataChanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
 				me.vtBrowser.vTunerBrowserReceiveAck +=						new vTunerBrowserReceiveAck(HandleReceiveAck);
 				me.vtBrowser.vtuneritemclick +=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message +=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted +=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataCanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
+				me.vtBrowser.vTunerBrowserDataChanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataCanged);
 
 				EnableSearchButton();
 

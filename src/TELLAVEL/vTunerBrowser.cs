@@ -16,7 +16,7 @@ namespace TELLAVEL
         public event vTunerItemClick vtuneritemclick;
         public event Message Message;
         public event vTunerBrowserLoadCompleted vTunerBrowserLoadCompleted;
-        public event vTunerBrowserDataCanged vTunerBrowserDataCanged;
+        public event vTunerBrowserDataCanged vTunerBrowserDataChanged;
 
         public List<VTunerItem> MediaList;
         public VTunerItem CurItem;
@@ -65,7 +65,7 @@ namespace TELLAVEL
                 }
                 CurItem = item;
                 MediaList = items;
-                vTunerBrowserDataCanged?.Invoke();
+                vTunerBrowserDataChanged?.Invoke();
             }
             vTunerBrowserLoadCompleted?.Invoke();
         }

@@ -91,7 +91,7 @@ namespace GarneTia.Tests
                 var browser = new vTunerBrowser();
                 var events = new List<string>();
                 browser.Message += m => events.Add(m);
-                browser.vTunerBrowserDataCanged += () => events.Add("changed");
+                browser.vTunerBrowserDataChanged += () => events.Add("changed");
                 browser.vTunerBrowserLoadCompleted += () => events.Add("completed");
                 var dir = new VTunerItem { BURL = url + "list" };
                 browser.Browse(dir);
