@@ -57,7 +57,7 @@ namespace TELLAVEL
 
         public int TotlaTracks { get; set; }
 
-        public string FinischUrl { get; set; }
+        public string FinishUrl { get; set; }
 
         public string CancelUrl { get; set; }
 
