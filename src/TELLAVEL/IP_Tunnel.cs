@@ -329,7 +329,7 @@ namespace TELLAVEL
             {
                 t.Abort();
                 string message = string.Format("TcpClient connection to {0}:{1} timed out", _hostname, port);
-                UserLog.WriteLine("Connect : " + message.ToString());
+                UserLog.WriteLine("Connect : " + message);
                 if (NotConnected != null)
                     NotConnected();
                 UserLog.WriteLine("Connect_2 : " + message);
