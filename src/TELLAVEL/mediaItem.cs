@@ -311,37 +311,37 @@ namespace TELLAVEL
         /// Unmatched types give 48, the code of an unknown stream, which ConvMimeType shows as
         /// "unknown".
         /// </summary>
-        public byte MimeType(string x)
+        public byte MimeType(string protocolInfo)
         {
-            x = x.ToLower();
-            if (x.Contains("audio/mpeg"))
+            protocolInfo = protocolInfo.ToLower();
+            if (protocolInfo.Contains("audio/mpeg"))
             {
                 return 49;
             }
             // Non-short-circuit "|" evaluates both Contains calls; the result is the same as "||".
-            if (x.Contains("audio/wav") | x.Contains("audio/x-wav"))
+            if (protocolInfo.Contains("audio/wav") | protocolInfo.Contains("audio/x-wav"))
             {
                 return 52;
             }
-            if (x.Contains("audio/x-ms-wma"))
+            if (protocolInfo.Contains("audio/x-ms-wma"))
             {
                 return 62;
             }
             // This test also sees "audio/x-m4a" before the bare "m4b" check below, so both give
             // 83.
-            if (x.Contains("audio/mp4") | x.Contains("audio/x-m4a"))
+            if (protocolInfo.Contains("audio/mp4") | protocolInfo.Contains("audio/x-m4a"))
             {
                 return 83;
             }
-            if (x.Contains("m4b"))
+            if (protocolInfo.Contains("m4b"))
             {
                 return 83;
             }
-            if (x.Contains("application/ogg"))
+            if (protocolInfo.Contains("application/ogg"))
             {
                 return 85;
             }
-            if (x.Contains("audio/x-flac") | x.Contains("audio/flac"))
+            if (protocolInfo.Contains("audio/x-flac") | protocolInfo.Contains("audio/flac"))
             {
                 return 86;
             }
