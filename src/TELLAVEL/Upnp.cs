@@ -276,9 +276,9 @@ namespace TELLAVEL
         public SqliteConnection connection;
         public SqliteCommand cmd;
 
-        public SQL_db(string n)
+        public SQL_db(string tableName)
         {
-            name = n;
+            name = tableName;
             MediaList = new List<dbItem>();
             MakeTable();
         }
