@@ -448,7 +448,7 @@ namespace GarneTia
 			TA_Net_API.net_api.DataChanged -= ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton -= SetPowerButton;
 			TA_Net_API.net_api.SourceInit -= SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdtae -= SourceNameUpdtae;
+			TA_Net_API.net_api.SourceNameUpdate -= SourceNameUpdtae;
 			TA_Net_API.net_api.ABCButtonUpdate -= ABCButtonUpdtae;
 			TA_Net_API.net_api.DataVolumeChanged -= ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive -= ReceiveKeepAlive;
@@ -456,14 +456,14 @@ namespace GarneTia
 			TA_Net_API.net_api.NetAPIConnectionFail -= HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant -= HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected -= HandleNotConnected;
-			TA_Net_API.net_api.PlayListStoped -= HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStopped -= HandlePlayListStoped;
 			TA_Net_API.net_api.UpdateSpeaker -= HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged -= HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow -= HandleNetApiShowinputFrame;
 			TA_Net_API.net_api.DataChanged += ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton += SetPowerButton;
 			TA_Net_API.net_api.SourceInit += SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdtae += SourceNameUpdtae;
+			TA_Net_API.net_api.SourceNameUpdate += SourceNameUpdtae;
 			TA_Net_API.net_api.ABCButtonUpdate += ABCButtonUpdtae;
 			TA_Net_API.net_api.DataVolumeChanged += ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive += ReceiveKeepAlive;
@@ -471,7 +471,7 @@ namespace GarneTia
 			TA_Net_API.net_api.NetAPIConnectionFail += HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant += HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected += HandleNotConnected;
-			TA_Net_API.net_api.PlayListStoped += HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStopped += HandlePlayListStoped;
 			TA_Net_API.net_api.UpdateSpeaker += HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged += HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow += HandleNetApiShowinputFrame;

@@ -152,10 +152,10 @@ namespace TELLAVEL
                         abort = true;
                         if (ex.Message.Contains("is down") || ex.Message.Contains("reset by peer") || ex.Message.Contains("shut down"))
                         {
-                            byte[] buff2 = new byte[2];
-                            buff2[0] = 0;
-                            buff2[1] = 0;
-                            send(buff2, 2, false);
+                            byte[] probe = new byte[2];
+                            probe[0] = 0;
+                            probe[1] = 0;
+                            send(probe, 2, false);
                         }                                               
                     }
                 }
@@ -329,7 +329,7 @@ namespace TELLAVEL
             {
                 t.Abort();
                 string message = string.Format("TcpClient connection to {0}:{1} timed out", _hostname, port);
-                UserLog.WriteLine("Connect : " + message.ToString());
+                UserLog.WriteLine("Connect : " + message);
                 if (NotConnected != null)
                     NotConnected();
                 UserLog.WriteLine("Connect_2 : " + message);

@@ -87,14 +87,14 @@ namespace TELLAVEL
         public event NewMediaStatusData DataMediaStatusChanged;
         public event PowerButtonChanged PowerButton;
         public event InitSource SourceInit;
-        public event UpdateSourceName SourceNameUpdtae;
+        public event UpdateSourceName SourceNameUpdate;
         public event UpdateABCButtonName ABCButtonUpdate;
         public event receivekeepalive ReceiveKeepAlive;
         public event sourcechanged SourceChanged;
         public event NotConnected NetAPIConnectionFail;
         public event FoundpowerPlantNetApi FoundPowerPlant;
         public event NotConnected NotConnected;
-        public event PlayListStoped PlayListStoped;
+        public event PlayListStoped PlayListStopped;
         public event UpdateSpeakerInformations UpdateSpeaker;
         public event ShowInputFrame InputFrameShow;
 
@@ -372,8 +372,8 @@ namespace TELLAVEL
                     NextTrackRequested(w[3] >> 8);
                     return;
                 case 0xBA03:
-                    if (PlayListStoped != null)
-                        PlayListStoped(w[2] != 0);
+                    if (PlayListStopped != null)
+                        PlayListStopped(w[2] != 0);
                     return;
                 case 0xFA01:
                     if (NetAPIConnectionFail != null)
@@ -536,8 +536,8 @@ namespace TELLAVEL
             source.DeviceName = name;
             if (isNew && DataChanged != null)
                 DataChanged(index, true, isMaster, 0xFF);
-            if (renamed && SourceNameUpdtae != null)
-                SourceNameUpdtae();
+            if (renamed && SourceNameUpdate != null)
+                SourceNameUpdate();
         }
 
         private void DeviceStatusReceived(ta_source source, ushort[] w, bool isMaster)

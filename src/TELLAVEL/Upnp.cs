@@ -88,15 +88,15 @@ namespace TELLAVEL
                         // subscription per event rather than two.
                         if (SelectedServer != null)
                         {
-                            SelectedServer.DataReaded -= new MediaServerDataChanged(MediaServerHandler);
+                            SelectedServer.DataRead -= new MediaServerDataChanged(MediaServerHandler);
                             SelectedServer.ServerLoadCompleted -= new ServerLoadCompleted(HandleServerLoadCompleted);
-                            SelectedServer.MediaServerWriteInLogFile -= new MediaServerWriteInLogFile(HandleSercerWriteInLog);
+                            SelectedServer.MediaServerWriteInLogFile -= new MediaServerWriteInLogFile(HandleServerWriteInLog);
                         }
 
                         SelectedServer = (MediaServer)ServerList[Key];
-                        SelectedServer.DataReaded += new MediaServerDataChanged(MediaServerHandler);
+                        SelectedServer.DataRead += new MediaServerDataChanged(MediaServerHandler);
                         SelectedServer.ServerLoadCompleted += new ServerLoadCompleted(HandleServerLoadCompleted);
-                        SelectedServer.MediaServerWriteInLogFile += new MediaServerWriteInLogFile(HandleSercerWriteInLog);
+                        SelectedServer.MediaServerWriteInLogFile += new MediaServerWriteInLogFile(HandleServerWriteInLog);
 
                         // From here on, GetContent, GetSearchContent and GetDB read the selected
                         // server's db instead of the root table.
@@ -124,9 +124,9 @@ namespace TELLAVEL
 
         #region Handler
 
-        void HandleSercerWriteInLog(string del, string message)
+        void HandleServerWriteInLog(string routine, string message)
         {
-            WriteInLogFile(del, message);
+            WriteInLogFile(routine, message);
         }
 
         void HandleServerLoadCompleted()
@@ -149,7 +149,7 @@ namespace TELLAVEL
             if (SelectedServer != null)
                 BrowseRoot = SelectedServer.BrowseBack();
             // Events are raised here only on returning to the root. Below the root, the server's
-            // own DataReaded and ServerLoadCompleted events drive the refresh through the
+            // own DataRead and ServerLoadCompleted events drive the refresh through the
             // handlers.
             if (BrowseRoot)
             {
@@ -276,9 +276,9 @@ namespace TELLAVEL
         public SqliteConnection connection;
         public SqliteCommand cmd;
 
-        public SQL_db(string n)
+        public SQL_db(string tableName)
         {
-            name = n;
+            name = tableName;
             MediaList = new List<dbItem>();
             MakeTable();
         }
@@ -298,16 +298,15 @@ namespace TELLAVEL
         public string GetDBPath()
         {
             string documentsPath = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); // Documents folder
-            string dbPath = Path.Combine(documentsPath, "Media_db.sqlite");
-            return dbPath;
+            return Path.Combine(documentsPath, "Media_db.sqlite");
         }
 
         public SqliteConnection CreateConnection()
         {
-            var connectionString = GetDBPath();
+            var dbPath = GetDBPath();
             // DefaultTimeout limits how long a command waits, for example on a database file that
             // is locked.
-            return new SqliteConnection("Data Source=" + connectionString)
+            return new SqliteConnection("Data Source=" + dbPath)
             {
                 DefaultTimeout = 500
             };
