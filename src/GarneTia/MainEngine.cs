@@ -413,9 +413,9 @@ namespace GarneTia
 				RemotePlaylist.RPlaylist.play = false;
 			}
 		}
-		public void ReInitDeviceConnection(Renderer temp_rend)
+		public void ReInitDeviceConnection(Renderer renderer)
 		{
-			mainActivity.TA_WriteLogFile("MainEngine : \t", "ReInitDeviceConnection : " + temp_rend.IP);
+			mainActivity.TA_WriteLogFile("MainEngine : \t", "ReInitDeviceConnection : " + renderer.IP);
 			if(TA_Net_API.net_api != null)
 			{
 				// If CheckConnect reports the connection is still good, nothing is torn down.
@@ -434,15 +434,15 @@ namespace GarneTia
 					ThreadPool.QueueUserWorkItem(o =>
 					{
 						Thread.Sleep(2000);
-						InitDeviceConnection(temp_rend, false);
+						InitDeviceConnection(renderer, false);
 					});
 				}
 			}
 		}
-		public void InitDeviceConnection(Renderer temp_rend, bool is_click)
+		public void InitDeviceConnection(Renderer renderer, bool is_click)
 		{
 			mainActivity.TA_WriteLogFile("MainEngine : \t", "InitDeviceConnection");
-			activeRenderer = temp_rend;
+			activeRenderer = renderer;
 			// Every handler is removed before it is added, so calling this repeatedly for
 			// reconnects never attaches a handler twice.
 			TA_Net_API.net_api.DataChanged -= ReloadViewEvent;
@@ -485,7 +485,7 @@ namespace GarneTia
 			TA_Net_API.dab_is_selected = false;
 			TA_Net_API.dab_is_available = false;
 			// The control connection uses port 50001 on the renderer's IP.
-			TA_Net_API.net_api.Connect(temp_rend.IP, 50001, false);
+			TA_Net_API.net_api.Connect(renderer.IP, 50001, false);
 			if (ucSidebarPlayer != null)
 			{
 			    ucSidebarPlayer.ClearInformations ();
@@ -516,7 +516,7 @@ namespace GarneTia
 					TA_Net_API.net_api.MasterID = 0;
 					TA_Net_API.dab_is_selected = false;
 					TA_Net_API.dab_is_available = false;
-					TA_Net_API.net_api.Connect(temp_rend.IP, 50001, false);
+					TA_Net_API.net_api.Connect(renderer.IP, 50001, false);
 					if(ucInternetRadio != null)
 					{
 						ucInternetRadio.CleanUp(is_click);
@@ -535,7 +535,7 @@ namespace GarneTia
 							TA_Net_API.net_api.MasterID = 0;
 							TA_Net_API.dab_is_selected = false;
 							TA_Net_API.dab_is_available = false;
-							TA_Net_API.net_api.Connect(temp_rend.IP, 50001, true);
+							TA_Net_API.net_api.Connect(renderer.IP, 50001, true);
 							if(ucInternetRadio != null)
 							{
 								ucInternetRadio.CleanUp(is_click);
