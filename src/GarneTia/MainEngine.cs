@@ -419,8 +419,8 @@ namespace GarneTia
 			if(TA_Net_API.net_api != null)
 			{
 				// If CheckConnect reports the connection is still good, nothing is torn down.
-				bool ispasw = TA_Net_API.net_api.CheckConnect();
-				if(ispasw)
+				bool stillConnected = TA_Net_API.net_api.CheckConnect();
+				if(stillConnected)
 				{
 					return;
 				}
