@@ -448,30 +448,30 @@ namespace GarneTia
 			TA_Net_API.net_api.DataChanged -= ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton -= SetPowerButton;
 			TA_Net_API.net_api.SourceInit -= SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdtae -= SourceNameUpdtae;
-			TA_Net_API.net_api.ABCButtonUpdate -= ABCButtonUpdtae;
+			TA_Net_API.net_api.SourceNameUpdtae -= SourceNameUpdate;
+			TA_Net_API.net_api.ABCButtonUpdate -= ABCButtonUpdate;
 			TA_Net_API.net_api.DataVolumeChanged -= ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive -= ReceiveKeepAlive;
 			TA_Net_API.net_api.SourceChanged -= SyncSourceEvent;
 			TA_Net_API.net_api.NetAPIConnectionFail -= HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant -= HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected -= HandleNotConnected;
-			TA_Net_API.net_api.PlayListStoped -= HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStoped -= HandlePlayListStopped;
 			TA_Net_API.net_api.UpdateSpeaker -= HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged -= HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow -= HandleNetApiShowinputFrame;
 			TA_Net_API.net_api.DataChanged += ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton += SetPowerButton;
 			TA_Net_API.net_api.SourceInit += SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdtae += SourceNameUpdtae;
-			TA_Net_API.net_api.ABCButtonUpdate += ABCButtonUpdtae;
+			TA_Net_API.net_api.SourceNameUpdtae += SourceNameUpdate;
+			TA_Net_API.net_api.ABCButtonUpdate += ABCButtonUpdate;
 			TA_Net_API.net_api.DataVolumeChanged += ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive += ReceiveKeepAlive;
 			TA_Net_API.net_api.SourceChanged += SyncSourceEvent;
 			TA_Net_API.net_api.NetAPIConnectionFail += HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant += HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected += HandleNotConnected;
-			TA_Net_API.net_api.PlayListStoped += HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStoped += HandlePlayListStopped;
 			TA_Net_API.net_api.UpdateSpeaker += HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged += HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow += HandleNetApiShowinputFrame;
@@ -555,14 +555,14 @@ namespace GarneTia
 			}
 		}
 
-		private void ABCButtonUpdtae()
+		private void ABCButtonUpdate()
 		{
 			if(ucSCL != null)
 			{
 				ucSCL.UpdateABCButton();
 			}
 		}
-		private void SourceNameUpdtae()
+		private void SourceNameUpdate()
 		{
 			if(ucSCL != null)
 			{
@@ -570,7 +570,7 @@ namespace GarneTia
 				ucSCL.InitTabs();
 			}
 		}
-		private void HandlePlayListStoped(bool FireAlert)
+		private void HandlePlayListStopped(bool FireAlert)
 		{
 			mainActivity.TA_WriteLogFile("MainEngine : \t", "HandlePlayListStoped");
 			playlist.currentIndex = 9999999;
