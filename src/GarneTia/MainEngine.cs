@@ -75,8 +75,8 @@ namespace GarneTia
 		public bool isPlayLiPlay = false;
 		public bool isSCL = false;
 
-		private bool temp_newDevice;
-		private bool temp_masterID;
+		private bool lastNewDevice;
+		private bool lastMasterID;
 		public int currentFocus;
 		public int currentSource;
 		public const int FOCUS_ERR = 0; 
@@ -84,12 +84,12 @@ namespace GarneTia
 		public const int FOCUS_PL = 2; 
 		public const int FOCUS_SL = 3; 
 		public const int FOCUS_RC = 4; 
-		private int temp_DeviceIndex;
-		private int temp_newStatus;
+		private int lastDeviceIndex;
+		private int lastNewStatus;
 		public string SelectedSource = "SCL";
 
 		public bool VTunerEnable = false;
-		private static byte temp_media_status;
+		private static byte lastMediaStatus;
 
 		private System.Timers.Timer TrackIsSelectedTimer;
 
@@ -1153,17 +1153,17 @@ namespace GarneTia
 			try{
 			// Only logs when some argument differs from the previous call, so bursts of identical
 			// events do not flood the log file.
-			if(temp_DeviceIndex != DeviceIndex || temp_masterID != masterID || temp_newDevice != newDevice ||  temp_newStatus != newStatus)
+			if(lastDeviceIndex != DeviceIndex || lastMasterID != masterID || lastNewDevice != newDevice ||  lastNewStatus != newStatus)
 			{
-				temp_DeviceIndex = DeviceIndex;
-				temp_masterID = masterID;
-				temp_newDevice = newDevice;
+				lastDeviceIndex = DeviceIndex;
+				lastMasterID = masterID;
+				lastNewDevice = newDevice;
 				mainActivity.TA_WriteLogFile("MainEngine : \t", "ReloadViewEvent :\t" + DeviceIndex.ToString("X") + " / " + newDevice.ToString() + " / " + masterID.ToString() + " / " + newStatus);
-				// temp_newStatus is only updated here, and never to 0xFF, so a 0xFF status never
+				// lastNewStatus is only updated here, and never to 0xFF, so a 0xFF status never
 				// counts as a change.
-				if(newStatus != temp_newStatus && newStatus != 0xFF)
+				if(newStatus != lastNewStatus && newStatus != 0xFF)
 				{
-				temp_newStatus = newStatus;
+				lastNewStatus = newStatus;
 				mainActivity.TA_WriteLogFile("MainEngine : \t", "ReloadViewEvent_N_MeSt :\t" + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.status + " / " + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.Repeat + " / " + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.busy + " / " + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.MediaType);
 				}
 			}
@@ -1329,7 +1329,7 @@ namespace GarneTia
 				int status = selectedSource.MediaStatus.status;
 				// Lists are only refreshed when the play status actually changes. The last value
 				// is kept in a static byte.
-				if(selectedSource.MediaStatus.status != temp_media_status)
+				if(selectedSource.MediaStatus.status != lastMediaStatus)
 				{
 					if(currentFocus == FOCUS_SL)
 					{
@@ -1362,7 +1362,7 @@ namespace GarneTia
 						}
 						});
 					}
-					temp_media_status = (byte)selectedSource.MediaStatus.status;
+					lastMediaStatus = (byte)selectedSource.MediaStatus.status;
 				}
 
 			}
