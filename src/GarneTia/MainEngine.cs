@@ -648,7 +648,7 @@ namespace GarneTia
 			try{
 			if(foundkey != null)
 			{
-				if(RendererList.Keys.IndexOf(foundkey.ToString()) != -1)
+				if(RendererList.Keys.IndexOf(foundkey) != -1)
 				{
 					if(RendererList[foundkey] != null)
 					{
@@ -1362,7 +1362,7 @@ namespace GarneTia
 						}
 						});
 					}
-					lastMediaStatus = (byte)selectedSource.MediaStatus.status;
+					lastMediaStatus = selectedSource.MediaStatus.status;
 				}
 
 			}
