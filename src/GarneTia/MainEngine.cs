@@ -903,7 +903,6 @@ namespace GarneTia
 			if (selectedSource != null && TA_Net_API.net_api.menu != null) {
 				ta_source temp_selectedsource = selectedSource;
 				ta_source temp_masterdevice = TA_Net_API.net_api.master;
-				ta_menu temp_menu = TA_Net_API.net_api.menu;
 				if (temp_selectedsource.DeviceName == selectedSource.DeviceName) {
 					UpdateSidebarVolumeDisplay (selectedSource, temp_masterdevice);
 				}
@@ -1316,8 +1315,7 @@ namespace GarneTia
 			}
 			else if(newDevice == false && newStatus == ta_source.MS_Volume)
 			{
-				ta_source  temp_masterdevice = TA_Net_API.net_api.master;
-				UpdateSidebarVolumeDisplay (selectedSource, temp_masterdevice);
+				UpdateSidebarVolumeDisplay (selectedSource, TA_Net_API.net_api.master);
 			}
 		}
 		private void UpdateList()
@@ -1326,7 +1324,6 @@ namespace GarneTia
 			if (selectedSource != null) {
 			if(selectedSource.MediaStatus != null)
 			{
-				int status = selectedSource.MediaStatus.status;
 				// Lists are only refreshed when the play status actually changes. The last value
 				// is kept in a static byte.
 				if(selectedSource.MediaStatus.status != lastMediaStatus)
