@@ -57,10 +57,10 @@ namespace GarneTia{
 			WriteInLogFile("ucHeader", "");
 			MainEngine me = MainEngine.Instance;
 
-			LayoutInflater inflatedLayout = (LayoutInflater)me.context.GetSystemService(Context.LayoutInflaterService);
+			LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService(Context.LayoutInflaterService);
 			// Inflated with no root, so the layout's own root becomes the single child of this
 			// RelativeLayout.
-			AddView((RelativeLayout)inflatedLayout.Inflate(Resource.Layout.toeHeader, null));
+			AddView((RelativeLayout)inflater.Inflate(Resource.Layout.toeHeader, null));
 			// Registers this instance as the header the engine talks to; a later construction
 			// replaces it.
 			me.ucHeader = this;
@@ -519,8 +519,8 @@ namespace GarneTia{
 				MainEngine me = MainEngine.Instance;
 				me.activity.RunOnUiThread ((() => {
 					RemoveAllViews ();
-					LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-					AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeader, null));
+					LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+					AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeader, null));
 
 					InitComponents ();
 			if(source!=null && source.DeviceName!=null){
@@ -579,8 +579,8 @@ namespace GarneTia{
 			MainEngine me = MainEngine.Instance;
 			me.activity.RunOnUiThread ((() => {
 				RemoveAllViews ();
-				LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-				AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeader, null));
+				LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+				AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeader, null));
 
 				InitComponents ();
 					Line1Center.Visibility = ViewStates.Visible;
@@ -601,8 +601,8 @@ namespace GarneTia{
 				// again.
 				if(menu.ListView.ListViewActive && !menu.ListView.PopupStyle && !menu.PopUp.PopUpActive){
 				RemoveAllViews ();
-				LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-				AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeaderM, null));
+				LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+				AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeaderM, null));
 				InitMenuComp();
 				}
 
@@ -632,8 +632,8 @@ namespace GarneTia{
 			ta_menu menu = net_api.menu;
 		if(menu.ListView.ListViewActive && !menu.ListView.PopupStyle && !menu.PopUp.PopUpActive){
 			RemoveAllViews();
-			LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-			AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeaderM, null));
+			LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+			AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeaderM, null));
 			InitMenuComp();
 
 
