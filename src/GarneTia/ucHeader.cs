@@ -161,20 +161,20 @@ namespace GarneTia{
 				        if (source != null) {
 						// Repeat and stereo share one icon. A non-zero repeat mode always wins,
 						// and stereo shows only when repeat is 0.
-						if (source.MediaStatus.Repeat != (int)0) {
+						if (source.MediaStatus.Repeat != ta_source.MS_RPT_PLAY) {
 							// Known repeat codes are 1, 2, 11 and 12. Any other non-zero code
 							// shows the repeat-off image while the icon stays visible.
 							switch (source.MediaStatus.Repeat) {
-							case 1:
+							case ta_source.MS_RPT_SINGLE:
 								imageView03.SetImageResource (Resource.Drawable.repeat_one);
 								break;
-							case 2:
+							case ta_source.MS_RPT_ALL:
 								imageView03.SetImageResource (Resource.Drawable.repeat_all);
 								break;
-							case 12:
+							case ta_source.MS_RPT_RSHUFFLE:
 								imageView03.SetImageResource (Resource.Drawable.repeat);
 								break;
-							case 11:
+							case ta_source.MS_RPT_PSHUFFLE:
 								imageView03.SetImageResource (Resource.Drawable.repeat_one_activ);
 								break;
 							default:
