@@ -285,18 +285,18 @@ namespace GarneTia{
                     Line2Center.Text = " ";
 					}
 					if(source.TotalTrackTime!=0){
-						// rst is the seconds part of the total. For example, 185 gives
+						// secondsPart is the seconds part of the total. For example, 185 gives
 						// floor(185/60)=3 and 185-180=5, which is padded to "05", so the label
 						// shows 3:05.
-						double rst = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
-						string zero = "";
-						if(rst<10){
-							zero = "0" + rst;
+						double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
+						string seconds = "";
+						if(secondsPart<10){
+							seconds = "0" + secondsPart;
 						}else{
-							zero = rst.ToString();
+							seconds = secondsPart.ToString();
 
 						}
-						TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60)+":"+zero;
+						TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60)+":"+seconds;
 						CurrentTime.Text = source.GetTrackTime();
 						// The bar max is the total track time, so current and total track time
 						// must use the same unit for the bar position to be right.
@@ -398,15 +398,15 @@ namespace GarneTia{
 						Line0Center.Text = " " + source.GetTrackArtist();
 						Line2Center.Text = " " + source.GetAlbumName();
 						if(source.TotalTrackTime!=0){
-							double rst = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
-							string zero = "";
-							if(rst<10){
-								zero = "0" + rst;
+							double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
+							string seconds = "";
+							if(secondsPart<10){
+								seconds = "0" + secondsPart;
 							}else{
-								zero = rst.ToString();
+								seconds = secondsPart.ToString();
 
 							}
-							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + zero;
+							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + seconds;
 							CurrentTime.Text = source.GetTrackTime();
 							Progress.Max = source.TotalTrackTime;
 							Progress.Progress = source.CurrentTrackTime;
@@ -803,15 +803,15 @@ namespace GarneTia{
 						// when the total is known, or the running time while playing with no known
 						// total.
 						if(source.TotalTrackTime!=0){
-							double rst = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
-							string zero = "";
-							if(rst<10){
-								zero = "0" + rst;
+							double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
+							string seconds = "";
+							if(secondsPart<10){
+								seconds = "0" + secondsPart;
 							}else{
-								zero = rst.ToString();
+								seconds = secondsPart.ToString();
 
 							}
-							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + zero;
+							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + seconds;
 							CurrentTime.Text = source.GetTrackTime();
 							Progress.Max = source.TotalTrackTime;
 							Progress.Progress = source.CurrentTrackTime;
