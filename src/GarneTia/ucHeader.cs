@@ -535,11 +535,11 @@ namespace GarneTia{
 				me.ucSCL.SyncSelectedSourceLable(false,"");
 				// All three tabs make the same cover-art update. Any other focus value skips it.
 				if(me.currentFocus==(int)Screen.Tab1){
-					me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
+					me.ucSidebarPlayer.UpdateCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
 				}else if(me.currentFocus==(int)Screen.Tab2){
-                    me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
+                    me.ucSidebarPlayer.UpdateCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
 				}	else if(me.currentFocus==(int)Screen.Tab3){
-					me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
+					me.ucSidebarPlayer.UpdateCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
 					
 				}
 				ShowListSCL(source);

@@ -828,7 +828,7 @@ namespace GarneTia
         /// changes nothing. The first call only creates an empty placeholder item, so art changes
         /// from the next call onward.
         /// </summary>
-        public void UpdtaeCoverArtInformation(TELLAVEL.ta_source source, TELLAVEL.ta_source master)
+        public void UpdateCoverArtInformation(TELLAVEL.ta_source source, TELLAVEL.ta_source master)
         {
             MainEngine me = MainEngine.Instance;
             if (me != null)
