@@ -40,8 +40,8 @@ namespace GarneTia{
 
 		public ImageView imgSpeaker;
 		public ImageView imageUSBconnection;
-		public ImageView imageView03;
-		public ImageView imageView3;
+		public ImageView imgRepeatStereo;
+		public ImageView imgPlayState;
 		public ImageView imageView2C;
 		public ImageView Line0Icon;
 		public ImageView Line1Icon;
@@ -98,9 +98,9 @@ namespace GarneTia{
 				Line1Icon = FindViewById<ImageView>(Resource.Id.imageUhr);
 				Line2Icon = FindViewById<ImageView>(Resource.Id.imageZurueck);
 				imgSpeaker = FindViewById<ImageView>(Resource.Id.imgSpeaker);
-			    imageView03 = FindViewById<ImageView>(Resource.Id.imageSpeakerErrror);
+			    imgRepeatStereo = FindViewById<ImageView>(Resource.Id.imageSpeakerErrror);
 				imageUSBconnection= FindViewById<ImageView>(Resource.Id.imageUSB);
-				imageView3 = FindViewById<ImageView>(Resource.Id.imageJump);
+				imgPlayState = FindViewById<ImageView>(Resource.Id.imageJump);
 				imageView2C= FindViewById<ImageView>(Resource.Id.imageView2);
 				Line0Center = FindViewById<TextView>(Resource.Id.introLine0Center);
 				Line1Center = FindViewById<TextView>(Resource.Id.introLine1Center);
@@ -166,49 +166,49 @@ namespace GarneTia{
 							// shows the repeat-off image while the icon stays visible.
 							switch (source.MediaStatus.Repeat) {
 							case ta_source.MS_RPT_SINGLE:
-								imageView03.SetImageResource (Resource.Drawable.repeat_one);
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_one);
 								break;
 							case ta_source.MS_RPT_ALL:
-								imageView03.SetImageResource (Resource.Drawable.repeat_all);
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_all);
 								break;
 							case ta_source.MS_RPT_RSHUFFLE:
-								imageView03.SetImageResource (Resource.Drawable.repeat);
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat);
 								break;
 							case ta_source.MS_RPT_PSHUFFLE:
-								imageView03.SetImageResource (Resource.Drawable.repeat_one_activ);
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_one_activ);
 								break;
 							default:
-								imageView03.SetImageResource (Resource.Drawable.repeat_off);
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_off);
 								break;
 							}
-							imageView03.Visibility = ViewStates.Visible;
+							imgRepeatStereo.Visibility = ViewStates.Visible;
 						} else if (source.TuningFrequency.STEREO) {
-							imageView03.SetImageResource (Resource.Drawable.stereo_on);
-							imageView03.Visibility = ViewStates.Visible;
+							imgRepeatStereo.SetImageResource (Resource.Drawable.stereo_on);
+							imgRepeatStereo.Visibility = ViewStates.Visible;
 						} else {
-							imageView03.Visibility = ViewStates.Invisible;
+							imgRepeatStereo.Visibility = ViewStates.Invisible;
 						}
 						// Only the low four bits of the status are tested. If they are zero, the
 						// play-state icon is removed from layout (Gone), not just hidden. If they
 						// are non-zero but the status matches no known state, the icon is also
 						// Gone.
 						if ((source.MediaStatus.status & 15) != 0) {
-							imageView3.Visibility = ViewStates.Visible;
+							imgPlayState.Visibility = ViewStates.Visible;
 							if (source.MediaStatus.status == ta_source.MS_PLAY) {
-								imageView3.SetImageResource (Resource.Drawable.PlayG);
+								imgPlayState.SetImageResource (Resource.Drawable.PlayG);
 							} else if (source.MediaStatus.status == ta_source.MS_PAUSE) {
-								imageView3.SetImageResource (Resource.Drawable.PauseG);
+								imgPlayState.SetImageResource (Resource.Drawable.PauseG);
 							} else if (source.MediaStatus.status == ta_source.MS_FFWD) {
-								imageView3.SetImageResource (Resource.Drawable.Forward);
+								imgPlayState.SetImageResource (Resource.Drawable.Forward);
 							} else if (source.MediaStatus.status == ta_source.MS_FRWD) {
-								imageView3.SetImageResource (Resource.Drawable.Rewind);
+								imgPlayState.SetImageResource (Resource.Drawable.Rewind);
 							} else if (source.MediaStatus.status == ta_source.MS_STOP) {
-								imageView3.SetImageResource (Resource.Drawable.Stop);
+								imgPlayState.SetImageResource (Resource.Drawable.Stop);
 							} else {
-								imageView3.Visibility = ViewStates.Gone;
+								imgPlayState.Visibility = ViewStates.Gone;
 							}
 						} else {
-							imageView3.Visibility = ViewStates.Gone;
+							imgPlayState.Visibility = ViewStates.Gone;
 						}
 						// USB states: 1 shows USB2 and 2 shows USB3. 0 and any other value hide
 						// the icon.
