@@ -333,9 +333,6 @@ namespace GarneTia{
 					Line1Icon.SetImageBitmap(null);
 					Line2Icon.SetImageBitmap(null);
 
-				int rds = source.GetLine0().Length;
-				int rt0 = source.GetLine1().Length;	
-				int rt1 = source.GetLine2().Length;		
 				if (source.GetLine0 ().Length <= 1 && source.GetLine1 ().Length <= 1 && source.GetLine2 ().Length <= 1) {
 							imageView2C.Visibility = ViewStates.Visible;
 							Line0Center.Visibility = ViewStates.Visible;
