@@ -63,7 +63,7 @@ namespace GarneTia
         private bool OldSpeakerAStatus;
         private bool OldSpeakerBStatus;
         private bool OldSpeakerCommand;
-        System.Timers.Timer t;
+        System.Timers.Timer volumeTextTimer;
 
         private string currentUrl = "";
 
@@ -622,14 +622,14 @@ namespace GarneTia
             {
                 // The timer is created only once, on the UI thread. Later calls only restart it,
                 // in the posted action further down.
-                if (t == null)
+                if (volumeTextTimer == null)
                 {
-                    t = new System.Timers.Timer();
-                    t.Interval = 1000;
-                    t.Elapsed += new ElapsedEventHandler(t_Elapsed);
+                    volumeTextTimer = new System.Timers.Timer();
+                    volumeTextTimer.Interval = 1000;
+                    volumeTextTimer.Elapsed += new ElapsedEventHandler(VolumeTextTimer_Elapsed);
                     // Stop before Start makes the timer begin a fresh 1000 ms countdown.
-                    t.Stop();
-                    t.Start();
+                    volumeTextTimer.Stop();
+                    volumeTextTimer.Start();
                 }
             });
 
@@ -654,8 +654,8 @@ namespace GarneTia
 
                 // Restarting the timer here pushes the hide back by a full second for each update.
                 // For example, changes at 0 s and 0.8 s hide the label at 1.8 s.
-                t.Stop();
-                t.Start();                           
+                volumeTextTimer.Stop();
+                volumeTextTimer.Start();                           
             });
            
         }
@@ -802,7 +802,7 @@ namespace GarneTia
         /// redraw, the hide and the stop are posted. Stopping the timer makes it fire once per
         /// burst of updates.
         /// </summary>
-        protected void t_Elapsed(object sender, ElapsedEventArgs e)
+        protected void VolumeTextTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             MainEngine me = MainEngine.Instance;
 
@@ -817,7 +817,7 @@ namespace GarneTia
 
                 this.VolumeText.Visibility = ViewStates.Invisible;
   
-                t.Stop();
+                volumeTextTimer.Stop();
             });
             
         }
