@@ -1007,16 +1007,16 @@ namespace GarneTia
 
                         // Seconds part of the total length. For example, 245 s gives 245 - 4*60 =
                         // 5, which is padded to "05", and the maximum label reads "4:05".
-                        double tt1 = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime / 60d) * 60d));
+                        double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime / 60d) * 60d));
 
                         string seconds = "";
-                        if (tt1 < 10)
+                        if (secondsPart < 10)
                         {
-                            seconds = "0" + tt1;
+                            seconds = "0" + secondsPart;
                         }
                         else
                         {
-                            seconds =  tt1.ToString();
+                            seconds =  secondsPart.ToString();
                         }
                         me.activity.RunOnUiThread(() =>
                         {
@@ -1033,9 +1033,9 @@ namespace GarneTia
                             {
                                 // The current time is split the same way. For example, 125 s gives
                                 // 2 and 5, which displays as "2:05".
-                                int cit1 = (int)source.CurrentTrackTime / 60;
-                                int cit2 = (int)source.CurrentTrackTime - (cit1 * 60);
-                                lbCurrentTimeSBP.Text = cit1.ToString() + ":" + ((cit2 < 10) ? ("0" + cit2.ToString()) : cit2.ToString());
+                                int currentMinutes = (int)source.CurrentTrackTime / 60;
+                                int currentSeconds = (int)source.CurrentTrackTime - (currentMinutes * 60);
+                                lbCurrentTimeSBP.Text = currentMinutes.ToString() + ":" + ((currentSeconds < 10) ? ("0" + currentSeconds.ToString()) : currentSeconds.ToString());
                                 lbMaxTimeSBP.Text = Math.Floor(source.TotalTrackTime / 60d) + ":" + seconds;
                             }   
 
