@@ -1033,8 +1033,8 @@ namespace GarneTia
                             {
                                 // The current time is split the same way. For example, 125 s gives
                                 // 2 and 5, which displays as "2:05".
-                                int currentMinutes = (int)source.CurrentTrackTime / 60;
-                                int currentSeconds = (int)source.CurrentTrackTime - (currentMinutes * 60);
+                                int currentMinutes = source.CurrentTrackTime / 60;
+                                int currentSeconds = source.CurrentTrackTime - (currentMinutes * 60);
                                 lbCurrentTimeSBP.Text = currentMinutes.ToString() + ":" + ((currentSeconds < 10) ? ("0" + currentSeconds.ToString()) : currentSeconds.ToString());
                                 lbMaxTimeSBP.Text = Math.Floor(source.TotalTrackTime / 60d) + ":" + seconds;
                             }   
