@@ -101,7 +101,7 @@ namespace GarneTia
                         else
                         {
                             Value = TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1;
-                            ValueMax = ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
+                            ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
                         }
                     }
                 }
@@ -136,7 +136,7 @@ namespace GarneTia
                 if (TA_Net_API.net_api.master != null)
                 {
                     WriteInLogFile("Vol :\t\t\t", "HandleDataVolumeChanged :\t" + newStatus);
-                    ValueMax = ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
+                    ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
                     // A zero maximum means the device has no level range, so the angle is left to
                     // the step commands.
                     if (ValueMax != 0)
