@@ -456,14 +456,12 @@ namespace GarneTia
         /// </summary>
         float CalculateMouseAngle(PointF aPtInView)
         {
-            double _angle;
             //The Math.Atan2 method takes two parameters: the Y axis point first, then the X axis point
             //The X & Y points are taken from the centre of the view
             var xValue = MaxX / 2;
             var yValue = MaxY / 2;
 
-            _angle = System.Math.Atan2(aPtInView.Y - yValue, aPtInView.X - xValue);
-            return (float)_angle;
+            return (float)System.Math.Atan2(aPtInView.Y - yValue, aPtInView.X - xValue);
         }
         /// <summary>
         /// Sends the current CMD while changes keep arriving; the 50 ms pause lets further drag
