@@ -44,7 +44,7 @@ namespace GarneTia
             }
         }
         int CenterX = 0, CenterY = 0, MaxX = 0, MaxY = 0;
-        public bool BoolWheel = false;
+        public bool BitmapsScaled = false;
         byte CMD = 0;
         /// <summary>
         /// Shared between the touch handler and the sender thread: set when a change is waiting to
@@ -193,8 +193,8 @@ namespace GarneTia
         protected override void OnDraw(Canvas canvas)
         {
             // Bitmaps are scaled once, on the first draw where the sidebar area has been measured;
-            // BoolWheel stops repeated rescaling.
-            if (BoolWheel == false)
+            // BitmapsScaled stops repeated rescaling.
+            if (BitmapsScaled == false)
             {
                 MainEngine me = MainEngine.Instance;
                 float height = me.ucSidebarPlayer.linVolume.MeasuredHeight;
@@ -214,7 +214,7 @@ namespace GarneTia
                         BackgroundImage = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage, (int)width, (int)height, false);
                         BackgroundImage1 = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage1, (int)width, (int)height, false);
                     }
-                    BoolWheel = true;
+                    BitmapsScaled = true;
                 }
             }
             // Center and size are cached from the first canvas clip bounds and not updated
