@@ -372,12 +372,12 @@ namespace GarneTia
                 sourceList = new List<ta_source>(TA_Net_API.net_api.Sources.Values);
                 TA_Net_API.net_api.sourcelistcount = sourceList.Count;
                 TA_Net_API.dab_is_available = false;
-                int result = 0;
+                int sourcesWithTab = 0;
 
                 foreach (ta_source source in sourceList)
                 {
                     // Each name test is a separate if, not else-if, so one source adds at most 1
-                    // to result only because the names are distinct.
+                    // to sourcesWithTab only because the names are distinct.
                     if (source.DeviceName == "SCL")
                     {
                         if (btnSCL.Visibility == ViewStates.Invisible)
@@ -387,7 +387,7 @@ namespace GarneTia
                                 btnSCL.Visibility = ViewStates.Visible;
                             });
                         }
-                        result++;
+                        sourcesWithTab++;
                     }
                     // "Disc" is matched case-sensitively here and in InitTabs, unlike the radio
                     // names.
@@ -400,7 +400,7 @@ namespace GarneTia
                                 btnCD.Visibility = ViewStates.Visible;
                             });
                         }
-                        result++;
+                        sourcesWithTab++;
                     }
                     if (source.DeviceName.ToUpper() == "FM RADIO" || source.DeviceName.ToUpper() == "TUNER" || source.DeviceName.ToUpper() == "RADIO" || source.DeviceName.ToUpper() == "DAB RADIO")
                     {
@@ -418,14 +418,14 @@ namespace GarneTia
                                 btnRadio.Visibility = ViewStates.Visible;
                             });
                         }
-                        result++;
+                        sourcesWithTab++;
                     }         
                 }
 
-                // result counts the sources that have a dedicated tab. Any source left over gets
+                // sourcesWithTab counts the sources that have a dedicated tab. Any source left over gets
                 // the generic Sources tab. For example, 5 sources with SCL, Disc and FM matched
                 // gives 3 < 5, so Sources is shown. With 3 of 3 matched, Sources stays hidden.
-                if (result < TA_Net_API.net_api.Sources.Values.Count)
+                if (sourcesWithTab < TA_Net_API.net_api.Sources.Values.Count)
                 {
                     if (btnSources.Visibility != ViewStates.Visible)
                     {
@@ -488,7 +488,7 @@ namespace GarneTia
                 sourceList = new List<ta_source>(TA_Net_API.net_api.Sources.Values);
                 TA_Net_API.net_api.sourcelistcount = sourceList.Count;
                 TA_Net_API.dab_is_available = false;
-                int result = 0;
+                int sourcesWithTab = 0;
 
                 foreach (ta_source source in sourceList)
                 {
@@ -501,7 +501,7 @@ namespace GarneTia
                                 btnSCL.Visibility = ViewStates.Visible;
                             }
                         });
-                        result++;
+                        sourcesWithTab++;
                     }
                     if (source.DeviceName == "Disc")
                     {
@@ -512,7 +512,7 @@ namespace GarneTia
                                 btnCD.Visibility = ViewStates.Visible;
                             }
                         });
-                        result++;
+                        sourcesWithTab++;
                     }
                     if (source.DeviceName.ToUpper() == "FM RADIO" || source.DeviceName.ToUpper() == "TUNER" || source.DeviceName.ToUpper() == "RADIO" || source.DeviceName.ToUpper() == "DAB RADIO")
                     {
@@ -528,11 +528,11 @@ namespace GarneTia
                                 btnRadio.Visibility = ViewStates.Visible;
                             }
                         });
-                        result++;
+                        sourcesWithTab++;
                     }
                 }
 
-                if (result < TA_Net_API.net_api.Sources.Values.Count)
+                if (sourcesWithTab < TA_Net_API.net_api.Sources.Values.Count)
                 {
                     engine.activity.RunOnUiThread(() =>
                     {
