@@ -75,8 +75,8 @@ namespace GarneTia
 		public bool isPlayLiPlay = false;
 		public bool isSCL = false;
 
-		private bool temp_newDevice;
-		private bool temp_masterID;
+		private bool lastNewDevice;
+		private bool lastMasterID;
 		public int currentFocus;
 		public int currentSource;
 		public const int FOCUS_ERR = 0; 
@@ -84,12 +84,12 @@ namespace GarneTia
 		public const int FOCUS_PL = 2; 
 		public const int FOCUS_SL = 3; 
 		public const int FOCUS_RC = 4; 
-		private int temp_DeviceIndex;
-		private int temp_newStatus;
+		private int lastDeviceIndex;
+		private int lastNewStatus;
 		public string SelectedSource = "SCL";
 
 		public bool VTunerEnable = false;
-		private static byte temp_media_status;
+		private static byte lastMediaStatus;
 
 		private System.Timers.Timer TrackIsSelectedTimer;
 
@@ -413,14 +413,14 @@ namespace GarneTia
 				RemotePlaylist.RPlaylist.play = false;
 			}
 		}
-		public void ReInitDeviceConnection(Renderer temp_rend)
+		public void ReInitDeviceConnection(Renderer renderer)
 		{
-			mainActivity.TA_WriteLogFile("MainEngine : \t", "ReInitDeviceConnection : " + temp_rend.IP);
+			mainActivity.TA_WriteLogFile("MainEngine : \t", "ReInitDeviceConnection : " + renderer.IP);
 			if(TA_Net_API.net_api != null)
 			{
 				// If CheckConnect reports the connection is still good, nothing is torn down.
-				bool ispasw = TA_Net_API.net_api.CheckConnect();
-				if(ispasw)
+				bool stillConnected = TA_Net_API.net_api.CheckConnect();
+				if(stillConnected)
 				{
 					return;
 				}
@@ -434,44 +434,44 @@ namespace GarneTia
 					ThreadPool.QueueUserWorkItem(o =>
 					{
 						Thread.Sleep(2000);
-						InitDeviceConnection(temp_rend, false);
+						InitDeviceConnection(renderer, false);
 					});
 				}
 			}
 		}
-		public void InitDeviceConnection(Renderer temp_rend, bool is_click)
+		public void InitDeviceConnection(Renderer renderer, bool is_click)
 		{
 			mainActivity.TA_WriteLogFile("MainEngine : \t", "InitDeviceConnection");
-			activeRenderer = temp_rend;
+			activeRenderer = renderer;
 			// Every handler is removed before it is added, so calling this repeatedly for
 			// reconnects never attaches a handler twice.
 			TA_Net_API.net_api.DataChanged -= ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton -= SetPowerButton;
 			TA_Net_API.net_api.SourceInit -= SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdate -= SourceNameUpdtae;
-			TA_Net_API.net_api.ABCButtonUpdate -= ABCButtonUpdtae;
+			TA_Net_API.net_api.SourceNameUpdate -= SourceNameUpdate;
+			TA_Net_API.net_api.ABCButtonUpdate -= ABCButtonUpdate;
 			TA_Net_API.net_api.DataVolumeChanged -= ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive -= ReceiveKeepAlive;
 			TA_Net_API.net_api.SourceChanged -= SyncSourceEvent;
 			TA_Net_API.net_api.NetAPIConnectionFail -= HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant -= HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected -= HandleNotConnected;
-			TA_Net_API.net_api.PlayListStopped -= HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStopped -= HandlePlayListStopped;
 			TA_Net_API.net_api.UpdateSpeaker -= HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged -= HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow -= HandleNetApiShowinputFrame;
 			TA_Net_API.net_api.DataChanged += ReloadViewEvent;
 			TA_Net_API.net_api.PowerButton += SetPowerButton;
 			TA_Net_API.net_api.SourceInit += SourcesInit;
-			TA_Net_API.net_api.SourceNameUpdate += SourceNameUpdtae;
-			TA_Net_API.net_api.ABCButtonUpdate += ABCButtonUpdtae;
+			TA_Net_API.net_api.SourceNameUpdate += SourceNameUpdate;
+			TA_Net_API.net_api.ABCButtonUpdate += ABCButtonUpdate;
 			TA_Net_API.net_api.DataVolumeChanged += ReloadVolumeViewEvent;
 			TA_Net_API.net_api.ReceiveKeepAlive += ReceiveKeepAlive;
 			TA_Net_API.net_api.SourceChanged += SyncSourceEvent;
 			TA_Net_API.net_api.NetAPIConnectionFail += HandleNetAPIConnectionFail;
 			TA_Net_API.net_api.FoundPowerPlant += HandleFoundPowerPlant;
 			TA_Net_API.net_api.NotConnected += HandleNotConnected;
-			TA_Net_API.net_api.PlayListStopped += HandlePlayListStoped;
+			TA_Net_API.net_api.PlayListStopped += HandlePlayListStopped;
 			TA_Net_API.net_api.UpdateSpeaker += HandleUpdateSpeakerInformations;
 			TA_Net_API.net_api.DataMediaStatusChanged += HandleNetAPIMediaStatusDataChanged;
 			TA_Net_API.net_api.InputFrameShow += HandleNetApiShowinputFrame;
@@ -485,7 +485,7 @@ namespace GarneTia
 			TA_Net_API.dab_is_selected = false;
 			TA_Net_API.dab_is_available = false;
 			// The control connection uses port 50001 on the renderer's IP.
-			TA_Net_API.net_api.Connect(temp_rend.IP, 50001, false);
+			TA_Net_API.net_api.Connect(renderer.IP, 50001, false);
 			if (ucSidebarPlayer != null)
 			{
 			    ucSidebarPlayer.ClearInformations ();
@@ -516,7 +516,7 @@ namespace GarneTia
 					TA_Net_API.net_api.MasterID = 0;
 					TA_Net_API.dab_is_selected = false;
 					TA_Net_API.dab_is_available = false;
-					TA_Net_API.net_api.Connect(temp_rend.IP, 50001, false);
+					TA_Net_API.net_api.Connect(renderer.IP, 50001, false);
 					if(ucInternetRadio != null)
 					{
 						ucInternetRadio.CleanUp(is_click);
@@ -535,7 +535,7 @@ namespace GarneTia
 							TA_Net_API.net_api.MasterID = 0;
 							TA_Net_API.dab_is_selected = false;
 							TA_Net_API.dab_is_available = false;
-							TA_Net_API.net_api.Connect(temp_rend.IP, 50001, true);
+							TA_Net_API.net_api.Connect(renderer.IP, 50001, true);
 							if(ucInternetRadio != null)
 							{
 								ucInternetRadio.CleanUp(is_click);
@@ -555,14 +555,14 @@ namespace GarneTia
 			}
 		}
 
-		private void ABCButtonUpdtae()
+		private void ABCButtonUpdate()
 		{
 			if(ucSCL != null)
 			{
 				ucSCL.UpdateABCButton();
 			}
 		}
-		private void SourceNameUpdtae()
+		private void SourceNameUpdate()
 		{
 			if(ucSCL != null)
 			{
@@ -570,7 +570,7 @@ namespace GarneTia
 				ucSCL.InitTabs();
 			}
 		}
-		private void HandlePlayListStoped(bool FireAlert)
+		private void HandlePlayListStopped(bool FireAlert)
 		{
 			mainActivity.TA_WriteLogFile("MainEngine : \t", "HandlePlayListStoped");
 			playlist.currentIndex = 9999999;
@@ -648,7 +648,7 @@ namespace GarneTia
 			try{
 			if(foundkey != null)
 			{
-				if(RendererList.Keys.IndexOf(foundkey.ToString()) != -1)
+				if(RendererList.Keys.IndexOf(foundkey) != -1)
 				{
 					if(RendererList[foundkey] != null)
 					{
@@ -903,7 +903,6 @@ namespace GarneTia
 			if (selectedSource != null && TA_Net_API.net_api.menu != null) {
 				ta_source temp_selectedsource = selectedSource;
 				ta_source temp_masterdevice = TA_Net_API.net_api.master;
-				ta_menu temp_menu = TA_Net_API.net_api.menu;
 				if (temp_selectedsource.DeviceName == selectedSource.DeviceName) {
 					UpdateSidebarVolumeDisplay (selectedSource, temp_masterdevice);
 				}
@@ -1153,17 +1152,17 @@ namespace GarneTia
 			try{
 			// Only logs when some argument differs from the previous call, so bursts of identical
 			// events do not flood the log file.
-			if(temp_DeviceIndex != DeviceIndex || temp_masterID != masterID || temp_newDevice != newDevice ||  temp_newStatus != newStatus)
+			if(lastDeviceIndex != DeviceIndex || lastMasterID != masterID || lastNewDevice != newDevice ||  lastNewStatus != newStatus)
 			{
-				temp_DeviceIndex = DeviceIndex;
-				temp_masterID = masterID;
-				temp_newDevice = newDevice;
+				lastDeviceIndex = DeviceIndex;
+				lastMasterID = masterID;
+				lastNewDevice = newDevice;
 				mainActivity.TA_WriteLogFile("MainEngine : \t", "ReloadViewEvent :\t" + DeviceIndex.ToString("X") + " / " + newDevice.ToString() + " / " + masterID.ToString() + " / " + newStatus);
-				// temp_newStatus is only updated here, and never to 0xFF, so a 0xFF status never
+				// lastNewStatus is only updated here, and never to 0xFF, so a 0xFF status never
 				// counts as a change.
-				if(newStatus != temp_newStatus && newStatus != 0xFF)
+				if(newStatus != lastNewStatus && newStatus != 0xFF)
 				{
-				temp_newStatus = newStatus;
+				lastNewStatus = newStatus;
 				mainActivity.TA_WriteLogFile("MainEngine : \t", "ReloadViewEvent_N_MeSt :\t" + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.status + " / " + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.Repeat + " / " + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.busy + " / " + TA_Net_API.net_api.Sources[DeviceIndex.ToString()].MediaStatus.MediaType);
 				}
 			}
@@ -1316,8 +1315,7 @@ namespace GarneTia
 			}
 			else if(newDevice == false && newStatus == ta_source.MS_Volume)
 			{
-				ta_source  temp_masterdevice = TA_Net_API.net_api.master;
-				UpdateSidebarVolumeDisplay (selectedSource, temp_masterdevice);
+				UpdateSidebarVolumeDisplay (selectedSource, TA_Net_API.net_api.master);
 			}
 		}
 		private void UpdateList()
@@ -1326,10 +1324,9 @@ namespace GarneTia
 			if (selectedSource != null) {
 			if(selectedSource.MediaStatus != null)
 			{
-				int status = selectedSource.MediaStatus.status;
 				// Lists are only refreshed when the play status actually changes. The last value
 				// is kept in a static byte.
-				if(selectedSource.MediaStatus.status != temp_media_status)
+				if(selectedSource.MediaStatus.status != lastMediaStatus)
 				{
 					if(currentFocus == FOCUS_SL)
 					{
@@ -1362,7 +1359,7 @@ namespace GarneTia
 						}
 						});
 					}
-					temp_media_status = (byte)selectedSource.MediaStatus.status;
+					lastMediaStatus = selectedSource.MediaStatus.status;
 				}
 
 			}

@@ -44,7 +44,7 @@ namespace GarneTia
             }
         }
         int CenterX = 0, CenterY = 0, MaxX = 0, MaxY = 0;
-        public bool BoolWheel = false;
+        public bool BitmapsScaled = false;
         byte CMD = 0;
         /// <summary>
         /// Shared between the touch handler and the sender thread: set when a change is waiting to
@@ -101,7 +101,7 @@ namespace GarneTia
                         else
                         {
                             Value = TA_Net_API.net_api.master.Volume.LEVEL_ZONE_1;
-                            ValueMax = ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
+                            ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
                         }
                     }
                 }
@@ -136,7 +136,7 @@ namespace GarneTia
                 if (TA_Net_API.net_api.master != null)
                 {
                     WriteInLogFile("Vol :\t\t\t", "HandleDataVolumeChanged :\t" + newStatus);
-                    ValueMax = ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
+                    ValueMax = TA_Net_API.net_api.master.Volume.MAX_LEVEL;
                     // A zero maximum means the device has no level range, so the angle is left to
                     // the step commands.
                     if (ValueMax != 0)
@@ -193,8 +193,8 @@ namespace GarneTia
         protected override void OnDraw(Canvas canvas)
         {
             // Bitmaps are scaled once, on the first draw where the sidebar area has been measured;
-            // BoolWheel stops repeated rescaling.
-            if (BoolWheel == false)
+            // BitmapsScaled stops repeated rescaling.
+            if (BitmapsScaled == false)
             {
                 MainEngine me = MainEngine.Instance;
                 float height = me.ucSidebarPlayer.linVolume.MeasuredHeight;
@@ -214,7 +214,7 @@ namespace GarneTia
                         BackgroundImage = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage, (int)width, (int)height, false);
                         BackgroundImage1 = Android.Graphics.Bitmap.CreateScaledBitmap(BackgroundImage1, (int)width, (int)height, false);
                     }
-                    BoolWheel = true;
+                    BitmapsScaled = true;
                 }
             }
             // Center and size are cached from the first canvas clip bounds and not updated
@@ -252,8 +252,8 @@ namespace GarneTia
         {
             // Sweep of the arc in degrees, starting at 135 (lower left), so the 270 degree range
             // ends at lower right.
-            var _restFace = (float)((angle)  * step);
-            _canvas.DrawArc(new RectF(0+5, 0+5, (float)(MaxX - 10), (float)(MaxY - 10)), 135, _restFace, true, new Android.Graphics.Paint() {Color = Color.ParseColor("#3366CC") });
+            var sweep = ((angle)  * step);
+            _canvas.DrawArc(new RectF(0+5, 0+5, (float)(MaxX - 10), (float)(MaxY - 10)), 135, sweep, true, new Android.Graphics.Paint() {Color = Color.ParseColor("#3366CC") });
         }
         public override bool OnTouchEvent(MotionEvent e)
         {
@@ -456,14 +456,12 @@ namespace GarneTia
         /// </summary>
         float CalculateMouseAngle(PointF aPtInView)
         {
-            double _angle;
             //The Math.Atan2 method takes two parameters: the Y axis point first, then the X axis point
             //The X & Y points are taken from the centre of the view
             var xValue = MaxX / 2;
             var yValue = MaxY / 2;
 
-            _angle = System.Math.Atan2(aPtInView.Y - yValue, aPtInView.X - xValue);
-            return (float)_angle;
+            return (float)System.Math.Atan2(aPtInView.Y - yValue, aPtInView.X - xValue);
         }
         /// <summary>
         /// Sends the current CMD while changes keep arriving; the 50 ms pause lets further drag

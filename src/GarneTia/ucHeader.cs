@@ -40,8 +40,8 @@ namespace GarneTia{
 
 		public ImageView imgSpeaker;
 		public ImageView imageUSBconnection;
-		public ImageView imageView03;
-		public ImageView imageView3;
+		public ImageView imgRepeatStereo;
+		public ImageView imgPlayState;
 		public ImageView imageView2C;
 		public ImageView Line0Icon;
 		public ImageView Line1Icon;
@@ -57,10 +57,10 @@ namespace GarneTia{
 			WriteInLogFile("ucHeader", "");
 			MainEngine me = MainEngine.Instance;
 
-			LayoutInflater inflatedLayout = (LayoutInflater)me.context.GetSystemService(Context.LayoutInflaterService);
+			LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService(Context.LayoutInflaterService);
 			// Inflated with no root, so the layout's own root becomes the single child of this
 			// RelativeLayout.
-			AddView((RelativeLayout)inflatedLayout.Inflate(Resource.Layout.toeHeader, null));
+			AddView((RelativeLayout)inflater.Inflate(Resource.Layout.toeHeader, null));
 			// Registers this instance as the header the engine talks to; a later construction
 			// replaces it.
 			me.ucHeader = this;
@@ -98,9 +98,9 @@ namespace GarneTia{
 				Line1Icon = FindViewById<ImageView>(Resource.Id.imageUhr);
 				Line2Icon = FindViewById<ImageView>(Resource.Id.imageZurueck);
 				imgSpeaker = FindViewById<ImageView>(Resource.Id.imgSpeaker);
-			    imageView03 = FindViewById<ImageView>(Resource.Id.imageSpeakerErrror);
+			    imgRepeatStereo = FindViewById<ImageView>(Resource.Id.imageSpeakerErrror);
 				imageUSBconnection= FindViewById<ImageView>(Resource.Id.imageUSB);
-				imageView3 = FindViewById<ImageView>(Resource.Id.imageJump);
+				imgPlayState = FindViewById<ImageView>(Resource.Id.imageJump);
 				imageView2C= FindViewById<ImageView>(Resource.Id.imageView2);
 				Line0Center = FindViewById<TextView>(Resource.Id.introLine0Center);
 				Line1Center = FindViewById<TextView>(Resource.Id.introLine1Center);
@@ -161,54 +161,54 @@ namespace GarneTia{
 				        if (source != null) {
 						// Repeat and stereo share one icon. A non-zero repeat mode always wins,
 						// and stereo shows only when repeat is 0.
-						if (source.MediaStatus.Repeat != (int)0) {
+						if (source.MediaStatus.Repeat != ta_source.MS_RPT_PLAY) {
 							// Known repeat codes are 1, 2, 11 and 12. Any other non-zero code
 							// shows the repeat-off image while the icon stays visible.
 							switch (source.MediaStatus.Repeat) {
-							case 1:
-								imageView03.SetImageResource (Resource.Drawable.repeat_one);
+							case ta_source.MS_RPT_SINGLE:
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_one);
 								break;
-							case 2:
-								imageView03.SetImageResource (Resource.Drawable.repeat_all);
+							case ta_source.MS_RPT_ALL:
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_all);
 								break;
-							case 12:
-								imageView03.SetImageResource (Resource.Drawable.repeat);
+							case ta_source.MS_RPT_RSHUFFLE:
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat);
 								break;
-							case 11:
-								imageView03.SetImageResource (Resource.Drawable.repeat_one_activ);
+							case ta_source.MS_RPT_PSHUFFLE:
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_one_activ);
 								break;
 							default:
-								imageView03.SetImageResource (Resource.Drawable.repeat_off);
+								imgRepeatStereo.SetImageResource (Resource.Drawable.repeat_off);
 								break;
 							}
-							imageView03.Visibility = ViewStates.Visible;
+							imgRepeatStereo.Visibility = ViewStates.Visible;
 						} else if (source.TuningFrequency.STEREO) {
-							imageView03.SetImageResource (Resource.Drawable.stereo_on);
-							imageView03.Visibility = ViewStates.Visible;
+							imgRepeatStereo.SetImageResource (Resource.Drawable.stereo_on);
+							imgRepeatStereo.Visibility = ViewStates.Visible;
 						} else {
-							imageView03.Visibility = ViewStates.Invisible;
+							imgRepeatStereo.Visibility = ViewStates.Invisible;
 						}
 						// Only the low four bits of the status are tested. If they are zero, the
 						// play-state icon is removed from layout (Gone), not just hidden. If they
 						// are non-zero but the status matches no known state, the icon is also
 						// Gone.
 						if ((source.MediaStatus.status & 15) != 0) {
-							imageView3.Visibility = ViewStates.Visible;
+							imgPlayState.Visibility = ViewStates.Visible;
 							if (source.MediaStatus.status == ta_source.MS_PLAY) {
-								imageView3.SetImageResource (Resource.Drawable.PlayG);
+								imgPlayState.SetImageResource (Resource.Drawable.PlayG);
 							} else if (source.MediaStatus.status == ta_source.MS_PAUSE) {
-								imageView3.SetImageResource (Resource.Drawable.PauseG);
+								imgPlayState.SetImageResource (Resource.Drawable.PauseG);
 							} else if (source.MediaStatus.status == ta_source.MS_FFWD) {
-								imageView3.SetImageResource (Resource.Drawable.Forward);
+								imgPlayState.SetImageResource (Resource.Drawable.Forward);
 							} else if (source.MediaStatus.status == ta_source.MS_FRWD) {
-								imageView3.SetImageResource (Resource.Drawable.Rewind);
+								imgPlayState.SetImageResource (Resource.Drawable.Rewind);
 							} else if (source.MediaStatus.status == ta_source.MS_STOP) {
-								imageView3.SetImageResource (Resource.Drawable.Stop);
+								imgPlayState.SetImageResource (Resource.Drawable.Stop);
 							} else {
-								imageView3.Visibility = ViewStates.Gone;
+								imgPlayState.Visibility = ViewStates.Gone;
 							}
 						} else {
-							imageView3.Visibility = ViewStates.Gone;
+							imgPlayState.Visibility = ViewStates.Gone;
 						}
 						// USB states: 1 shows USB2 and 2 shows USB3. 0 and any other value hide
 						// the icon.
@@ -285,18 +285,18 @@ namespace GarneTia{
                     Line2Center.Text = " ";
 					}
 					if(source.TotalTrackTime!=0){
-						// rst is the seconds part of the total. For example, 185 gives
+						// secondsPart is the seconds part of the total. For example, 185 gives
 						// floor(185/60)=3 and 185-180=5, which is padded to "05", so the label
 						// shows 3:05.
-						double rst = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
-						string zero = "";
-						if(rst<10){
-							zero = "0" + rst;
+						double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
+						string seconds = "";
+						if(secondsPart<10){
+							seconds = "0" + secondsPart;
 						}else{
-							zero = rst.ToString();
+							seconds = secondsPart.ToString();
 
 						}
-						TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60)+":"+zero;
+						TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60)+":"+seconds;
 						CurrentTime.Text = source.GetTrackTime();
 						// The bar max is the total track time, so current and total track time
 						// must use the same unit for the bar position to be right.
@@ -333,9 +333,6 @@ namespace GarneTia{
 					Line1Icon.SetImageBitmap(null);
 					Line2Icon.SetImageBitmap(null);
 
-				int rds = source.GetLine0().Length;
-				int rt0 = source.GetLine1().Length;	
-				int rt1 = source.GetLine2().Length;		
 				if (source.GetLine0 ().Length <= 1 && source.GetLine1 ().Length <= 1 && source.GetLine2 ().Length <= 1) {
 							imageView2C.Visibility = ViewStates.Visible;
 							Line0Center.Visibility = ViewStates.Visible;
@@ -398,15 +395,15 @@ namespace GarneTia{
 						Line0Center.Text = " " + source.GetTrackArtist();
 						Line2Center.Text = " " + source.GetAlbumName();
 						if(source.TotalTrackTime!=0){
-							double rst = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
-							string zero = "";
-							if(rst<10){
-								zero = "0" + rst;
+							double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
+							string seconds = "";
+							if(secondsPart<10){
+								seconds = "0" + secondsPart;
 							}else{
-								zero = rst.ToString();
+								seconds = secondsPart.ToString();
 
 							}
-							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + zero;
+							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + seconds;
 							CurrentTime.Text = source.GetTrackTime();
 							Progress.Max = source.TotalTrackTime;
 							Progress.Progress = source.CurrentTrackTime;
@@ -519,8 +516,8 @@ namespace GarneTia{
 				MainEngine me = MainEngine.Instance;
 				me.activity.RunOnUiThread ((() => {
 					RemoveAllViews ();
-					LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-					AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeader, null));
+					LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+					AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeader, null));
 
 					InitComponents ();
 			if(source!=null && source.DeviceName!=null){
@@ -535,11 +532,11 @@ namespace GarneTia{
 				me.ucSCL.SyncSelectedSourceLabel(false,"");
 				// All three tabs make the same cover-art update. Any other focus value skips it.
 				if(me.currentFocus==(int)Screen.Tab1){
-					me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
+					me.ucSidebarPlayer.UpdateCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
 				}else if(me.currentFocus==(int)Screen.Tab2){
-                    me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
+                    me.ucSidebarPlayer.UpdateCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
 				}	else if(me.currentFocus==(int)Screen.Tab3){
-					me.ucSidebarPlayer.UpdtaeCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
+					me.ucSidebarPlayer.UpdateCoverArtInformation(net_api.Sources[net_api.SelectedDevice.ToString()],net_api.master);
 					
 				}
 				ShowListSCL(source);
@@ -579,8 +576,8 @@ namespace GarneTia{
 			MainEngine me = MainEngine.Instance;
 			me.activity.RunOnUiThread ((() => {
 				RemoveAllViews ();
-				LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-				AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeader, null));
+				LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+				AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeader, null));
 
 				InitComponents ();
 					Line1Center.Visibility = ViewStates.Visible;
@@ -601,8 +598,8 @@ namespace GarneTia{
 				// again.
 				if(menu.ListView.ListViewActive && !menu.ListView.PopupStyle && !menu.PopUp.PopUpActive){
 				RemoveAllViews ();
-				LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-				AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeaderM, null));
+				LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+				AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeaderM, null));
 				InitMenuComp();
 				}
 
@@ -632,8 +629,8 @@ namespace GarneTia{
 			ta_menu menu = net_api.menu;
 		if(menu.ListView.ListViewActive && !menu.ListView.PopupStyle && !menu.PopUp.PopUpActive){
 			RemoveAllViews();
-			LayoutInflater inflatedLayout2 = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
-			AddView ((RelativeLayout)inflatedLayout2.Inflate (Resource.Layout.toeHeaderM, null));
+			LayoutInflater inflater = (LayoutInflater)me.context.GetSystemService (Context.LayoutInflaterService);
+			AddView ((RelativeLayout)inflater.Inflate (Resource.Layout.toeHeaderM, null));
 			InitMenuComp();
 
 
@@ -803,15 +800,15 @@ namespace GarneTia{
 						// when the total is known, or the running time while playing with no known
 						// total.
 						if(source.TotalTrackTime!=0){
-							double rst = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
-							string zero = "";
-							if(rst<10){
-								zero = "0" + rst;
+							double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime/(double)60)*60));
+							string seconds = "";
+							if(secondsPart<10){
+								seconds = "0" + secondsPart;
 							}else{
-								zero = rst.ToString();
+								seconds = secondsPart.ToString();
 
 							}
-							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + zero;
+							TotalTime.Text = Math.Floor(source.TotalTrackTime/(double)60) + ":" + seconds;
 							CurrentTime.Text = source.GetTrackTime();
 							Progress.Max = source.TotalTrackTime;
 							Progress.Progress = source.CurrentTrackTime;

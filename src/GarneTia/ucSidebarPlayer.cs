@@ -63,7 +63,7 @@ namespace GarneTia
         private bool OldSpeakerAStatus;
         private bool OldSpeakerBStatus;
         private bool OldSpeakerCommand;
-        System.Timers.Timer t;
+        System.Timers.Timer volumeTextTimer;
 
         private string currentUrl = "";
 
@@ -622,14 +622,14 @@ namespace GarneTia
             {
                 // The timer is created only once, on the UI thread. Later calls only restart it,
                 // in the posted action further down.
-                if (t == null)
+                if (volumeTextTimer == null)
                 {
-                    t = new System.Timers.Timer();
-                    t.Interval = 1000;
-                    t.Elapsed += new ElapsedEventHandler(t_Elapsed);
+                    volumeTextTimer = new System.Timers.Timer();
+                    volumeTextTimer.Interval = 1000;
+                    volumeTextTimer.Elapsed += new ElapsedEventHandler(VolumeTextTimer_Elapsed);
                     // Stop before Start makes the timer begin a fresh 1000 ms countdown.
-                    t.Stop();
-                    t.Start();
+                    volumeTextTimer.Stop();
+                    volumeTextTimer.Start();
                 }
             });
 
@@ -654,8 +654,8 @@ namespace GarneTia
 
                 // Restarting the timer here pushes the hide back by a full second for each update.
                 // For example, changes at 0 s and 0.8 s hide the label at 1.8 s.
-                t.Stop();
-                t.Start();                           
+                volumeTextTimer.Stop();
+                volumeTextTimer.Start();                           
             });
            
         }
@@ -802,7 +802,7 @@ namespace GarneTia
         /// redraw, the hide and the stop are posted. Stopping the timer makes it fire once per
         /// burst of updates.
         /// </summary>
-        protected void t_Elapsed(object sender, ElapsedEventArgs e)
+        protected void VolumeTextTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             MainEngine me = MainEngine.Instance;
 
@@ -817,7 +817,7 @@ namespace GarneTia
 
                 this.VolumeText.Visibility = ViewStates.Invisible;
   
-                t.Stop();
+                volumeTextTimer.Stop();
             });
             
         }
@@ -828,7 +828,7 @@ namespace GarneTia
         /// changes nothing. The first call only creates an empty placeholder item, so art changes
         /// from the next call onward.
         /// </summary>
-        public void UpdtaeCoverArtInformation(TELLAVEL.ta_source source, TELLAVEL.ta_source master)
+        public void UpdateCoverArtInformation(TELLAVEL.ta_source source, TELLAVEL.ta_source master)
         {
             MainEngine me = MainEngine.Instance;
             if (me != null)
@@ -1007,16 +1007,16 @@ namespace GarneTia
 
                         // Seconds part of the total length. For example, 245 s gives 245 - 4*60 =
                         // 5, which is padded to "05", and the maximum label reads "4:05".
-                        double tt1 = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime / 60d) * 60d));
+                        double secondsPart = Math.Floor(source.TotalTrackTime - (Math.Floor(source.TotalTrackTime / 60d) * 60d));
 
                         string seconds = "";
-                        if (tt1 < 10)
+                        if (secondsPart < 10)
                         {
-                            seconds = "0" + tt1;
+                            seconds = "0" + secondsPart;
                         }
                         else
                         {
-                            seconds =  tt1.ToString();
+                            seconds =  secondsPart.ToString();
                         }
                         me.activity.RunOnUiThread(() =>
                         {
@@ -1033,9 +1033,9 @@ namespace GarneTia
                             {
                                 // The current time is split the same way. For example, 125 s gives
                                 // 2 and 5, which displays as "2:05".
-                                int cit1 = (int)source.CurrentTrackTime / 60;
-                                int cit2 = (int)source.CurrentTrackTime - (cit1 * 60);
-                                lbCurrentTimeSBP.Text = cit1.ToString() + ":" + ((cit2 < 10) ? ("0" + cit2.ToString()) : cit2.ToString());
+                                int currentMinutes = source.CurrentTrackTime / 60;
+                                int currentSeconds = source.CurrentTrackTime - (currentMinutes * 60);
+                                lbCurrentTimeSBP.Text = currentMinutes.ToString() + ":" + ((currentSeconds < 10) ? ("0" + currentSeconds.ToString()) : currentSeconds.ToString());
                                 lbMaxTimeSBP.Text = Math.Floor(source.TotalTrackTime / 60d) + ":" + seconds;
                             }   
 
