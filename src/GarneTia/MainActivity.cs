@@ -2145,7 +2145,7 @@ namespace GarneTia
 
 		void BtnPowerButton_LongClick (object sender, View.LongClickEventArgs e)
 		{
-			TA_Net_API.net_api.SendCmdCheckMaster(1,TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_STANDBY,TA_Net_API.net_api.SelectedDevice);
 		}
 
 		public void	ButtonPowerClicked(object sender, EventArgs e)
@@ -2278,27 +2278,27 @@ namespace GarneTia
 
 		void ButtonUpClicked(object sender, EventArgs e)
 		{
-			TA_Net_API.net_api.SendCmdCheckMaster(52,TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_UP_NEXT,TA_Net_API.net_api.SelectedDevice);
 		}
 
 		void ButtonLeftClicked(object sender, EventArgs e)
 		{
-			TA_Net_API.net_api.SendCmdCheckMaster(26,TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_L_TUNE_DN,TA_Net_API.net_api.SelectedDevice);
 		}
 
 		void ButtonOkClicked(object sender, EventArgs e)
 		{
-			TA_Net_API.net_api.SendCmdCheckMaster(38,TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_OK,TA_Net_API.net_api.SelectedDevice);
 		}
 
 		void ButtonRightClicked(object sender, EventArgs e)
 		{
-			TA_Net_API.net_api.SendCmdCheckMaster(37,TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_R_TUNE_UP,TA_Net_API.net_api.SelectedDevice);
 		}
 
 		void ButtonDownClicked(object sender, EventArgs e)
 		{
-			TA_Net_API.net_api.SendCmdCheckMaster(42,TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_DOWN_PREV,TA_Net_API.net_api.SelectedDevice);
 		}
 
 		private void DisablePopUpMessage()

@@ -1012,7 +1012,7 @@ namespace GarneTia
 		}
 		public void CancelInputText()
 		{
-			// All input state is reset and the frame hidden before command 36 is sent to the
+			// All input state is reset and the frame hidden before the stop command is sent to the
 			// master for the selected device.
 			InputID = 0;
 			MaxInputLength = 0;
@@ -1020,7 +1020,7 @@ namespace GarneTia
 			InputHeader = "";
 			SourceIndex = 0;
 			HandleNetApiShowinputFrame(InputID, MaxInputLength, InputText, InputHeader, SourceIndex);
-			TA_Net_API.net_api.SendCmdCheckMaster (36, TA_Net_API.net_api.SelectedDevice);
+			TA_Net_API.net_api.SendCmdCheckMaster (TA_CMD.CMD_STOP, TA_Net_API.net_api.SelectedDevice);
 			mainActivity.HideKeyboard(mainActivity.TextInput);
 		}
 		public void SendInputText(string text)

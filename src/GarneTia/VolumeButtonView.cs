@@ -45,7 +45,7 @@ namespace GarneTia
         }
         int CenterX = 0, CenterY = 0, MaxX = 0, MaxY = 0;
         public bool BitmapsScaled = false;
-        byte CMD = 0;
+        TA_CMD CMD = TA_CMD.CMD_VOLPL;
         /// <summary>
         /// Shared between the touch handler and the sender thread: set when a change is waiting to
         /// be sent, cleared by the sender before sending, so a change made during a send is sent
@@ -304,8 +304,7 @@ namespace GarneTia
                 {
                     if (ValueMax == 0)
                     {
-                        // Command byte for volume up; 32 below is the one for down.
-                        CMD = 0;
+                        CMD = TA_CMD.CMD_VOLPL;
                         angle += 1;
                         // One sender thread at a time: if one is still alive, setting newValue
                         // makes it send again instead of starting another.
@@ -378,7 +377,7 @@ namespace GarneTia
                     if (ValueMax == 0)
                     {
                         angle = angle - 1;
-                        CMD = 32;
+                        CMD = TA_CMD.CMD_VOLMI;
                         if (thread == null)
                         {
                             thread = new Thread(VolumeThread);

@@ -202,7 +202,7 @@ namespace GarneTia
         {
             WriteInLogFile("ucPlaScr :\t\t", "ButtonShuffleClicked");
             if (TA_Net_API.net_api != null)
-                TA_Net_API.net_api.SendCmdCheckMaster(143, TA_Net_API.net_api.SelectedDevice);
+                TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_F6, TA_Net_API.net_api.SelectedDevice);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace GarneTia
         public void PlayCommand()
         {
             WriteInLogFile("ucPlaScr :\t\t", "PlayCommand");
-            TA_Net_API.net_api.SendCmdCheckMaster(18, TA_Net_API.net_api.SelectedDevice);
+            TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_PLAY, TA_Net_API.net_api.SelectedDevice);
             MainEngine me = MainEngine.Instance;
             if (me.isPause)
             {
@@ -238,7 +238,7 @@ namespace GarneTia
             btnStop = this.FindViewById<ImageView>(Resource.Id.btn_stop);
             btnStop.Click += (a, b) =>
             {
-                TA_Net_API.net_api.SendCmdCheckMaster(36, TA_Net_API.net_api.SelectedDevice);
+                TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_STOP, TA_Net_API.net_api.SelectedDevice);
                 // Moves the playlist index far past any real entry, so nothing counts as the
                 // current playlist position after a stop.
                 me.playlist.currentIndex = 9999999;
@@ -269,7 +269,7 @@ namespace GarneTia
             this.btnRepeat = this.FindViewById<ImageView>(Resource.Id.btn_repeat_button);
             btnRepeat.Click += (a, b) =>
             {
-                TA_Net_API.net_api.SendCMD(54, TA_Net_API.net_api.SelectedDevice);
+                TA_Net_API.net_api.SendCMD(TA_CMD.CMD_REPEAT, TA_Net_API.net_api.SelectedDevice);
             };
 
             this.btnPlay = this.FindViewById<ImageView>(Resource.Id.btn_play);
@@ -280,12 +280,12 @@ namespace GarneTia
             btnFastForw = this.FindViewById<ImageView>(Resource.Id.btn_fast_fr);
             btnFastForw.Click += (a, b) =>
             {
-                TA_Net_API.net_api.SendCmdCheckMaster(203, TA_Net_API.net_api.SelectedDevice);
+                TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_TUNE_UP, TA_Net_API.net_api.SelectedDevice);
             };
             btnFastBack = this.FindViewById<ImageView>(Resource.Id.btn_fast_fb);
             btnFastBack.Click += (a, b) =>
             {
-                TA_Net_API.net_api.SendCmdCheckMaster(202, TA_Net_API.net_api.SelectedDevice);
+                TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_TUNE_DN, TA_Net_API.net_api.SelectedDevice);
             };
             btnSkipForw = this.FindViewById<ImageView>(Resource.Id.btn_skip_fr);
             btnSkipForw.Click += (a, b) =>

@@ -564,63 +564,63 @@ namespace GarneTia
 
             this.FindViewById<ImageView>(Resource.Id.btnPlayNav).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(42, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_DOWN_PREV, net_api.SelectedDevice);
             };
             this.FindViewById<ImageView>(Resource.Id.btnPause).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(52, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_UP_NEXT, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnStop).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(26, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_L_TUNE_DN, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnMute).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(37, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_R_TUNE_UP, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnVolMute).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(38, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_OK, net_api.SelectedDevice);
             };
 
             View btnVolDwn = this.FindViewById<ImageView>(Resource.Id.btnVolDwn);
             btnVolDwn.Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(36, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_STOP, net_api.SelectedDevice);
             };
             // A long press sends a different command from a normal tap.
             btnVolDwn.LongClick += delegate (object sender, View.LongClickEventArgs e)
             {
-                net_api.SendCmdCheckMaster(206, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_OPEN_TRAY, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnVolUp).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(54, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_REPEAT, net_api.SelectedDevice);
             };
     
             this.FindViewById<ImageView>(Resource.Id.btn3DforV2).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(143, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_F6, net_api.SelectedDevice);
             };
 
 
             this.FindViewById<ImageView>(Resource.Id.btnPlayNext).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(18, net_api.SelectedDevice); 
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_PLAY, net_api.SelectedDevice); 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnTAbalance).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(203, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_TUNE_UP, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnCrossfadeB).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(202, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_TUNE_DN, net_api.SelectedDevice);
 
             };
 
@@ -651,7 +651,7 @@ namespace GarneTia
                         }
                     }
                 }
-               net_api.SendCmdCheckMaster(205, net_api.SelectedDevice);
+               net_api.SendCmdCheckMaster(TA_CMD.CMD_NEXT, net_api.SelectedDevice);
             };
 
             // Mirrors the next-track handler, but moves the playlist index back.
@@ -680,131 +680,131 @@ namespace GarneTia
                     }
                 }
 
-                net_api.SendCmdCheckMaster(204, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_PREV, net_api.SelectedDevice);
                 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnShuffle).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(8, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_DISP, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnRepat).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(30, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_STORE, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnDimmerA).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(134, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_BLUE, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnDimmerD).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(135, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_YELLOW, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnDimmerL).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(136, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_WHITE, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnDimmerN).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(139, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_INFO, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnDimmerS).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(138, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_RED, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnDimmerF).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(137, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_GREEN, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnBtnPointCont).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(3, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_0, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnBtnRefreshScrren).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(58, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_1, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnBtnPhone).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(6, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_2, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnHome).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(22, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_3, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnOka).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(2, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_4, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btn3DClear).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(9, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_5, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnlivepath).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(59, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_6, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnArcPlus).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(49, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_7, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.BtnAudioPath).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(17, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_8, net_api.SelectedDevice);
 
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnTestSynchro).Click += delegate (object sender, EventArgs e)
             {
-                   net_api.SendCmdCheckMaster(57, net_api.SelectedDevice);
+                   net_api.SendCmdCheckMaster(TA_CMD.CMD_9, net_api.SelectedDevice);
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnShuffleAll).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(31, net_api.SelectedDevice);	
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_CURUP, net_api.SelectedDevice);	
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnShuffleTrack).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(216, net_api.SelectedDevice);	
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_SYS_SETUP, net_api.SelectedDevice);	
             };
 
             this.FindViewById<ImageView>(Resource.Id.btnRepatTrack).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(44, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_LOUD, net_api.SelectedDevice);
             };
 
             // This sends the same code as btnDimmerA.
             this.FindViewById<ImageView>(Resource.Id.btnABCButton).Click += delegate (object sender, EventArgs e)
             {
-                net_api.SendCmdCheckMaster(134, net_api.SelectedDevice);
+                net_api.SendCmdCheckMaster(TA_CMD.CMD_BLUE, net_api.SelectedDevice);
             };
             #endregion
 

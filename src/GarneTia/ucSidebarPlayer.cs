@@ -347,7 +347,7 @@ namespace GarneTia
             
             WriteInLogFile("ucSiBaPl :\t\t","PlayCommand");
             // net_api is not checked for null here, unlike in the speaker and zone handlers.
-            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(18, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_PLAY, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
             MainEngine me = MainEngine.Instance;
             if(me.isPause == true)
             {
@@ -367,7 +367,7 @@ namespace GarneTia
         {
             if (TELLAVEL.TA_Net_API.net_api != null)
             {
-                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(44, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_LOUD, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
             }
         }
 
@@ -422,7 +422,7 @@ namespace GarneTia
                     {
                         if(TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.ShowZoneControl == true)
                         {
-                            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(19, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_MUTING, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                         }
                         else
                         {
@@ -435,32 +435,32 @@ namespace GarneTia
                                     // once muted.
                                     OldSpeakerAStatus = TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SP_A;
                                     OldSpeakerBStatus = TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SP_B;
-                                    TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(19, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                    TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_MUTING, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                                 }
                                 else
                                 {
                                     if ((OldSpeakerAStatus == true) && (OldSpeakerBStatus == true))
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(19, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_MUTING, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                                     }
                                     else if (OldSpeakerAStatus == true)
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(28, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SP_A, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                                     }
                                     else if (OldSpeakerBStatus == true)
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(60, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SP_B, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                                     }
                                     else
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(28, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SP_A, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                                     }
 
                                 }
                             }
                             else
                             {
-                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(19, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_MUTING, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                             }
                         }
                     }
@@ -491,44 +491,44 @@ namespace GarneTia
                                 case 1:
                                     if(TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SP_A == true)
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(72, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command A OFF#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPA_OFF, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command A OFF#
                                     }
                                     else
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(104, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command A ON#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPA_ON, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command A ON#
 
                                     }
                                 break;
                                 case 2:
                                     if (TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SP_B == true)
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(120, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command B OFF#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPB_OFF, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command B OFF#
                                     }
                                     else
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(88, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command B ON#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPB_ON, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command B ON#
 
                                     }
                                     break;
                                     case 3:
                                     if (TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SP_C == true)
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(76, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command C OFF#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPC_OFF, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command C OFF#
                                     }
                                     else
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(108, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command c ON#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPC_ON, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command c ON#
 
                                     }
                                 break;
                                 case 4:
                                     if (TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SP_D == true)
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(124, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command D OFF#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPD_OFF, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command D OFF#
                                     }
                                     else
                                     {
-                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(92, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command D ON#
+                                        TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SPD_ON, TELLAVEL.TA_Net_API.net_api.SelectedDevice); // Command D ON#
 
                                     }
                                 break;
@@ -542,12 +542,12 @@ namespace GarneTia
                             if(TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SHOW_SP_A_SP_B == true)
                             {
                                 WriteInLogFile("ucSiBaPl :\t\t", "SpkCommand_2");
-                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(60, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SP_B, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                             }
                             else
                             {
                                 WriteInLogFile("ucSiBaPl :\t\t", "SpkCommand_3");
-                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(19, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_MUTING, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                             }
 
                         }
@@ -566,7 +566,7 @@ namespace GarneTia
         {
             WriteInLogFile("ucSiBaPl :\t\t", "StopCommand");
             MainEngine me = MainEngine.Instance;
-            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(36, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_STOP, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
             
             me.currentMediaItem = null;
             me.currentRadioItem = null;
@@ -594,13 +594,13 @@ namespace GarneTia
                     {
                         if(TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.ShowZoneControl == true)
                         {
-                            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(133, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                            TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_F3, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                         }
                         else
                         {
                             if (TELLAVEL.TA_Net_API.net_api.master.DeviceStatus.SHOW_SP_A_SP_B == true)
                             {
-                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(28, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
+                                TELLAVEL.TA_Net_API.net_api.SendCmdCheckMaster(TELLAVEL.TA_CMD.CMD_SP_A, TELLAVEL.TA_Net_API.net_api.SelectedDevice);
                             }
                         }
                     }

@@ -75,7 +75,9 @@ namespace TELLAVEL
 
         private const byte SYSTEM = 0xE4;
         private static readonly string[] Languages = { "en", "de", "fr", "it", "nl", "es" };
-        private static readonly byte[] MasterCommands = { 1, 19, 28, 44, 60, 72, 76, 88, 92, 104, 108, 120, 124, 133 };
+        private static readonly TA_CMD[] MasterCommands = { TA_CMD.CMD_STANDBY, TA_CMD.CMD_MUTING, TA_CMD.CMD_SP_A, TA_CMD.CMD_LOUD, TA_CMD.CMD_SP_B,
+            TA_CMD.CMD_SPA_OFF, TA_CMD.CMD_SPC_OFF, TA_CMD.CMD_SPB_ON, TA_CMD.CMD_SPD_ON, TA_CMD.CMD_SPA_ON, TA_CMD.CMD_SPC_ON, TA_CMD.CMD_SPB_OFF,
+            TA_CMD.CMD_SPD_OFF, TA_CMD.CMD_F3 };
 
         public static TA_Net_API net_api;
         public static string PlayMode = "";
@@ -203,19 +205,19 @@ namespace TELLAVEL
             Send(SYSTEM, 0x08, new byte[0]);
         }
 
-        public void SendCmdCheckMaster(byte cmd, int device)
+        public void SendCmdCheckMaster(TA_CMD cmd, int device)
         {
-            Send(Array.IndexOf(MasterCommands, cmd) >= 0 && MasterID != 0 ? MasterID : device, 0x01, new byte[] { cmd });
+            Send(Array.IndexOf(MasterCommands, cmd) >= 0 && MasterID != 0 ? MasterID : device, 0x01, new byte[] { (byte)cmd });
         }
 
-        public void SendCMD(byte cmd, int device)
+        public void SendCMD(TA_CMD cmd, int device)
         {
-            Send(device, 0x01, new byte[] { cmd });
+            Send(device, 0x01, new byte[] { (byte)cmd });
         }
 
-        public void SendCmdToMaster(byte cmd)
+        public void SendCmdToMaster(TA_CMD cmd)
         {
-            Send(MasterID, 0x01, new byte[] { cmd });
+            Send(MasterID, 0x01, new byte[] { (byte)cmd });
         }
 
         public void SendVolume(byte value)

@@ -783,11 +783,11 @@ namespace TELLAVEL
 				{
 		    		return;
 				}
-				// Only when this service is the one playing is command 36 sent to the selected
+				// Only when this service is the one playing is the stop command sent to the selected
 				// device.
 				if (TA_Net_API.PlayMode == "TIDAL") 
 				{
-					TA_Net_API.net_api.SendCmdCheckMaster (36,TA_Net_API.net_api.SelectedDevice);
+					TA_Net_API.net_api.SendCmdCheckMaster (TA_CMD.CMD_STOP,TA_Net_API.net_api.SelectedDevice);
 				}
 				tidal_logout_req =true;
 				tunein_tidal_username = "";
@@ -804,7 +804,7 @@ namespace TELLAVEL
 		    }
 			if (TA_Net_API.PlayMode == "DEEZER") 
 			{
-				TA_Net_API.net_api.SendCmdCheckMaster (36,TA_Net_API.net_api.SelectedDevice);
+				TA_Net_API.net_api.SendCmdCheckMaster (TA_CMD.CMD_STOP,TA_Net_API.net_api.SelectedDevice);
 			}
 			deezer_logout_req =true;
 			tunein_deezer_username = "";
@@ -820,7 +820,7 @@ namespace TELLAVEL
 			}
 			if (TA_Net_API.PlayMode == "QOBUZ") 
 			{
-				TA_Net_API.net_api.SendCmdCheckMaster (36,TA_Net_API.net_api.SelectedDevice);
+				TA_Net_API.net_api.SendCmdCheckMaster (TA_CMD.CMD_STOP,TA_Net_API.net_api.SelectedDevice);
 			}
 			qobuz_logout_req =true;
 			tunein_qobuz_username="";

@@ -982,11 +982,11 @@ namespace TELLAVEL
             {
                 IsSetLogout = true;
 
-                // In a paid-service play mode, command 36 goes to the selected device and the play
+                // In a paid-service play mode, the stop command goes to the selected device and the play
                 // list is emptied before the credentials are dropped.
                 if (TA_Net_API.PlayMode == "TIDAL" || TA_Net_API.PlayMode == "DEEZER" || TA_Net_API.PlayMode == "QOBUZ")
                 {
-                    TA_Net_API.net_api.SendCmdCheckMaster(36, TA_Net_API.net_api.SelectedDevice);
+                    TA_Net_API.net_api.SendCmdCheckMaster(TA_CMD.CMD_STOP, TA_Net_API.net_api.SelectedDevice);
                     Items.Clear();
                 }
 
