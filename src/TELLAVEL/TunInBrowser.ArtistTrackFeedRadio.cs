@@ -15,7 +15,7 @@ namespace TELLAVEL
 
     public partial class TunInBrowser
     {
-        private void SyncArtist(string jason)
+        private void SyncArtist(string json)
         {
             try
             {
@@ -25,7 +25,7 @@ namespace TELLAVEL
                 // replies first fill the list with placeholders, and each real entry then replaces
                 // the placeholder at its absolute index. Any exception is logged and ends the
                 // method without raising either event.
-                var Artist = JsonConvert.DeserializeObject<Artist>(jason);
+                var Artist = JsonConvert.DeserializeObject<Artist>(json);
 
                 string bigLogo = "";
                 string Logo = "";
@@ -361,7 +361,7 @@ namespace TELLAVEL
         /// Builds one track item and puts it into slot ItemCounter, in place of the placeholder
         /// there. itemid must equal the id stored in that slot, otherwise the item is not placed.
         /// </summary>
-        private void SyncTrack(string jason, int ItemCounter, string itemid)
+        private void SyncTrack(string json, int ItemCounter, string itemid)
         {
             // Checked before parsing, so an interrupted load drops the reply without logging.
             if (LoadingInterrupt)
@@ -371,7 +371,7 @@ namespace TELLAVEL
 
             try
             {
-                var AlbumTrack = JsonConvert.DeserializeObject<AlbumTrack>(jason);
+                var AlbumTrack = JsonConvert.DeserializeObject<AlbumTrack>(json);
 
                 // -1 means the caller has no slot for this track, so the parsed reply is
                 // discarded.
@@ -561,11 +561,11 @@ namespace TELLAVEL
         /// entry, and each entry then replaces its placeholder by absolute index. No load-completed
         /// event is raised here.
         /// </summary>
-        private void SyncFeed(string jason)
+        private void SyncFeed(string json)
         {
             try
             {
-                var FeedHolder = JsonConvert.DeserializeObject<Feed>(jason);
+                var FeedHolder = JsonConvert.DeserializeObject<Feed>(json);
 
                 // itm serves only as a template for the entries and is never added to the list
                 // itself.
@@ -890,11 +890,11 @@ namespace TELLAVEL
         /// appended for each variant, and then slots 0..n-1 are overwritten, which assumes the list
         /// was empty before.
         /// </summary>
-        private void SyncRadio(string jason)
+        private void SyncRadio(string json)
         {
             try
             {
-                var radio = JsonConvert.DeserializeObject<StationRadio>(jason);
+                var radio = JsonConvert.DeserializeObject<StationRadio>(json);
 
                 int imageHeight = 0;
                 string bigLogo = "";
@@ -1099,7 +1099,7 @@ namespace TELLAVEL
             }
         }
 
-        private void SyncFeedContent(string jason)
+        private void SyncFeedContent(string json)
         {
 
         }

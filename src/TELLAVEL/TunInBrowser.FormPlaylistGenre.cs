@@ -198,11 +198,11 @@ namespace TELLAVEL
             public JObject content { get; set; }
         }
 
-        void SyncForm(string jason)
+        void SyncForm(string json)
         {
             try
             {
-                Form form = JsonConvert.DeserializeObject<Form>(jason);
+                Form form = JsonConvert.DeserializeObject<Form>(json);
                 if (form.id[2].Contains("playlist.choose"))
                 {
                     PlistList.Clear();
@@ -329,11 +329,11 @@ namespace TELLAVEL
                 WriteInLogFile("ucTuIn :\t\t\t", "SyncMessage :\t\t" + ex.ToString());
             }
         }
-        private void SyncPlayList(string jason)
+        private void SyncPlayList(string json)
         {
             try
             {
-                EntriesPlayList ep = JsonConvert.DeserializeObject<EntriesPlayList>(jason);
+                EntriesPlayList ep = JsonConvert.DeserializeObject<EntriesPlayList>(json);
                 int Limit = 0;
                 int Offset = 0;
                 int Count = -1;
@@ -594,11 +594,11 @@ namespace TELLAVEL
             }
 
         }
-        private void SyncGenre(string jason)
+        private void SyncGenre(string json)
         {
             try
             {
-                EntriesGenre es = JsonConvert.DeserializeObject<EntriesGenre>(jason);
+                EntriesGenre es = JsonConvert.DeserializeObject<EntriesGenre>(json);
                 int LogoSize = 0;
                 string LogoUrl = "";
                 string LogoMediumUrl = "";
@@ -745,12 +745,12 @@ namespace TELLAVEL
 
         }
 
-        void SyncGenreContent(string jason, int ItemCounter)
+        void SyncGenreContent(string json, int ItemCounter)
         {
             try
             {
                 VTunerItem _pl = new VTunerItem();
-                EntriesRadio es = JsonConvert.DeserializeObject<EntriesRadio>(jason);
+                EntriesRadio es = JsonConvert.DeserializeObject<EntriesRadio>(json);
                 _pl.BURL = es.url;
                 _pl.Name = es.title;
                 _pl.ItemID = es.id[2];
@@ -841,12 +841,12 @@ namespace TELLAVEL
             }
         }
 
-        void SyncPlayListContent(string jason, int ItemCounter)
+        void SyncPlayListContent(string json, int ItemCounter)
         {
             try
             {
                 VTunerItem _pl = new VTunerItem();
-                EntriesPlayList es = JsonConvert.DeserializeObject<EntriesPlayList>(jason);
+                EntriesPlayList es = JsonConvert.DeserializeObject<EntriesPlayList>(json);
 
                 int LogoSize = 0;
                 string LogoUrl = "";

@@ -6,12 +6,12 @@ namespace TELLAVEL
 {
     public partial class TunInBrowser
     {
-        private void SyncFeedEpisode(string jason, int ItemCounter, string itemId)
+        private void SyncFeedEpisode(string json, int ItemCounter, string itemId)
         {
             
             try
             {
-                FeedEpisode FeedEpi = JsonConvert.DeserializeObject<FeedEpisode>(jason);
+                FeedEpisode FeedEpi = JsonConvert.DeserializeObject<FeedEpisode>(json);
                 VTunerItem NewMediaList = new VTunerItem();
 
                 NewMediaList.Name = FeedEpi.title;

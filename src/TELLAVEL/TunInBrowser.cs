@@ -205,9 +205,9 @@ namespace TELLAVEL
 		/// tuninBrowserLoadCompleted is raised only if no step throws. An exception is logged and
 		/// the event is skipped.
 		/// </summary>
-		private void SyncStream(string jason)
+		private void SyncStream(string json)
 		{
-			StationStream station_stream = JsonConvert.DeserializeObject<StationStream>(jason);
+			StationStream station_stream = JsonConvert.DeserializeObject<StationStream>(json);
 			AlbumTrack stream_info = new AlbumTrack ();
 
 			try {
@@ -302,10 +302,10 @@ namespace TELLAVEL
 		/// A programme is parsed like an album. The "program" type also makes SyncAlbum start its
 		/// first entry and copy the list into Items.
 		/// </summary>
-		private void SyncProgram(string jason)
+		private void SyncProgram(string json)
 		{
 			try{
-				SyncAlbum(jason,"program");
+				SyncAlbum(json,"program");
 			}catch(Exception ex){
 				WriteInLogFile ("ucTuIn :\t\t\t", "SyncProgram :\t\t" + ex.ToString ());
 			}
@@ -315,7 +315,7 @@ namespace TELLAVEL
 		/// Fills MediaList with one slot per track and then overwrites the slots for the entries in
 		/// this reply. Later pages land in the same list at their offset.
 		/// </summary>
-		private void SyncAlbum(string jason, string album_type)
+		private void SyncAlbum(string json, string album_type)
 		{
 			try{
 				// An interrupted load returns here and in the entry loop without raising
@@ -324,7 +324,7 @@ namespace TELLAVEL
 					return;
 				}
 
-				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(jason);
+				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(json);
 				EntriesRadioImages LocalImagesOBJ;
 				string LoaclBigIMGURL = "";
 				string LoaclIMGURL = "";
@@ -613,11 +613,11 @@ namespace TELLAVEL
 		/// keeping the placeholder's PageURL. If ItemCounter is beyond the list, the item is
 		/// dropped.
 		/// </summary>
-		private void SyncAlbumContent(string jason,int ItemCounter)
+		private void SyncAlbumContent(string json,int ItemCounter)
 		{
 			try{
 				VTunerItem TitemItemOBJ1 = new VTunerItem ();
-				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(jason.ToString());
+				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(json.ToString());
 				EntriesRadioImages LocalImagesOBJ;
 				int heigth = 0;
 				string image_big_url = "";
@@ -741,10 +741,10 @@ namespace TELLAVEL
 		/// Shows a service message as an alert. A "finish" button switches to browsing its URL
 		/// through a password request and skips the return to old_item.
 		/// </summary>
-		private void SyncMessage(string jason)
+		private void SyncMessage(string json)
 		{
 			try{
-				Form Message = JsonConvert.DeserializeObject<Form>(jason);
+				Form Message = JsonConvert.DeserializeObject<Form>(json);
 				if (Message.description != null) {
 					ShowAlert (Message.description);
 				}
