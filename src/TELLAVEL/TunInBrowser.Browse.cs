@@ -1171,7 +1171,7 @@ namespace TELLAVEL
 
                                 me.SetTrackIsSelected();
                                 me.mainActivity.SetSidebarPlayerPlayButton(false);
-                                me.currentFocus = 1;
+                                me.currentFocus = MainEngine.FOCUS_IR;
                             }
                             else
                             {
@@ -1193,7 +1193,7 @@ namespace TELLAVEL
 
                                     me.mainActivity.SetSidebarPlayerPlayButton(false);
                                     me.SetTrackIsSelected();
-                                    me.currentFocus = 1;
+                                    me.currentFocus = MainEngine.FOCUS_IR;
                                     
                                     if (ucIntertRadioItem.DeezerFlowIsActive)
                                         me.ucInternetRadio.RefreshPlaylistDisplay();
@@ -1222,14 +1222,14 @@ namespace TELLAVEL
 
                                         me.mainActivity.SetSidebarPlayerPlayButton(false);
                                         me.SetTrackIsSelected();
-                                        me.currentFocus = 1;
+                                        me.currentFocus = MainEngine.FOCUS_IR;
                                     }
                                     else
                                     {
                                         TA_Net_API.net_api.SendURL(SendCurItem.SURL, SendIndex, SendCurItem.Name, SendCurItem.MimeType(), "IRADIO");
 
                                         me.mainActivity.SetSidebarPlayerPlayButton(true);
-                                        me.currentFocus = 1;
+                                        me.currentFocus = MainEngine.FOCUS_IR;
                                     }
                                 }
                             }
