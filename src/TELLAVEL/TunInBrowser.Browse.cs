@@ -240,13 +240,13 @@ namespace TELLAVEL
                 {
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {
-                        String html = sr.ReadToEnd();
+                        String json = sr.ReadToEnd();
 
                         sr.Close();
 
                         try
                         {
-                            ID ids = JsonConvert.DeserializeObject<ID>(html);
+                            ID ids = JsonConvert.DeserializeObject<ID>(json);
 
                             // Every response starts with zeroed paging, so a reply without paging
                             // does not keep the previous page's values.
@@ -262,7 +262,7 @@ namespace TELLAVEL
                             {
                                 try
                                 {
-                                    Skip skip = JsonConvert.DeserializeObject<Skip>(html);
+                                    Skip skip = JsonConvert.DeserializeObject<Skip>(json);
 
                                     if (skip != null)
                                     {
@@ -370,7 +370,7 @@ namespace TELLAVEL
                                         exceiption_bool = false;
                                     }
 
-                                    SyncToken(html);
+                                    SyncToken(json);
 
                                     break;
 
@@ -412,18 +412,18 @@ namespace TELLAVEL
 
                                 case "artist":
 
-                                    SyncArtist(html);
+                                    SyncArtist(json);
 
                                     break;
 
                                 case "track":
 
-                                    SyncTrack(html, -1, ItemID);
+                                    SyncTrack(json, -1, ItemID);
                                     break;
 
                                 case "radio":
 
-                                    SyncRadio(html);
+                                    SyncRadio(json);
 
                                     break;
 
@@ -431,7 +431,7 @@ namespace TELLAVEL
                                 // IsQobuz unchanged.
                                 case "redirect":
 
-                                    SyncStream(html);
+                                    SyncStream(json);
 
                                     if (TidalLogInReq == true)
                                     {
@@ -463,43 +463,43 @@ namespace TELLAVEL
 
                                 case "program":
 
-                                    SyncProgram(html);
+                                    SyncProgram(json);
 
                                     break;
 
                                 case "album":
 
-                                    SyncAlbum(html, "album");
+                                    SyncAlbum(json, "album");
 
                                     break;
 
                                 case "playlist":
 
-                                    SyncPlayList(html);
+                                    SyncPlayList(json);
 
                                     break;
 
                                 case "genre":
 
-                                    SyncGenre(html);
+                                    SyncGenre(json);
 
                                     break;
 
                                 case "feed":
 
-                                    SyncFeed(html);
+                                    SyncFeed(json);
 
                                     break;
 
                                 case "form":
 
-                                    SyncForm(html);
+                                    SyncForm(json);
 
                                     break;
 
                                 case "message":
 
-                                    SyncMessage(html);
+                                    SyncMessage(json);
 
                                     break;
 
@@ -514,7 +514,7 @@ namespace TELLAVEL
                                     LoginREQ = true;
 
 
-                                    WriteInLogFile("ucTuIn :\t\t\t", "AsConHand + " + html);
+                                    WriteInLogFile("ucTuIn :\t\t\t", "AsConHand + " + json);
 
 
                                     if (ids.message != null)
