@@ -389,9 +389,9 @@ namespace TELLAVEL
 
                 if (AlbumTrack.images != null)
                 {
-                    foreach (var stream in AlbumTrack.images)
+                    foreach (var entry in AlbumTrack.images)
                     {
-                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(stream.ToString());
+                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(entry.ToString());
 
                         if (image.height == null | image.width == null)
                         {
@@ -614,9 +614,9 @@ namespace TELLAVEL
                 // Same logo rule as in SyncArtist.
                 if (FeedHolder.images != null)
                 {
-                    foreach (var stream in FeedHolder.images)
+                    foreach (var entry in FeedHolder.images)
                     {
-                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(stream.ToString());
+                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(entry.ToString());
 
                         if (image.height == null | image.width == null)
                         {
@@ -904,9 +904,9 @@ namespace TELLAVEL
                 // the template.
                 if (radio.images != null)
                 {
-                    foreach (var stream in radio.images)
+                    foreach (var entry in radio.images)
                     {
-                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(stream.ToString());
+                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(entry.ToString());
 
                         if (image.height == null | image.width == null)
                         {
