@@ -1016,21 +1016,21 @@ namespace TELLAVEL
                         itms.Name = radio.title;
                         itms.URL = radio.url;
                         itms.ItemType = "Stream";
-                        var r = JsonConvert.DeserializeObject<EntriesRadioStreams>(stream.ToString());
+                        var variant = JsonConvert.DeserializeObject<EntriesRadioStreams>(stream.ToString());
                         // A variant without a codec is skipped and its placeholder stays in the
                         // list.
-                        if (r.codec != null)
+                        if (variant.codec != null)
                         {
-                            var rc = JsonConvert.DeserializeObject<EntriesCodec>(r.codec.ToString());
+                            var codec = JsonConvert.DeserializeObject<EntriesCodec>(variant.codec.ToString());
 
 
                             itms.BigLogo = bigLogo;
                             itms.Logo = Logo;
-                            itms.URL = r.url;
-                            itms.MIME = rc.name;
+                            itms.URL = variant.url;
+                            itms.MIME = codec.name;
                             // The stream title is used as the bandwidth label, and the codec name
                             // as the MIME value.
-                            itms.StationBandWidth = r.title;
+                            itms.StationBandWidth = variant.title;
 
                             if (itms != null)
                             {
