@@ -251,48 +251,48 @@ namespace TELLAVEL
 
                     if (stream.codec != null)
                     {
-                        EntriesCodec entription = JsonConvert.DeserializeObject<EntriesCodec>(stream.codec.ToString());
-                        entription.URL = stream.url;
-                        switch (entription.name.ToUpper())
+                        EntriesCodec codec = JsonConvert.DeserializeObject<EntriesCodec>(stream.codec.ToString());
+                        codec.URL = stream.url;
+                        switch (codec.name.ToUpper())
                         {
                             case "MP3":
-                                temp_item.RancList[entription.bitrate * RancMP3] = entription;
+                                temp_item.RancList[codec.bitrate * RancMP3] = codec;
                                 break;
 
                             case "AAC":
-                                temp_item.RancList[entription.bitrate * RancAAC] = entription;
+                                temp_item.RancList[codec.bitrate * RancAAC] = codec;
                                 break;
 
                             case "WAV":
-                                temp_item.RancList[entription.bitrate * RancWAV] = entription;
+                                temp_item.RancList[codec.bitrate * RancWAV] = codec;
                                 break;
 
                             case "FLAC":
-                                temp_item.RancList[entription.bitrate * RancFLAC] = entription;
+                                temp_item.RancList[codec.bitrate * RancFLAC] = codec;
                                 break;
 
                             default:
-                                if (entription.name.Contains("FLAC Hi-Res"))
+                                if (codec.name.Contains("FLAC Hi-Res"))
                                 {
-                                    if (entription.name.Contains("=<"))
+                                    if (codec.name.Contains("=<"))
                                     {
-                                        temp_item.RancList[4500 * (RancFLAC + 2)] = entription;
+                                        temp_item.RancList[4500 * (RancFLAC + 2)] = codec;
                                     }
                                     else
                                     {
-                                        if (entription.name.Contains(">"))
+                                        if (codec.name.Contains(">"))
                                         {
-                                            temp_item.RancList[4600 * (RancFLAC + 4)] = entription;
+                                            temp_item.RancList[4600 * (RancFLAC + 4)] = codec;
                                         }
                                         else
                                         {
-                                            temp_item.RancList[entription.bitrate] = entription;
+                                            temp_item.RancList[codec.bitrate] = codec;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    temp_item.RancList[entription.bitrate] = entription;
+                                    temp_item.RancList[codec.bitrate] = codec;
                                 }
                                 break;
                         }
