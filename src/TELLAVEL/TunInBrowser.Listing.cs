@@ -734,14 +734,14 @@ namespace TELLAVEL
                             SyncGenreContent(i.ToString(), ItemCounter);
                             break;
                         case "artist":
-                            var artistEarthie = JsonConvert.DeserializeObject<EntriesArtist>(i.ToString());
-                            NewMediaList.Name = artistEarthie.title;
-                            NewMediaList.ItemID = artistEarthie.id[2];
-                            NewMediaList.itemInfo = artistEarthie.id[0] + "/" + artistEarthie.id[1] + "/" + artistEarthie.id[2];
-                            if (artistEarthie.url != null)
+                            var artistEntry = JsonConvert.DeserializeObject<EntriesArtist>(i.ToString());
+                            NewMediaList.Name = artistEntry.title;
+                            NewMediaList.ItemID = artistEntry.id[2];
+                            NewMediaList.itemInfo = artistEntry.id[0] + "/" + artistEntry.id[1] + "/" + artistEntry.id[2];
+                            if (artistEntry.url != null)
                             {
                                 NewMediaList.ItemType = "Artist";
-                                NewMediaList.BURL = artistEarthie.url;
+                                NewMediaList.BURL = artistEntry.url;
                             }else
                             {
                                 NewMediaList.ItemType = "NoContent";
@@ -753,9 +753,9 @@ namespace TELLAVEL
                             try
                             {
 
-                                if (artistEarthie.images != null)
+                                if (artistEntry.images != null)
                                 {
-                                    foreach (var j in artistEarthie.images)
+                                    foreach (var j in artistEntry.images)
                                     {
                                         var img = JsonConvert.DeserializeObject<EntriesRadioImages>(j.ToString());
 
@@ -785,9 +785,9 @@ namespace TELLAVEL
                             }
                             catch (Exception) { }
 
-                            if (artistEarthie.actions != null)
+                            if (artistEntry.actions != null)
                             {
-                                foreach (var j in artistEarthie.actions)
+                                foreach (var j in artistEntry.actions)
                                 {
                                     var rar = JsonConvert.DeserializeObject<Actions>(j.ToString());
 
