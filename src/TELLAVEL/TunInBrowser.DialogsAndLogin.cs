@@ -485,7 +485,7 @@ namespace TELLAVEL
 			TunInBrowse(CurItem,true,9);
 		}
 
-		private void LoginQuboz()
+		private void LoginQobuz()
 		{
 			WriteInLogFile("ucTuIn :\t\t\t", "LoginQuboz");
 		    CurItem.BURL = System.Net.WebUtility.UrlDecode(CurItem.BURL) + LoginQuery(tunein_qobuz_username, tunein_qobuz_password);
@@ -929,30 +929,30 @@ namespace TELLAVEL
 			}
 			ShowSelectBack ();
 		}
-		if (message.Contains(quboz_known)) 
+		if (message.Contains(qobuz_known)) 
 		{
 		    WriteInLogFile("ucTuIn :\t\t\t", "SetQubozData");
-			int start = message.LastIndexOf(quboz_known) + quboz_known.Length;
+			int start = message.LastIndexOf(qobuz_known) + qobuz_known.Length;
 		    int end = message.Length;
             end -= start;
             if (start > 0 && end >0 )
             {
 			string str1 = message.Substring(start, end);
 			string[] mstr = str1.Split(' ');
-			string qubozUsr =  mstr[0];
-			string qubozPas = mstr[1];
+			string qobuzUsr =  mstr[0];
+			string qobuzPas = mstr[1];
 			if (mstr[0] != null && mstr[1] != null) 
 			{
-				tunein_qobuz_username = qubozUsr;
-				tunein_qobuz_password = qubozPas;
+				tunein_qobuz_username = qobuzUsr;
+				tunein_qobuz_password = qobuzPas;
 				if (qobuz_data_request) 
 				{
-					LoginQuboz();
+					LoginQobuz();
 				}
 			}
             }
 		}
-		else if (message.Contains(quboz_unknown)) 
+		else if (message.Contains(qobuz_unknown)) 
 		{
 			tunein_qobuz_username = "";
 			tunein_qobuz_password = "";

@@ -33,10 +33,10 @@ namespace TELLAVEL
 
 		private const string tidal_known = " tidal known ";
 		private const string deezer_known = " deezer known ";
-		private const string quboz_known = " qobuz known ";
+		private const string qobuz_known = " qobuz known ";
 		private const string tidal_unknown = " tidal unknown ";
 		private const string deezer_unknown = " deezer unknown ";
-		private const string quboz_unknown = " qobuz unknown ";
+		private const string qobuz_unknown = " qobuz unknown ";
 		private const string service_login = "SERVICE_LOGGED_IN";
 
 		private bool deezer_data_request = false;
