@@ -40,9 +40,9 @@ namespace TELLAVEL
             if (start >= AIRABLE_PASSWORD.Length && len > 0)
                 airable_password = message.Substring(start, len);
 
-            if (Passord_Request_Is_Send == true)
+            if (Password_Request_Is_Send == true)
             {
-                Passord_Request_Is_Send = false;
+                Password_Request_Is_Send = false;
                 LoginREQ = false;
             }
 

@@ -501,7 +501,7 @@ namespace TELLAVEL
 		// Seconds since the Unix epoch, shifted by TimeDiff; for example 1000 seconds after the
 		// epoch with TimeDiff 5 gives "1005".
 		string time = ((long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds + TimeDiff).ToString ();
-		Passord_Request_Is_Send = true;
+		Password_Request_Is_Send = true;
 		SendMessageRasp(id.ToString(),"GET AIRABLE_PASSWORD "+airable_token+" "+time);
 		}
 
@@ -514,17 +514,17 @@ namespace TELLAVEL
             CheckTimer = null;
 		// The counter allows the request to be repeated while it is at most 2, so at most three
 		// repeats follow the first request before the flags reset.
-		if (Passord_Request_Is_Send && Passwordrequestcounter <= 2) 
+		if (Password_Request_Is_Send && Passwordrequestcounter <= 2) 
 		{
 			Passwordrequestcounter++;
 			WriteInLogFile("ucTuIn :\t\t\t", "GetCurrentPass");
 			string time = ((long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds + TimeDiff).ToString ();
-			Passord_Request_Is_Send = true;
+			Password_Request_Is_Send = true;
 			SendMessageRasp("CheckPass","GET AIRABLE_PASSWORD "+airable_token+" "+time);
 		} 
 		else 
 		{
-				Passord_Request_Is_Send = false;
+				Password_Request_Is_Send = false;
 				Passwordrequestcounter = 0;
 		}
 		}
@@ -550,14 +550,14 @@ namespace TELLAVEL
 		}
 
 		/// <summary>
-		/// A follow-up request is sent after three seconds while Passord_Request_Is_Send is still
+		/// A follow-up request is sent after three seconds while Password_Request_Is_Send is still
 		/// set, sharing the same counter limit as CheckPassword.
 		/// </summary>
 		public void GetPassword(string token, string time)			//sent "GET AIRABLE_PASSWORD" to radio twice becaus it sometimes doesnot arrive a login page at connecting
 		{
 		WriteInLogFile("ucTuIn :\t\t\t", "GetData :\t\t"+time);
 
-		Passord_Request_Is_Send = true;
+		Password_Request_Is_Send = true;
 		SendMessageRasp("GetPas","GET AIRABLE_PASSWORD "+token+" "+time);
 
 			// This runs on a pool thread, so the flag and counter are read and written from two
@@ -565,7 +565,7 @@ namespace TELLAVEL
 			ThreadPool.QueueUserWorkItem(o => 
 			{
 	    		Thread.Sleep(3000);
-	    		if (Passord_Request_Is_Send &&  Passwordrequestcounter <= 2) 
+	    		if (Password_Request_Is_Send &&  Passwordrequestcounter <= 2) 
 	    		{
 		    		Passwordrequestcounter++;
 
@@ -573,7 +573,7 @@ namespace TELLAVEL
 				} 
 				else 
 				{
-					Passord_Request_Is_Send = false;
+					Password_Request_Is_Send = false;
 					Passwordrequestcounter = 0;
 				}
 			});

@@ -69,7 +69,7 @@ namespace TELLAVEL
 		private bool exceiption_bool = false;
 		private bool send_url_bool = false;
 
-		private bool Passord_Request_Is_Send = false;
+		private bool Password_Request_Is_Send = false;
 
 		public byte SendIndex = 0;
 
