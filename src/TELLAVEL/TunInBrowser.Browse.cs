@@ -364,10 +364,10 @@ namespace TELLAVEL
                                 // If an auth error was waiting, flag send_url_bool so the next
                                 // SetPassword resends ExceptionURL.
                                 case "accesstoken":
-                                    if (exceiption_bool == true)
+                                    if (exception_bool == true)
                                     {
                                         send_url_bool = true;
-                                        exceiption_bool = false;
+                                        exception_bool = false;
                                     }
 
                                     SyncToken(json);
@@ -522,12 +522,12 @@ namespace TELLAVEL
                                         if (ids.message.Contains("Invalid signature") == true)
                                         {
                                             // Only the first failing URL is kept until the
-                                            // accesstoken reply clears exceiption_bool, so a burst
+                                            // accesstoken reply clears exception_bool, so a burst
                                             // of errors retries one URL.
-                                            if (exceiption_bool == false)
+                                            if (exception_bool == false)
                                             {
                                                 ExceptionURL = response.ResponseUri.ToString();
-                                                exceiption_bool = true;
+                                                exception_bool = true;
                                             }
 
                                             GetRaspAutUrl();
@@ -536,10 +536,10 @@ namespace TELLAVEL
                                         {
                                             if (ids.message.Contains("Exception") == true)
                                             {
-                                                if (exceiption_bool == false)
+                                                if (exception_bool == false)
                                                 {
                                                     ExceptionURL = response.ResponseUri.ToString();
-                                                    exceiption_bool = true;
+                                                    exception_bool = true;
                                                 }
 
                                                 GetRaspAutUrl();
@@ -548,10 +548,10 @@ namespace TELLAVEL
                                             {
                                                 if (ids.message.Contains("Expired signature") == true)
                                                 {
-                                                    if (exceiption_bool == false)
+                                                    if (exception_bool == false)
                                                     {
                                                         ExceptionURL = response.ResponseUri.ToString();
-                                                        exceiption_bool = true;
+                                                        exception_bool = true;
                                                     }
 
                                                     GetRaspAutUrl();

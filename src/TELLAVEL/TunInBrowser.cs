@@ -66,7 +66,7 @@ namespace TELLAVEL
 
 		private bool StreamSync = false;
 
-		private bool exceiption_bool = false;
+		private bool exception_bool = false;
 		private bool send_url_bool = false;
 
 		private bool Password_Request_Is_Send = false;
