@@ -585,7 +585,7 @@ namespace GarneTia
 			}
 			if(tuneinBrowser != null)
 			{
-				tuneinBrowser.DeselctItems();
+				tuneinBrowser.DeselectItems();
 			}
 			currentMediaItem = null;
 			currentRadioItem = null;

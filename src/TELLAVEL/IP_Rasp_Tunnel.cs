@@ -284,7 +284,7 @@ namespace TELLAVEL
                 {
                     if (line.Contains("AIRABLE_ROOT_URL"))
                     {
-                        me.tuneinBrowser.SetRoottUrl(line);
+                        me.tuneinBrowser.SetRootUrl(line);
                     }
                     if (line.Contains("AIRABLE_AUTH_URL"))
                     {

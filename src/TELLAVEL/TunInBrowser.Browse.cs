@@ -799,7 +799,7 @@ namespace TELLAVEL
         /// last one whose URL equals StreamURL. Example: [folder, A, B playing] gives Items [A, B]
         /// and PlayIndex 1. With no match, PlayIndex keeps its old value.
         /// </summary>
-        private void SetMeidaListToItemList()
+        private void SetMediaListToItemList()
         {
             MainEngine me = MainEngine.Instance;
 
@@ -1241,7 +1241,7 @@ namespace TELLAVEL
             }
         }
 
-        public void DeselctItems()
+        public void DeselectItems()
         {
             WriteInLogFile("ucTuIn :\t\t\t", "DeselctItems");
 
@@ -1354,7 +1354,7 @@ namespace TELLAVEL
         /// </summary>
         public void SetPlayingSong()
         {
-            DeselctItems();
+            DeselectItems();
             SelectItem(PlayIndex);
         }
 

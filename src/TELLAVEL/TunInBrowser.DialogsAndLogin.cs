@@ -734,7 +734,7 @@ namespace TELLAVEL
 		// Login from here on.
 		LoginREQ= false;
 		// The first call seeds the browse history with a root entry pointing at the root URL, so
-		// SetRoottUrl should have run before this for that entry to hold a real address.
+		// SetRootUrl should have run before this for that entry to hold a real address.
 		if (CurItem == null) 
 		{
 			CurItem = new VTunerItem ();
@@ -760,7 +760,7 @@ namespace TELLAVEL
 		}
 		}
 		
-		public void SetRoottUrl(string message)
+		public void SetRootUrl(string message)
 		{
 			WriteInLogFile("ucTuIn :\t\t\t", "SetRootURL");
 			int start = message.LastIndexOf(AIRABLE_ROOT_URL) + AIRABLE_ROOT_URL.Length;

@@ -569,7 +569,7 @@ namespace TELLAVEL
 							SendIndex = 0;
 							StreamURL = MediaList [0].URL;
 							TunInBrowseStream (MediaList [0], true);
-							SetMeidaListToItemList ();
+							SetMediaListToItemList ();
 						}
 						// SetMoreContent applies to one reply only.
 						if (SetMoreContent) {
