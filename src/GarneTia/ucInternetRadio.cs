@@ -157,7 +157,7 @@ namespace GarneTia
 						// The request flag, the password request and the counter reset must be
 						// done before the lists are cleared, so the results that come back land in
 						// empty lists.
-						me.tuneinBrowser.tunein_search_reguest = true;
+						me.tuneinBrowser.tunein_search_request = true;
 						me.tuneinBrowser.GetCurrentPassword((int)Enums.SendRaspPasswordFrom.from_TuneIn_Search);
 						me.tuneinBrowser.SetRaspCounter();
 						me.tuneinBrowser.MediaList.Clear();

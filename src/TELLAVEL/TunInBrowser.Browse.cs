@@ -159,10 +159,10 @@ namespace TELLAVEL
                                                 }
                                                 else
                                                 {
-                                                    if (tunein_search_reguest)
+                                                    if (tunein_search_request)
                                                     {
                                                         TuneInBrowseSearch(tunein_current_search_string);
-                                                        tunein_search_reguest = false;
+                                                        tunein_search_request = false;
                                                     }
                                                     else
                                                     {

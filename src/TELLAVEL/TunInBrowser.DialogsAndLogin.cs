@@ -164,7 +164,7 @@ namespace TELLAVEL
 				string selectedItem = "";
 				int itemCounter=0;
 				int itemCounter_found=-1;
-				int selc = seletedItemCount;
+				int selc = selectedItemCount;
 				selectedItem = ((Android.Widget.AdapterView)(Android.Widget.Spinner)sender).GetItemAtPosition( e.Position ).ToString();
 				// Null entries are skipped without advancing the counter, so the found index may
 				// not match the list position when the history contains nulls.

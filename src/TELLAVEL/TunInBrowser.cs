@@ -78,7 +78,7 @@ namespace TELLAVEL
 		private int TotalTracks = 0;
 		private int PlayIndex = 0;
 		private int Passwordrequestcounter = 0;
-		private int seletedItemCount = 0;
+		private int selectedItemCount = 0;
 
 		public bool IsLoadPage = false;
 
@@ -87,7 +87,7 @@ namespace TELLAVEL
 
 		public bool SetBacktoOldItem = false;
 		public bool tunein_pagination_request = false;
-		public bool tunein_search_reguest = false;
+		public bool tunein_search_request = false;
 
 		public bool browseback = false;
 
