@@ -226,15 +226,15 @@ namespace TELLAVEL
 
 					if (stream_info.images != null) {
 						string image_url = "";
-						int heigt_user_img = 0;
+						int height_user_img = 0;
 						// The logo ends up as the last image whose height lies in
 						// ImageMin..ImageMax, or the last image given without dimensions. If
 						// neither appears, it stays empty.
 						foreach (var item in stream_info.images) {
 							radio_images = JsonConvert.DeserializeObject<EntriesRadioImages> (item.ToString ());
 							if (radio_images.height != null && radio_images.width != null) {
-								if (radio_images.height > heigt_user_img) {
-									heigt_user_img = (int)radio_images.height;
+								if (radio_images.height > height_user_img) {
+									height_user_img = (int)radio_images.height;
 								}
 								if (radio_images.height >= ImageMin && radio_images.height <= ImageMax) {
 									image_url = radio_images.url;
@@ -326,8 +326,8 @@ namespace TELLAVEL
 
 				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(json);
 				EntriesRadioImages LocalImagesOBJ;
-				string LoaclBigIMGURL = "";
-				string LoaclIMGURL = "";
+				string LocalBigIMGURL = "";
+				string LocalIMGURL = "";
 				int HeightUserIMG = 0;
 				int limit = 0;
 				int offset = 0;
@@ -342,15 +342,15 @@ namespace TELLAVEL
 						LocalImagesOBJ = JsonConvert.DeserializeObject<EntriesRadioImages> (item.ToString ());
 						if (LocalImagesOBJ.height != null && LocalImagesOBJ.width != null) {
 							if (LocalImagesOBJ.height > HeightUserIMG) {
-								LoaclBigIMGURL = LocalImagesOBJ.url;
+								LocalBigIMGURL = LocalImagesOBJ.url;
 								HeightUserIMG = (int)LocalImagesOBJ.height;
 							}
 							if (LocalImagesOBJ.height >= ImageMin && LocalImagesOBJ.height <= ImageMax) {
-								LoaclIMGURL = LocalImagesOBJ.url;
+								LocalIMGURL = LocalImagesOBJ.url;
 							}
 						} else if (LocalImagesOBJ.url != null) {
-							LoaclBigIMGURL = LocalImagesOBJ.url;
-							LoaclIMGURL = LocalImagesOBJ.url;
+							LocalBigIMGURL = LocalImagesOBJ.url;
+							LocalIMGURL = LocalImagesOBJ.url;
 						}
 					}
 				}
@@ -475,8 +475,8 @@ namespace TELLAVEL
 								TrackItemOBJ.BigLogo = image_big_url;
 								TrackItemOBJ.Logo = image_url;
 							} else {
-								TrackItemOBJ.BigLogo = LoaclBigIMGURL;
-								TrackItemOBJ.Logo = LoaclIMGURL;
+								TrackItemOBJ.BigLogo = LocalBigIMGURL;
+								TrackItemOBJ.Logo = LocalIMGURL;
 							}
 							if (EntriesTrack.artist != null) {
 								AlbumArtist LocalEntriesArtistOBJ = JsonConvert.DeserializeObject<AlbumArtist> (EntriesTrack.artist.ToString ());
