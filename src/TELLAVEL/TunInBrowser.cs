@@ -356,15 +356,15 @@ namespace TELLAVEL
 				}
 
 				if (EntriesAlbumOBJ.content != null) {
-					Content Insight_PLAY_BACK = JsonConvert.DeserializeObject<Content> (EntriesAlbumOBJ.content.ToString());
-					if (Insight_PLAY_BACK != null) {
+					Content content = JsonConvert.DeserializeObject<Content> (EntriesAlbumOBJ.content.ToString());
+					if (content != null) {
 						// Without pagination there is exactly one placeholder per entry in this
 						// reply.
-						if (Insight_PLAY_BACK.pagination == null) {
-							if (Insight_PLAY_BACK.entries == null) {
+						if (content.pagination == null) {
+							if (content.entries == null) {
 								return;
 							}
-							for (int i = 0; i < Insight_PLAY_BACK.entries.Count; i++) {
+							for (int i = 0; i < content.entries.Count; i++) {
 								VTunerItem LocalTuInItemOBJ = new VTunerItem ();
 								LocalTuInItemOBJ.Name = "---";
 								LocalTuInItemOBJ.ItemType = "Placeholder";
@@ -372,31 +372,31 @@ namespace TELLAVEL
 								MediaList.Add (LocalTuInItemOBJ);
 							}
 						} else {
-							Collection CollectionPlayback = new Collection();
-							Pagination Insight_Pagination_ = new Pagination();
-							PaginationPages InsightPaginationPages_ = new PaginationPages ();
-							if(Insight_PLAY_BACK.collection != null) {
-								CollectionPlayback = JsonConvert.DeserializeObject<Collection> (Insight_PLAY_BACK.collection.ToString());
-								TotalTracks = CollectionPlayback.size;
-								limit = CollectionPlayback.limit;
-								offset = CollectionPlayback.offset;
+							Collection collection = new Collection();
+							Pagination pagination = new Pagination();
+							PaginationPages paginationPages = new PaginationPages ();
+							if(content.collection != null) {
+								collection = JsonConvert.DeserializeObject<Collection> (content.collection.ToString());
+								TotalTracks = collection.size;
+								limit = collection.limit;
+								offset = collection.offset;
 							}
-							if (Insight_PLAY_BACK.pagination != null) {
-								Insight_Pagination_ = JsonConvert.DeserializeObject<Pagination> (Insight_PLAY_BACK.pagination.ToString ());
-								if (Insight_Pagination_.pages != null) {
-									InsightPaginationPages_ = JsonConvert.DeserializeObject<PaginationPages> (Insight_Pagination_.pages.ToString ());
-									if (Insight_Pagination_.next != null) {
-										NextPageUrl = Insight_Pagination_.next;
+							if (content.pagination != null) {
+								pagination = JsonConvert.DeserializeObject<Pagination> (content.pagination.ToString ());
+								if (pagination.pages != null) {
+									paginationPages = JsonConvert.DeserializeObject<PaginationPages> (pagination.pages.ToString ());
+									if (pagination.next != null) {
+										NextPageUrl = pagination.next;
 									}
-									CurrentPage = InsightPaginationPages_.current;
-									if (InsightPaginationPages_.values != null) {
-										MaxPage = InsightPaginationPages_.values.Count;
+									CurrentPage = paginationPages.current;
+									if (paginationPages.values != null) {
+										MaxPage = paginationPages.values.Count;
 									}
-									if (InsightPaginationPages_.url != null) {
-										patern = InsightPaginationPages_.url;
+									if (paginationPages.url != null) {
+										patern = paginationPages.url;
 									}
-									if (InsightPaginationPages_.replace != null) {
-										replace = InsightPaginationPages_.replace;
+									if (paginationPages.replace != null) {
+										replace = paginationPages.replace;
 									}
 								}
 							}
@@ -434,7 +434,7 @@ namespace TELLAVEL
 							}
 						}
 					}
-					if (Insight_PLAY_BACK.entries != null) {
+					if (content.entries != null) {
 						// The position starts one before the collection offset, so the first entry
 						// of a page with offset 50 goes to slot 50. This matches the placeholder
 						// index of the first page.
@@ -443,7 +443,7 @@ namespace TELLAVEL
 						} else {
 							TrackPosition = -1;
 						}
-						foreach (Newtonsoft.Json.Linq.JToken item in Insight_PLAY_BACK.entries) {
+						foreach (Newtonsoft.Json.Linq.JToken item in content.entries) {
 							TrackPosition += 1;
 							if (LoadingInterrupt) {
 								return;
