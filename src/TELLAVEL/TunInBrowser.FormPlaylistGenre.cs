@@ -342,18 +342,18 @@ namespace TELLAVEL
 
                 if (ep.content != null)
                 {
-                    Content _cc = JsonConvert.DeserializeObject<Content>(ep.content.ToString());
-                    if (_cc != null)
+                    Content content = JsonConvert.DeserializeObject<Content>(ep.content.ToString());
+                    if (content != null)
                     {
-                        if (_cc.pagination == null)
+                        if (content.pagination == null)
                         {
-                            if (_cc.entries == null)
+                            if (content.entries == null)
                             {
                                 return;
                             }
                             else
                             {
-                                int Entries = _cc.entries.Count;
+                                int Entries = content.entries.Count;
 
                                 for (int aa = 0; aa < Entries; aa++)
                                 {
@@ -367,42 +367,42 @@ namespace TELLAVEL
                         }
                         else
                         {
-                            Collection _cl = new Collection();
-                            Pagination page_ = new Pagination();
-                            PaginationPages Keys = new PaginationPages();
+                            Collection collection = new Collection();
+                            Pagination pagination = new Pagination();
+                            PaginationPages paginationPages = new PaginationPages();
 
-                            if (_cc.collection != null)
+                            if (content.collection != null)
                             {
-                                _cl = JsonConvert.DeserializeObject<Collection>(_cc.collection.ToString());
+                                collection = JsonConvert.DeserializeObject<Collection>(content.collection.ToString());
 
-                                TotalTracks = _cl.size;
-                                Limit = _cl.limit;
-                                Offset = _cl.offset;
+                                TotalTracks = collection.size;
+                                Limit = collection.limit;
+                                Offset = collection.offset;
                             }
 
-                            if (_cc.pagination != null)
+                            if (content.pagination != null)
                             {
-                                page_ = JsonConvert.DeserializeObject<Pagination>(_cc.pagination.ToString());
-                                if (page_.pages != null)
+                                pagination = JsonConvert.DeserializeObject<Pagination>(content.pagination.ToString());
+                                if (pagination.pages != null)
                                 {
-                                    Keys = JsonConvert.DeserializeObject<PaginationPages>(page_.pages.ToString());
-                                    if (page_.next != null)
+                                    paginationPages = JsonConvert.DeserializeObject<PaginationPages>(pagination.pages.ToString());
+                                    if (pagination.next != null)
                                     {
-                                        NextPageUrl = page_.next;
+                                        NextPageUrl = pagination.next;
                                     }
-                                    CurrentPage = Keys.current;
+                                    CurrentPage = paginationPages.current;
 
-                                    if (Keys.values != null)
+                                    if (paginationPages.values != null)
                                     {
-                                        MaxPage = Keys.values.Count;
+                                        MaxPage = paginationPages.values.Count;
                                     }
-                                    if (Keys.url != null)
+                                    if (paginationPages.url != null)
                                     {
-                                        PageUrl = Keys.url;
+                                        PageUrl = paginationPages.url;
                                     }
-                                    if (Keys.replace != null)
+                                    if (paginationPages.replace != null)
                                     {
-                                        Replacement = Keys.replace;
+                                        Replacement = paginationPages.replace;
                                     }
                                 }
                             }
@@ -434,7 +434,7 @@ namespace TELLAVEL
                             }
                         }
                     }
-                    if (_cc.entries != null)
+                    if (content.entries != null)
                     {
                         if (Offset > 0)
                         {
@@ -445,7 +445,7 @@ namespace TELLAVEL
                             Count = -1;
                         }
 
-                        foreach (var item1 in _cc.entries)
+                        foreach (var item1 in content.entries)
                         {
                             Count++;
 
