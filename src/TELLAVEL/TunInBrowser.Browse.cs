@@ -309,9 +309,9 @@ namespace TELLAVEL
                                 IsLoadPage = false;
 
 
-                                String TempString = response.ResponseUri.ToString();
-                                if (!PagesAreLoaded.Contains(TempString))
-                                    PagesAreLoaded.Add(TempString);
+                                String pageUrl = response.ResponseUri.ToString();
+                                if (!PagesAreLoaded.Contains(pageUrl))
+                                    PagesAreLoaded.Add(pageUrl);
 
                                 ThreadPool.QueueUserWorkItem(o =>
                                 {
@@ -319,7 +319,7 @@ namespace TELLAVEL
                                     Thread.Sleep(500);
 
 
-                                    if (LoadPages.Contains(TempString))
+                                    if (LoadPages.Contains(pageUrl))
                                     {
                                         try
                                         {
