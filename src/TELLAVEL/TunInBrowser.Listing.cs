@@ -321,7 +321,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCheckProgram = 0;
+                            int programLogoHeight = 0;
                             if (programEntriesRadio.images != null)
                             {
                                 foreach (var j in programEntriesRadio.images)
@@ -342,10 +342,10 @@ namespace TELLAVEL
 
                                     // BigLogo keeps the tallest sized image; Logo keeps the last
                                     // image whose height is between ImageMin and ImageMax.
-                                    if (img.height > ImageCheckProgram)
+                                    if (img.height > programLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCheckProgram = (int)img.height;
+                                        programLogoHeight = (int)img.height;
                                     }
 
                                     if (img.height >= ImageMin && img.height <= ImageMax)
@@ -371,7 +371,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCheckListing = 0;
+                            int listingLogoHeight = 0;
                             if (listingEntriesRadio.images != null)
                             {
                                 foreach (var j in listingEntriesRadio.images)
@@ -388,10 +388,10 @@ namespace TELLAVEL
                                         continue;
                                     }
 
-                                    if (img.height > ImageCheckListing)
+                                    if (img.height > listingLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCheckListing = (int)img.height;
+                                        listingLogoHeight = (int)img.height;
                                     }
 
                                     if (img.height >= ImageMin && img.height <= ImageMax)
@@ -553,7 +553,7 @@ namespace TELLAVEL
                             }
                             NewMediaList.MIME = "";
 
-                            int ImageCount = 0;
+                            int radioLogoHeight = 0;
                             if (radioEntriesRadio.images != null)
                             {
                                 foreach (var j in radioEntriesRadio.images)
@@ -570,10 +570,10 @@ namespace TELLAVEL
                                         continue;
                                     }
 
-                                    if (img.height > ImageCount)
+                                    if (img.height > radioLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCount = (int)img.height;
+                                        radioLogoHeight = (int)img.height;
                                     }
 
                                     if (img.height >= ImageMin && img.height <= ImageMax)
@@ -665,7 +665,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCountFeed = 0;
+                            int feedLogoHeight = 0;
                             if (feedEntriesRadio.images != null)
                             {
                                 foreach (var j in feedEntriesRadio.images)
@@ -680,10 +680,10 @@ namespace TELLAVEL
                                         }
                                         continue;
                                     }
-                                    if (img.height > ImageCountFeed)
+                                    if (img.height > feedLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCountFeed = (int)img.height;
+                                        feedLogoHeight = (int)img.height;
                                     }
                                     if (img.height >= ImageMin && img.height <= ImageMax)
                                     {
@@ -748,7 +748,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCountArtists = 0;
+                            int artistLogoHeight = 0;
 
                             try
                             {
@@ -769,10 +769,10 @@ namespace TELLAVEL
                                             continue;
                                         }
 
-                                        if (img.height > ImageCountArtists)
+                                        if (img.height > artistLogoHeight)
                                         {
                                             NewMediaList.BigLogo = img.url;
-                                            ImageCountArtists = (int)img.height;
+                                            artistLogoHeight = (int)img.height;
                                         }
 
                                         if (img.height >= ImageMin && img.height <= ImageMax)
