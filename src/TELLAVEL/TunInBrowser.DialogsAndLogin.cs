@@ -165,7 +165,7 @@ namespace TELLAVEL
 				int itemCounter=0;
 				int itemCounter_found=-1;
 				int selc = selectedItemCount;
-				selectedItem = ((Android.Widget.AdapterView)(Android.Widget.Spinner)sender).GetItemAtPosition( e.Position ).ToString();
+				selectedItem = ((Android.Widget.Spinner)sender).GetItemAtPosition( e.Position ).ToString();
 				// Null entries are skipped without advancing the counter, so the found index may
 				// not match the list position when the history contains nulls.
 				foreach(VTunerItem a in me.vTunerHistory)
@@ -219,7 +219,7 @@ namespace TELLAVEL
 			{
 				Android.Widget.Spinner spinner = (Android.Widget.Spinner)sender;
 
-				SelectedPlayList = ((Android.Widget.AdapterView)spinner).GetItemAtPosition( e.Position ).ToString();
+				SelectedPlayList = spinner.GetItemAtPosition( e.Position ).ToString();
 			}
 			catch (System.Exception _e)
 			{
