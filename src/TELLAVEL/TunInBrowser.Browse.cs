@@ -1160,9 +1160,9 @@ namespace TELLAVEL
 
                             #region TidalStream
 
-                            string URLS = SendCurItem.SURL;
+                            string streamUrl = SendCurItem.SURL;
 
-                            if (URLS.Contains("tidal") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "tidal"))
+                            if (streamUrl.Contains("tidal") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "tidal"))
                             {
                                 string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
 
@@ -1175,7 +1175,7 @@ namespace TELLAVEL
                             }
                             else
                             {
-                                if (URLS.Contains("deezer") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "deezer"))
+                                if (streamUrl.Contains("deezer") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "deezer"))
                                 {
                                     uint str_hash = 0;
                                     // The hash of the stream URL is stored on the matching track,
@@ -1213,7 +1213,7 @@ namespace TELLAVEL
                                 }
                                 else
                                 {
-                                    if (URLS.Contains("qobuz") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "qobuz"))
+                                    if (streamUrl.Contains("qobuz") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "qobuz"))
                                     {
                                         string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
 
