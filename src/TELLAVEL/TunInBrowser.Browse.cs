@@ -913,19 +913,19 @@ namespace TELLAVEL
 
             LoadingInterrupt = true;
 
-            VTunerItem temp_item = new VTunerItem();
+            VTunerItem searchItem = new VTunerItem();
 
-            temp_item.BURL = tunein_search_url + "?q=" + Uri.EscapeDataString(search_string) + "&t=all";
-            temp_item.ItemType = "SeachString";
-            temp_item.Name = search_string;
+            searchItem.BURL = tunein_search_url + "?q=" + Uri.EscapeDataString(search_string) + "&t=all";
+            searchItem.ItemType = "SeachString";
+            searchItem.Name = search_string;
 
-            CurItem = temp_item;
+            CurItem = searchItem;
 
             MediaList.Clear();
 
             ThreadPool.QueueUserWorkItem(o =>
             {
-                httpsSearch = (HttpWebRequest)WebRequest.Create(temp_item.BURL);
+                httpsSearch = (HttpWebRequest)WebRequest.Create(searchItem.BURL);
 
                 httpsSearch.Headers["Accept-Language"] =
                     "Accept-Language: " + MainActivity.TuneInLanguage;
