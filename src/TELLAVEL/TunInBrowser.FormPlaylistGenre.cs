@@ -630,16 +630,16 @@ namespace TELLAVEL
                 }
                 if (es.content != null)
                 {
-                    Content _co = JsonConvert.DeserializeObject<Content>(es.content.ToString());
-                    if (_co.entries != null)
+                    Content content = JsonConvert.DeserializeObject<Content>(es.content.ToString());
+                    if (content.entries != null)
                     {
-                        if (_co.entries == null)
+                        if (content.entries == null)
                         {
                             return;
                         }
                         else
                         {
-                            int Entries = _co.entries.Count;
+                            int Entries = content.entries.Count;
                             for (int aa = 0; aa < Entries; aa++)
                             {
                                 VTunerItem ags = new VTunerItem();
@@ -652,16 +652,16 @@ namespace TELLAVEL
                         int Counter = -1;
 
 
-                        foreach (var item1 in _co.entries)
+                        foreach (var item1 in content.entries)
                         {
                             if (LoadingInterrupt) { return; }
 
                             Counter++;
-                            TunInBrowser.EntriesGenre obj = JsonConvert.DeserializeObject<TunInBrowser.EntriesGenre>(item1.ToString());
+                            TunInBrowser.EntriesGenre genre = JsonConvert.DeserializeObject<TunInBrowser.EntriesGenre>(item1.ToString());
                             VTunerItem ags = new VTunerItem();
 
-                            ags.Name = obj.title;
-                            ags.BURL = obj.url;
+                            ags.Name = genre.title;
+                            ags.BURL = genre.url;
                             ags.BigLogo = LogoUrl;
                             ags.Logo = LogoMediumUrl;
                             ags.ItemType = "Genre";
