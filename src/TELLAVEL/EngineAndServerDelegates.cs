@@ -17,7 +17,7 @@ namespace TELLAVEL
     public delegate void ServerLoadCompleted();
     public delegate void NotConnected();
     public delegate void RaspNotConnected();
-    public delegate void MediaServerWriteInLogFile(string dele, string message);
+    public delegate void MediaServerWriteInLogFile(string routine, string message);
     public delegate void PlayListStoped(bool FireAlert);
     public delegate void IndexChanged();
    
