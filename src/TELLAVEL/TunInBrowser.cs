@@ -33,10 +33,10 @@ namespace TELLAVEL
 
 		private const string tidal_known = " tidal known ";
 		private const string deezer_known = " deezer known ";
-		private const string quboz_known = " qobuz known ";
+		private const string qobuz_known = " qobuz known ";
 		private const string tidal_unknown = " tidal unknown ";
 		private const string deezer_unknown = " deezer unknown ";
-		private const string quboz_unknown = " qobuz unknown ";
+		private const string qobuz_unknown = " qobuz unknown ";
 		private const string service_login = "SERVICE_LOGGED_IN";
 
 		private bool deezer_data_request = false;
@@ -66,10 +66,10 @@ namespace TELLAVEL
 
 		private bool StreamSync = false;
 
-		private bool exceiption_bool = false;
+		private bool exception_bool = false;
 		private bool send_url_bool = false;
 
-		private bool Passord_Request_Is_Send = false;
+		private bool Password_Request_Is_Send = false;
 
 		public byte SendIndex = 0;
 
@@ -78,7 +78,7 @@ namespace TELLAVEL
 		private int TotalTracks = 0;
 		private int PlayIndex = 0;
 		private int Passwordrequestcounter = 0;
-		private int seletedItemCount = 0;
+		private int selectedItemCount = 0;
 
 		public bool IsLoadPage = false;
 
@@ -87,7 +87,7 @@ namespace TELLAVEL
 
 		public bool SetBacktoOldItem = false;
 		public bool tunein_pagination_request = false;
-		public bool tunein_search_reguest = false;
+		public bool tunein_search_request = false;
 
 		public bool browseback = false;
 
@@ -205,9 +205,9 @@ namespace TELLAVEL
 		/// tuninBrowserLoadCompleted is raised only if no step throws. An exception is logged and
 		/// the event is skipped.
 		/// </summary>
-		private void SyncStream(string jason)
+		private void SyncStream(string json)
 		{
-			StationStream station_stream = JsonConvert.DeserializeObject<StationStream>(jason);
+			StationStream station_stream = JsonConvert.DeserializeObject<StationStream>(json);
 			AlbumTrack stream_info = new AlbumTrack ();
 
 			try {
@@ -226,15 +226,15 @@ namespace TELLAVEL
 
 					if (stream_info.images != null) {
 						string image_url = "";
-						int heigt_user_img = 0;
+						int height_user_img = 0;
 						// The logo ends up as the last image whose height lies in
 						// ImageMin..ImageMax, or the last image given without dimensions. If
 						// neither appears, it stays empty.
 						foreach (var item in stream_info.images) {
 							radio_images = JsonConvert.DeserializeObject<EntriesRadioImages> (item.ToString ());
 							if (radio_images.height != null && radio_images.width != null) {
-								if (radio_images.height > heigt_user_img) {
-									heigt_user_img = (int)radio_images.height;
+								if (radio_images.height > height_user_img) {
+									height_user_img = (int)radio_images.height;
 								}
 								if (radio_images.height >= ImageMin && radio_images.height <= ImageMax) {
 									image_url = radio_images.url;
@@ -302,10 +302,10 @@ namespace TELLAVEL
 		/// A programme is parsed like an album. The "program" type also makes SyncAlbum start its
 		/// first entry and copy the list into Items.
 		/// </summary>
-		private void SyncProgram(string jason)
+		private void SyncProgram(string json)
 		{
 			try{
-				SyncAlbum(jason,"program");
+				SyncAlbum(json,"program");
 			}catch(Exception ex){
 				WriteInLogFile ("ucTuIn :\t\t\t", "SyncProgram :\t\t" + ex.ToString ());
 			}
@@ -315,7 +315,7 @@ namespace TELLAVEL
 		/// Fills MediaList with one slot per track and then overwrites the slots for the entries in
 		/// this reply. Later pages land in the same list at their offset.
 		/// </summary>
-		private void SyncAlbum(string jason, string album_type)
+		private void SyncAlbum(string json, string album_type)
 		{
 			try{
 				// An interrupted load returns here and in the entry loop without raising
@@ -324,10 +324,10 @@ namespace TELLAVEL
 					return;
 				}
 
-				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(jason);
+				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(json);
 				EntriesRadioImages LocalImagesOBJ;
-				string LoaclBigIMGURL = "";
-				string LoaclIMGURL = "";
+				string LocalBigIMGURL = "";
+				string LocalIMGURL = "";
 				int HeightUserIMG = 0;
 				int limit = 0;
 				int offset = 0;
@@ -342,29 +342,29 @@ namespace TELLAVEL
 						LocalImagesOBJ = JsonConvert.DeserializeObject<EntriesRadioImages> (item.ToString ());
 						if (LocalImagesOBJ.height != null && LocalImagesOBJ.width != null) {
 							if (LocalImagesOBJ.height > HeightUserIMG) {
-								LoaclBigIMGURL = LocalImagesOBJ.url;
+								LocalBigIMGURL = LocalImagesOBJ.url;
 								HeightUserIMG = (int)LocalImagesOBJ.height;
 							}
 							if (LocalImagesOBJ.height >= ImageMin && LocalImagesOBJ.height <= ImageMax) {
-								LoaclIMGURL = LocalImagesOBJ.url;
+								LocalIMGURL = LocalImagesOBJ.url;
 							}
 						} else if (LocalImagesOBJ.url != null) {
-							LoaclBigIMGURL = LocalImagesOBJ.url;
-							LoaclIMGURL = LocalImagesOBJ.url;
+							LocalBigIMGURL = LocalImagesOBJ.url;
+							LocalIMGURL = LocalImagesOBJ.url;
 						}
 					}
 				}
 
 				if (EntriesAlbumOBJ.content != null) {
-					Content Insight_PLAY_BACK = JsonConvert.DeserializeObject<Content> (EntriesAlbumOBJ.content.ToString());
-					if (Insight_PLAY_BACK != null) {
+					Content content = JsonConvert.DeserializeObject<Content> (EntriesAlbumOBJ.content.ToString());
+					if (content != null) {
 						// Without pagination there is exactly one placeholder per entry in this
 						// reply.
-						if (Insight_PLAY_BACK.pagination == null) {
-							if (Insight_PLAY_BACK.entries == null) {
+						if (content.pagination == null) {
+							if (content.entries == null) {
 								return;
 							}
-							for (int i = 0; i < Insight_PLAY_BACK.entries.Count; i++) {
+							for (int i = 0; i < content.entries.Count; i++) {
 								VTunerItem LocalTuInItemOBJ = new VTunerItem ();
 								LocalTuInItemOBJ.Name = "---";
 								LocalTuInItemOBJ.ItemType = "Placeholder";
@@ -372,31 +372,31 @@ namespace TELLAVEL
 								MediaList.Add (LocalTuInItemOBJ);
 							}
 						} else {
-							Collection CollectionPlayback = new Collection();
-							Pagination Insight_Pagination_ = new Pagination();
-							PaginationPages InsightPaginationPages_ = new PaginationPages ();
-							if(Insight_PLAY_BACK.collection != null) {
-								CollectionPlayback = JsonConvert.DeserializeObject<Collection> (Insight_PLAY_BACK.collection.ToString());
-								TotalTracks = CollectionPlayback.size;
-								limit = CollectionPlayback.limit;
-								offset = CollectionPlayback.offset;
+							Collection collection = new Collection();
+							Pagination pagination = new Pagination();
+							PaginationPages paginationPages = new PaginationPages ();
+							if(content.collection != null) {
+								collection = JsonConvert.DeserializeObject<Collection> (content.collection.ToString());
+								TotalTracks = collection.size;
+								limit = collection.limit;
+								offset = collection.offset;
 							}
-							if (Insight_PLAY_BACK.pagination != null) {
-								Insight_Pagination_ = JsonConvert.DeserializeObject<Pagination> (Insight_PLAY_BACK.pagination.ToString ());
-								if (Insight_Pagination_.pages != null) {
-									InsightPaginationPages_ = JsonConvert.DeserializeObject<PaginationPages> (Insight_Pagination_.pages.ToString ());
-									if (Insight_Pagination_.next != null) {
-										NextPageUrl = Insight_Pagination_.next;
+							if (content.pagination != null) {
+								pagination = JsonConvert.DeserializeObject<Pagination> (content.pagination.ToString ());
+								if (pagination.pages != null) {
+									paginationPages = JsonConvert.DeserializeObject<PaginationPages> (pagination.pages.ToString ());
+									if (pagination.next != null) {
+										NextPageUrl = pagination.next;
 									}
-									CurrentPage = InsightPaginationPages_.current;
-									if (InsightPaginationPages_.values != null) {
-										MaxPage = InsightPaginationPages_.values.Count;
+									CurrentPage = paginationPages.current;
+									if (paginationPages.values != null) {
+										MaxPage = paginationPages.values.Count;
 									}
-									if (InsightPaginationPages_.url != null) {
-										patern = InsightPaginationPages_.url;
+									if (paginationPages.url != null) {
+										patern = paginationPages.url;
 									}
-									if (InsightPaginationPages_.replace != null) {
-										replace = InsightPaginationPages_.replace;
+									if (paginationPages.replace != null) {
+										replace = paginationPages.replace;
 									}
 								}
 							}
@@ -434,7 +434,7 @@ namespace TELLAVEL
 							}
 						}
 					}
-					if (Insight_PLAY_BACK.entries != null) {
+					if (content.entries != null) {
 						// The position starts one before the collection offset, so the first entry
 						// of a page with offset 50 goes to slot 50. This matches the placeholder
 						// index of the first page.
@@ -443,7 +443,7 @@ namespace TELLAVEL
 						} else {
 							TrackPosition = -1;
 						}
-						foreach (Newtonsoft.Json.Linq.JToken item in Insight_PLAY_BACK.entries) {
+						foreach (Newtonsoft.Json.Linq.JToken item in content.entries) {
 							TrackPosition += 1;
 							if (LoadingInterrupt) {
 								return;
@@ -475,8 +475,8 @@ namespace TELLAVEL
 								TrackItemOBJ.BigLogo = image_big_url;
 								TrackItemOBJ.Logo = image_url;
 							} else {
-								TrackItemOBJ.BigLogo = LoaclBigIMGURL;
-								TrackItemOBJ.Logo = LoaclIMGURL;
+								TrackItemOBJ.BigLogo = LocalBigIMGURL;
+								TrackItemOBJ.Logo = LocalIMGURL;
 							}
 							if (EntriesTrack.artist != null) {
 								AlbumArtist LocalEntriesArtistOBJ = JsonConvert.DeserializeObject<AlbumArtist> (EntriesTrack.artist.ToString ());
@@ -569,7 +569,7 @@ namespace TELLAVEL
 							SendIndex = 0;
 							StreamURL = MediaList [0].URL;
 							TunInBrowseStream (MediaList [0], true);
-							SetMeidaListToItemList ();
+							SetMediaListToItemList ();
 						}
 						// SetMoreContent applies to one reply only.
 						if (SetMoreContent) {
@@ -613,11 +613,11 @@ namespace TELLAVEL
 		/// keeping the placeholder's PageURL. If ItemCounter is beyond the list, the item is
 		/// dropped.
 		/// </summary>
-		private void SyncAlbumContent(string jason,int ItemCounter)
+		private void SyncAlbumContent(string json,int ItemCounter)
 		{
 			try{
 				VTunerItem TitemItemOBJ1 = new VTunerItem ();
-				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(jason.ToString());
+				EntriesAlbum EntriesAlbumOBJ = JsonConvert.DeserializeObject<EntriesAlbum>(json.ToString());
 				EntriesRadioImages LocalImagesOBJ;
 				int heigth = 0;
 				string image_big_url = "";
@@ -741,10 +741,10 @@ namespace TELLAVEL
 		/// Shows a service message as an alert. A "finish" button switches to browsing its URL
 		/// through a password request and skips the return to old_item.
 		/// </summary>
-		private void SyncMessage(string jason)
+		private void SyncMessage(string json)
 		{
 			try{
-				Form Message = JsonConvert.DeserializeObject<Form>(jason);
+				Form Message = JsonConvert.DeserializeObject<Form>(json);
 				if (Message.description != null) {
 					ShowAlert (Message.description);
 				}

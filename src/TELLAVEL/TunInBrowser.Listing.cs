@@ -6,12 +6,12 @@ namespace TELLAVEL
 {
     public partial class TunInBrowser
     {
-        private void SyncFeedEpisode(string jason, int ItemCounter, string itemId)
+        private void SyncFeedEpisode(string json, int ItemCounter, string itemId)
         {
             
             try
             {
-                FeedEpisode FeedEpi = JsonConvert.DeserializeObject<FeedEpisode>(jason);
+                FeedEpisode FeedEpi = JsonConvert.DeserializeObject<FeedEpisode>(json);
                 VTunerItem NewMediaList = new VTunerItem();
 
                 NewMediaList.Name = FeedEpi.title;
@@ -321,7 +321,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCheckProgram = 0;
+                            int programLogoHeight = 0;
                             if (programEntriesRadio.images != null)
                             {
                                 foreach (var j in programEntriesRadio.images)
@@ -342,10 +342,10 @@ namespace TELLAVEL
 
                                     // BigLogo keeps the tallest sized image; Logo keeps the last
                                     // image whose height is between ImageMin and ImageMax.
-                                    if (img.height > ImageCheckProgram)
+                                    if (img.height > programLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCheckProgram = (int)img.height;
+                                        programLogoHeight = (int)img.height;
                                     }
 
                                     if (img.height >= ImageMin && img.height <= ImageMax)
@@ -371,7 +371,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCheckListing = 0;
+                            int listingLogoHeight = 0;
                             if (listingEntriesRadio.images != null)
                             {
                                 foreach (var j in listingEntriesRadio.images)
@@ -388,10 +388,10 @@ namespace TELLAVEL
                                         continue;
                                     }
 
-                                    if (img.height > ImageCheckListing)
+                                    if (img.height > listingLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCheckListing = (int)img.height;
+                                        listingLogoHeight = (int)img.height;
                                     }
 
                                     if (img.height >= ImageMin && img.height <= ImageMax)
@@ -553,7 +553,7 @@ namespace TELLAVEL
                             }
                             NewMediaList.MIME = "";
 
-                            int ImageCount = 0;
+                            int radioLogoHeight = 0;
                             if (radioEntriesRadio.images != null)
                             {
                                 foreach (var j in radioEntriesRadio.images)
@@ -570,10 +570,10 @@ namespace TELLAVEL
                                         continue;
                                     }
 
-                                    if (img.height > ImageCount)
+                                    if (img.height > radioLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCount = (int)img.height;
+                                        radioLogoHeight = (int)img.height;
                                     }
 
                                     if (img.height >= ImageMin && img.height <= ImageMax)
@@ -665,7 +665,7 @@ namespace TELLAVEL
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCountFeed = 0;
+                            int feedLogoHeight = 0;
                             if (feedEntriesRadio.images != null)
                             {
                                 foreach (var j in feedEntriesRadio.images)
@@ -680,10 +680,10 @@ namespace TELLAVEL
                                         }
                                         continue;
                                     }
-                                    if (img.height > ImageCountFeed)
+                                    if (img.height > feedLogoHeight)
                                     {
                                         NewMediaList.BigLogo = img.url;
-                                        ImageCountFeed = (int)img.height;
+                                        feedLogoHeight = (int)img.height;
                                     }
                                     if (img.height >= ImageMin && img.height <= ImageMax)
                                     {
@@ -734,28 +734,28 @@ namespace TELLAVEL
                             SyncGenreContent(i.ToString(), ItemCounter);
                             break;
                         case "artist":
-                            var artistEarthie = JsonConvert.DeserializeObject<EntriesArtist>(i.ToString());
-                            NewMediaList.Name = artistEarthie.title;
-                            NewMediaList.ItemID = artistEarthie.id[2];
-                            NewMediaList.itemInfo = artistEarthie.id[0] + "/" + artistEarthie.id[1] + "/" + artistEarthie.id[2];
-                            if (artistEarthie.url != null)
+                            var artistEntry = JsonConvert.DeserializeObject<EntriesArtist>(i.ToString());
+                            NewMediaList.Name = artistEntry.title;
+                            NewMediaList.ItemID = artistEntry.id[2];
+                            NewMediaList.itemInfo = artistEntry.id[0] + "/" + artistEntry.id[1] + "/" + artistEntry.id[2];
+                            if (artistEntry.url != null)
                             {
                                 NewMediaList.ItemType = "Artist";
-                                NewMediaList.BURL = artistEarthie.url;
+                                NewMediaList.BURL = artistEntry.url;
                             }else
                             {
                                 NewMediaList.ItemType = "NoContent";
                                 NewMediaList.BURL = " ";
                             }
 
-                            int ImageCountArtists = 0;
+                            int artistLogoHeight = 0;
 
                             try
                             {
 
-                                if (artistEarthie.images != null)
+                                if (artistEntry.images != null)
                                 {
-                                    foreach (var j in artistEarthie.images)
+                                    foreach (var j in artistEntry.images)
                                     {
                                         var img = JsonConvert.DeserializeObject<EntriesRadioImages>(j.ToString());
 
@@ -769,10 +769,10 @@ namespace TELLAVEL
                                             continue;
                                         }
 
-                                        if (img.height > ImageCountArtists)
+                                        if (img.height > artistLogoHeight)
                                         {
                                             NewMediaList.BigLogo = img.url;
-                                            ImageCountArtists = (int)img.height;
+                                            artistLogoHeight = (int)img.height;
                                         }
 
                                         if (img.height >= ImageMin && img.height <= ImageMax)
@@ -785,9 +785,9 @@ namespace TELLAVEL
                             }
                             catch (Exception) { }
 
-                            if (artistEarthie.actions != null)
+                            if (artistEntry.actions != null)
                             {
-                                foreach (var j in artistEarthie.actions)
+                                foreach (var j in artistEntry.actions)
                                 {
                                     var rar = JsonConvert.DeserializeObject<Actions>(j.ToString());
 

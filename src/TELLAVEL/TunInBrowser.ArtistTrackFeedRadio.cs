@@ -15,7 +15,7 @@ namespace TELLAVEL
 
     public partial class TunInBrowser
     {
-        private void SyncArtist(string jason)
+        private void SyncArtist(string json)
         {
             try
             {
@@ -25,7 +25,7 @@ namespace TELLAVEL
                 // replies first fill the list with placeholders, and each real entry then replaces
                 // the placeholder at its absolute index. Any exception is logged and ends the
                 // method without raising either event.
-                var Artist = JsonConvert.DeserializeObject<Artist>(jason);
+                var Artist = JsonConvert.DeserializeObject<Artist>(json);
 
                 string bigLogo = "";
                 string Logo = "";
@@ -361,7 +361,7 @@ namespace TELLAVEL
         /// Builds one track item and puts it into slot ItemCounter, in place of the placeholder
         /// there. itemid must equal the id stored in that slot, otherwise the item is not placed.
         /// </summary>
-        private void SyncTrack(string jason, int ItemCounter, string itemid)
+        private void SyncTrack(string json, int ItemCounter, string itemid)
         {
             // Checked before parsing, so an interrupted load drops the reply without logging.
             if (LoadingInterrupt)
@@ -371,7 +371,7 @@ namespace TELLAVEL
 
             try
             {
-                var AlbumTrack = JsonConvert.DeserializeObject<AlbumTrack>(jason);
+                var AlbumTrack = JsonConvert.DeserializeObject<AlbumTrack>(json);
 
                 // -1 means the caller has no slot for this track, so the parsed reply is
                 // discarded.
@@ -389,9 +389,9 @@ namespace TELLAVEL
 
                 if (AlbumTrack.images != null)
                 {
-                    foreach (var stream in AlbumTrack.images)
+                    foreach (var entry in AlbumTrack.images)
                     {
-                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(stream.ToString());
+                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(entry.ToString());
 
                         if (image.height == null | image.width == null)
                         {
@@ -561,11 +561,11 @@ namespace TELLAVEL
         /// entry, and each entry then replaces its placeholder by absolute index. No load-completed
         /// event is raised here.
         /// </summary>
-        private void SyncFeed(string jason)
+        private void SyncFeed(string json)
         {
             try
             {
-                var FeedHolder = JsonConvert.DeserializeObject<Feed>(jason);
+                var FeedHolder = JsonConvert.DeserializeObject<Feed>(json);
 
                 // itm serves only as a template for the entries and is never added to the list
                 // itself.
@@ -614,9 +614,9 @@ namespace TELLAVEL
                 // Same logo rule as in SyncArtist.
                 if (FeedHolder.images != null)
                 {
-                    foreach (var stream in FeedHolder.images)
+                    foreach (var entry in FeedHolder.images)
                     {
-                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(stream.ToString());
+                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(entry.ToString());
 
                         if (image.height == null | image.width == null)
                         {
@@ -890,11 +890,11 @@ namespace TELLAVEL
         /// appended for each variant, and then slots 0..n-1 are overwritten, which assumes the list
         /// was empty before.
         /// </summary>
-        private void SyncRadio(string jason)
+        private void SyncRadio(string json)
         {
             try
             {
-                var radio = JsonConvert.DeserializeObject<StationRadio>(jason);
+                var radio = JsonConvert.DeserializeObject<StationRadio>(json);
 
                 int imageHeight = 0;
                 string bigLogo = "";
@@ -904,9 +904,9 @@ namespace TELLAVEL
                 // the template.
                 if (radio.images != null)
                 {
-                    foreach (var stream in radio.images)
+                    foreach (var entry in radio.images)
                     {
-                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(stream.ToString());
+                        var image = JsonConvert.DeserializeObject<EntriesRadioImages>(entry.ToString());
 
                         if (image.height == null | image.width == null)
                         {
@@ -1016,21 +1016,21 @@ namespace TELLAVEL
                         itms.Name = radio.title;
                         itms.URL = radio.url;
                         itms.ItemType = "Stream";
-                        var r = JsonConvert.DeserializeObject<EntriesRadioStreams>(stream.ToString());
+                        var variant = JsonConvert.DeserializeObject<EntriesRadioStreams>(stream.ToString());
                         // A variant without a codec is skipped and its placeholder stays in the
                         // list.
-                        if (r.codec != null)
+                        if (variant.codec != null)
                         {
-                            var rc = JsonConvert.DeserializeObject<EntriesCodec>(r.codec.ToString());
+                            var codec = JsonConvert.DeserializeObject<EntriesCodec>(variant.codec.ToString());
 
 
                             itms.BigLogo = bigLogo;
                             itms.Logo = Logo;
-                            itms.URL = r.url;
-                            itms.MIME = rc.name;
+                            itms.URL = variant.url;
+                            itms.MIME = codec.name;
                             // The stream title is used as the bandwidth label, and the codec name
                             // as the MIME value.
-                            itms.StationBandWidth = r.title;
+                            itms.StationBandWidth = variant.title;
 
                             if (itms != null)
                             {
@@ -1099,7 +1099,7 @@ namespace TELLAVEL
             }
         }
 
-        private void SyncFeedContent(string jason)
+        private void SyncFeedContent(string json)
         {
 
         }

@@ -164,8 +164,8 @@ namespace TELLAVEL
 				string selectedItem = "";
 				int itemCounter=0;
 				int itemCounter_found=-1;
-				int selc = seletedItemCount;
-				selectedItem = ((Android.Widget.AdapterView)(Android.Widget.Spinner)sender).GetItemAtPosition( e.Position ).ToString();
+				int selc = selectedItemCount;
+				selectedItem = ((Android.Widget.Spinner)sender).GetItemAtPosition( e.Position ).ToString();
 				// Null entries are skipped without advancing the counter, so the found index may
 				// not match the list position when the history contains nulls.
 				foreach(VTunerItem a in me.vTunerHistory)
@@ -219,7 +219,7 @@ namespace TELLAVEL
 			{
 				Android.Widget.Spinner spinner = (Android.Widget.Spinner)sender;
 
-				SelectedPlayList = ((Android.Widget.AdapterView)spinner).GetItemAtPosition( e.Position ).ToString();
+				SelectedPlayList = spinner.GetItemAtPosition( e.Position ).ToString();
 			}
 			catch (System.Exception _e)
 			{
@@ -485,7 +485,7 @@ namespace TELLAVEL
 			TunInBrowse(CurItem,true,9);
 		}
 
-		private void LoginQuboz()
+		private void LoginQobuz()
 		{
 			WriteInLogFile("ucTuIn :\t\t\t", "LoginQuboz");
 		    CurItem.BURL = System.Net.WebUtility.UrlDecode(CurItem.BURL) + LoginQuery(tunein_qobuz_username, tunein_qobuz_password);
@@ -501,7 +501,7 @@ namespace TELLAVEL
 		// Seconds since the Unix epoch, shifted by TimeDiff; for example 1000 seconds after the
 		// epoch with TimeDiff 5 gives "1005".
 		string time = ((long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds + TimeDiff).ToString ();
-		Passord_Request_Is_Send = true;
+		Password_Request_Is_Send = true;
 		SendMessageRasp(id.ToString(),"GET AIRABLE_PASSWORD "+airable_token+" "+time);
 		}
 
@@ -514,17 +514,17 @@ namespace TELLAVEL
             CheckTimer = null;
 		// The counter allows the request to be repeated while it is at most 2, so at most three
 		// repeats follow the first request before the flags reset.
-		if (Passord_Request_Is_Send && Passwordrequestcounter <= 2) 
+		if (Password_Request_Is_Send && Passwordrequestcounter <= 2) 
 		{
 			Passwordrequestcounter++;
 			WriteInLogFile("ucTuIn :\t\t\t", "GetCurrentPass");
 			string time = ((long)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds + TimeDiff).ToString ();
-			Passord_Request_Is_Send = true;
+			Password_Request_Is_Send = true;
 			SendMessageRasp("CheckPass","GET AIRABLE_PASSWORD "+airable_token+" "+time);
 		} 
 		else 
 		{
-				Passord_Request_Is_Send = false;
+				Password_Request_Is_Send = false;
 				Passwordrequestcounter = 0;
 		}
 		}
@@ -550,14 +550,14 @@ namespace TELLAVEL
 		}
 
 		/// <summary>
-		/// A follow-up request is sent after three seconds while Passord_Request_Is_Send is still
+		/// A follow-up request is sent after three seconds while Password_Request_Is_Send is still
 		/// set, sharing the same counter limit as CheckPassword.
 		/// </summary>
 		public void GetPassword(string token, string time)			//sent "GET AIRABLE_PASSWORD" to radio twice becaus it sometimes doesnot arrive a login page at connecting
 		{
 		WriteInLogFile("ucTuIn :\t\t\t", "GetData :\t\t"+time);
 
-		Passord_Request_Is_Send = true;
+		Password_Request_Is_Send = true;
 		SendMessageRasp("GetPas","GET AIRABLE_PASSWORD "+token+" "+time);
 
 			// This runs on a pool thread, so the flag and counter are read and written from two
@@ -565,7 +565,7 @@ namespace TELLAVEL
 			ThreadPool.QueueUserWorkItem(o => 
 			{
 	    		Thread.Sleep(3000);
-	    		if (Passord_Request_Is_Send &&  Passwordrequestcounter <= 2) 
+	    		if (Password_Request_Is_Send &&  Passwordrequestcounter <= 2) 
 	    		{
 		    		Passwordrequestcounter++;
 
@@ -573,7 +573,7 @@ namespace TELLAVEL
 				} 
 				else 
 				{
-					Passord_Request_Is_Send = false;
+					Password_Request_Is_Send = false;
 					Passwordrequestcounter = 0;
 				}
 			});
@@ -734,7 +734,7 @@ namespace TELLAVEL
 		// Login from here on.
 		LoginREQ= false;
 		// The first call seeds the browse history with a root entry pointing at the root URL, so
-		// SetRoottUrl should have run before this for that entry to hold a real address.
+		// SetRootUrl should have run before this for that entry to hold a real address.
 		if (CurItem == null) 
 		{
 			CurItem = new VTunerItem ();
@@ -760,7 +760,7 @@ namespace TELLAVEL
 		}
 		}
 		
-		public void SetRoottUrl(string message)
+		public void SetRootUrl(string message)
 		{
 			WriteInLogFile("ucTuIn :\t\t\t", "SetRootURL");
 			int start = message.LastIndexOf(AIRABLE_ROOT_URL) + AIRABLE_ROOT_URL.Length;
@@ -929,30 +929,30 @@ namespace TELLAVEL
 			}
 			ShowSelectBack ();
 		}
-		if (message.Contains(quboz_known)) 
+		if (message.Contains(qobuz_known)) 
 		{
 		    WriteInLogFile("ucTuIn :\t\t\t", "SetQubozData");
-			int start = message.LastIndexOf(quboz_known) + quboz_known.Length;
+			int start = message.LastIndexOf(qobuz_known) + qobuz_known.Length;
 		    int end = message.Length;
             end -= start;
             if (start > 0 && end >0 )
             {
 			string str1 = message.Substring(start, end);
 			string[] mstr = str1.Split(' ');
-			string qubozUsr =  mstr[0];
-			string qubozPas = mstr[1];
+			string qobuzUsr =  mstr[0];
+			string qobuzPas = mstr[1];
 			if (mstr[0] != null && mstr[1] != null) 
 			{
-				tunein_qobuz_username = qubozUsr;
-				tunein_qobuz_password = qubozPas;
+				tunein_qobuz_username = qobuzUsr;
+				tunein_qobuz_password = qobuzPas;
 				if (qobuz_data_request) 
 				{
-					LoginQuboz();
+					LoginQobuz();
 				}
 			}
             }
 		}
-		else if (message.Contains(quboz_unknown)) 
+		else if (message.Contains(qobuz_unknown)) 
 		{
 			tunein_qobuz_username = "";
 			tunein_qobuz_password = "";

@@ -198,11 +198,11 @@ namespace TELLAVEL
             public JObject content { get; set; }
         }
 
-        void SyncForm(string jason)
+        void SyncForm(string json)
         {
             try
             {
-                Form form = JsonConvert.DeserializeObject<Form>(jason);
+                Form form = JsonConvert.DeserializeObject<Form>(json);
                 if (form.id[2].Contains("playlist.choose"))
                 {
                     PlistList.Clear();
@@ -329,11 +329,11 @@ namespace TELLAVEL
                 WriteInLogFile("ucTuIn :\t\t\t", "SyncMessage :\t\t" + ex.ToString());
             }
         }
-        private void SyncPlayList(string jason)
+        private void SyncPlayList(string json)
         {
             try
             {
-                EntriesPlayList ep = JsonConvert.DeserializeObject<EntriesPlayList>(jason);
+                EntriesPlayList ep = JsonConvert.DeserializeObject<EntriesPlayList>(json);
                 int Limit = 0;
                 int Offset = 0;
                 int Count = -1;
@@ -342,18 +342,18 @@ namespace TELLAVEL
 
                 if (ep.content != null)
                 {
-                    Content _cc = JsonConvert.DeserializeObject<Content>(ep.content.ToString());
-                    if (_cc != null)
+                    Content content = JsonConvert.DeserializeObject<Content>(ep.content.ToString());
+                    if (content != null)
                     {
-                        if (_cc.pagination == null)
+                        if (content.pagination == null)
                         {
-                            if (_cc.entries == null)
+                            if (content.entries == null)
                             {
                                 return;
                             }
                             else
                             {
-                                int Entries = _cc.entries.Count;
+                                int Entries = content.entries.Count;
 
                                 for (int aa = 0; aa < Entries; aa++)
                                 {
@@ -367,42 +367,42 @@ namespace TELLAVEL
                         }
                         else
                         {
-                            Collection _cl = new Collection();
-                            Pagination page_ = new Pagination();
-                            PaginationPages Keys = new PaginationPages();
+                            Collection collection = new Collection();
+                            Pagination pagination = new Pagination();
+                            PaginationPages paginationPages = new PaginationPages();
 
-                            if (_cc.collection != null)
+                            if (content.collection != null)
                             {
-                                _cl = JsonConvert.DeserializeObject<Collection>(_cc.collection.ToString());
+                                collection = JsonConvert.DeserializeObject<Collection>(content.collection.ToString());
 
-                                TotalTracks = _cl.size;
-                                Limit = _cl.limit;
-                                Offset = _cl.offset;
+                                TotalTracks = collection.size;
+                                Limit = collection.limit;
+                                Offset = collection.offset;
                             }
 
-                            if (_cc.pagination != null)
+                            if (content.pagination != null)
                             {
-                                page_ = JsonConvert.DeserializeObject<Pagination>(_cc.pagination.ToString());
-                                if (page_.pages != null)
+                                pagination = JsonConvert.DeserializeObject<Pagination>(content.pagination.ToString());
+                                if (pagination.pages != null)
                                 {
-                                    Keys = JsonConvert.DeserializeObject<PaginationPages>(page_.pages.ToString());
-                                    if (page_.next != null)
+                                    paginationPages = JsonConvert.DeserializeObject<PaginationPages>(pagination.pages.ToString());
+                                    if (pagination.next != null)
                                     {
-                                        NextPageUrl = page_.next;
+                                        NextPageUrl = pagination.next;
                                     }
-                                    CurrentPage = Keys.current;
+                                    CurrentPage = paginationPages.current;
 
-                                    if (Keys.values != null)
+                                    if (paginationPages.values != null)
                                     {
-                                        MaxPage = Keys.values.Count;
+                                        MaxPage = paginationPages.values.Count;
                                     }
-                                    if (Keys.url != null)
+                                    if (paginationPages.url != null)
                                     {
-                                        PageUrl = Keys.url;
+                                        PageUrl = paginationPages.url;
                                     }
-                                    if (Keys.replace != null)
+                                    if (paginationPages.replace != null)
                                     {
-                                        Replacement = Keys.replace;
+                                        Replacement = paginationPages.replace;
                                     }
                                 }
                             }
@@ -434,7 +434,7 @@ namespace TELLAVEL
                             }
                         }
                     }
-                    if (_cc.entries != null)
+                    if (content.entries != null)
                     {
                         if (Offset > 0)
                         {
@@ -445,7 +445,7 @@ namespace TELLAVEL
                             Count = -1;
                         }
 
-                        foreach (var item1 in _cc.entries)
+                        foreach (var item1 in content.entries)
                         {
                             Count++;
 
@@ -594,11 +594,11 @@ namespace TELLAVEL
             }
 
         }
-        private void SyncGenre(string jason)
+        private void SyncGenre(string json)
         {
             try
             {
-                EntriesGenre es = JsonConvert.DeserializeObject<EntriesGenre>(jason);
+                EntriesGenre es = JsonConvert.DeserializeObject<EntriesGenre>(json);
                 int LogoSize = 0;
                 string LogoUrl = "";
                 string LogoMediumUrl = "";
@@ -630,16 +630,16 @@ namespace TELLAVEL
                 }
                 if (es.content != null)
                 {
-                    Content _co = JsonConvert.DeserializeObject<Content>(es.content.ToString());
-                    if (_co.entries != null)
+                    Content content = JsonConvert.DeserializeObject<Content>(es.content.ToString());
+                    if (content.entries != null)
                     {
-                        if (_co.entries == null)
+                        if (content.entries == null)
                         {
                             return;
                         }
                         else
                         {
-                            int Entries = _co.entries.Count;
+                            int Entries = content.entries.Count;
                             for (int aa = 0; aa < Entries; aa++)
                             {
                                 VTunerItem ags = new VTunerItem();
@@ -652,16 +652,16 @@ namespace TELLAVEL
                         int Counter = -1;
 
 
-                        foreach (var item1 in _co.entries)
+                        foreach (var item1 in content.entries)
                         {
                             if (LoadingInterrupt) { return; }
 
                             Counter++;
-                            TunInBrowser.EntriesGenre obj = JsonConvert.DeserializeObject<TunInBrowser.EntriesGenre>(item1.ToString());
+                            TunInBrowser.EntriesGenre genre = JsonConvert.DeserializeObject<TunInBrowser.EntriesGenre>(item1.ToString());
                             VTunerItem ags = new VTunerItem();
 
-                            ags.Name = obj.title;
-                            ags.BURL = obj.url;
+                            ags.Name = genre.title;
+                            ags.BURL = genre.url;
                             ags.BigLogo = LogoUrl;
                             ags.Logo = LogoMediumUrl;
                             ags.ItemType = "Genre";
@@ -745,12 +745,12 @@ namespace TELLAVEL
 
         }
 
-        void SyncGenreContent(string jason, int ItemCounter)
+        void SyncGenreContent(string json, int ItemCounter)
         {
             try
             {
                 VTunerItem _pl = new VTunerItem();
-                EntriesRadio es = JsonConvert.DeserializeObject<EntriesRadio>(jason);
+                EntriesRadio es = JsonConvert.DeserializeObject<EntriesRadio>(json);
                 _pl.BURL = es.url;
                 _pl.Name = es.title;
                 _pl.ItemID = es.id[2];
@@ -841,12 +841,12 @@ namespace TELLAVEL
             }
         }
 
-        void SyncPlayListContent(string jason, int ItemCounter)
+        void SyncPlayListContent(string json, int ItemCounter)
         {
             try
             {
                 VTunerItem _pl = new VTunerItem();
-                EntriesPlayList es = JsonConvert.DeserializeObject<EntriesPlayList>(jason);
+                EntriesPlayList es = JsonConvert.DeserializeObject<EntriesPlayList>(json);
 
                 int LogoSize = 0;
                 string LogoUrl = "";

@@ -40,9 +40,9 @@ namespace TELLAVEL
             if (start >= AIRABLE_PASSWORD.Length && len > 0)
                 airable_password = message.Substring(start, len);
 
-            if (Passord_Request_Is_Send == true)
+            if (Password_Request_Is_Send == true)
             {
-                Passord_Request_Is_Send = false;
+                Password_Request_Is_Send = false;
                 LoginREQ = false;
             }
 
@@ -159,10 +159,10 @@ namespace TELLAVEL
                                                 }
                                                 else
                                                 {
-                                                    if (tunein_search_reguest)
+                                                    if (tunein_search_request)
                                                     {
                                                         TuneInBrowseSearch(tunein_current_search_string);
-                                                        tunein_search_reguest = false;
+                                                        tunein_search_request = false;
                                                     }
                                                     else
                                                     {
@@ -240,13 +240,13 @@ namespace TELLAVEL
                 {
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {
-                        String html = sr.ReadToEnd();
+                        String json = sr.ReadToEnd();
 
                         sr.Close();
 
                         try
                         {
-                            ID ids = JsonConvert.DeserializeObject<ID>(html);
+                            ID ids = JsonConvert.DeserializeObject<ID>(json);
 
                             // Every response starts with zeroed paging, so a reply without paging
                             // does not keep the previous page's values.
@@ -262,7 +262,7 @@ namespace TELLAVEL
                             {
                                 try
                                 {
-                                    Skip skip = JsonConvert.DeserializeObject<Skip>(html);
+                                    Skip skip = JsonConvert.DeserializeObject<Skip>(json);
 
                                     if (skip != null)
                                     {
@@ -309,9 +309,9 @@ namespace TELLAVEL
                                 IsLoadPage = false;
 
 
-                                String TempString = response.ResponseUri.ToString();
-                                if (!PagesAreLoaded.Contains(TempString))
-                                    PagesAreLoaded.Add(TempString);
+                                String pageUrl = response.ResponseUri.ToString();
+                                if (!PagesAreLoaded.Contains(pageUrl))
+                                    PagesAreLoaded.Add(pageUrl);
 
                                 ThreadPool.QueueUserWorkItem(o =>
                                 {
@@ -319,7 +319,7 @@ namespace TELLAVEL
                                     Thread.Sleep(500);
 
 
-                                    if (LoadPages.Contains(TempString))
+                                    if (LoadPages.Contains(pageUrl))
                                     {
                                         try
                                         {
@@ -364,13 +364,13 @@ namespace TELLAVEL
                                 // If an auth error was waiting, flag send_url_bool so the next
                                 // SetPassword resends ExceptionURL.
                                 case "accesstoken":
-                                    if (exceiption_bool == true)
+                                    if (exception_bool == true)
                                     {
                                         send_url_bool = true;
-                                        exceiption_bool = false;
+                                        exception_bool = false;
                                     }
 
-                                    SyncToken(html);
+                                    SyncToken(json);
 
                                     break;
 
@@ -412,18 +412,18 @@ namespace TELLAVEL
 
                                 case "artist":
 
-                                    SyncArtist(html);
+                                    SyncArtist(json);
 
                                     break;
 
                                 case "track":
 
-                                    SyncTrack(html, -1, ItemID);
+                                    SyncTrack(json, -1, ItemID);
                                     break;
 
                                 case "radio":
 
-                                    SyncRadio(html);
+                                    SyncRadio(json);
 
                                     break;
 
@@ -431,7 +431,7 @@ namespace TELLAVEL
                                 // IsQobuz unchanged.
                                 case "redirect":
 
-                                    SyncStream(html);
+                                    SyncStream(json);
 
                                     if (TidalLogInReq == true)
                                     {
@@ -463,43 +463,43 @@ namespace TELLAVEL
 
                                 case "program":
 
-                                    SyncProgram(html);
+                                    SyncProgram(json);
 
                                     break;
 
                                 case "album":
 
-                                    SyncAlbum(html, "album");
+                                    SyncAlbum(json, "album");
 
                                     break;
 
                                 case "playlist":
 
-                                    SyncPlayList(html);
+                                    SyncPlayList(json);
 
                                     break;
 
                                 case "genre":
 
-                                    SyncGenre(html);
+                                    SyncGenre(json);
 
                                     break;
 
                                 case "feed":
 
-                                    SyncFeed(html);
+                                    SyncFeed(json);
 
                                     break;
 
                                 case "form":
 
-                                    SyncForm(html);
+                                    SyncForm(json);
 
                                     break;
 
                                 case "message":
 
-                                    SyncMessage(html);
+                                    SyncMessage(json);
 
                                     break;
 
@@ -514,7 +514,7 @@ namespace TELLAVEL
                                     LoginREQ = true;
 
 
-                                    WriteInLogFile("ucTuIn :\t\t\t", "AsConHand + " + html);
+                                    WriteInLogFile("ucTuIn :\t\t\t", "AsConHand + " + json);
 
 
                                     if (ids.message != null)
@@ -522,12 +522,12 @@ namespace TELLAVEL
                                         if (ids.message.Contains("Invalid signature") == true)
                                         {
                                             // Only the first failing URL is kept until the
-                                            // accesstoken reply clears exceiption_bool, so a burst
+                                            // accesstoken reply clears exception_bool, so a burst
                                             // of errors retries one URL.
-                                            if (exceiption_bool == false)
+                                            if (exception_bool == false)
                                             {
                                                 ExceptionURL = response.ResponseUri.ToString();
-                                                exceiption_bool = true;
+                                                exception_bool = true;
                                             }
 
                                             GetRaspAutUrl();
@@ -536,10 +536,10 @@ namespace TELLAVEL
                                         {
                                             if (ids.message.Contains("Exception") == true)
                                             {
-                                                if (exceiption_bool == false)
+                                                if (exception_bool == false)
                                                 {
                                                     ExceptionURL = response.ResponseUri.ToString();
-                                                    exceiption_bool = true;
+                                                    exception_bool = true;
                                                 }
 
                                                 GetRaspAutUrl();
@@ -548,10 +548,10 @@ namespace TELLAVEL
                                             {
                                                 if (ids.message.Contains("Expired signature") == true)
                                                 {
-                                                    if (exceiption_bool == false)
+                                                    if (exception_bool == false)
                                                     {
                                                         ExceptionURL = response.ResponseUri.ToString();
-                                                        exceiption_bool = true;
+                                                        exception_bool = true;
                                                     }
 
                                                     GetRaspAutUrl();
@@ -799,7 +799,7 @@ namespace TELLAVEL
         /// last one whose URL equals StreamURL. Example: [folder, A, B playing] gives Items [A, B]
         /// and PlayIndex 1. With no match, PlayIndex keeps its old value.
         /// </summary>
-        private void SetMeidaListToItemList()
+        private void SetMediaListToItemList()
         {
             MainEngine me = MainEngine.Instance;
 
@@ -913,19 +913,19 @@ namespace TELLAVEL
 
             LoadingInterrupt = true;
 
-            VTunerItem temp_item = new VTunerItem();
+            VTunerItem searchItem = new VTunerItem();
 
-            temp_item.BURL = tunein_search_url + "?q=" + Uri.EscapeDataString(search_string) + "&t=all";
-            temp_item.ItemType = "SeachString";
-            temp_item.Name = search_string;
+            searchItem.BURL = tunein_search_url + "?q=" + Uri.EscapeDataString(search_string) + "&t=all";
+            searchItem.ItemType = "SeachString";
+            searchItem.Name = search_string;
 
-            CurItem = temp_item;
+            CurItem = searchItem;
 
             MediaList.Clear();
 
             ThreadPool.QueueUserWorkItem(o =>
             {
-                httpsSearch = (HttpWebRequest)WebRequest.Create(temp_item.BURL);
+                httpsSearch = (HttpWebRequest)WebRequest.Create(searchItem.BURL);
 
                 httpsSearch.Headers["Accept-Language"] =
                     "Accept-Language: " + MainActivity.TuneInLanguage;
@@ -1160,9 +1160,9 @@ namespace TELLAVEL
 
                             #region TidalStream
 
-                            string URLS = SendCurItem.SURL;
+                            string streamUrl = SendCurItem.SURL;
 
-                            if (URLS.Contains("tidal") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "tidal"))
+                            if (streamUrl.Contains("tidal") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "tidal"))
                             {
                                 string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
 
@@ -1171,11 +1171,11 @@ namespace TELLAVEL
 
                                 me.SetTrackIsSelected();
                                 me.mainActivity.SetSidebarPlayerPlayButton(false);
-                                me.currentFocus = 1;
+                                me.currentFocus = MainEngine.FOCUS_IR;
                             }
                             else
                             {
-                                if (URLS.Contains("deezer") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "deezer"))
+                                if (streamUrl.Contains("deezer") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "deezer"))
                                 {
                                     uint str_hash = 0;
                                     // The hash of the stream URL is stored on the matching track,
@@ -1193,7 +1193,7 @@ namespace TELLAVEL
 
                                     me.mainActivity.SetSidebarPlayerPlayButton(false);
                                     me.SetTrackIsSelected();
-                                    me.currentFocus = 1;
+                                    me.currentFocus = MainEngine.FOCUS_IR;
                                     
                                     if (ucIntertRadioItem.DeezerFlowIsActive)
                                         me.ucInternetRadio.RefreshPlaylistDisplay();
@@ -1213,7 +1213,7 @@ namespace TELLAVEL
                                 }
                                 else
                                 {
-                                    if (URLS.Contains("qobuz") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "qobuz"))
+                                    if (streamUrl.Contains("qobuz") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "qobuz"))
                                     {
                                         string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
 
@@ -1222,14 +1222,14 @@ namespace TELLAVEL
 
                                         me.mainActivity.SetSidebarPlayerPlayButton(false);
                                         me.SetTrackIsSelected();
-                                        me.currentFocus = 1;
+                                        me.currentFocus = MainEngine.FOCUS_IR;
                                     }
                                     else
                                     {
                                         TA_Net_API.net_api.SendURL(SendCurItem.SURL, SendIndex, SendCurItem.Name, SendCurItem.MimeType(), "IRADIO");
 
                                         me.mainActivity.SetSidebarPlayerPlayButton(true);
-                                        me.currentFocus = 1;
+                                        me.currentFocus = MainEngine.FOCUS_IR;
                                     }
                                 }
                             }
@@ -1241,7 +1241,7 @@ namespace TELLAVEL
             }
         }
 
-        public void DeselctItems()
+        public void DeselectItems()
         {
             WriteInLogFile("ucTuIn :\t\t\t", "DeselctItems");
 
@@ -1354,7 +1354,7 @@ namespace TELLAVEL
         /// </summary>
         public void SetPlayingSong()
         {
-            DeselctItems();
+            DeselectItems();
             SelectItem(PlayIndex);
         }
 
