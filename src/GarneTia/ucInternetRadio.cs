@@ -535,12 +535,12 @@ namespace GarneTia
 				me.vtBrowser.vtuneritemclick -=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message -=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted -=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataChanged -=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataChanged);
+				me.vtBrowser.vTunerBrowserDataChanged -=						new vTunerBrowserDataChanged(HandlevTunerBrowserDataChanged);
 				me.vtBrowser.vTunerBrowserReceiveAck +=						new vTunerBrowserReceiveAck(HandleReceiveAck);
 				me.vtBrowser.vtuneritemclick +=								new vTunerItemClick(BrowserItemClick);
 				me.vtBrowser.Message +=										new TELLAVEL.Message(HandleMessage);
 				me.vtBrowser.vTunerBrowserLoadCompleted +=					new vTunerBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.vtBrowser.vTunerBrowserDataChanged +=						new vTunerBrowserDataCanged(HandlevTunerBrowserDataChanged);
+				me.vtBrowser.vTunerBrowserDataChanged +=						new vTunerBrowserDataChanged(HandlevTunerBrowserDataChanged);
 
 				EnableSearchButton();
 
@@ -551,12 +551,12 @@ namespace GarneTia
 				me.tuneinBrowser.tuninBrowserReceiveAck -=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick -=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted -=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.tuneinBrowser.tuninBrowserDataCanged -=					new TunInBrowserDataCanged(HandleTuneInBrowserDataChanged);
+				me.tuneinBrowser.tuninBrowserDataChanged -=					new TunInBrowserDataChanged(HandleTuneInBrowserDataChanged);
 				me.tuneinBrowser.tuninBrowserSetSkips -=					new TunInSetSkips(HandleTuneInSetSkips);
 				me.tuneinBrowser.tuninBrowserReceiveAck +=					new TunInBrowserReceiveAck(HandleReceiveAck);
 				me.tuneinBrowser.tuninitemclick +=							new TunInItemClick(BrowserItemClick);
 				me.tuneinBrowser.tuninBrowserLoadCompleted +=				new TunInBrowserLoadCompleted(HandlevTunerBrowserLoadCompleted);
-				me.tuneinBrowser.tuninBrowserDataCanged +=					new TunInBrowserDataCanged(HandleTuneInBrowserDataChanged);
+				me.tuneinBrowser.tuninBrowserDataChanged +=					new TunInBrowserDataChanged(HandleTuneInBrowserDataChanged);
 				me.tuneinBrowser.tuninBrowserSetSkips +=					new TunInSetSkips(HandleTuneInSetSkips);
 
 				DisableSearchButton();

@@ -12,14 +12,14 @@ namespace TELLAVEL
     /// Unlike the vTuner data-changed callback, this one carries a string naming where the change
     /// came from.
     /// </summary>
-    public delegate void TunInBrowserDataCanged(string comingfrom);
+    public delegate void TunInBrowserDataChanged(string comingfrom);
 
     public delegate void TunInBrowserReceiveAck();
     public delegate void TunInBrowserLoadCompleted();
 
     public delegate void vTunerItemClick();
 
-    public delegate void vTunerBrowserDataCanged();
+    public delegate void vTunerBrowserDataChanged();
 
     public delegate void vTunerBrowserReceiveAck();
     public delegate void vTunerBrowserLoadCompleted();

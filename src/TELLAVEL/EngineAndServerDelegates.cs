@@ -18,7 +18,7 @@ namespace TELLAVEL
     public delegate void NotConnected();
     public delegate void RaspNotConnected();
     public delegate void MediaServerWriteInLogFile(string routine, string message);
-    public delegate void PlayListStoped(bool FireAlert);
+    public delegate void PlayListStopped(bool FireAlert);
     public delegate void IndexChanged();
    
 

@@ -96,7 +96,7 @@ namespace TELLAVEL
         public event NotConnected NetAPIConnectionFail;
         public event FoundpowerPlantNetApi FoundPowerPlant;
         public event NotConnected NotConnected;
-        public event PlayListStoped PlayListStopped;
+        public event PlayListStopped PlayListStopped;
         public event UpdateSpeakerInformations UpdateSpeaker;
         public event ShowInputFrame InputFrameShow;
 

@@ -336,9 +336,9 @@ namespace TELLAVEL
 
                         // The argument names the method that caused the change, so listeners can
                         // tell which kind of reply was applied.
-                        if (tuninBrowserDataCanged != null)
+                        if (tuninBrowserDataChanged != null)
                         {
-                            tuninBrowserDataCanged("SyncArtist");
+                            tuninBrowserDataChanged("SyncArtist");
                         }
                     }
                 }
@@ -871,9 +871,9 @@ namespace TELLAVEL
                             SetMoreContent = false;
                         }
 
-                        if (tuninBrowserDataCanged != null)
+                        if (tuninBrowserDataChanged != null)
                         {
-                            tuninBrowserDataCanged("SyncFeed");
+                            tuninBrowserDataChanged("SyncFeed");
                         }
                     }
                 }
@@ -1082,9 +1082,9 @@ namespace TELLAVEL
                         SetMoreContent = false;
                     }
 
-                    if (tuninBrowserDataCanged != null)
+                    if (tuninBrowserDataChanged != null)
                     {
-                        tuninBrowserDataCanged("SyncRadio");
+                        tuninBrowserDataChanged("SyncRadio");
                     }
                 }
 

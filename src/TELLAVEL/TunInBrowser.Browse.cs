@@ -592,8 +592,8 @@ namespace TELLAVEL
                             }
 
                             // These events fire only for kinds that break out of the switch.
-                            if (tuninBrowserDataCanged != null)
-                                tuninBrowserDataCanged("AsnyContent");
+                            if (tuninBrowserDataChanged != null)
+                                tuninBrowserDataChanged("AsnyContent");
 
                             if (tuninBrowserLoadCompleted != null)
                                 tuninBrowserLoadCompleted();

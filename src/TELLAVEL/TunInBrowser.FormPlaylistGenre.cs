@@ -583,7 +583,7 @@ namespace TELLAVEL
                         {
                             SetMoreContent = false;
                         }
-                        tuninBrowserDataCanged?.Invoke("SyncPlaylist");
+                        tuninBrowserDataChanged?.Invoke("SyncPlaylist");
                     }
                 }
                 tuninBrowserLoadCompleted?.Invoke();
@@ -733,7 +733,7 @@ namespace TELLAVEL
                             SetMoreContent = false;
                         }
 
-                        tuninBrowserDataCanged?.Invoke("SyncGenre");
+                        tuninBrowserDataChanged?.Invoke("SyncGenre");
                     }
                 }
                 tuninBrowserLoadCompleted?.Invoke();

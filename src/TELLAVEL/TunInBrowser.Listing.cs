@@ -240,7 +240,7 @@ namespace TELLAVEL
             }
 
             // The rest runs on a thread-pool thread and returns at once, so callers see only
-            // placeholders until tuninBrowserDataCanged fires; MediaList and Items are changed
+            // placeholders until tuninBrowserDataChanged fires; MediaList and Items are changed
             // from this worker with no lock shown, so another writer at the same time can shift
             // the slots being replaced.
             System.Threading.ThreadPool.QueueUserWorkItem(o =>
@@ -892,8 +892,8 @@ namespace TELLAVEL
                 if (SetMoreContent)
                     SetMoreContent = false;
 
-                if (tuninBrowserDataCanged != null)
-                tuninBrowserDataCanged("SyncAirable");
+                if (tuninBrowserDataChanged != null)
+                tuninBrowserDataChanged("SyncAirable");
 
                 if (tuninBrowserLoadCompleted != null)
                 tuninBrowserLoadCompleted();

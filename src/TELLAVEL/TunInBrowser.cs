@@ -93,7 +93,7 @@ namespace TELLAVEL
 
 		public event TunInItemClick tuninitemclick;
 		public event TunInBrowserLoadCompleted tuninBrowserLoadCompleted;
-		public event TunInBrowserDataCanged tuninBrowserDataCanged;
+		public event TunInBrowserDataChanged tuninBrowserDataChanged;
 		public event TunInBrowserReceiveAck tuninBrowserReceiveAck;
 
 		public event TunInSetSkips tuninBrowserSetSkips;
@@ -575,8 +575,8 @@ namespace TELLAVEL
 						if (SetMoreContent) {
 							SetMoreContent = false;
 						}
-						if (tuninBrowserDataCanged != null) {
-							tuninBrowserDataCanged ("SyncAlbum");
+						if (tuninBrowserDataChanged != null) {
+							tuninBrowserDataChanged ("SyncAlbum");
 						}
 					}
 				}

@@ -16,7 +16,7 @@ namespace TELLAVEL
         public event vTunerItemClick vtuneritemclick;
         public event Message Message;
         public event vTunerBrowserLoadCompleted vTunerBrowserLoadCompleted;
-        public event vTunerBrowserDataCanged vTunerBrowserDataChanged;
+        public event vTunerBrowserDataChanged vTunerBrowserDataChanged;
 
         public List<VTunerItem> MediaList;
         public VTunerItem CurItem;

@@ -151,7 +151,7 @@ namespace GarneTia.Tests
         {
             var browser = new TunInBrowser();
             int changed = 0;
-            browser.tuninBrowserDataCanged += from => changed++;
+            browser.tuninBrowserDataChanged += from => changed++;
             TunInBrowser.DeezerSkips = 6;
             Dispatch(browser, body);
             Assert.Equal(events, changed);
