@@ -585,9 +585,9 @@ namespace GarneTia
                         tvInfo.Text = tvInfo.Text + vti.Interpret + "\n\r";
                         tvInfo.Visibility = ViewStates.Visible;
                     }
-                    if (vti.ALbum != null && vti.ALbum != "")
+                    if (vti.Album != null && vti.Album != "")
                     {
-                        tvInfo.Text = tvInfo.Text + vti.ALbum + "\n\r";
+                        tvInfo.Text = tvInfo.Text + vti.Album + "\n\r";
                         tvInfo.Visibility = ViewStates.Visible;
                     }
                     if (vti.Duration != null && vti.Duration != "")
@@ -853,9 +853,9 @@ namespace GarneTia
             VTunerItem vti = new VTunerItem();
             if (long_click_item != null)
             {
-                if (long_click_item.ALbum != null && long_click_item.ALbum != "")
+                if (long_click_item.Album != null && long_click_item.Album != "")
                 {
-                    me.ucInternetRadio.SetLabelTitle(long_click_item.ALbum);
+                    me.ucInternetRadio.SetLabelTitle(long_click_item.Album);
                 }
                 else
                 {
@@ -1180,7 +1180,7 @@ namespace GarneTia
                         // that page once, only when there are more than 25 tracks and the page is
                         // neither loaded nor already queued. A fetch starts only if no page load
                         // is already running.
-                        if (item.TotlaTracks > 25 && item.Name == "---" && !me.tuneinBrowser.LoadedPages.Contains(item.PageURL) && !me.tuneinBrowser.LoadPages.Contains(item.PageURL))
+                        if (item.TotalTracks > 25 && item.Name == "---" && !me.tuneinBrowser.LoadedPages.Contains(item.PageURL) && !me.tuneinBrowser.LoadPages.Contains(item.PageURL))
                         {
                             me.tuneinBrowser.LoadPages.Add(item.PageURL);
 
@@ -1191,7 +1191,7 @@ namespace GarneTia
 
                         }
                     }
-                    else if (item.CurrentPage < item.MaxPage && (item.TrackPosition >= nextPageStart - 7 && item.TrackPosition < item.TotlaTracks) && !me.tuneinBrowser.LoadedPages.Contains(item.NextPageUrl))
+                    else if (item.CurrentPage < item.MaxPage && (item.TrackPosition >= nextPageStart - 7 && item.TrackPosition < item.TotalTracks) && !me.tuneinBrowser.LoadedPages.Contains(item.NextPageUrl))
                     {
                         IsSetPage = false;
                         if (!me.tuneinBrowser.LoadPages.Contains(item.PageURL))
@@ -1259,10 +1259,10 @@ namespace GarneTia
                             break;
 
                         case "NoContent":
-                            if (item.Interpret != null && item.ALbum != null)
+                            if (item.Interpret != null && item.Album != null)
                             {
                                 lbTitle.SetTextColor(Color.DarkGray);
-                                lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.ALbum;
+                                lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.Album;
                             }
                             else
                             {
@@ -1273,9 +1273,9 @@ namespace GarneTia
                             imgNotAvailable.Visibility = ViewStates.Visible;
                             break;
                         case "NoStream":
-                            if (item.Interpret != null && item.ALbum != null)
+                            if (item.Interpret != null && item.Album != null)
                             {
-                                lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.ALbum;
+                                lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.Album;
                             }
                             else
                             {
@@ -1297,7 +1297,7 @@ namespace GarneTia
                             break;
                         
                         case "Stream":
-                            if (item.Interpret != null && item.ALbum != null)
+                            if (item.Interpret != null && item.Album != null)
                             {
                                 // In Qobuz mode the title shows the name only, and artist and
                                 // album move to the second line. Otherwise all three share the
@@ -1309,7 +1309,7 @@ namespace GarneTia
                                 }
                                 else
                                 {
-                                    lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.ALbum;
+                                    lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.Album;
                                 }
                             }
                             else
@@ -1321,9 +1321,9 @@ namespace GarneTia
 
                             if (TunInBrowser.IsQobuz)
                             {
-                                if (item.Interpret != null && item.ALbum != null)
+                                if (item.Interpret != null && item.Album != null)
                                 {
-                                    lbInterpret.Text = item.Interpret + "  /  " + item.ALbum;
+                                    lbInterpret.Text = item.Interpret + "  /  " + item.Album;
                                 }
                                 else if (item.Interpret != null)
                                 {
@@ -1362,7 +1362,7 @@ namespace GarneTia
                             break;
                         case "Track":
                         case "ProgramTrackPlayed":
-                            if (item.Interpret != null && item.ALbum != null)
+                            if (item.Interpret != null && item.Album != null)
                             {
                                 if (TunInBrowser.IsQobuz)
                                 {
@@ -1370,7 +1370,7 @@ namespace GarneTia
                                 }
                                 else
                                 {
-                                    lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.ALbum;
+                                    lbTitle.Text = item.Name + "  /  " + item.Interpret + "  /  " + item.Album;
                                 }
 
                             }
@@ -1381,9 +1381,9 @@ namespace GarneTia
 
                             if (TunInBrowser.IsQobuz)
                             {
-                                if (item.Interpret != null && item.ALbum != null)
+                                if (item.Interpret != null && item.Album != null)
                                 {
-                                    lbInterpret.Text = item.Interpret + "  /  " + item.ALbum;
+                                    lbInterpret.Text = item.Interpret + "  /  " + item.Album;
                                 }
                                 else if (item.Interpret != null)
                                 {
@@ -1716,7 +1716,7 @@ namespace GarneTia
                 // album, MIME and name are all present. Otherwise the short form shows the
                 // bitrate, or the MIME when there is no bitrate.
                 if (vti.Interpret != null && vti.Interpret != "" &&
-                vti.ALbum != null && vti.ALbum != "" &&
+                vti.Album != null && vti.Album != "" &&
                 vti.MIME != null && vti.MIME != "" &&
                 vti.Name != null && vti.Name != "")
                 {
@@ -1728,7 +1728,7 @@ namespace GarneTia
                     me.ucInternetRadio.lbName.Text = vti.Name;
                     me.ucInternetRadio.lbMime.Text = vti.Interpret;
                     me.ucInternetRadio.lbUrl.Gravity = GravityFlags.CenterHorizontal;
-                    me.ucInternetRadio.lbUrl.Text = vti.ALbum;
+                    me.ucInternetRadio.lbUrl.Text = vti.Album;
                     me.ucInternetRadio.lbDescribtion.Text = vti.StationBandWidth + "\r\n" + vti.Slogan + "\r\n" + vti.StationDesc;
                 }
                 else

@@ -207,7 +207,7 @@ namespace TELLAVEL
                                 itm.Name = "-  -  -";
                                 itm.ItemType = "Placeholder";
 
-                                itm.TotlaTracks = TotalTracks;
+                                itm.TotalTracks = TotalTracks;
 
                                 MediaList.Add(itm);
                                 // Tells the caller that per-page loading of the remaining
@@ -256,7 +256,7 @@ namespace TELLAVEL
                                 {
                                     itm.NextPageUrl = NextPageUrl;
 
-                                    itm.TotlaTracks = TotalTracks;
+                                    itm.TotalTracks = TotalTracks;
                                     itm.MaxPage = MaxPage;
                                     if (CurrentPage > 0 & MaxPage > 0)
                                     {
@@ -296,7 +296,7 @@ namespace TELLAVEL
                                 {
                                     itm.NextPageUrl = NextPageUrl;
 
-                                    itm.TotlaTracks = TotalTracks;
+                                    itm.TotalTracks = TotalTracks;
                                     itm.MaxPage = MaxPage;
                                     itm.ItemType = "NoContent";
 
@@ -456,7 +456,7 @@ namespace TELLAVEL
                 {
                     var albumAlbum = JsonConvert.DeserializeObject<AlbumArtist>(AlbumTrack.album.ToString());
 
-                    itm.ALbum = albumAlbum.title;
+                    itm.Album = albumAlbum.title;
                     itm.AlbumURL = albumAlbum.url;
 
                 }
@@ -510,7 +510,7 @@ namespace TELLAVEL
                     {
                         itm.NextPageUrl = NextPageUrl;
 
-                        itm.TotlaTracks = TotalTracks;
+                        itm.TotalTracks = TotalTracks;
                         itm.MaxPage = MaxPage;
                         itm.CurrentPage = CurrentPage;
                         if (MediaList.Count > ItemCounter)
@@ -745,7 +745,7 @@ namespace TELLAVEL
                                 itms.Name = "-  -  -";
                                 itms.ItemType = "Placeholder";
 
-                                itms.TotlaTracks = TotalTracks;
+                                itms.TotalTracks = TotalTracks;
 
                                 MediaList.Add(itms);
                                 SetPagesReq = true;
@@ -797,7 +797,7 @@ namespace TELLAVEL
                             {
                                 itms.NextPageUrl = NextPageUrl;
 
-                                itms.TotlaTracks = TotalTracks;
+                                itms.TotalTracks = TotalTracks;
                                 itms.MaxPage = MaxPage;
                                 // Same 25-per-page position formula as in SyncArtist.
                                 if (CurrentPage > 0 & MaxPage > 0)
@@ -833,7 +833,7 @@ namespace TELLAVEL
                             {
                                 itms.NextPageUrl = NextPageUrl;
 
-                                itms.TotlaTracks = TotalTracks;
+                                itms.TotalTracks = TotalTracks;
                                 itms.MaxPage = MaxPage;
                                 itms.ItemType = "NoContent";
 
@@ -1038,7 +1038,7 @@ namespace TELLAVEL
                                 {
                                     itms.NextPageUrl = NextPageUrl;
 
-                                    itms.TotlaTracks = TotalTracks;
+                                    itms.TotalTracks = TotalTracks;
                                     itms.MaxPage = MaxPage;
                                     if (CurrentPage > 0 & MaxPage > 0)
                                     {

@@ -1164,7 +1164,7 @@ namespace TELLAVEL
 
                             if (streamUrl.Contains("tidal") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "tidal"))
                             {
-                                string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
+                                string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.Album;
 
                                 TA_Net_API.net_api.SendCryptURL(SendCurItem.SURL, SendIndex, MetaData,
                                     SendCurItem.MimeType(), "TIDAL");
@@ -1186,7 +1186,7 @@ namespace TELLAVEL
                                     SetHashOfSong(str_hash.ToString(), SendCurItem.ItemID, SendCurItem.BURL);
 
 
-                                    string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
+                                    string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.Album;
 
                                     TA_Net_API.net_api.SendCryptURL(SendCurItem.SURL, SendIndex, MetaData,
                                         SendCurItem.MimeType(), "DEEZER");
@@ -1215,7 +1215,7 @@ namespace TELLAVEL
                                 {
                                     if (streamUrl.Contains("qobuz") || (SendCurItem.ItemIDType != null && SendCurItem.ItemIDType == "qobuz"))
                                     {
-                                        string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.ALbum;
+                                        string MetaData = SendCurItem.Name + "\x1D" + SendCurItem.Interpret + "\x1D" + SendCurItem.Album;
 
                                         TA_Net_API.net_api.SendCryptURL(SendCurItem.SURL, SendIndex, MetaData,
                                             SendCurItem.MimeType(), "QOBUZ");
@@ -1378,7 +1378,7 @@ namespace TELLAVEL
 
                         mediaitem.Name = item.Name;
                         mediaitem.AlbumBigArtURL = item.BigLogo;
-                        mediaitem.Album = item.ALbum;
+                        mediaitem.Album = item.Album;
                         mediaitem.Interpret = item.Interpret;
                         mediaitem.AlbumArtURL = item.Logo;
                         mediaitem.ContentURI = item.URL;

@@ -425,7 +425,7 @@ namespace TELLAVEL
                                     ags.CurrentPage = bb / Limit + 1;
                                     ags.Name = "-  -  -";
                                     ags.ItemType = "Placeholder";
-                                    ags.TotlaTracks = TotalTracks;
+                                    ags.TotalTracks = TotalTracks;
                                     ags.ItemID = ep.id[2];
                                     MediaList.Add(ags);
 
@@ -514,7 +514,7 @@ namespace TELLAVEL
                             if (_at.album != null)
                             {
                                 TunInBrowser.AlbumArtist AlbumA = JsonConvert.DeserializeObject<TunInBrowser.AlbumArtist>(_at.album.ToString());
-                                ags.ALbum = AlbumA.title;
+                                ags.Album = AlbumA.title;
                                 ags.AlbumURL = AlbumA.url;
                             }
                             if (_at.actions != null)
@@ -549,7 +549,7 @@ namespace TELLAVEL
                                 if (ags.URL != null)
                                 {
                                     ags.NextPageUrl = NextPageUrl;
-                                    ags.TotlaTracks = TotalTracks;
+                                    ags.TotalTracks = TotalTracks;
                                     ags.MaxPage = MaxPage;
                                     if ((CurrentPage > 0) && (MaxPage > 0))
                                     {
@@ -670,7 +670,7 @@ namespace TELLAVEL
                                 if (ags.BURL != null)
                                 {
                                     ags.NextPageUrl = NextPageUrl;
-                                    ags.TotlaTracks = TotalTracks;
+                                    ags.TotalTracks = TotalTracks;
                                     ags.MaxPage = MaxPage;
                                     if ((CurrentPage > 0) && (MaxPage > 0))
                                     {
@@ -699,7 +699,7 @@ namespace TELLAVEL
                                 else
                                 {
                                     ags.NextPageUrl = NextPageUrl;
-                                    ags.TotlaTracks = TotalTracks;
+                                    ags.TotalTracks = TotalTracks;
                                     ags.MaxPage = MaxPage;
                                     ags.ItemType = "NoContent";
                                     if ((CurrentPage > 0) && (MaxPage > 0))
@@ -791,7 +791,7 @@ namespace TELLAVEL
                     if (_pl.BURL != null)
                     {
                         _pl.NextPageUrl = NextPageUrl;
-                        _pl.TotlaTracks = TotalTracks;
+                        _pl.TotalTracks = TotalTracks;
                         _pl.MaxPage = MaxPage;
                         if ((CurrentPage > 0) && (MaxPage > 0))
                         {
@@ -813,7 +813,7 @@ namespace TELLAVEL
                     else
                     {
                         _pl.NextPageUrl = NextPageUrl;
-                        _pl.TotlaTracks = TotalTracks;
+                        _pl.TotalTracks = TotalTracks;
                         _pl.MaxPage = MaxPage;
                         _pl.ItemType = "NoContent";
                         if ((CurrentPage > 0) && (MaxPage > 0))
@@ -919,7 +919,7 @@ namespace TELLAVEL
                     if (_pl.BURL != null)
                     {
                         _pl.NextPageUrl = NextPageUrl;
-                        _pl.TotlaTracks = TotalTracks;
+                        _pl.TotalTracks = TotalTracks;
                         _pl.MaxPage = MaxPage;
                         if ((CurrentPage > 0) && (MaxPage > 0))
                         {
@@ -941,7 +941,7 @@ namespace TELLAVEL
                     else
                     {
                         _pl.NextPageUrl = NextPageUrl;
-                        _pl.TotlaTracks = TotalTracks;
+                        _pl.TotalTracks = TotalTracks;
                         _pl.MaxPage = MaxPage;
                         _pl.ItemType = "NoContent";
                         if ((CurrentPage > 0) && (MaxPage > 0))

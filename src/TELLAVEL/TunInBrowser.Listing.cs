@@ -42,7 +42,7 @@ namespace TELLAVEL
                             if (NewMediaList.URL != null)
                             {
                                 NewMediaList.NextPageUrl = NextPageUrl;
-                                NewMediaList.TotlaTracks = TotalTracks;
+                                NewMediaList.TotalTracks = TotalTracks;
                                 NewMediaList.MaxPage = MaxPage;
                                 if (CurrentPage > 0 && MaxPage > 0)
                                     NewMediaList.TrackPosition = MediaList.Count + 1 + (CurrentPage - 1) * 25;
@@ -229,7 +229,7 @@ namespace TELLAVEL
                         NewMediaList.ItemID = itemid;
                         NewMediaList.Name = "-  -  -";
                         NewMediaList.ItemType = "Placeholder";
-                        NewMediaList.TotlaTracks = TotalTracks;
+                        NewMediaList.TotalTracks = TotalTracks;
 
                         MediaList.Add(NewMediaList);
                         
@@ -851,7 +851,7 @@ namespace TELLAVEL
                             if (NewMediaList.BURL != null)
                             {
                                 NewMediaList.NextPageUrl = NextPageUrl;
-                                NewMediaList.TotlaTracks = TotalTracks;
+                                NewMediaList.TotalTracks = TotalTracks;
                                 NewMediaList.MaxPage = MaxPage;
 
                                 // The page size of 25 is fixed here and does not follow limit.

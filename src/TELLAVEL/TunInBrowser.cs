@@ -217,7 +217,7 @@ namespace TELLAVEL
 					EntriesRadioImages radio_images;
 					if (stream_info.album != null) {
 						AlbumArtist album_artist = JsonConvert.DeserializeObject<AlbumArtist>(stream_info.album.ToString ());
-						SendCurItem.ALbum = album_artist.title;
+						SendCurItem.Album = album_artist.title;
 					}
 					if (stream_info.artist != null) {
 						AlbumArtist album_artist = JsonConvert.DeserializeObject<AlbumArtist> (stream_info.artist.ToString ());
@@ -426,7 +426,7 @@ namespace TELLAVEL
 
 									LocalTuInItemOBJ.Name = "-  -  -";
 									LocalTuInItemOBJ.ItemType = "Placeholder";
-									LocalTuInItemOBJ.TotlaTracks = TotalTracks;
+									LocalTuInItemOBJ.TotalTracks = TotalTracks;
 									LocalTuInItemOBJ.ItemID = EntriesAlbumOBJ.id [2];
 									MediaList.Add (LocalTuInItemOBJ);
 									SetPagesReq = true;
@@ -486,7 +486,7 @@ namespace TELLAVEL
 
 							if (EntriesTrack.album != null) {
 								AlbumArtist LocalEntriesArtistOBJ = JsonConvert.DeserializeObject<AlbumArtist> (EntriesTrack.album.ToString ());
-								TrackItemOBJ.ALbum = LocalEntriesArtistOBJ.title;
+								TrackItemOBJ.Album = LocalEntriesArtistOBJ.title;
 								TrackItemOBJ.AlbumURL = LocalEntriesArtistOBJ.url;
 							}
 
@@ -529,7 +529,7 @@ namespace TELLAVEL
 
 							if (TrackItemOBJ != null && TrackItemOBJ.URL != null) {
 								TrackItemOBJ.NextPageUrl = NextPageUrl;
-								TrackItemOBJ.TotlaTracks = TotalTracks;
+								TrackItemOBJ.TotalTracks = TotalTracks;
 								TrackItemOBJ.MaxPage = MaxPage;
 								// TrackPosition must be a valid MediaList index. Otherwise the
 								// exception ends the sync and leaves the rest of this page as
@@ -691,7 +691,7 @@ namespace TELLAVEL
 				if (TitemItemOBJ1 != null) {
 					if (TitemItemOBJ1.BURL != null) {
 						TitemItemOBJ1.NextPageUrl = NextPageUrl;
-						TitemItemOBJ1.TotlaTracks = TotalTracks;
+						TitemItemOBJ1.TotalTracks = TotalTracks;
 						TitemItemOBJ1.MaxPage = MaxPage;
 						if (CurrentPage > 0 && MaxPage > 0) {
 							TitemItemOBJ1.TrackPosition = MediaList.Count + 1 + (CurrentPage - 1) * 25;
@@ -706,7 +706,7 @@ namespace TELLAVEL
 						}
 					} else {
 						TitemItemOBJ1.NextPageUrl = NextPageUrl;
-						TitemItemOBJ1.TotlaTracks = TotalTracks;
+						TitemItemOBJ1.TotalTracks = TotalTracks;
 						TitemItemOBJ1.MaxPage = MaxPage;
 						TitemItemOBJ1.ItemType = "NoContent";
 						if (CurrentPage > 0 && MaxPage > 0) {

@@ -17,7 +17,7 @@ namespace TELLAVEL
     public class VTunerItem
     {
         public string Name { get; set; }
-        public string ALbum { get; set; }
+        public string Album { get; set; }
         public string AlbumURL { get; set; }
         public string Interpret { get; set; }
         public string InterpretURL { get; set; }
@@ -55,7 +55,7 @@ namespace TELLAVEL
 
         public int TrackPosition { get; set; }
 
-        public int TotlaTracks { get; set; }
+        public int TotalTracks { get; set; }
 
         public string FinishUrl { get; set; }
 
