@@ -428,7 +428,7 @@ namespace GarneTia{
 					if(Line0!=null){
 						// Enabled carries the device's highlight flag. The layout styles disabled
 						// text as non-highlighted.
-						Line0.Enabled = source.Line0_highlited;
+						Line0.Enabled = source.Line0_highlighted;
 						Progress.Progress = 0;
 						Progress.Visibility = ViewStates.Invisible;
 						// Line types 0 and 7 clear the icon, and 1 to 3 pick an icon. Any other
@@ -455,7 +455,7 @@ namespace GarneTia{
 							Line0Icon.Visibility = ViewStates.Visible;
 					}else{}
 					if(Line1!=null){
-						Line1.Enabled = source.Line1_highlited;
+						Line1.Enabled = source.Line1_highlighted;
 						switch(source.Line1_type){
 						case 0:	Line1Icon.SetImageBitmap(null);
 							Line1.Text = source.GetLine1 ();
@@ -477,7 +477,7 @@ namespace GarneTia{
 							Line1Icon.Visibility = ViewStates.Visible;
 					}else{}
 					if(Line2!=null){
-						Line2.Enabled = source.Line2_highlited;
+						Line2.Enabled = source.Line2_highlighted;
 						switch(source.Line2_type){
 						case 0:	Line2Icon.SetImageBitmap(null);
 							Line2.Text = source.GetLine2 ();
@@ -832,7 +832,7 @@ namespace GarneTia{
 						StatusLabel.Text = source.VariousLineStat.CurLine.ToString () + "/" + source.VariousLineStat.Count.ToString ();
 
 					if(Line0!=null){
-						Line0.Enabled = source.Line0_highlited;
+						Line0.Enabled = source.Line0_highlighted;
 						// The progress bar is hidden whenever typed device lines are shown.
 						Progress.Progress = 0;
 						Progress.Visibility = ViewStates.Invisible;
@@ -857,7 +857,7 @@ namespace GarneTia{
 						Line0Icon.Visibility = ViewStates.Visible;
 						}else{}
 					if(Line1!=null){
-						Line1.Enabled = source.Line1_highlited;
+						Line1.Enabled = source.Line1_highlighted;
 						switch(source.Line1_type){
 						case 0:	Line1Icon.SetImageBitmap(null);
 							Line1.Text = source.GetLine1 ();
@@ -879,7 +879,7 @@ namespace GarneTia{
 							Line1Icon.Visibility = ViewStates.Visible;
 						}else{}
 					if(Line2!=null){
-						Line2.Enabled = source.Line2_highlited;
+						Line2.Enabled = source.Line2_highlighted;
 						switch(source.Line2_type){
 						case 0:	Line2Icon.SetImageBitmap(null);
 							Line2.Text = source.GetLine2 ();

@@ -433,9 +433,9 @@ namespace TELLAVEL
                     source.Line0_type = (byte)w[4];
                     source.Line1_type = (byte)w[5];
                     source.Line2_type = (byte)w[6];
-                    source.Line0_highlited = (w[4] & 0x100) != 0;
-                    source.Line1_highlited = (w[5] & 0x100) != 0;
-                    source.Line2_highlited = (w[6] & 0x100) != 0;
+                    source.Line0_highlighted = (w[4] & 0x100) != 0;
+                    source.Line1_highlighted = (w[5] & 0x100) != 0;
+                    source.Line2_highlighted = (w[6] & 0x100) != 0;
                     pos = 7;
                     source.Line00 = ReadString(w, ref pos);
                     source.Line01 = ReadString(w, ref pos);

@@ -57,9 +57,9 @@ namespace TELLAVEL
         public string Line00 = " ";
         public string Line01 = " ";
         public string Line02 = " ";
-        public bool Line0_highlited;
-        public bool Line1_highlited;
-        public bool Line2_highlited;
+        public bool Line0_highlighted;
+        public bool Line1_highlighted;
+        public bool Line2_highlighted;
         public byte Line0_type;
         public byte Line1_type;
         public byte Line2_type;

@@ -258,7 +258,7 @@ namespace GarneTia.Tests
                 Frame(0xE4, 0x4300, 60, 0, 20, 21, 22, 23), Frame(0xE4, 0xBF07, 1 | 4, 2, 1, 1, 7, "Setup", "Display", "Bright", "Zones", "A/B"),
                 Frame(0xE4, 0xBF08, 1, "Loudness on"), Frame(0xE4, 0xBF09, 2, 32, "", "Network key")));
             var s = api.Sources["1"];
-            Assert.Equal(("Favourites", "Playlists", "Settings", true, false, (byte)3), (s.Line00, s.Line01, s.Line02, s.Line1_highlited, s.Line0_highlited, s.Line1_type));
+            Assert.Equal(("Favourites", "Playlists", "Settings", true, false, (byte)3), (s.Line00, s.Line01, s.Line02, s.Line1_highlighted, s.Line0_highlighted, s.Line1_type));
             Assert.Equal(("Song", "Artist", "Album"), (s.TrackName0, s.TrackArtist0, s.AlbumName0));
             Assert.True(s.TuningFrequency.STEREO && s.TuningFrequency.WIDE && !s.TuningFrequency.ATTEN);
             Assert.Equal(("94.20 MHz", "News 94", "on air"), (s.TuningFrequency.Frequency, s.RDS_PS, s.RDS_Text0));
