@@ -37,7 +37,7 @@ namespace GarneTia
         public ImageView btnShowSources;
         public bool TabsAreInit;
 
-        public TextView SelectSourceLable;
+        public TextView SelectSourceLabel;
 
         /// <summary>
         /// Only ever written by ClosePopup and OpenPopup; nothing in this class reads it.
@@ -92,7 +92,7 @@ namespace GarneTia
             // InitThis.
             btndab.Click += ButtonABCClicked;
 
-            this.SelectSourceLable = this.FindViewById<TextView>(Resource.Id.lbSourceSelect);
+            this.SelectSourceLabel = this.FindViewById<TextView>(Resource.Id.lbSourceSelect);
         }
         #endregion
 
@@ -113,7 +113,7 @@ namespace GarneTia
         public void SyncSelectedSourceLabel(bool show, string text)
         {
            MainEngine me = MainEngine.Instance;
-           if (SelectSourceLable != null)
+           if (SelectSourceLabel != null)
             {
               if (show)
                 {
@@ -124,20 +124,20 @@ namespace GarneTia
                             string aux = text;
                             if (aux.Substring(0, 1) == ".")
                             {
-                                if (SelectSourceLable.Text != aux.Substring(1))
+                                if (SelectSourceLabel.Text != aux.Substring(1))
                                 {
                                     this.WriteInLogFile("ucSCL :\t\t\t", "SyncSelectedSourceLable : " + show.ToString() + "  /  " + text);
-                                    SelectSourceLable.Text = aux.Substring(1);
-                                    SelectSourceLable.Visibility = ViewStates.Visible;
+                                    SelectSourceLabel.Text = aux.Substring(1);
+                                    SelectSourceLabel.Visibility = ViewStates.Visible;
                                 }
                             }
                             else
                             {
-                                if (SelectSourceLable.Text != text)
+                                if (SelectSourceLabel.Text != text)
                                 {
                                     this.WriteInLogFile("ucSCL :\t\t\t", "SyncSelectedSourceLable : " + show.ToString() + "  /  " + text);
-                                    SelectSourceLable.Text = text;
-                                    SelectSourceLable.Visibility = ViewStates.Visible;
+                                    SelectSourceLabel.Text = text;
+                                    SelectSourceLabel.Visibility = ViewStates.Visible;
                                 }
                             }
                         }
@@ -147,8 +147,8 @@ namespace GarneTia
                 {
                    me.activity.RunOnUiThread(() =>
                     {
-                        SelectSourceLable.Text = " ";
-                        SelectSourceLable.Visibility = ViewStates.Invisible;
+                        SelectSourceLabel.Text = " ";
+                        SelectSourceLabel.Visibility = ViewStates.Invisible;
                     });
                 }
             }
