@@ -2258,7 +2258,7 @@ namespace GarneTia
 				mainNavigation.AddView (me.ucNavigation);
 				me.ucServerMain.InitThis();
 				me.ucSCL.TabsAreInit = false;
-				me.currentSource = 4;
+				me.currentSource = MainEngine.FOCUS_RC;
 			}
 			catch(Exception e)
 			{
@@ -2404,7 +2404,7 @@ namespace GarneTia
 					mainContent.AddView (me.ucServerMain.view);
 					mainPlayer.AddView (me.ucSidebarPlayer.view);
 					mainNavigation.AddView (me.ucNavigation);
-					me.currentSource = 3;
+					me.currentSource = MainEngine.FOCUS_SL;
 				}
 				catch(Exception e)
 				{
@@ -2430,7 +2430,7 @@ namespace GarneTia
 			currentScreen = 0;
 
 			MainEngine me =MainEngine.Instance;
-			me.currentSource = 3;
+			me.currentSource = MainEngine.FOCUS_SL;
 			if(TA_Net_API.net_api != null && TA_Net_API.net_api.menu != null)
 				ShowPopUpMessage(TA_Net_API.net_api.menu);
 
@@ -2471,7 +2471,7 @@ namespace GarneTia
 			LastScreenString = "UPnP";
 			currentScreen = 0;
 			MainEngine me =MainEngine.Instance;
-			me.currentSource = 3;
+			me.currentSource = MainEngine.FOCUS_SL;
 			if(TA_Net_API.net_api != null && TA_Net_API.net_api.menu != null)
 				ShowPopUpMessage(TA_Net_API.net_api.menu);
 
@@ -2599,7 +2599,7 @@ namespace GarneTia
 			currentScreen = 2;
 
 			me.ucSidebarPlayer.DisableSCLView();
-			me.currentSource = 1;
+			me.currentSource = MainEngine.FOCUS_IR;
 			if(TA_Net_API.net_api != null && TA_Net_API.net_api.menu != null)
 				ShowPopUpMessage(TA_Net_API.net_api.menu);
 
@@ -2996,7 +2996,7 @@ namespace GarneTia
 			}
 
 			me.ucSidebarPlayer.EnableSCLView();
-			me.currentSource = 4;
+			me.currentSource = MainEngine.FOCUS_RC;
 			currentScreen = 1;
 			me.ucHeader.RemoveHeader();
 
@@ -3319,11 +3319,10 @@ namespace GarneTia
 			else
 			{
 				TA_WriteLogFile("MainActivity :\t\t","OnKeyUp");
-				// The source list in focus gets the key first; currentSource is 1 for radio, 3 for
-				// server and 4 for SCL.
-				if(me.currentSource == 1 && me.ucInternetRadio.KeyDown(keyCode)
-					|| me.currentSource == 3 && me.ucServerList.KeyDown(keyCode)
-					|| me.currentSource == 4 && me.ucSCL.KeyDown(keyCode))
+				// The source list in focus gets the key first.
+				if(me.currentSource == MainEngine.FOCUS_IR && me.ucInternetRadio.KeyDown(keyCode)
+					|| me.currentSource == MainEngine.FOCUS_SL && me.ucServerList.KeyDown(keyCode)
+					|| me.currentSource == MainEngine.FOCUS_RC && me.ucSCL.KeyDown(keyCode))
 				{
 					return true;
 				}

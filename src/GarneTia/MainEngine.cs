@@ -867,9 +867,9 @@ namespace GarneTia
 							if(TA_Net_API.net_api.SetTabs == -200)
 							{
 									if (selectedSource.DeviceName.ToUpper () == "SCL" || selectedSource.DeviceName.ToUpper () == "UPNP/DLNA" ) {
-										if (currentSource == 1) {
+										if (currentSource == FOCUS_IR) {
 											this.ucNavigation.SyncButtonsIR ();
-										} else if (currentSource == 3) {
+										} else if (currentSource == FOCUS_SL) {
 											this.ucNavigation.SyncButtonsUPnP ();
 										} else {
 											this.ucNavigation.SyncButtons ();
