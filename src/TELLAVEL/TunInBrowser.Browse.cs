@@ -1128,7 +1128,7 @@ namespace TELLAVEL
         /// <summary>
         /// Sends SendCurItem to the player only when SURL, Name and MIME are all set. The service
         /// is chosen by SURL text or ItemIDType, checked as tidal, then deezer, then qobuz. Service
-        /// streams go through SendCryptURL with metadata "Name\x1DInterpret\x1DALbum", e.g.
+        /// streams go through SendCryptURL with metadata "Name\x1DInterpret\x1DAlbum", e.g.
         /// "Song\x1DBand\x1DLP". Everything else is sent as IRADIO with the name only.
         /// </summary>
         private void SendItem()
