@@ -905,8 +905,7 @@ namespace GarneTia
 					btnCoverArt.Checked = false;
 				});
 
-				// Only the list in focus is refreshed, so it redraws with or without cover art: 3
-				// is the server list and 1 is internet radio.
+				// Only the list in focus is refreshed, so it redraws with or without cover art.
 				if(me.currentFocus == MainEngine.FOCUS_SL)
 				{
 					me.activity.RunOnUiThread( () =>

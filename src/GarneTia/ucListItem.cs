@@ -695,7 +695,7 @@ namespace GarneTia
         /// <summary>
         /// With shuffle on, the row matches when its ContentURI equals that of the item at
         /// ShuffleIndexCount[currentIndex]. An empty shuffle list means no row matches. Without
-        /// shuffle, the position must equal currentIndex and focus must be 2.
+        /// shuffle, the position must equal currentIndex and focus must be FOCUS_PL.
         /// </summary>
         public bool ShowPlaySymbol(int position)
         {

@@ -221,7 +221,7 @@ namespace GarneTia {
 									MainEngine.isPlayLiPlay = false;
 									MainEngine.isPause = false;
 									MainEngine.isPlay = true;
-									// Focus 3 marks that playback comes from the server list;
+									// FOCUS_SL marks that playback comes from the server list;
 									// ReInitElement and InitElement show the play icon only for
 									// this value.
 									MainEngine.currentFocus = MainEngine.FOCUS_SL;
