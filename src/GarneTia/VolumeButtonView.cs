@@ -252,7 +252,7 @@ namespace GarneTia
         {
             // Sweep of the arc in degrees, starting at 135 (lower left), so the 270 degree range
             // ends at lower right.
-            var sweep = ((angle)  * step);
+            var sweep = angle * step;
             _canvas.DrawArc(new RectF(0+5, 0+5, (float)(MaxX - 10), (float)(MaxY - 10)), 135, sweep, true, new Android.Graphics.Paint() {Color = Color.ParseColor("#3366CC") });
         }
         public override bool OnTouchEvent(MotionEvent e)
